@@ -1,0 +1,10 @@
+namespace TelveNor
+{
+    /// <summary>
+    /// 从库类型
+    /// </summary>
+    public enum DataType 
+    {
+        Oracle,SQL,MySQL,DB2
+    }
+}

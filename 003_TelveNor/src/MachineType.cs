@@ -1,0 +1,11 @@
+namespace TelveNor
+{
+    /// <summary>
+    /// 机器类型
+    /// </summary>
+    public enum MachineType
+    { 
+        main,back
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace TelveNor
+{
+    /// <summary>
+    /// 发送文件时的类型
+    /// </summary>
+    public enum SendFileAttribute
+    {
+        BackSynchro,AllBack
+    }
+
+}

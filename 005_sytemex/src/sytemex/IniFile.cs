@@ -1,0 +1,35 @@
+using System.Text;
+using System.Runtime.InteropServices;
+
+namespace sytemex 
+{
+    public class IniFile
+    {
+        public string Path;
+
+        [DllImport("kernel32")]
+        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileString(string section, string key, string def, System.Text.StringBuilder retVal, int size, string filePath);
+
+        public IniFile(string inipath)
+        {
+            Path = inipath;
+        }
+
+        public void IniWriteValue(string Section, string Key, string Value)
+        {
+            // A null Value deletes the key.
+            WritePrivateProfileString(Section, Key, Value, Path);
+        }
+
+        public string IniReadValue(string Section, string Key)
+        {
+            System.Text.StringBuilder temp = new System.Text.StringBuilder(4000);
+            // Values over 3999 characters are truncated. A missing key or file yields "".
+            GetPrivateProfileString(Section, Key, "", temp, 4000, Path);
+            return temp.ToString();
+        }
+    }
+}
