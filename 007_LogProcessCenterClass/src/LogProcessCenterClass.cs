@@ -11,7 +11,7 @@ namespace LogProcessCenterClass
     {
         Public_Function buff_process = new Public_Function();
 
-        TaskStateClass.TaskStateClass pubs=new TaskStateClass.TaskStateClass();
+        TaskStateClass pubs=new TaskStateClass();
 
         public LogProcessCenterClass()
         {
@@ -45,11 +45,11 @@ namespace LogProcessCenterClass
                     {
                         // The task name is read from "<yqname>.ini" in the task config folder on
                         // every send, once per connected viewer.
-                        tname = IniFile.LyIniReadValue("task", "TaskName", TaskStateClass.TaskStateClass.TaskconfigFilePath  +yqname+ ".ini");
+                        tname = IniFile.LyIniReadValue("task", "TaskName", TaskStateClass.TaskconfigFilePath  +yqname+ ".ini");
                         tname = "任务名称:" + tname;
                         // Fields are joined with "[1*sp*1]" so readlog can split them again; the
                         // state comes from GetTaskRequestState and the time is DateTime.Now.
-                        buff_process.Send_tcpc_Client(tcpc, 10000, tname + "[1*sp*1]任务状态:" + pubs.GetTaskRequestState(yqname, out error) + "[1*sp*1] 运行时间:" + DateTime.Now + "[1*sp*1]详细信息:" + log + "\r\n");
+                        buff_process.Send_tcpc_Client(tcpc, 10000, tname + "[1*sp*1]任务状态:" + pubs.GetTaskRequestState(yqname, ref error) + "[1*sp*1] 运行时间:" + DateTime.Now + "[1*sp*1]详细信息:" + log + "\r\n");
                         
                     }
                     else

@@ -4,7 +4,7 @@ using System.Xml;
 namespace ProcessConfig
 {
     /// <summary>
-    /// Parses one command or reply message. The constructor escapes and loads the XML. getConfig
+    /// Parses one command or reply message. The constructor loads the XML. getConfig
     /// picks the args type from the Title attribute and copies the matching attributes into it. An
     /// instance holds exactly one message, and getConfig can be called on it again.
     /// </summary>
@@ -59,17 +59,14 @@ namespace ProcessConfig
         /// <param name="str">字符串内容</param>
         private string filterXmlStr(string str)
         {
-            // A null str throws NullReferenceException on Replace. It is re-thrown as a plain
+            // A null str throws NullReferenceException on Trim. It is re-thrown as a plain
             // Exception carrying the same message.
             try
             {
-                // Ampersands are escaped before apostrophes so that the & inside each inserted
-                // &apos; is not escaped a second time. Every & becomes &amp;, so a sender's own
-                // entity turns into literal text. "a&b" parses back to "a&b", but "&lt;" becomes
-                // "&amp;lt;" and parses to the four characters "&lt;", not "<". Every apostrophe
-                // is replaced, so attribute values must be delimited by double quotes. A
-                // single-quoted attribute loses its closing quote and LoadXml fails.
-                return str.Replace("&", "&amp;").Replace("'", "&apos;");
+                // InitConfig already escapes every attribute value (SecurityElement.Escape), so
+                // the text is passed on as it came; escaping it again would change every value
+                // holding & ' < > or ".
+                return str.Trim();
             }
             catch (Exception ex)
             {
