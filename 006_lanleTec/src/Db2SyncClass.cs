@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
-using Public_Function;
 using System.Windows.Forms;
 using System.IO;
 using System.Collections;
 using System.Threading;
 using LogProcessCenterClass;
+using PublicCoreDriver;
 
 /// <summary>
 ///基础数据库双机系统类
@@ -14,7 +14,7 @@ using LogProcessCenterClass;
 public class Db2SyncClass
 {
     Tran_Client TranClient = new Tran_Client();
-    Public_Function.Public_Function buff_process = new Public_Function.Public_Function();
+    Public_Function buff_process = new Public_Function();
     cnn PublicCnn = new cnn();
     PublicServerClass _PublicServerClass = new PublicServerClass();
     PublicDriverClass _publicDriverClass = null;

@@ -3,11 +3,9 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Net.Sockets;
 using System.Threading;
-using ig;
 using wrtof;
 using System.IO;
-using Public_Function;
-using DataBackUp;
+using PublicCoreDriver;
 
 
 /// <summary>
@@ -25,10 +23,10 @@ public class FileBackUpClass
     /// </summary>
     private ArrayList dbStructList = new ArrayList();
     Tran_Client TranClient = new Tran_Client();
-    Public_Function.Public_Function buff_process = new Public_Function.Public_Function();
-    ig.cnn PublicCnn = new cnn();
-    PublicCoreDriverClass.PublicServerClass _PublicServerClass = new PublicCoreDriverClass.PublicServerClass();
-    PublicCoreDriverClass.PublicDriverClass _publicDriverClass;
+    Public_Function buff_process = new Public_Function();
+    cnn PublicCnn = new cnn();
+    PublicServerClass _PublicServerClass = new PublicServerClass();
+    PublicDriverClass _publicDriverClass;
     LogProcessCenterClass.LogProcessCenterClass LogProcess = new LogProcessCenterClass.LogProcessCenterClass();
     ArrayList EvtList = new ArrayList();
     /// <summary>
@@ -54,15 +52,15 @@ public class FileBackUpClass
             Directory.CreateDirectory(Application.StartupPath + "\\log\\" + yqname);
         }
         qltmpFilePath = Application.StartupPath + "\\log\\" + yqname + "\\";
-        masterip = IniFile.LyIniReadValue("Master", "MasterIP", PublicCoreDriverClass.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
-        remoteip = IniFile.LyIniReadValue("Remote", "BackUpIP", PublicCoreDriverClass.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
-        port = IniFile.LyIniReadValue("Remote", "BackUpPort", PublicCoreDriverClass.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
-        remoteDbSavePath = IniFile.LyIniReadValue("Remote", "TargetPath", PublicCoreDriverClass.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        masterip = IniFile.LyIniReadValue("Master", "MasterIP", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        remoteip = IniFile.LyIniReadValue("Remote", "BackUpIP", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        port = IniFile.LyIniReadValue("Remote", "BackUpPort", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        remoteDbSavePath = IniFile.LyIniReadValue("Remote", "TargetPath", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
         // Several source folders are joined with "[*1sp1*]" in the ini file. Empty pieces are
         // dropped, so an empty setting gives zero folders and BackUpWork then does no backup.
-        dbpath = IniFile.LyIniReadValue("Master", "SourceData", PublicCoreDriverClass.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
-        IntervalPattern = IniFile.LyIniReadValue("Task", "IntervalPattern", PublicCoreDriverClass.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
-        BackUpPattern = IniFile.LyIniReadValue("Task", "BackUpPattern", PublicCoreDriverClass.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        dbpath = IniFile.LyIniReadValue("Master", "SourceData", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
+        IntervalPattern = IniFile.LyIniReadValue("Task", "IntervalPattern", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        BackUpPattern = IniFile.LyIniReadValue("Task", "BackUpPattern", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
 
         EvtList.Clear();
         EvtList_Tmp.Clear();

@@ -7,6 +7,7 @@ using System.Management;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.IO;
+using PublicCoreDriver;
 public class FileBackUpRestoreClass
 {
     #region 变量

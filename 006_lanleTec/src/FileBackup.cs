@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using PublicCoreDriver;
-using TaskStateClass;
 using System.Management;
 using System.IO.Compression;
 using System.ServiceProcess;
@@ -34,7 +33,7 @@ public class FileBackup
     PublicServerClass _PublicServerClass = new PublicServerClass();
     PublicDriverClass _publicDriverClass = null;
     LogProcessCenterClass.LogProcessCenterClass LogProcess = new LogProcessCenterClass.LogProcessCenterClass();
-    TaskStateClass.TaskStateClass taskclass = new TaskStateClass.TaskStateClass();
+    TaskStateClass taskclass = new TaskStateClass();
     string qltmpFilePath = "";
     string proqltmpFilePath = "";
     ArrayList EvtList = new ArrayList();//监控文件变动列表

@@ -23,7 +23,7 @@ public class FileBackupRemote
     ArrayList dbStructList = new ArrayList();
     private Tran_Client TranClient = new Tran_Client();
     private WindowsServiceClass winServiceClass = new WindowsServiceClass();
-    private Public_Function.PublicServerClass _PublicServerClass = new Public_Function.PublicServerClass();
+    private PublicServerClass _PublicServerClass = new PublicServerClass();
     private LogProcessCenterClass.LogProcessCenterClass LogProcess
         = new LogProcessCenterClass.LogProcessCenterClass();
     private ArrayList FileList = new ArrayList();
@@ -57,23 +57,23 @@ public class FileBackupRemote
     {
         this.yqname = _yqname;
         masterip
-            = IniFile.LyIniReadValue("Master", "MasterIP", Public_Function.
+            = IniFile.LyIniReadValue("Master", "MasterIP",
             PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Trim();
         masterhostname
-            = IniFile.LyIniReadValue("Master", "MasterHostName", Public_Function.
+            = IniFile.LyIniReadValue("Master", "MasterHostName",
             PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Trim();
         remoteip
-            = IniFile.LyIniReadValue("Remote", "BackUpIP", Public_Function.
+            = IniFile.LyIniReadValue("Remote", "BackUpIP",
             PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Trim();
         port
-            = IniFile.LyIniReadValue("Remote", "BackUpPort", Public_Function.
+            = IniFile.LyIniReadValue("Remote", "BackUpPort",
             PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Trim();
-        remoteDbSavePath = IniFile.LyIniReadValue("Remote", "TargetPath", Public_Function.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
-        SourcePath = IniFile.LyIniReadValue("Master", "SourceData", Public_Function.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
-        string _savecount = IniFile.LyIniReadValue("Master", "SaveCount", Public_Function.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
-        this.Tasktype = IniFile.LyIniReadValue("Task", "Tasktype", Public_Function.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        remoteDbSavePath = IniFile.LyIniReadValue("Remote", "TargetPath", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        SourcePath = IniFile.LyIniReadValue("Master", "SourceData", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
+        string _savecount = IniFile.LyIniReadValue("Master", "SaveCount", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        this.Tasktype = IniFile.LyIniReadValue("Task", "Tasktype", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
 
-        this.SwitchService = IniFile.LyIniReadValue("Task", "SwitchService", Public_Function.PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Trim();
+        this.SwitchService = IniFile.LyIniReadValue("Task", "SwitchService", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Trim();
         // If SaveCount is missing or not a number, the value stays 0 and the error is logged.
         try { savecount = Convert.ToInt32(_savecount); }
         catch (Exception er) { LogProcess.LogProcessWork(yqname, remoteip + " 读取SaveCount错误..." + er.Message); }
@@ -242,9 +242,9 @@ public class FileBackupRemote
         {
             // A record already held in the shared in-memory table is taken from there, and the
             // file on disk is not opened.
-            if (Public_Function.PublicServerClass.QlHtable.Contains(FileName.Trim()))
+            if (PublicServerClass.QlHtable.Contains(FileName.Trim()))
             {
-                byte[] m_mem = (byte[])Public_Function.PublicServerClass.QlHtable[FileName.Trim()];
+                byte[] m_mem = (byte[])PublicServerClass.QlHtable[FileName.Trim()];
                 string _h = Encoding.Default.GetString(m_mem);
                 return _h.Trim();
             }

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using LogProcessCenterClass;
+using PublicCoreDriver;
 
 /// <summary>
 /// Reads one task's settings from the task's ini file and idles until the task is stopped, then

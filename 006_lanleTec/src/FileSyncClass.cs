@@ -3,7 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
-using EUBSDataBACKUPXMLCLI;
+using PublicCoreDriver;
 
 /// <summary>
 /// Mirrors a task's source folders to the backup machine. The whole tree is sent first, and then
@@ -557,4 +557,30 @@ public class FileSyncClass
 
 
 
+}
+
+
+/// <summary>
+/// 文件等级
+/// </summary>
+public enum FileOrder
+{
+    /// <summary>
+    /// The values are fixed numbers, so changing them would change any stored or compared setting.
+    /// </summary>
+    Name = 0,
+    Length = 1,
+    Extension = 2,
+    CreationTime = 3,
+    LastAccessTime = 4,
+    LastWriteTime = 5
+}
+
+/// <summary>
+/// 升序与降序
+/// </summary>
+public enum FileAsc
+{
+    Asc = 0,
+    Desc = 1
 }

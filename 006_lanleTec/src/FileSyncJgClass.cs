@@ -4,7 +4,6 @@ using System.Text;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
-using Quarero.Common;
 using System.Management;
 using System.ServiceProcess; 
 

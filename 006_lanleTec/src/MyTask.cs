@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 using System.Data.OleDb;
-using Public_Function;
 using System.Management;
 
 
@@ -15,7 +14,7 @@ public class MyTask
     private NetworkStream Nstream;
     private TcpClient Tclient;
     private byte[] buff_back = new byte[1];
-    private Public_Function.Public_Function buff_process = new Public_Function.Public_Function();
+    private Public_Function buff_process = new Public_Function();
     private PublicServerClass cps_s_class = new PublicServerClass();    
     private WindowsServiceClass winClass = new WindowsServiceClass();
     private TelveNor.BackupClass lis =null;

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.IO;
 using System.Threading;
-using QYMLIDLL_NET;
 using LogProcessCenterClass;
+using PublicCoreDriver;
 
 public class MysqlSyncClass
 {

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Net.Sockets;
 using System.Text;
 using System.Diagnostics;//println需要用到
-using public_tabledefine;
 using System.Threading;
 using System.ServiceProcess;
 using System.Security.Cryptography;

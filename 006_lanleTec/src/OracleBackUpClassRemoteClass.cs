@@ -1,6 +1,4 @@
 using System;
-using cn.fis.BusinessFacade;
-using cn.fis.Data;
 using System.Threading; 
 
 using LogProcessCenterClass;

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Collections;
+using PublicCoreDriver;
+using lanleTec;
 
 public class OracleBackUpRestoreClass
 {

@@ -10,17 +10,15 @@ using System.Runtime.InteropServices;
 using System.Text;
 using LogProcessCenterClass;
 using wrtof;
-using ig;
 using FileSync;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Data.Common;
 using System.Data;
-using Public_Function;
-using Eubas_Case;
 using System.Data.OleDb;
 using PublicCoreDriver;
+using lanleTec;
 
  
 
@@ -34,13 +32,12 @@ using PublicCoreDriver;
         public static String TaskconfigFilePath = TaskStateClass.TaskconfigFilePath;
         [DllImport("OPFWR.dll", EntryPoint = "GetFileHandle")]
         static extern IntPtr GetFileHandle(string FileName, int Op_Acess, int OsCode);
-        private Public_Function.Public_Function buff_process = new Public_Function.Public_Function();
+        private Public_Function buff_process = new Public_Function();
         private TaskStateClass TaskState = new TaskStateClass();
         private FileOpClass fo = new FileOpClass();
         private ManagementBaseObject iObj = null, oObj = null;
         private ManagementObjectCollection moc;
-        private ManagementClass mc =
-            new ManagementClass("Win32_NetworkAdapterConfiguration");
+        private ManagementClass mc;
         public PublicServerClass()
         {
         }
@@ -549,8 +546,8 @@ using PublicCoreDriver;
             if (Datatype.Trim() == "file" && Tasktype == "3")
             {
                 YqListProcess(Yqname, "start");
-                FileRestore sr = new FileRestore(Yqname);
-                sr.DoWork();
+                FileBackUpRestoreClass sr = new FileBackUpRestoreClass(Yqname);
+                sr.BackUpWork();
             }
         }
         #endregion
@@ -590,7 +587,7 @@ using PublicCoreDriver;
             if (Datatype.Trim() == "mssql" && Tasktype == "3")
             {
                 YqListProcess(Yqname, "start");
-                SQLServerRestoreRemote sr = new SQLServerRestoreRemote(Yqname.Trim());
+                SQLServerBackUpRemoteRestoreClass sr = new SQLServerBackUpRemoteRestoreClass(Yqname.Trim());
                 sr.DoWork();
             }
             //远程备份还原文件
@@ -853,6 +850,7 @@ using PublicCoreDriver;
         {
             string newip = IniFile.LyIniReadValue("master", "host", Application.StartupPath + "\\config\\syncbackup_" + yqname.Trim() + ".ini");
             //修改服务器ip地址
+            mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
             moc = mc.GetInstances();
             string[] addr = { "1.1.1.1" };
             string[] submask = { "255.255.255.0" };

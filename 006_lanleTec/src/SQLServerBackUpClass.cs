@@ -6,6 +6,7 @@ using System.ServiceProcess;
 using System.Net.Sockets;
 using System.IO;
 using System.Collections;
+using PublicCoreDriver;
 
 public class SQLServerBackUpClass
 {

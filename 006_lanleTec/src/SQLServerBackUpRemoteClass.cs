@@ -8,8 +8,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using  sytemex;
 using LogProcessCenterClass;
-using WrToFile;
-using TaskStateClass;
 
 
 

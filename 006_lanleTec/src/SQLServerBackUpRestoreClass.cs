@@ -7,6 +7,7 @@ using System.Data.SqlClient;
 using System.Net.Sockets;
 using System.ServiceProcess;
 using System.Windows.Forms; 
+using PublicCoreDriver;
 
 /// <summary>
 /// Restores each database listed in the task's ini file on this host. It starts from the newest
@@ -229,13 +230,13 @@ public class SQLServerBkRestoreClass
                 {
                     // Creates the killspid procedure in master on every pass. The empty catch
                     // absorbs the error raised once the procedure already exists.
-                    lc.ENQCC("CREATE PROC killspid(@dbname varchar(20)) AS BEGIN DECLARE @sql nvarchar(500), @temp varchar(1000) DECLARE @spid int SET @sql = 'declare     getspid     cursor     for           select     spid     from     sysprocesses     where     dbid=db_id(' + quotename(@dbname, '''') + ')' EXEC (@sql) OPEN getspid FETCH next FROM getspid INTO @spid WHILE @@fetch_status = 0 BEGIN SET @temp = 'kill     ' + rtrim(@spid) EXEC (@temp) FETCH next FROM getspid INTO @spid END CLOSE getspid DEALLOCATE getspid END");
+                    lc.ExecuteMasterNonQuery("CREATE PROC killspid(@dbname varchar(20)) AS BEGIN DECLARE @sql nvarchar(500), @temp varchar(1000) DECLARE @spid int SET @sql = 'declare     getspid     cursor     for           select     spid     from     sysprocesses     where     dbid=db_id(' + quotename(@dbname, '''') + ')' EXEC (@sql) OPEN getspid FETCH next FROM getspid INTO @spid WHILE @@fetch_status = 0 BEGIN SET @temp = 'kill     ' + rtrim(@spid) EXEC (@temp) FETCH next FROM getspid INTO @spid END CLOSE getspid DEALLOCATE getspid END");
                 }
                 catch { }
                 LogProcess.LogProcessWork(yqname, " 正在写入" + dbname + " 数据...");
                 // The kills, the full restore and all the log restores go to the server as one
                 // batch. A failure anywhere is logged and the loop moves on to the next database.
-                lc.ENQCC(modesql);
+                lc.ExecuteMasterNonQuery(modesql);
                 LogProcess.LogProcessWork(yqname, " 恢复数据库" + dbname + " 成功!");
             }
             catch (Exception ee)

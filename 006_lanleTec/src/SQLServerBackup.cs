@@ -8,8 +8,7 @@ using System.Security.Cryptography;
 using System.Threading;
 using  sytemex;
 using LogProcessCenterClass;
-using PublicDriver;
-using TaskStateClass;
+using PublicCoreDriver;
 
 
 /// <summary>
@@ -43,7 +42,7 @@ public class SQLServerBackup
     private LogProcessCenterClass.LogProcessCenterClass LogProcess = new LogProcessCenterClass.LogProcessCenterClass();
 
     private SQLServerDBClass sqldbclass = new SQLServerDBClass();
-    private TaskStateClass.TaskStateClass taskclass = new TaskStateClass.TaskStateClass();
+    private TaskStateClass taskclass = new TaskStateClass();
 
     private string qltmpFilePath = "";
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Text;
-using Public_Function;
 using LogProcessCenterClass;
 using PublicCoreDriver;
-using TaskStateClass;
 using System.Threading;
 using TelveNor;
 /// <summary>

@@ -12,7 +12,6 @@ using System.Management;
 using System.Security.Principal;
 using LogProcessCenterClass;
 using PublicCoreDriver;
-using TaskStateClass;
 
 
 /// <summary>
@@ -38,7 +37,7 @@ public class SQLServerSyncClass
     private PublicDriverClass _publicDriverClass=null;
     private LogProcessCenterClass.LogProcessCenterClass LogProcess = new LogProcessCenterClass.LogProcessCenterClass();
     private SQLServerDBClass sqldbclass = new SQLServerDBClass();
-    private TaskStateClass.TaskStateClass taskclass=new TaskStateClass.TaskStateClass();
+    private TaskStateClass taskclass=new TaskStateClass();
     private string qltmpFilePath = "";//缓冲文件路径(4.2版本无此判断关键)
     private ArrayList ChcekpointOp = new ArrayList();//记录执行过Chechpoint的库
     //构造函数

@@ -89,13 +89,13 @@ public class cnn
                 string temp_serverip = l.GetFieldValue("select top 1 * from ServerT where role='主机'", "serverip");
                 if (temp_serverip.Trim() == "")
                 {
-                    l.ENQ("insert into ServerT(id,serverip,role,username,psw)values('" + id + "','" + serverip.Trim() + "','主机','" + sql_str(local.sql_username.Trim()) + "','" + sql_str(local.sql_psw.Trim()) + "')");
+                    l.ExecuteSysDbNonQuery("insert into ServerT(id,serverip,role,username,psw)values('" + id + "','" + serverip.Trim() + "','主机','" + sql_str(local.sql_username.Trim()) + "','" + sql_str(local.sql_psw.Trim()) + "')");
                 }
                 else
                 {
                     if (temp_serverip.Trim() != serverip)
                     {
-                        l.ENQ("update  ServerT set serverip='" + serverip + "' where role='主机'");
+                        l.ExecuteSysDbNonQuery("update  ServerT set serverip='" + serverip + "' where role='主机'");
                     }
                 }
 
@@ -136,10 +136,10 @@ public class cnn
             local l = new local();
             String serverip = l.GetFieldValue("select serverip from ServerT where id='" + sql_str(tv1.SelectedNode.Text.Replace("备机", "")) + "'", "serverip");
 
-            l.ENQ("delete from ServerT where serverip='" + serverip + "'");
-            l.ENQ("delete from FTP_Tran_Info where serverip='" + serverip + "'");
-            l.ENQ("delete from Port_Tran_Info where serverip='" + serverip + "'");
-            l.ENQ("delete from SQL_Tran_Info where serverip='" + serverip + "'");
+            l.ExecuteSysDbNonQuery("delete from ServerT where serverip='" + serverip + "'");
+            l.ExecuteSysDbNonQuery("delete from FTP_Tran_Info where serverip='" + serverip + "'");
+            l.ExecuteSysDbNonQuery("delete from Port_Tran_Info where serverip='" + serverip + "'");
+            l.ExecuteSysDbNonQuery("delete from SQL_Tran_Info where serverip='" + serverip + "'");
         }
         catch (Exception ex)
         {
@@ -271,7 +271,7 @@ public class cnn
             pg.Value += 1;
             for (int i = 0; i < arr_t.Count; i++)
             {
-                l.ENQ("delete from log_table where id=" + arr_t[i].ToString());
+                l.ExecuteSysDbNonQuery("delete from log_table where id=" + arr_t[i].ToString());
                 pg.Value += 1;
             }
             jd.Close();
@@ -294,7 +294,7 @@ public class cnn
         try
         {
             local l = new local();
-            l.ENQ("insert into  log_table(logcontent,log_class)values('" + sql_str(log_content.Trim()) + "','" + sql_str(log_class.Trim()) + "')");
+            l.ExecuteSysDbNonQuery("insert into  log_table(logcontent,log_class)values('" + sql_str(log_content.Trim()) + "','" + sql_str(log_class.Trim()) + "')");
         }
         catch (Exception ex)
         {
@@ -491,9 +491,9 @@ public class cnn
 
                                 // Clears the msdb backup history of this database so its history
                                 // rows do not build up with every pass.
-                                l.ENQCC("use msdb exec sp_delete_database_backuphistory  'sytemex_sys_db'");
+                                l.ExecuteMasterNonQuery("use msdb exec sp_delete_database_backuphistory  'sytemex_sys_db'");
                                 //备份数据库
-                                l.ENQCC("backup database sytemex_sys_db to disk='" + Application.StartupPath + "\\sytemex_sys_db.sytemex'");
+                                l.ExecuteMasterNonQuery("backup database sytemex_sys_db to disk='" + Application.StartupPath + "\\sytemex_sys_db.sytemex'");
 
                                 //用来判断发送超时间
                                 try

@@ -8,10 +8,6 @@ using System.ServiceProcess;
 using System.Management;
 using LogProcessCenterClass;
 using PublicCoreDriver;
-using BackClass;
-using Public_Function;
-using DirectoryCommandLibrary;
-using SQLBackUPClass;
 namespace lanleTec
 {
     public class FileRestoreRemote

@@ -1,7 +1,6 @@
 using System;
 using PublicCoreDriver;
 using System.IO;
-using Public_Function;
 using wrtof;
 using LogProcessCenterClass;
 using System.Threading;
@@ -17,7 +16,7 @@ namespace lanleTec
 
         System.Collections.ArrayList FileList = new System.Collections.ArrayList();
 
-        Public_Function.Public_Function buff_process = new Public_Function.Public_Function();
+        Public_Function buff_process = new Public_Function();
 
         cnn PublicCnn = new cnn();
 

@@ -6,13 +6,10 @@ using System;
 using System.Threading;
 using System.Net.Sockets;
 using sytemex;
-using FileSync.ProgSetup;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using System.Management;
-using DatabaseBackup.zalvenor;
-using DatabaseBackup.zalvenor.Client;
-using FileSync.WatchServer;
+using PublicCoreDriver;
 
 namespace lanleTec {
 	public class OracleSyncClass {
@@ -29,8 +26,8 @@ namespace lanleTec {
 		private Tran_Client TranClient = new Tran_Client();
 		private Public_Function buff_process = new Public_Function();
 		private cnn PublicCnn = new cnn();
-		private FileSync.WatchServer.PublicServerClass _PublicServerClass = new FileSync.WatchServer.PublicServerClass();
-		private FileSync.WatchServer.PublicDriverClass _publicDriverClass = null;
+		private PublicServerClass _PublicServerClass = new PublicServerClass();
+		private PublicDriverClass _publicDriverClass = null;
 		private LogProcessCenterClass.LogProcessCenterClass LogProcess = new LogProcessCenterClass.LogProcessCenterClass();
 		private WindowsServiceClass _windowsSevice = new WindowsServiceClass();
 		private SQLServerDBClass sqldbclass = new SQLServerDBClass();
