@@ -245,7 +245,7 @@ public class MyTask
                 //修改服务端的IP
                 if (system_request.Trim() == "[updateIp]")
                 {
-                    if (TaskStateClass.YqHtable.ContainsKey(buff_all_str.Substring(40).Trim()))
+                    if (TaskStateClass.YqHtable.ContainsKey(buff_str.Trim()))
                     {
                         TaskStateClass.YqHtable[buff_str.Trim()] = "stop";                  
                     }
@@ -385,7 +385,7 @@ public class MyTask
         double ss = Convert.ToDouble(s);
         double _size = 0;
         _size = ss / 1024;
-        string ssss = _size.ToString("0.0") + "B";
+        string ssss = ss.ToString("0") + "B";
         if (_size >= 1 && _size < 1024)
             ssss = _size.ToString("0.0") + "K";
         _size = ss / 1024 / 1024;

@@ -423,6 +423,8 @@ using lanleTec;
                 while (request)
                 {
                     readcount = Nstream.Read(filebyte, 0, 10000);
+                    //发送端断开，停止接收
+                    request = readcount > 0;
                     bw.Write(filebyte, 0, readcount);
                     sumcount = sumcount + readcount;
                     if (sumcount >= Convert.ToInt64(filelength))
@@ -430,7 +432,8 @@ using lanleTec;
                         break;
                     }
                 }
-                Tclient.Client.Send(buf);
+                if (request)
+                    Tclient.Client.Send(buf);
             }
             fs.Flush();
             bw.Close();
@@ -650,7 +653,7 @@ using lanleTec;
                 cnn.write_log("引擎:" + c_yqname.Trim() + " 分离数据库" + dbnam + "..." + result);
                 if (!SqlServerSyncDbFile.DataBaseHt.ContainsKey(c_yqname))
                 {
-                    dbht.Add(dbnam, filenames);
+                    dbht.Add(dbnam.TrimStart('[').TrimEnd(']'), filenames);
                 }
             }
             SqlServerSyncDbFile.DataBaseHt.Add(c_yqname, dbht);
@@ -692,7 +695,7 @@ using lanleTec;
                 string filenames = arrfiles[i].Trim();
                 if (!SqlServerSyncDbFile.DataBaseHt.ContainsKey(c_yqname))
                 {
-                    dbht.Add(dbnam, filenames);
+                    dbht.Add(dbnam.TrimStart('[').TrimEnd(']'), filenames);
                 }
             }
             SqlServerSyncDbFile.DataBaseHt.Add(c_yqname, dbht);
@@ -814,7 +817,7 @@ using lanleTec;
             //删除yqname的配置文件
             try
             {
-                File.Delete(Application.StartupPath + "\\config\\" + Yqname.Trim() + ".ini");
+                File.Delete(TaskconfigFilePath + Yqname.Trim() + ".ini");
                 try
                 {
                     Directory.Delete(Application.StartupPath + "\\log\\" + Yqname.Trim(), true);
@@ -901,18 +904,18 @@ using lanleTec;
         }
         /// <summary>
         /// 处理查看题调用
-        /// [1*sp*1]---云启标识---查询时间
+        /// 云启标识[1*sp*1]开始时间[1*sp*1]结束时间
         /// </summary>
-        /// <param name="_titleContent">格式:年月日时分秒毫秒</param>
+        /// <param name="_titleContent">时间格式:年-月-日 时:分:秒</param>
         /// <param name="tcpc"></param>
         public void selectlog(string _titleContent, TcpClient tcpc)
         {
             string[] strinfoarr = _titleContent.Split(new String[] { "[1*sp*1]" }, StringSplitOptions.RemoveEmptyEntries);
-            String filepath = strinfoarr[0].Trim();
-            String yqname = strinfoarr[1].Trim();
-            String stime = strinfoarr[2].Trim();
+            String yqname = strinfoarr[0].Trim();
+            String stime = strinfoarr[1].Trim();
+            String etime = strinfoarr[2].Trim();
             LogProcessCenterClass.LogProcessCenterClass lpcc = new LogProcessCenterClass.LogProcessCenterClass();
-            lpcc.readlog(filepath, yqname, stime, tcpc);
+            lpcc.readlog(yqname, stime, etime, tcpc);
 
 
         }

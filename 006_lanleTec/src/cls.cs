@@ -405,7 +405,7 @@ public class cnn
         double a = Convert.ToDouble(s);
         double b = 0;
         b = a / 1024;
-        String size = b.ToString("0.0") + "B";
+        String size = a.ToString("0") + "B";
         if (b >= 1 && b < 1024)
             size = b.ToString("0.0") + "K";
         b = a / 1024 / 1024;
@@ -417,7 +417,6 @@ public class cnn
         b = a / 1024 / 1024 / 1024 / 1024;
         if (b >= 1 && b < 1024)
             size = b.ToString("0") + "T";
-        size = size.Replace("0.0", "0.1");
         return size;
     }
 

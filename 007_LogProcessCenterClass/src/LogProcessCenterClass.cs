@@ -62,8 +62,8 @@ namespace LogProcessCenterClass
             }
             //写入日志 TCPClient Socket通讯 END
 
-            //写入日志文件
-            write_log(log + " " + System.DateTime.Now + "\r\n");
+            //写入日志文件：任务名[1*sp*1]状态[1*sp*1]时间[1*sp*1]内容，readlog按此格式查询
+            write_log(yqname + "[1*sp*1]" + pubs.GetTaskRequestState(yqname, ref error) + "[1*sp*1]" + DateTime.Now + "[1*sp*1]" + log);
             //写入日志文件 END
         }
 
@@ -148,9 +148,10 @@ namespace LogProcessCenterClass
                             {
                                 // Lines match only if they split into at least three "[1*sp*1]"
                                 // fields, with field 0 equal to yqname and field 2 strictly
-                                // between time1 and time2. Lines written by write_log hold no
-                                // separator, so they never match here, and one unparsable time
-                                // field ends the whole read in the catch.
+                                // between time1 and time2, as LogProcessWork(yqname, log) writes
+                                // them. Lines from the one-argument LogProcessWork hold no
+                                // separator and never match, and one unparsable time field ends
+                                // the whole read in the catch.
                                 if ((Convert.ToDateTime(bb[2].Trim()) > Convert.ToDateTime(time1)) && (Convert.ToDateTime(bb[2].Trim()) < Convert.ToDateTime(time2)) && (bb[0].Trim() == yqname.Trim()))
                                 {
                                     buff_process.Send_tcpc_Client(tcpc, 10000, a + "\r\n");

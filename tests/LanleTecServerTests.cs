@@ -1,0 +1,453 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// A real TaskListen on an ephemeral port, with its task-config folder in a temporary folder, as
+/// the service's start sets them.
+/// </summary>
+public sealed class LanleTecServer : IDisposable
+{
+    public readonly int Port;
+    public readonly string Folder;
+    private readonly Thread thread;
+
+    public LanleTecServer()
+    {
+        Folder = Path.Combine(Path.GetTempPath(), "lanletec" + Guid.NewGuid().ToString("N")) + "/";
+        Directory.CreateDirectory(Folder);
+        UseFolder();
+        TaskListen.TaskWorkState = "false";
+        var listen = new TaskListen(0);
+        thread = new Thread(listen.TaskListenWork) { IsBackground = true };
+        thread.Start();
+        var wait = Stopwatch.StartNew();
+        while (TaskListen.TaskWorkState != "true" && wait.ElapsedMilliseconds < 10000)
+            Thread.Sleep(10);
+        Assert.Equal("true", TaskListen.TaskWorkState);
+        Port = ((IPEndPoint)TaskListen.listen.LocalEndpoint).Port;
+    }
+
+    public void UseFolder()
+    {
+        TaskStateClass.TaskconfigFilePath = Folder;
+        PublicServerClass.TaskconfigFilePath = Folder;
+    }
+
+    public TcpClient Connect()
+    {
+        var tc = new TcpClient();
+        tc.Connect(IPAddress.Loopback, Port);
+        tc.ReceiveTimeout = 10000;
+        return tc;
+    }
+
+    /// <summary>One frame as the client sends it: 40-character title, label, body, UTF-32.</summary>
+    public static void Send(TcpClient tc, string title, string labelAndBody)
+    {
+        new Public_Function().Send_tcpc_Client(tc, 10000, new cnn().FormatTitleInfo(title, labelAndBody));
+    }
+
+    public static string Read(TcpClient tc)
+    {
+        return new Public_Function().get_NS_str(tc.GetStream(), 10000);
+    }
+
+    /// <summary>One command on a new connection, label "f", and its reply.</summary>
+    public string Ask(string title, string body)
+    {
+        using (var tc = Connect())
+        {
+            Send(tc, title, "f" + body);
+            return Read(tc);
+        }
+    }
+
+    public void Dispose()
+    {
+        TaskListen.TaskListenStop();
+        thread.Join(5000);
+        try { Directory.Delete(Folder, true); } catch { }
+    }
+}
+
+public class LanleTecServerTests : IClassFixture<LanleTecServer>
+{
+    private readonly LanleTecServer server;
+
+    public LanleTecServerTests(LanleTecServer server)
+    {
+        this.server = server;
+        server.UseFolder();
+    }
+
+    private string NewFolder(string name)
+    {
+        string dir = Path.Combine(server.Folder, name + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    [Fact]
+    public void ConnectionChecksAnswerAndLabelFClosesTheConnection()
+    {
+        using (var tc = server.Connect())
+        {
+            LanleTecServer.Send(tc, "[TestInfo]", "t");
+            Assert.Equal("ok", LanleTecServer.Read(tc));
+            LanleTecServer.Send(tc, "[RequestConnectSig]", "f");
+            Assert.Equal("true", LanleTecServer.Read(tc));
+            // after a command labelled "f" the server closes the connection
+            Assert.Equal(0, tc.GetStream().Read(new byte[4], 0, 4));
+        }
+    }
+
+    [Fact]
+    public void BrowsingListsTheServersDrivesFoldersFilesAndAddresses()
+    {
+        string root = NewFolder("browse");
+        Directory.CreateDirectory(Path.Combine(root, "full"));
+        File.WriteAllText(Path.Combine(root, "full", "inner.txt"), "x");
+        Directory.CreateDirectory(Path.Combine(root, "empty"));
+        File.WriteAllText(Path.Combine(root, "a.txt"), "a");
+        File.WriteAllText(Path.Combine(root, "b.dat"), "b");
+
+        var dirs = new List<string>(server.Ask("[RequestDirList]", root).Split(new[] { '*' }, StringSplitOptions.RemoveEmptyEntries));
+        dirs.Sort();
+        Assert.Equal(new[] { Path.Combine(root, "empty"), Path.Combine(root, "full") + "[exists_dir_o]" }, dirs);
+
+        var files = new List<string>(server.Ask("[RequestFilesList]", root).Split(new[] { '*' }, StringSplitOptions.RemoveEmptyEntries));
+        files.Sort();
+        Assert.Equal(new[] { Path.Combine(root, "a.txt"), Path.Combine(root, "b.dat") }, files);
+
+        Assert.EndsWith("*", server.Ask("[RequestDriverList]", ""));
+        Assert.Equal(Dns.GetHostName(), server.Ask("[RequestHostName]", ""));
+        Assert.Equal(Application.StartupPath, server.Ask("[RequestHostAppPath]", ""));
+        string ips = server.Ask("[getiplist]", "");
+        Assert.EndsWith("[*1sp1*]", ips);
+        foreach (string ip in ips.Split(new[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries))
+            Assert.True(IPAddress.TryParse(ip, out _), ip);
+
+        // ServiceController is not implemented under Mono: the handler throws and the server
+        // closes the connection without a reply, then goes on serving
+        Assert.Equal("", server.Ask("[RequestServiceList]", ""));
+        Assert.Equal("ok", server.Ask("[TestInfo]", ""));
+    }
+
+    [Fact]
+    public void ReceiveFileStoresTheBytesSent()
+    {
+        string root = NewFolder("receive");
+        var data = new byte[25000];
+        new Random(6).NextBytes(data);
+        string source = Path.Combine(root, "source.bin");
+        File.WriteAllBytes(source, data);
+        string target = Path.Combine(root, "new", "target.bin");
+        string second = Path.Combine(root, "new", "empty.bin");
+        File.WriteAllBytes(Path.Combine(root, "empty-source"), new byte[0]);
+
+        using (var tc = server.Connect())
+        {
+            var sender = new PublicServerClass();
+            LanleTecServer.Send(tc, "[RequestReceiveFile]", "sqlserver");
+            Assert.Equal("true", sender.SendFile(tc, tc.GetStream(), source, target));
+            // the connection stays open for the next file
+            LanleTecServer.Send(tc, "[RequestReceiveFile]", "while");
+            Assert.Equal("true", sender.SendFile(tc, tc.GetStream(), Path.Combine(root, "empty-source"), second));
+        }
+        Assert.Equal(data, File.ReadAllBytes(target));
+        Assert.Equal(0, new FileInfo(second).Length);
+    }
+
+    [Fact]
+    public void ReceiveFileEndsAndClosesTheFileWhenTheSenderDrops()
+    {
+        string target = Path.Combine(NewFolder("drop"), "part.bin");
+        using (var tc = server.Connect())
+        {
+            var ns = tc.GetStream();
+            var ack = new byte[1];
+            LanleTecServer.Send(tc, "[RequestReceiveFile]", "sqlserver");
+            Assert.Equal(1, ns.Read(ack, 0, 1));
+            tc.Client.Send(Encoding.UTF32.GetBytes(target));
+            Assert.Equal(1, ns.Read(ack, 0, 1));
+            tc.Client.Send(Encoding.UTF32.GetBytes("100000"));
+            Assert.Equal(1, ns.Read(ack, 0, 1));
+            tc.Client.Send(new byte[1000]);
+            Thread.Sleep(200);
+        }
+        // the receiver stops reading and closes the file, so the bytes that came are written out
+        var wait = Stopwatch.StartNew();
+        while ((!File.Exists(target) || new FileInfo(target).Length < 1000) && wait.ElapsedMilliseconds < 5000)
+            Thread.Sleep(50);
+        Assert.Equal(1000, new FileInfo(target).Length);
+        Assert.Equal("ok", server.Ask("[TestInfo]", ""));
+    }
+
+    [Fact]
+    public void TaskStateIsSetReadStoppedAndTheTaskDeleted()
+    {
+        string task = "state" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        Assert.Equal("start", server.Ask("[RequestYqStateServer]", task + "[1*sp*1]start"));
+        Assert.Equal("start", server.Ask("[RequestGetYqState]", task));
+        Assert.Equal("suspend", server.Ask("[RequestYqStateServer]", task + "[1*sp*1]suspend"));
+        Assert.Equal("stop", server.Ask("[RequestGetYqState]", "never-started"));
+
+        // [updateIp] stops the task before it changes the address (WMI, which Mono lacks, so the
+        // connection then closes)
+        Assert.Equal("", server.Ask("[updateIp]", task));
+        Assert.Equal("stop", server.Ask("[RequestGetYqState]", task));
+
+        string ini = server.Folder + task + ".ini";
+        IniFile.IniWriteValue("Task", "Datatype", "file", ini);
+        Assert.True(File.Exists(ini));
+        Assert.Equal("successful", server.Ask("[RequestDeleteYq]", task));
+        Assert.False(File.Exists(ini));
+    }
+
+    [Fact]
+    public void SystemLogPushesTaskLinesAndSelectLogReturnsTheLoggedOnes()
+    {
+        string task = "log" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        string rlog = Path.Combine(Application.StartupPath, "rlog");
+        Directory.CreateDirectory(Path.Combine(Application.StartupPath, "log"));
+        File.WriteAllText(rlog, "");
+        try
+        {
+            using (var viewer = server.Connect())
+            {
+                LanleTecServer.Send(viewer, "[RequestSystemLog]", "t" + task);
+                var wait = Stopwatch.StartNew();
+                while (LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Count == 0 && wait.ElapsedMilliseconds < 5000)
+                    Thread.Sleep(10);
+                var log = new LogProcessCenterClass.LogProcessCenterClass();
+                log.LogProcessWork(task, "备机连接成功");
+                Assert.Contains("详细信息:备机连接成功", LanleTecServer.Read(viewer));
+                log.LogProcessWork("other" + task, "其他任务的日志");
+            }
+
+            string from = DateTime.Now.AddMinutes(-5).ToString("yyyy-MM-dd HH:mm:ss");
+            string to = DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss");
+            string reply = "";
+            using (var tc = server.Connect())
+            {
+                LanleTecServer.Send(tc, "[selectLog]", "f" + task + "[1*sp*1]" + from + "[1*sp*1]" + to);
+                while (reply.IndexOf("*end*") < 0)
+                {
+                    string part = LanleTecServer.Read(tc);
+                    if (part == "") break;
+                    reply += part;
+                }
+            }
+            Assert.Contains("备机连接成功", reply);
+            Assert.DoesNotContain("其他任务的日志", reply);
+            Assert.DoesNotContain("无日志信息", reply);
+            Assert.EndsWith("*end*\r\n", reply);
+        }
+        finally
+        {
+            File.Delete(rlog);
+            LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
+        }
+    }
+
+    [Fact]
+    public void IndexTextCountAndDeleteAnswerOnTheFolder()
+    {
+        string root = NewFolder("index");
+        File.WriteAllText(Path.Combine(root, "bakindex"), "db1[*2sp2*]db1.mdf[*2sp2*][*1sp1*]");
+        File.WriteAllText(Path.Combine(root, "1.ql"), "q");
+        File.WriteAllText(Path.Combine(root, "2.ql"), "q");
+        Directory.CreateDirectory(Path.Combine(root, "set.ql"));
+
+        Assert.Equal("db1[*2sp2*]db1.mdf[*2sp2*][*1sp1*]", server.Ask("[RequestBakIndexTxt]", Path.Combine(root, "bakindex")));
+        Assert.Equal("", server.Ask("[RequestBakIndexTxt]", Path.Combine(root, "missing")));
+        Assert.Equal("3", server.Ask("[RequestBakIncrSaveCount]", root));
+        Assert.Equal("true", server.Ask("[RequestDelDirFiles]", root + "[*1sp1*]*.ql"));
+        Assert.Equal(new[] { Path.Combine(root, "bakindex") }, Directory.GetFileSystemEntries(root));
+    }
+
+    private static string T(DateTime t)
+    {
+        return t.ToString("yyyy-MM-dd@HH#mm#ss");
+    }
+
+    [Fact]
+    public void AFullSetNoticeIsIndexedAndPrunesTheOldestSets()
+    {
+        string task = "prune" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        string target = NewFolder("target");
+        string ini = server.Folder + task + ".ini";
+        IniFile.IniWriteValue("Task", "Datatype", "file", ini);
+        IniFile.IniWriteValue("Task", "BackupSetManagePattern", "1[*1sp1*]0[*1sp1*]0[*2sp2*]2", ini);
+        IniFile.IniWriteValue("Remote", "TargetPath", target, ini);
+        var t0 = new DateTime(2024, 3, 1, 8, 0, 0);
+        for (int i = 0; i < 3; i++)
+        {
+            string time = T(t0.AddDays(i));
+            string set = Path.Combine(target, "docs-" + time);
+            Directory.CreateDirectory(set);
+            File.WriteAllText(Path.Combine(set, "a.txt"), "a");
+            if (i == 0)
+            {
+                // an increment of the oldest set, as FileBackUpClass announces it
+                string incr = Path.Combine(target, "docs-" + time + "-incr1");
+                Directory.CreateDirectory(incr);
+                Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", "incr-docs-" + time + "[1*sp*1]" + target + "[1*sp*1]" + incr + "[2*sp*2][*create*]f/src/docs/a.txt[1*sp*1]" + T(t0.AddHours(1)) + "[1*sp*1]/src/docs"));
+            }
+            Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", "docs[1*sp*1]" + target + "[1*sp*1]" + set + "[1*sp*1]" + time + "[1*sp*1]" + task + "[1*sp*1]/src/docs"));
+        }
+        // two sets are kept: the oldest, its increment and their index lines are gone
+        Assert.False(Directory.Exists(Path.Combine(target, "docs-" + T(t0))));
+        Assert.False(Directory.Exists(Path.Combine(target, "docs-" + T(t0) + "-incr1")));
+        Assert.False(File.Exists(Path.Combine(target, "incr-docs-" + T(t0) + "-index")));
+        Assert.True(Directory.Exists(Path.Combine(target, "docs-" + T(t0.AddDays(1)))));
+        Assert.True(Directory.Exists(Path.Combine(target, "docs-" + T(t0.AddDays(2)))));
+        string[] lines = File.ReadAllLines(Path.Combine(target, "docs-index"));
+        Assert.Equal(2, lines.Length);
+        Assert.Contains(T(t0.AddDays(1)), lines[0]);
+        Assert.Contains(T(t0.AddDays(2)), lines[1]);
+    }
+
+    [Fact]
+    public void BackupSetQueriesAnswerFromTheIndexesTheNoticesWrite()
+    {
+        string target = NewFolder("sets");
+        var full = new DateTime(2024, 5, 2, 10, 0, 0);
+        var incr1 = full.AddMinutes(30);
+        var incr2 = full.AddMinutes(60);
+
+        // file sets
+        Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", "docs[1*sp*1]" + target + "[1*sp*1]" + target + "/docs-" + T(full) + "[1*sp*1]" + T(full) + "[1*sp*1]task[1*sp*1]/src/docs"));
+        Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", "incr-docs-" + T(full) + "[1*sp*1]" + target + "[1*sp*1]" + target + "/i1[2*sp*2][*change*]f/src/docs/a.txt[1*sp*1]" + T(incr1) + "[1*sp*1]/src/docs"));
+        Assert.Equal("docs[*1sp1*]", server.Ask("[GetFilesBkSetPathNameList]", "file[*1sp1*]2[*1sp1*]" + target));
+        Assert.Equal("2024-05-02 10:00:00</src/docs>[*1sp1*]", server.Ask("[GetFileBkSetFullTimePoint]", target));
+        Assert.Equal("2024-05-02 10:30:00</src/docs>[*1sp1*]", server.Ask("[GetFileBkSetIncrTimePoint]", target + "[*1sp1*]2024-05-02 10:00:00</src/docs>"));
+
+        // SQL Server sets: full backups in <db>-index, log backups in <db>-<full time>-incr
+        string mssql = NewFolder("mssql");
+        Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", "sales[1*sp*1]" + mssql + "[1*sp*1]sales_data*sales_log[1*sp*1]" + T(full) + "[1*sp*1]task"));
+        Assert.Equal("successful", server.Ask("[SendSqlServerDbincrBkInfo]", "sales[1*sp*1]" + mssql + "[1*sp*1]sales_data*sales_log[1*sp*1]" + T(incr1) + "[1*sp*1]" + T(full)));
+        Assert.Equal("successful", server.Ask("[SendSqlServerDbincrBkInfo]", "sales[1*sp*1]" + mssql + "[1*sp*1]sales_data*sales_log[1*sp*1]" + T(incr2) + "[1*sp*1]" + T(full)));
+        Assert.Equal(2, File.ReadAllLines(Path.Combine(mssql, "sales-" + T(full) + "-incr")).Length);
+        Assert.Equal("sales[*1sp1*]", server.Ask("[GetDataBkSetDbList]", "mssql[*1sp1*]2[*1sp1*]" + mssql));
+        Assert.Equal("2024-05-02 10:00:00[*1sp1*]2024-05-02 11:00:00", server.Ask("[GetDataBkSetTimePoint]", "mssql[*1sp1*]2[*1sp1*]" + mssql + "[*1sp1*]sales"));
+        Assert.StartsWith("error", server.Ask("[GetDataBkSetTimePoint]", "mssql[*1sp1*]2[*1sp1*]" + mssql + "[*1sp1*]nosuchdb"));
+
+        // Oracle sets: full sets in <name>-index, increments in incr-<name>-<time>-index
+        string oracle = NewFolder("oracle");
+        Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", "orcl[1*sp*1]" + oracle + "[1*sp*1]" + oracle + "/" + T(full) + "[1*sp*1]" + T(full) + "[1*sp*1]task[1*sp*1]/u01/oradata/orcl"));
+        Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", "incr-orcl-" + T(full) + "[1*sp*1]" + oracle + "[1*sp*1]" + oracle + "/i1[1*sp*1]" + T(incr2)));
+        Assert.Equal("orcl[*1sp1*]/u01/oradata/orcl", server.Ask("[GetOracleDataBkSetDbList]", "oracle[*1sp1*]2[*1sp1*]" + oracle));
+        Assert.Equal("2024-05-02 10:00:00[*1sp1*]2024-05-02 11:00:00", server.Ask("[GetOracleDataBkSetTimePoint]", "oracle[*1sp1*]2[*1sp1*]" + oracle + "[*1sp1*]orcl"));
+    }
+
+    [Fact]
+    public void AFrameWithoutLabelClosesTheConnectionAndAnUnknownTitleIsIgnored()
+    {
+        using (var tc = server.Connect())
+        {
+            // exactly 40 characters: no label, no body
+            tc.Client.Send(Encoding.UTF32.GetBytes("[TestInfo]".PadRight(40)));
+            Assert.Equal(0, tc.GetStream().Read(new byte[4], 0, 4));
+        }
+        using (var tc = server.Connect())
+        {
+            LanleTecServer.Send(tc, "[NoSuchCommand]", "tbody");
+            // no reply, and the connection stays open
+            Assert.False(tc.Client.Poll(500000, SelectMode.SelectRead));
+            LanleTecServer.Send(tc, "[TestInfo]", "f");
+            Assert.Equal("ok", LanleTecServer.Read(tc));
+        }
+        Assert.Equal("ok", server.Ask("[TestInfo]", ""));
+    }
+}
+
+/// <summary>
+/// The service as a user starts it: lanleTec.exe under mono-service, its port and task-config
+/// folder from lanleTec.exe.config, two servers side by side.
+/// </summary>
+public class LanleTecServiceTests
+{
+    private static Process StartService(string dir, int port)
+    {
+        string bin = AppDomain.CurrentDomain.BaseDirectory;
+        Directory.CreateDirectory(Path.Combine(dir, "tasks"));
+        foreach (string f in Directory.GetFiles(bin))
+            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == "lanleTec.exe")
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+        File.WriteAllText(Path.Combine(dir, "lanleTec.exe.config"),
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+            "<add key=\"port\" value=\"" + port + "\" /><add key=\"TaskconfigFilePath\" value=\"" + dir + "/tasks/\" />" +
+            "</appSettings></configuration>");
+        // the README's start: mono-service.exe run through a link beside lanleTec.exe, so that
+        // Application.StartupPath is this folder
+        Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe " + dir + "/mono-service.exe").WaitForExit();
+        var psi = new ProcessStartInfo("mono", dir + "/mono-service.exe -l:" + dir + "/lanleTec.lock -d:" + dir + " " + dir + "/lanleTec.exe");
+        psi.UseShellExecute = false;
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        return Process.Start(psi);
+    }
+
+    private static string Ask(int port, string title, string body)
+    {
+        var wait = Stopwatch.StartNew();
+        while (true)
+        {
+            try
+            {
+                using (var tc = new TcpClient())
+                {
+                    tc.Connect(IPAddress.Loopback, port);
+                    tc.ReceiveTimeout = 10000;
+                    LanleTecServer.Send(tc, title, "f" + body);
+                    return LanleTecServer.Read(tc);
+                }
+            }
+            catch (SocketException)
+            {
+                if (wait.ElapsedMilliseconds > 20000) throw;
+                Thread.Sleep(200);
+            }
+        }
+    }
+
+    [Fact]
+    public void TwoServicesRunSideBySideOnTheirOwnPortsAndFolders()
+    {
+        string master = Path.Combine(Path.GetTempPath(), "lanletec-m" + Guid.NewGuid().ToString("N"));
+        string standby = Path.Combine(Path.GetTempPath(), "lanletec-s" + Guid.NewGuid().ToString("N"));
+        Process pm = null, ps = null;
+        try
+        {
+            pm = StartService(master, 19651);
+            ps = StartService(standby, 19652);
+            File.WriteAllText(Path.Combine(master, "tasks", "t1.ini"), "[Task]\nDatatype=file\n");
+            File.WriteAllText(Path.Combine(standby, "tasks", "t1.ini"), "[Task]\nDatatype=file\n");
+
+            Assert.Equal(master, Ask(19651, "[RequestHostAppPath]", ""));
+            Assert.Equal(standby, Ask(19652, "[RequestHostAppPath]", ""));
+            Assert.Equal("successful", Ask(19652, "[RequestDeleteYq]", "t1"));
+            Assert.True(File.Exists(Path.Combine(master, "tasks", "t1.ini")));
+            Assert.False(File.Exists(Path.Combine(standby, "tasks", "t1.ini")));
+        }
+        finally
+        {
+            foreach (Process p in new[] { pm, ps })
+            {
+                if (p == null) continue;
+                try { Process.Start("kill", p.Id.ToString()).WaitForExit(); } catch { }
+                if (!p.WaitForExit(10000)) p.Kill();
+            }
+            try { Directory.Delete(master, true); } catch { }
+            try { Directory.Delete(standby, true); } catch { }
+        }
+    }
+}
