@@ -368,7 +368,7 @@ public class Db2SyncClass
                             {
                                 LogProcess.LogProcessWork(yqname, " 准备普通缓冲数据库文件" + tmp_file + "!");
                                 // If the file cannot be read in place, it is copied into the cache
-                                // folder. If File.Copy also throws, sytemex.QYMLIDLL_USE.copyf is
+                                // folder. If File.Copy also throws, TelveNor.QYMLIDLL_USE.copyf is
                                 // tried instead. The copy is then sent and deleted.
                                 System.IO.File.Copy(tmp_file, qltmpFilePath + nextFile.Name.Trim(), true);
                                 LogProcess.LogProcessWork(yqname, " 普通缓冲数据库文件" + tmp_file + "完成!");
@@ -376,7 +376,7 @@ public class Db2SyncClass
                             catch
                             {
                                 LogProcess.LogProcessWork(yqname, " 准备独占缓冲数据库文件" + tmp_file + "!");
-                                sytemex.QYMLIDLL_USE.copyf(tmp_file, qltmpFilePath + nextFile.Name.Trim(), "YOUR_COPY_KEY");
+                                TelveNor.QYMLIDLL_USE.copyf(tmp_file, qltmpFilePath + nextFile.Name.Trim(), "YOUR_COPY_KEY");
                                 LogProcess.LogProcessWork(yqname, " 独占缓冲数据库文件" + tmp_file + "完成!");
                             }
                             tmp_file = qltmpFilePath + nextFile.Name.Trim();

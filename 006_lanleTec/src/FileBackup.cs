@@ -439,7 +439,7 @@ public class FileBackup
                             // Fallback copy used only when File.Copy also fails; the cached copy
                             // keeps the source's short name, so files with equal names in
                             // different folders overwrite each other in the cache.
-                            sytemex.QYMLIDLL_USE.copyf(SourceFilePath, Path.Combine(qltmpFilePath, f.Name), "COPY_PASSWORD_PLACEHOLDER");
+                            TelveNor.QYMLIDLL_USE.copyf(SourceFilePath, Path.Combine(qltmpFilePath, f.Name), "COPY_PASSWORD_PLACEHOLDER");
                             LogProcess.LogProcessWork(yqname, " 缓冲文件" + SourceFilePath.Trim() + "完成!");
                             SourceFilePath = Path.Combine(qltmpFilePath, f.Name);
                         }

@@ -304,7 +304,7 @@ public class MysqlSyncClass
                             catch { }
 
                             try { LogProcess.LogProcessWork(yqname, " 准备普通缓冲数据库文件" + lpath + "!"); File.Copy(lpath, qltmpFilePath + file.Name.Trim(), true); LogProcess.LogProcessWork(yqname, " 普通缓冲数据库文件" + lpath + "完成!"); }
-                            catch { LogProcess.LogProcessWork(yqname, " 准备独占缓冲数据库文件" + lpath + "!"); sytemex.QYMLIDLL_USE.copyf(lpath, qltmpFilePath + file.Name.Trim(), "COPY_KEY_PLACEHOLDER"); LogProcess.LogProcessWork(yqname, " 独占缓冲数据库文件" + lpath + "完成!"); }
+                            catch { LogProcess.LogProcessWork(yqname, " 准备独占缓冲数据库文件" + lpath + "!"); TelveNor.QYMLIDLL_USE.copyf(lpath, qltmpFilePath + file.Name.Trim(), "COPY_KEY_PLACEHOLDER"); LogProcess.LogProcessWork(yqname, " 独占缓冲数据库文件" + lpath + "完成!"); }
                             lpath = qltmpFilePath + file.Name.Trim();
                             retur = TranClient.SendFile(TcClient, Nstream, lpath, cnn.replace_str_lt(file.FullName, dbpath, remoteDbSavePath.Trim()));
                             LogProcess.LogProcessWork(yqname, " 传输文件:" + file.FullName.Trim() + "(" + retur.Replace("true", "成功") + ")...");

@@ -429,7 +429,7 @@ public class OracleBackUpClass
                             // Each file is first copied into the local cache and then sent from
                             // there, so the send reads from the cache copy rather than the live
                             // source file.
-                            sytemex.QYMLIDLL_USE.copyf(NextFile.FullName.Trim(), qltmpFilePath + NextFile.Name.Trim(), "<COPY_KEY>");
+                            TelveNor.QYMLIDLL_USE.copyf(NextFile.FullName.Trim(), qltmpFilePath + NextFile.Name.Trim(), "<COPY_KEY>");
                             LogProcess.LogProcessWork(yqname, " 缓冲数据库文件" + NextFile.FullName.Trim() + "完成!");
                             // Up to 10 send attempts per file. After each failure the connection
                             // is reopened if it dropped; if all 10 fail, the cached copy is kept.

@@ -261,7 +261,7 @@ public class SQLServerBackup
                                     System.IO.File.Delete(qltmpFilePath + "\\" + dbpathf.Substring(dbpathf.LastIndexOf("\\") + 1));
                             }
                             catch { }
-                            sytemex.QYMLIDLL_USE.copyf(dbpathf, qltmpFilePath + "\\" + dbpathf.Substring(dbpathf.LastIndexOf("\\") + 1), "YOUR_COPY_KEY");
+                            TelveNor.QYMLIDLL_USE.copyf(dbpathf, qltmpFilePath + "\\" + dbpathf.Substring(dbpathf.LastIndexOf("\\") + 1), "YOUR_COPY_KEY");
 
                             LogProcess.LogProcessWork(yqname, " 缓冲数据库文件" + dbpathf.Trim() + "完成!");
 

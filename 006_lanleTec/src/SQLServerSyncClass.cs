@@ -200,7 +200,7 @@ public class SQLServerSyncClass
                             }
                             catch { }
                             //复制数据库文件到缓冲目录下
-                            sytemex.QYMLIDLL_USE.copyf(localbackfilenamec, qltmpFilePath + "\\" + localbackfilenamec.Substring(localbackfilenamec.LastIndexOf("\\") + 1), "<COPY_KEY_PLACEHOLDER>");
+                            TelveNor.QYMLIDLL_USE.copyf(localbackfilenamec, qltmpFilePath + "\\" + localbackfilenamec.Substring(localbackfilenamec.LastIndexOf("\\") + 1), "<COPY_KEY_PLACEHOLDER>");
 
                             LogProcess.LogProcessWork(yqname, " 缓冲数据库文件" + localbackfilenamec.Trim() + "完成!");
                             int icount = 0;//重试十次

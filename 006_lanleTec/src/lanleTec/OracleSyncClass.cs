@@ -127,7 +127,7 @@ namespace lanleTec {
 														LogProcess.LogProcessWork(yqname, " 正在缓冲数据库文件" + f.FullName.Trim());
 														// Each file is staged in the cache under its own
 														// name before being sent.
-														QYMLIDLL_USE.copyf(f.FullName.Trim(), qltmpFilePath + f.Name.Trim(), "COPY_KEY_PLACEHOLDER");
+														TelveNor.QYMLIDLL_USE.copyf(f.FullName.Trim(), qltmpFilePath + f.Name.Trim(), "COPY_KEY_PLACEHOLDER");
 														LogProcess.LogProcessWork(yqname, " 缓冲数据库文件" + f.FullName.Trim() + "完成!");
 														//发送获取文件请求								
 														for(int av = 0; av < 10; av++) {
