@@ -20,10 +20,20 @@ static char *trim(char *s)
     return s;
 }
 
+/* A Windows path separates folders with a backslash as well as a slash: map it to a slash. */
+static const char *unix_path(const char *path, char *out, size_t size)
+{
+    size_t i;
+    for (i = 0; path[i] && i + 1 < size; i++) out[i] = path[i] == '\\' ? '/' : path[i];
+    out[i] = 0;
+    return out;
+}
+
 /* Reads the whole file into a buffer that ends in "\n\0"; NULL when it can't be read. */
 static char *load(const char *path, long *len)
 {
-    FILE *f = fopen(path, "rb");
+    char p[4096];
+    FILE *f = fopen(unix_path(path, p, sizeof p), "rb");
     char *buf;
     if (!f) return NULL;
     fseek(f, 0, SEEK_END);
@@ -88,12 +98,12 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
 long WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
 {
     long len = 0;
-    char *buf = load(path, &len), *line, *next, *t, *eq;
+    char *buf = load(path, &len), *line, *next, *t, *eq, p[4096];
     FILE *f;
     int in = 0, found_sec = 0, done = 0;
     if (!buf) { buf = malloc(2); buf[0] = 0; }
     else buf[len] = 0;
-    f = fopen(path, "wb");
+    f = fopen(unix_path(path, p, sizeof p), "wb");
     if (!f) { free(buf); return 0; }
     for (line = buf; *line; line = next) {
         char copy[4096];

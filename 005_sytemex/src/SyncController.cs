@@ -11,7 +11,7 @@ public class SyncController
 {
     sytemex.CommClass comm = new sytemex.CommClass();
     Public_Function buff_process = new Public_Function();
-    TranNetTran TranClient = new TranNetTran();
+    Tran_Client TranClient = new Tran_Client();
 
     //系統登陸後激活窗口的標題
     public static string _FormName1 = "";
@@ -121,10 +121,10 @@ public class SyncController
             }
 
             string RecString = "";
-            // Both state queries share the same RecString, so after the second call it holds only
-            // the standby's extra output.
-            string Result_Master = TranClient.Get_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
-            string Result_Remote = TranClient.Get_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            // Both state queries share the same RecString, which is left holding the error text of
+            // the last query that failed.
+            string Result_Master = TranClient.Get_Ret_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Remote = TranClient.Get_Ret_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
             // Both servers must report the same not-running state, either both "stop" or both
             // "-2". A mixed reply such as "stop" on one server and "-2" on the other falls through
             // to the running branch. Only the master reply is trimmed; the standby reply must
@@ -221,15 +221,15 @@ public class SyncController
             }
 
             string RecString = "";
-            string Result_Master = TranClient.Get_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
-            string Result_Remote = TranClient.Get_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Master = TranClient.Get_Ret_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Remote = TranClient.Get_Ret_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
             // Stop is sent only when neither server reports "stop" or "-2". The final else also
             // sends stop, so stop is sent in every case except when both servers are stopped or
             // both are "-2".
             if (Result_Master.Trim() != "stop" && Result_Remote.Trim() != "stop" && Result_Master.Trim() != "-2" && Result_Remote.Trim() != "-2")			//任务是运行状态
             {
-                Result_Master = TranClient.Get_Info(Client_1, SyncController.ProcessSendTitle("[RequestYqStateServer]", "f" + taskIDa[i].Trim() + "[1*sp*1]" + "stop"), ref RecString);
-                Result_Remote = TranClient.Get_Info(Client_2, SyncController.ProcessSendTitle("[RequestYqStateServer]", "f" + taskIDa[i].Trim() + "[1*sp*1]" + "stop"), ref RecString);
+                Result_Master = TranClient.Get_Ret_Info(Client_1, SyncController.ProcessSendTitle("[RequestYqStateServer]", "f" + taskIDa[i].Trim() + "[1*sp*1]" + "stop"), ref RecString);
+                Result_Remote = TranClient.Get_Ret_Info(Client_2, SyncController.ProcessSendTitle("[RequestYqStateServer]", "f" + taskIDa[i].Trim() + "[1*sp*1]" + "stop"), ref RecString);
             }
             else if ((Result_Master.Trim() == "stop" && Result_Remote.Trim() == "stop") || (Result_Master.Trim() == "-2" && Result_Remote.Trim() == "-2"))		//任务是未运行的
             {
@@ -237,8 +237,8 @@ public class SyncController
             }
             else			//其他的情况都是运行中的不是可以启动的
             {
-                Result_Master = TranClient.Get_Info(Client_1, SyncController.ProcessSendTitle("[RequestYqStateServer]", "f" + taskIDa[i].Trim() + "[1*sp*1]" + "stop"), ref RecString);
-                Result_Remote = TranClient.Get_Info(Client_2, SyncController.ProcessSendTitle("[RequestYqStateServer]", "f" + taskIDa[i].Trim() + "[1*sp*1]" + "stop"), ref RecString);
+                Result_Master = TranClient.Get_Ret_Info(Client_1, SyncController.ProcessSendTitle("[RequestYqStateServer]", "f" + taskIDa[i].Trim() + "[1*sp*1]" + "stop"), ref RecString);
+                Result_Remote = TranClient.Get_Ret_Info(Client_2, SyncController.ProcessSendTitle("[RequestYqStateServer]", "f" + taskIDa[i].Trim() + "[1*sp*1]" + "stop"), ref RecString);
             }
         }
     }
@@ -272,8 +272,8 @@ public class SyncController
             }
 
             string RecString = "";
-            string Result_Master = TranClient.Get_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
-            string Result_Remote = TranClient.Get_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Master = TranClient.Get_Ret_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Remote = TranClient.Get_Ret_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
             if ((Result_Master.Trim() == "stop" && Result_Remote == "stop") || (Result_Master.Trim() == "-2" && Result_Remote == "-2"))			//任务是未运行的
             {
                 // The check deletes the task on both servers so it can be recreated with the
@@ -321,8 +321,8 @@ public class SyncController
             }
 
             string RecString = "";
-            string Result_Master = TranClient.Get_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
-            string Result_Remote = TranClient.Get_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Master = TranClient.Get_Ret_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Remote = TranClient.Get_Ret_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
             if ((Result_Master.Trim() == "stop" && Result_Remote == "stop") || (Result_Master.Trim() == "-2" && Result_Remote == "-2"))			//任务是未运行的
             {
                 buff_process.Send_tcpc_Client(Client_1, 10000, SyncController.ProcessSendTitle("[RequestDeleteYq]", "f" + taskIDa[i].Trim()));		//直接发送删除命令
@@ -397,8 +397,8 @@ public class SyncController
             }
 
             string RecString = "";
-            string Result_Master = TranClient.Get_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
-            string Result_Remote = TranClient.Get_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Master = TranClient.Get_Ret_Info(Client_1, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
+            string Result_Remote = TranClient.Get_Ret_Info(Client_2, SyncController.ProcessSendTitle("[RequestGetYqState]", "t" + taskIDa[i].Trim()), ref RecString);
             if ((Result_Master.Trim() == "stop" && Result_Remote == "stop") || (Result_Master.Trim() == "-2" && Result_Remote == "-2"))			//任务是未运行的
             {
                 buff_process.Send_tcpc_Client(Client_1, 10000, SyncController.ProcessSendTitle("[RequestDeleteYq]", "f" + taskIDa[i].Trim()));		//直接发送删除命令

@@ -11,7 +11,7 @@ using System.Net.Sockets;
         public bool ChooseFile = false;
         Tran_Client send = new Tran_Client();
 
-        TranNetTran TranClient = new TranNetTran();     //发送文件树目录给客户端
+        Tran_Client TranClient = new Tran_Client();     //发送文件树目录给客户端
  
 
         SyncController PublicCnn = new SyncController();
@@ -107,7 +107,7 @@ using System.Net.Sockets;
                 {
                     //  获取目录树
                     tv1.SelectedNode.Nodes.Clear();
-                    string lists = TranClient.Get_Info(TcClient, SyncController.ProcessSendTitle("[RequestDirList]", "f" + path), ref UIDname);
+                    string lists = TranClient.Get_Ret_Info(TcClient, SyncController.ProcessSendTitle("[RequestDirList]", "f" + path), ref UIDname);
                     foreach (string dirs in lists.Split('*'))
                     {
                         string dfh = dirs.ToString().Trim();
@@ -148,7 +148,7 @@ using System.Net.Sockets;
                      
                     if (TcClient.Client.Connected)
                     {
-                        string liststr = TranClient.Get_Info(TcClient, SyncController.ProcessSendTitle("[RequestFilesList]", "f" + path), ref UIDname);
+                        string liststr = TranClient.Get_Ret_Info(TcClient, SyncController.ProcessSendTitle("[RequestFilesList]", "f" + path), ref UIDname);
                         foreach (string dirs in liststr.Split('*'))
                         {
                             string dfh = dirs.ToString().Trim();

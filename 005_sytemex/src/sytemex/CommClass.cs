@@ -14,7 +14,7 @@ namespace sytemex
         /// The path must end in a backslash because file names are appended directly.
         /// </summary>
         public static string TaskconfigFilePath = "C:\\Program Files\\sytemex\\";
-        private TranNetTran TranClient = new TranNetTran();
+        private Tran_Client TranClient = new Tran_Client();
         public static System.Collections.Hashtable logTcpcHt = new System.Collections.Hashtable();
 
         /// <summary>

@@ -48,8 +48,8 @@ namespace sytemex
         private PictureBox pic_start_work;
         private PictureBox pictureBox1;
         private PictureBox pictureBox2;
-        private TranNetTran TranClient = new TranNetTran();
-        private AppTaskHelper _taskHelper = new AppTaskHelper();
+        private Tran_Client TranClient = new Tran_Client();
+        private SyncController _taskHelper = new SyncController();
 
         public Db_Sync_Work_Form()
         {
@@ -474,7 +474,7 @@ namespace sytemex
                 // Creator is fixed text and is not read from the task file.
                 this.dataGridView2.Rows[5].Cells[1].Value = "admin";
                 this.dataGridView2.Rows[6].Cells[1].Value = createDate;
-                this.dataGridView2.Rows[7].Cells[1].Value = AppTaskHelper.port;
+                this.dataGridView2.Rows[7].Cells[1].Value = SyncController.port;
                 // Port state is always shown as open and is not queried.
                 string portState = "打开";
                 this.dataGridView2.Rows[8].Cells[1].Value = portState;
@@ -483,14 +483,15 @@ namespace sytemex
 
         private void linkLabel1_LinkClicked_1(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            bool flag = AppTaskHelper.checkipcount();
+            bool flag = SyncController.checkipcount();
             if (flag)
             {
                 // The template is copied over the guide file, overwriting it, before the wizard
                 // fields are cleared. This only happens when checkipcount passes.
                 File.Copy(CommClass.TaskconfigFilePath + @"~tmp.ini", CommClass.TaskconfigFilePath + @"Guide~TMP.ini", true);
                 this.clear_filebackup();
-                AppTaskHelper.clear_edit_filework();
+                SyncController.clear_edit_filework();
+                new Db_Sync_Work_Source_Form().Show();
             }
         }
 
@@ -506,7 +507,7 @@ namespace sytemex
 
         private void link_start_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            bool flag = AppTaskHelper.checkipcount();
+            bool flag = SyncController.checkipcount();
             if (flag)
             {
                 this._taskHelper.StartTask(this.dataGridView1);
@@ -520,7 +521,7 @@ namespace sytemex
             if (!flag)
             {
                 File.Copy(CommClass.TaskconfigFilePath + @"~tmp.ini", CommClass.TaskconfigFilePath + @"Guide~TMP.ini", true);
-                AppTaskHelper.clear_edit_filework();
+                SyncController.clear_edit_filework();
                 int rowCount = this.dataGridView1.RowCount;
                 for (int i = 0; i < rowCount; i++)
                 {
@@ -529,7 +530,8 @@ namespace sytemex
                     if (this.dataGridView1.Rows[i].Cells[0].Value.ToString().ToLower() == "true")
                     {
                         string str = this.dataGridView1.Rows[i].Cells[1].Value.ToString();
-                        AppTaskHelper.edit_work_name = str.Trim();
+                        SyncController.edit_work_name = str.Trim();
+                        new Db_Sync_Work_Source_Form().Show();
                         break;
                     }
                 }

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Management;
 using System.Net.Sockets;
 using System.Windows.Forms;
-using IGs;
 using System.Security.Principal;
 using System.Xml.Xsl;
 using System.Xml.XPath;
@@ -50,7 +49,7 @@ namespace sytemex
         public static string local_tmp = "";
         private TextBox txt_sl;
         private CheckBox checkBox1;
-        private TranNetTran tct = new TranNetTran();
+        private Tran_Client tct = new Tran_Client();
         public Db_Sync_Work_Source_Form()
         {
             InitializeComponent();
@@ -518,10 +517,10 @@ namespace sytemex
 
 
 
-            if (AppTaskHelper.edit_work_name.Trim() != "")
+            if (SyncController.edit_work_name.Trim() != "")
             {
 
-                ini_file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + AppTaskHelper.edit_work_name + ".ini");
+                ini_file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + SyncController.edit_work_name + ".ini");
                 combox_ip.Text = ini_file1.IniReadValue("Master", "MasterIP");
                 textBox1.Text = ini_file1.IniReadValue("Master", "User");
                 textBox2.Text = ini_file1.IniReadValue("Master", "Pwd");
@@ -564,27 +563,27 @@ namespace sytemex
         {
             if (combox_ip.Text.Trim() == "")
             {
-                MessageBox.Show("对不起,请选择主机IP", AppTaskHelper.appTitle.Trim());
+                MessageBox.Show("对不起,请选择主机IP", SyncController.appTitle.Trim());
                 return;
             }
             if (textBox1.Text.Trim() == "")
             {
-                MessageBox.Show("填写数据库用户名称", AppTaskHelper.appTitle.Trim());
+                MessageBox.Show("填写数据库用户名称", SyncController.appTitle.Trim());
                 return;
             }
             if (textBox2.Text.Trim() == "")
             {
-                MessageBox.Show("填写数据库密码", AppTaskHelper.appTitle.Trim());
+                MessageBox.Show("填写数据库密码", SyncController.appTitle.Trim());
                 return;
             }
 
 
             string reboot = "";
-            TcpClient LocalCnn = tct.ConnectNet(combox_ip.Text, AppTaskHelper.port);
+            TcpClient LocalCnn = tct.ConnectNet(combox_ip.Text, SyncController.port);
             if (LocalCnn.Client.Connected)
             {
 
-                string t_text = tct.Get_Info(LocalCnn, AppTaskHelper.ProcessSendTitle("[RequestSQL ServerDbList]", "f" + combox_ip.Text.Trim() + "[*1sp1*]" + txt_sl.Text.Trim()+
+                string t_text = tct.Get_Ret_Info(LocalCnn, SyncController.ProcessSendTitle("[RequestSQL ServerDbList]", "f" + combox_ip.Text.Trim() + "[*1sp1*]" + txt_sl.Text.Trim()+
                     "[dbuser]" + textBox1.Text.Trim()+ "[dbpwd]" +textBox2.Text.Trim())
                     , ref reboot);
                 checkedListBox1.Items.Clear();
@@ -607,14 +606,14 @@ namespace sytemex
                 else
                 {
 
-                    MessageBox.Show("对不起,无法连接到服务端的SQL Server数据库.", AppTaskHelper.appTitle.Trim());
+                    MessageBox.Show("对不起,无法连接到服务端的SQL Server数据库.", SyncController.appTitle.Trim());
 
                     return;
                 }
             }
             else
             {
-                MessageBox.Show("对不起，无法连接主服务器!", AppTaskHelper.appTitle.Trim());
+                MessageBox.Show("对不起，无法连接主服务器!", SyncController.appTitle.Trim());
 
                 return;
             }

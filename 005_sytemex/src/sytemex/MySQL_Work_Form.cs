@@ -37,9 +37,9 @@ namespace sytemex
         private DataGridViewTextBoxColumn 规格型号;
         private CommClass comm = new CommClass();
         private Public_Function buff_process = new Public_Function();
-        private TranNetTran TranClient = new TranNetTran();
+        private Tran_Client TranClient = new Tran_Client();
 
-        private AppTaskHelper _cnn = new AppTaskHelper();
+        private SyncController _cnn = new SyncController();
 
         public MySQL_Work_Form()
         {
@@ -48,7 +48,7 @@ namespace sytemex
 
         private void clear_filebackup()
         {
-            AppTaskHelper.edit_work_name = "";
+            SyncController.edit_work_name = "";
         }
 
         private void Oracle_Work_Form_Load(object sender, EventArgs e)
@@ -99,7 +99,7 @@ namespace sytemex
 
         private void link_create_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            bool hasGreenTask = AppTaskHelper.checkipcount();
+            bool hasGreenTask = SyncController.checkipcount();
             if (hasGreenTask == false)
             {
                 return;
@@ -110,7 +110,7 @@ namespace sytemex
             // The edit handler sets edit_work_name before it opens the same wizard. Clearing the
             // name here keeps a previous edit's name from carrying over.
             this.clear_filebackup();
-            AppTaskHelper.clear_edit_filework();
+            SyncController.clear_edit_filework();
             MySQL_Work_Source_Form process = new MySQL_Work_Source_Form();
             process.Show();
         }
@@ -141,7 +141,7 @@ namespace sytemex
                 this.dataGridView2.Rows[4].Cells[1].Value = text3;
                 this.dataGridView2.Rows[5].Cells[1].Value = "admin";
                 this.dataGridView2.Rows[6].Cells[1].Value = text4;
-                this.dataGridView2.Rows[7].Cells[1].Value = AppTaskHelper.port;
+                this.dataGridView2.Rows[7].Cells[1].Value = SyncController.port;
                 string text5 = "打开";
                 this.dataGridView2.Rows[8].Cells[1].Value = text5;
             }
@@ -149,7 +149,7 @@ namespace sytemex
 
         private void link_start_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            bool flag1 = AppTaskHelper.checkipcount();
+            bool flag1 = SyncController.checkipcount();
             if (flag1)
             {
                 this._cnn.StartTask(this.dataGridView1);
@@ -170,7 +170,7 @@ namespace sytemex
                 return;
             }
             File.Copy(CommClass.TaskconfigFilePath + "~tmp.ini", CommClass.TaskconfigFilePath + "Guide~TMP.ini", true);
-            AppTaskHelper.clear_edit_filework();
+            SyncController.clear_edit_filework();
             int num1 = this.dataGridView1.RowCount;
             // Only the first checked row is opened for editing, and any later checked rows are
             // ignored.
@@ -179,7 +179,7 @@ namespace sytemex
                 if (this.dataGridView1.Rows[i].Cells[0].Value.ToString().ToLower() == "true")
                 {
                     string textArray1 = this.dataGridView1.Rows[i].Cells[1].Value.ToString();
-                    AppTaskHelper.edit_work_name = textArray1.Trim();
+                    SyncController.edit_work_name = textArray1.Trim();
                     MySQL_Work_Source_Form process = new MySQL_Work_Source_Form();
                     process.Show();
 
@@ -208,7 +208,7 @@ namespace sytemex
             DataGridViewCellStyle style1 = new DataGridViewCellStyle();
             DataGridViewCellStyle style2 = new DataGridViewCellStyle();
             DataGridViewCellStyle style3 = new DataGridViewCellStyle();
-            ComponentResourceManager manager1 = new ComponentResourceManager(typeof(Oracle_Work_Form));
+            ComponentResourceManager manager1 = new ComponentResourceManager(typeof(MySQL_Work_Form));
             DataGridViewCellStyle style4 = new DataGridViewCellStyle();
             DataGridViewCellStyle style5 = new DataGridViewCellStyle();
             DataGridViewCellStyle style6 = new DataGridViewCellStyle();

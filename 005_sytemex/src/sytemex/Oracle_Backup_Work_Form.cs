@@ -46,7 +46,7 @@ namespace sytemex
 
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(Db_Backup_Work_Form));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(Oracle_Backup_Work_Form));
             DataGridViewCellStyle dataGridViewCellStyle1 = new DataGridViewCellStyle();
             DataGridViewCellStyle dataGridViewCellStyle2 = new DataGridViewCellStyle();
             DataGridViewCellStyle dataGridViewCellStyle3 = new DataGridViewCellStyle();
@@ -437,12 +437,12 @@ namespace sytemex
 
         private CommClass comm = new CommClass();
         private Public_Function buff_process = new Public_Function();
-        private TranNetTran TranClient = new TranNetTran();
+        private Tran_Client TranClient = new Tran_Client();
         public Oracle_Backup_Work_Form()
         {
             InitializeComponent();
         }
-        private AppTaskHelper _taskHelper = new AppTaskHelper();
+        private SyncController _taskHelper = new SyncController();
 
         private void clear_filebackup()
         {
@@ -515,7 +515,7 @@ namespace sytemex
 
 
             //2014-09-10修改：控制任务的最大进程数
-            bool ff = AppTaskHelper.checkipcount();
+            bool ff = SyncController.checkipcount();
             // The process-count check guards creating and starting a task, but not editing one.
             if (ff)
             {
@@ -528,7 +528,7 @@ namespace sytemex
                 // before a new wizard opens. Otherwise the previous task's values would carry
                 // over.
                 clear_filebackup();
-                AppTaskHelper.clear_edit_filework();
+                SyncController.clear_edit_filework();
                 Oracle_Backup_Work_Source_Form work = new Oracle_Backup_Work_Source_Form();
                 work.Show();
 
@@ -586,7 +586,7 @@ namespace sytemex
 
                 dataGridView2.Rows[5].Cells[1].Value = "admin";
                 dataGridView2.Rows[6].Cells[1].Value = create_time;
-                dataGridView2.Rows[7].Cells[1].Value = AppTaskHelper.port;
+                dataGridView2.Rows[7].Cells[1].Value = SyncController.port;
 
                 string task_state = "打开";
 
@@ -600,7 +600,7 @@ namespace sytemex
         {
 
             //2014-09-10修改：控制任务的最大进程数
-            bool ff = AppTaskHelper.checkipcount();
+            bool ff = SyncController.checkipcount();
             if (ff)
                 _taskHelper.StartTask(this.dataGridView1);
         }
@@ -630,7 +630,7 @@ namespace sytemex
 
             File.Copy(CommClass.TaskconfigFilePath + "~tmp.ini", CommClass.TaskconfigFilePath + "Guide~TMP.ini", true);
 
-            AppTaskHelper.clear_edit_filework();
+            SyncController.clear_edit_filework();
             // Only the first checked row is edited. The check cell's bool prints as "True", so it
             // is compared in lower case.
             for (int i = this.dataGridView1.RowCount, rr = 0; rr < i; rr++)
@@ -640,7 +640,7 @@ namespace sytemex
 
                     string name = this.dataGridView1.Rows[rr].Cells[1].Value.ToString();
                     // The name is set before the source form is created.
-                    AppTaskHelper.edit_work_name = name.Trim();
+                    SyncController.edit_work_name = name.Trim();
                     
 
                     Oracle_Backup_Work_Source_Form work = new Oracle_Backup_Work_Source_Form();

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Net.Sockets;
-using IG;
 
 namespace sytemex
 {
@@ -21,8 +20,8 @@ namespace sytemex
         Remote_TreeViewInFoLoad rtv_load = new Remote_TreeViewInFoLoad();
         public ComboBox combox_ip = new ComboBox();
         public string _port = "";
-        TranNetTran TranClient = new TranNetTran();
-        AppTaskHelper PublicCnn = new AppTaskHelper();
+        Tran_Client TranClient = new Tran_Client();
+        SyncController PublicCnn = new SyncController();
         /// <summary>
         /// This is static, so every instance shares it and it outlives the dialog.
         /// </summary>
@@ -191,11 +190,11 @@ namespace sytemex
                 tv.Nodes.Add(serverip);
                 tv.Nodes[0].ImageIndex = 2;
                 tv.Nodes[0].SelectedImageIndex = 2;
-                TcClient = TranClient.ConnectNet(serverip.Trim(), AppTaskHelper.port);
+                TcClient = TranClient.ConnectNet(serverip.Trim(), SyncController.port);
 
                 if (TcClient.Client.Connected == true)
                 {
-                    string infostr = TranClient.Get_Info(TcClient, AppTaskHelper.ProcessSendTitle("[RequestDriverList]", "dri"), ref client_log);
+                    string infostr = TranClient.Get_Ret_Info(TcClient, SyncController.ProcessSendTitle("[RequestDriverList]", "dri"), ref client_log);
                     string[] infostrarry = infostr.Split('*');
                     for (int ii = 0; ii < infostrarry.Length; ii++)
                     {
@@ -215,7 +214,7 @@ namespace sytemex
             }
             catch (Exception ex)
             {
-                AppTaskHelper.write_log(ex.Message.ToString());
+                SyncController.write_log(ex.Message.ToString());
             }
         }
 

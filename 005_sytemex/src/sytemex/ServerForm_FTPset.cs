@@ -20,7 +20,7 @@ namespace sytemex
     {
         private CommClass comm = new CommClass();
         Public_Function buff_process = new Public_Function();
-        TranNetTran TranClient = new TranNetTran();
+        Tran_Client TranClient = new Tran_Client();
     
 
         ArrayList[,] ftp_list_info = new ArrayList[200, 4];
@@ -101,7 +101,7 @@ namespace sytemex
             }
             catch (Exception ex)
             {
-                AppTaskHelper.write_log(ex.Message.ToString());
+                SyncController.write_log(ex.Message.ToString());
                 // Returning here skips the reload, so both forms stay open after a failure in this
                 // block.
                 return;
@@ -115,12 +115,12 @@ namespace sytemex
                 DataGridView dataGridView1 = (DataGridView)System.Windows.Forms.Application.OpenForms["ServerForm"].Controls["dataGridView1"];
                 TreeView treeView1 = (TreeView)System.Windows.Forms.Application.OpenForms["ServerForm"].Controls["treeView1"];
                 
-                AppTaskHelper cnn1 = new AppTaskHelper();
+                SyncController cnn1 = new SyncController();
                 cnn1.Load_dg_tv1(dataGridView1, treeView1);
             }
             catch (Exception ex)
             {
-                AppTaskHelper.write_log(ex.Message.ToString());
+                SyncController.write_log(ex.Message.ToString());
             }
 
 

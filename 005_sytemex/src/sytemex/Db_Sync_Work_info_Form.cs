@@ -1,0 +1,292 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace sytemex
+{
+    /// <summary>
+    /// 任务向导第三步(任务信息)：填写任务名称，完成时把任务类型、数据类型、名称和创建时间写入
+    /// Guide~TMP.ini，复制成 Task_&lt;名称&gt;.ini，名称加入 system.ini 的任务列表，刷新工作窗口的任务列表
+    /// </summary>
+    public class Db_Sync_Work_info_Form : Form
+    {
+        private IContainer components = null;
+        private Panel panel3;
+        private Label label1;
+        private LinkLabel linkLabel1;
+        private LinkLabel linkLabel2;
+        private LinkLabel linkLabel4;
+        private Label label2;
+        private Label label4;
+        private TextBox txt_taskname;
+        private Panel panel1;
+        private Button but_back;
+        private Button but_ok;
+        private Button but_Cancel;
+        private CommClass comm = new CommClass();
+
+        //向导第一步的窗口名 -> 任务类型、数据类型、工作窗口名
+        private static string[,] work_kinds = {
+            { "Db_Sync_Work_Source_Form", "1", "mssql", "Db_Sync_Work_Form" },
+            { "MySQL_Work_Source_Form", "1", "mysql", "Oracle_Work_Form" },
+            { "Oracle_Backup_Work_Source_Form", "2", "oracle", "Db_Backup_Work_Form" } };
+
+        public Db_Sync_Work_info_Form()
+        {
+            InitializeComponent();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.panel3 = new Panel();
+            this.label1 = new Label();
+            this.linkLabel1 = new LinkLabel();
+            this.linkLabel2 = new LinkLabel();
+            this.linkLabel4 = new LinkLabel();
+            this.label2 = new Label();
+            this.label4 = new Label();
+            this.txt_taskname = new TextBox();
+            this.panel1 = new Panel();
+            this.but_back = new Button();
+            this.but_ok = new Button();
+            this.but_Cancel = new Button();
+            this.panel3.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // label1
+            // 
+            this.label1.AutoSize = true;
+            this.label1.BackColor = Color.FromArgb(72, 104, 106);
+            this.label1.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
+            this.label1.ForeColor = Color.White;
+            this.label1.Location = new Point(26, 19);
+            this.label1.Name = "label1";
+            this.label1.Text = "任务向导";
+            // 
+            // linkLabel1
+            // 
+            this.linkLabel1.AutoSize = true;
+            this.linkLabel1.LinkBehavior = LinkBehavior.NeverUnderline;
+            this.linkLabel1.LinkColor = Color.Black;
+            this.linkLabel1.Location = new Point(67, 52);
+            this.linkLabel1.Name = "linkLabel1";
+            this.linkLabel1.Text = "源 目 录";
+            // 
+            // linkLabel2
+            // 
+            this.linkLabel2.AutoSize = true;
+            this.linkLabel2.LinkBehavior = LinkBehavior.NeverUnderline;
+            this.linkLabel2.LinkColor = Color.Black;
+            this.linkLabel2.Location = new Point(67, 78);
+            this.linkLabel2.Name = "linkLabel2";
+            this.linkLabel2.Text = "目标目录";
+            // 
+            // linkLabel4
+            // 
+            this.linkLabel4.AutoSize = true;
+            this.linkLabel4.BackColor = Color.White;
+            this.linkLabel4.LinkBehavior = LinkBehavior.NeverUnderline;
+            this.linkLabel4.LinkColor = Color.Black;
+            this.linkLabel4.Location = new Point(67, 103);
+            this.linkLabel4.Name = "linkLabel4";
+            this.linkLabel4.Text = "任务信息";
+            // 
+            // panel3
+            // 
+            this.panel3.BackColor = Color.FromArgb(191, 208, 215);
+            this.panel3.Controls.Add(this.label1);
+            this.panel3.Controls.Add(this.linkLabel1);
+            this.panel3.Controls.Add(this.linkLabel2);
+            this.panel3.Controls.Add(this.linkLabel4);
+            this.panel3.Location = new Point(-3, -1);
+            this.panel3.Name = "panel3";
+            this.panel3.Size = new Size(169, 543);
+            this.panel3.TabIndex = 40;
+            // 
+            // label2
+            // 
+            this.label2.AutoSize = true;
+            this.label2.BackColor = Color.FromArgb(72, 104, 106);
+            this.label2.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
+            this.label2.ForeColor = Color.White;
+            this.label2.Location = new Point(202, 19);
+            this.label2.Name = "label2";
+            this.label2.Text = "任务信息";
+            // 
+            // label4
+            // 
+            this.label4.AutoSize = true;
+            this.label4.Location = new Point(184, 64);
+            this.label4.Name = "label4";
+            this.label4.Text = "任务名称:";
+            // 
+            // txt_taskname
+            // 
+            this.txt_taskname.Location = new Point(262, 60);
+            this.txt_taskname.Name = "txt_taskname";
+            this.txt_taskname.Size = new Size(200, 21);
+            this.txt_taskname.TabIndex = 1;
+            // 
+            // panel1
+            // 
+            this.panel1.BorderStyle = BorderStyle.Fixed3D;
+            this.panel1.Location = new Point(-5, 541);
+            this.panel1.Name = "panel1";
+            this.panel1.Size = new Size(859, 4);
+            // 
+            // but_back
+            // 
+            this.but_back.Location = new Point(585, 546);
+            this.but_back.Name = "but_back";
+            this.but_back.Size = new Size(75, 23);
+            this.but_back.TabIndex = 4;
+            this.but_back.Text = "上一步";
+            this.but_back.Click += new EventHandler(this.but_back_Click);
+            // 
+            // but_ok
+            // 
+            this.but_ok.Location = new Point(666, 546);
+            this.but_ok.Name = "but_ok";
+            this.but_ok.Size = new Size(75, 23);
+            this.but_ok.TabIndex = 5;
+            this.but_ok.Text = "完成";
+            this.but_ok.Click += new EventHandler(this.but_ok_Click);
+            // 
+            // but_Cancel
+            // 
+            this.but_Cancel.Location = new Point(747, 546);
+            this.but_Cancel.Name = "but_Cancel";
+            this.but_Cancel.Size = new Size(75, 23);
+            this.but_Cancel.TabIndex = 6;
+            this.but_Cancel.Text = "取消";
+            this.but_Cancel.Click += new EventHandler(this.but_Cancel_Click);
+            // 
+            // Db_Sync_Work_info_Form
+            // 
+            this.AutoScaleDimensions = new SizeF(6f, 12f);
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.BackColor = Color.FromArgb(236, 235, 231);
+            this.ClientSize = new Size(848, 574);
+            this.Controls.Add(this.label2);
+            this.Controls.Add(this.label4);
+            this.Controls.Add(this.txt_taskname);
+            this.Controls.Add(this.panel1);
+            this.Controls.Add(this.but_back);
+            this.Controls.Add(this.but_ok);
+            this.Controls.Add(this.but_Cancel);
+            this.Controls.Add(this.panel3);
+            this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
+            this.Name = "Db_Sync_Work_info_Form";
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.Text = "系统设置(任务信息)";
+            this.Load += new EventHandler(this.Db_Sync_Work_info_Form_Load);
+            this.panel3.ResumeLayout(false);
+            this.panel3.PerformLayout();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+
+        /// <summary>
+        /// 当前向导的第一步窗口(没有打开的返回null)
+        /// </summary>
+        public static Form source_form()
+        {
+            for (int i = 0; i < work_kinds.GetLength(0); i++)
+            {
+                if (Application.OpenForms[work_kinds[i, 0]] != null)
+                {
+                    return Application.OpenForms[work_kinds[i, 0]];
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 关闭向导的所有窗口
+        /// </summary>
+        public static void close_all_work()
+        {
+            string[] names = { "Db_Sync_Work_Source_Form", "MySQL_Work_Source_Form", "Oracle_Backup_Work_Source_Form", "Db_Sync_Create_Work_Remote_Form", "Db_Sync_Work_info_Form" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                Form fm = Application.OpenForms[names[i]];
+                if (fm != null)
+                {
+                    fm.Close();
+                }
+            }
+        }
+
+        private void Db_Sync_Work_info_Form_Load(object sender, EventArgs e)
+        {
+            txt_taskname.Text = SyncController.edit_work_name.Trim();
+        }
+
+        private void but_back_Click(object sender, EventArgs e)
+        {
+            Form fm = Application.OpenForms["Db_Sync_Create_Work_Remote_Form"];
+            if (fm != null)
+            {
+                fm.Visible = true;
+            }
+            this.Visible = false;
+        }
+
+        private void but_ok_Click(object sender, EventArgs e)
+        {
+            string taskname = txt_taskname.Text.Trim();
+            if (taskname == "")
+            {
+                MessageBox.Show("对不起,请填写任务名称!", SyncController.appTitle.Trim());
+                return;
+            }
+            Form source = source_form();
+            int kind = 0;
+            for (int i = 0; i < work_kinds.GetLength(0); i++)
+            {
+                if (source != null && source.Name == work_kinds[i, 0])
+                {
+                    kind = i;
+                }
+            }
+
+            IniFile guide = new IniFile(CommClass.TaskconfigFilePath + "Guide~TMP.ini");
+            guide.IniWriteValue("task", "TaskName", taskname);
+            guide.IniWriteValue("task", "Tasktype", work_kinds[kind, 1]);
+            guide.IniWriteValue("task", "_Tasktype", work_kinds[kind, 1]);
+            guide.IniWriteValue("task", "Datatype", work_kinds[kind, 2]);
+            guide.IniWriteValue("Task", "Createdate", DateTime.Now.ToString());
+            System.IO.File.Copy(CommClass.TaskconfigFilePath + "Guide~TMP.ini", CommClass.TaskconfigFilePath + "Task_" + taskname + ".ini", true);
+
+            //任务列表里每个名称前后都带[*1sp1*]
+            IniFile system = new IniFile(Application.StartupPath + "\\system.ini");
+            string tasklist = system.IniReadValue("system", "task");
+            if (tasklist.IndexOf("[*1sp1*]" + taskname + "[*1sp1*]") < 0)
+            {
+                system.IniWriteValue("system", "task", tasklist + "[*1sp1*]" + taskname + "[*1sp1*]");
+            }
+
+            Form work = Application.OpenForms[work_kinds[kind, 3]];
+            if (work != null)
+            {
+                comm.loadTaskDgList((DataGridView)work.Controls["dataGridView1"], work_kinds[kind, 1], work_kinds[kind, 2]);
+            }
+            close_all_work();
+        }
+
+        private void but_Cancel_Click(object sender, EventArgs e)
+        {
+            close_all_work();
+        }
+    }
+}
