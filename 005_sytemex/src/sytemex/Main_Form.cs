@@ -62,6 +62,7 @@ namespace sytemex
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "sytemex";
             this.Load += new EventHandler(this.Main_Form_Load);
+            this.Shown += new EventHandler(this.Main_Form_Shown);
             this.ResumeLayout(false);
         }
 
@@ -101,6 +102,15 @@ namespace sytemex
                 Thread th = new Thread(new ParameterizedThreadStart(this.LogListen));
                 th.IsBackground = true;
                 th.Start(ips[i].ToString());
+            }
+        }
+
+        //标签页第一次显示时工作窗口才加载(Load)它的任务列表：每页显示一次，最后回到第一页
+        private void Main_Form_Shown(object sender, EventArgs e)
+        {
+            for (int i = this.tabControl1.TabCount - 1; i >= 0; i--)
+            {
+                this.tabControl1.SelectedIndex = i;
             }
         }
 
