@@ -61,7 +61,7 @@ namespace TelveNor
                     }
                     mysqlBack = new MySqlBackSynchro_back(tc, currentid, ref this.taskList_mysql, readIni);
                 }
-                else if (readIni.Task.Datatype.ToLower().Equals("sql"))
+                else if (readIni.Task.Datatype.ToLower().Equals("mssql"))
                 {
                     if (sqlBack != null)
                     {

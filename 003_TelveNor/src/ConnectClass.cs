@@ -78,7 +78,7 @@ namespace TelveNor
         private void sendMsg(TcpClient tc)
         {
             ProtocolHandler ph = new ProtocolHandler(ref pc, currentid);
-            string sendStr = getStr("oracleSync", 40) + "F" + currentid;
+            string sendStr = getStr("DataSync", 40) + "F" + currentid;
             ph.sendProtocol(tc, sendStr);
         }
 

@@ -153,7 +153,7 @@ namespace TelveNor
                 pc.wlog.updateState("读取协议时出错：" + ex.ToString(), currentid);
                 return;
             }
-            if (ic.Title == TitleType.disposeQLing)     //清除存放QL文件的临时文件夹
+            if (ic.Title == TitleType.DB2BackSynchroStart)     //清除存放QL文件的临时文件夹
             {
                 DirectoryInfo di = new DirectoryInfo(backQlDir);
                 if (di.Exists)
@@ -228,15 +228,15 @@ namespace TelveNor
             string oStr = string.Empty;
             if (setDB2DBServer(db2ServerName, false))
             {
-                successArgs.Title = TitleType.SuccessSendFile;
-                successArgs.Belong = TitleType.disposeQLing;
+                successArgs.Title = TitleType.Sccess;
+                successArgs.Belong = TitleType.DB2BackSynchroStart;
                 successArgs.Text = string.Empty;
                 InitConfig ic1 = new InitConfig(successArgs);
                 oStr = ic1.ToString();
             }
             else
             {
-                errorArgs.Title = TitleType.ErrorSendFile;
+                errorArgs.Title = TitleType.Error;
                 errorArgs.Text = string.Format("备机{0}关闭DB2服务操作失败。", tc.Client.LocalEndPoint);
                 InitConfig ic1 = new InitConfig(errorArgs);
                 oStr = ic1.ToString();
@@ -336,7 +336,7 @@ namespace TelveNor
                         pc.wlog.updateState("错误：" + errStr,currentid);
                         if (errStr.Contains("无法从传输连接中读取数据"))
                             return;
-                        sendReceiveResult(TitleType.ErrorSendFile, TitleType.SendFile);
+                        sendReceiveResult(TitleType.Error, TitleType.SendFile);
                     }
                     else
                     {
@@ -354,11 +354,11 @@ namespace TelveNor
                         }
                         else
                             pc.wlog.updateState(string.Format("文件{0}接收完成。", ic.TargetPath), currentid);
-                        sendReceiveResult(TitleType.SuccessSendFile, TitleType.SendFile);
+                        sendReceiveResult(TitleType.Sccess, TitleType.SendFile);
                     }
                     #endregion 文件传输
                 }
-                else if (ic.Title == TitleType.deleteFile)
+                else if (ic.Title == TitleType.Delete)
                 {
                     string taskEl = SystemWatcherInfo.Delete + "|" + ic.TargetPath;//根据QL文件的类型创建任务对象并添加到任务队列中
                     taskList.Enqueue(taskEl);
@@ -366,9 +366,9 @@ namespace TelveNor
                     {
                         startDisposeTask();
                     }
-                    sendReceiveResult(TitleType.SuccessSendFile, TitleType.deleteFile);
+                    sendReceiveResult(TitleType.Sccess, TitleType.Delete);
                 }
-                else if (ic.Title == TitleType.stopTask && ic.TaskName == TitleType.disposeQLing)//终止备机任务----断网或QL拼合
+                else if (ic.Title == TitleType.StopTask && ic.TaskName == TitleType.DB2BackSynchroStart)//终止备机任务----断网或QL拼合
                 {
                     #region 收到主发来的终止任务协议----暂停备机端任务
                     pc.wlog.updateState("等待队列中的QL文件拼合完成......", currentid);

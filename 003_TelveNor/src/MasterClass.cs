@@ -27,7 +27,7 @@ namespace TelveNor
                 {
                     new MySqlBackSynchro_main(currentid, readIni);
                 }
-                else if (readIni.Task.Datatype.ToLower().Equals("sql"))
+                else if (readIni.Task.Datatype.ToLower().Equals("mssql"))
                 {
                     new SQLBackSynchro_main(currentid, readIni);
                 }

@@ -1,5 +1,4 @@
 using System.ServiceProcess;
-using Quality_assurance_system_DLL_Api;
 namespace TelveNor
 {
     /// <summary>

@@ -8,7 +8,6 @@ using System.Threading;
 
 using ExecuteIni;
 using ProcessConfig;
-using TaskStateClass;
 
 
 namespace TelveNor
@@ -82,7 +81,7 @@ namespace TelveNor
                 taskListCount = 0;
                 pc.wlog.updateState("读取协议时出错：" + ex.ToString(), currentid);
             }
-            if (recieveIC.Title == TitleType.MySqlAllowSynchro)
+            if (recieveIC.Title == TitleType.MySQLBackSynchroStart)
             {
                 DirectoryInfo backQlDirInfo = new DirectoryInfo(backQlDir);
                 if (backQlDirInfo.Exists)
@@ -151,15 +150,15 @@ namespace TelveNor
             string toSendStr = string.Empty;
             if (setMySQLDBServer(mySQLServerName, false))
             {
-                successArgs.Title = TitleType.GetFileFinish;
-                successArgs.Belong = TitleType.MySqlAllowSynchro;
+                successArgs.Title = TitleType.Sccess;
+                successArgs.Belong = TitleType.MySQLBackSynchroStart;
                 successArgs.Text = string.Empty;
                 InitConfig sendIC = new InitConfig(successArgs);
                 toSendStr = sendIC.ToString();
             }
             else
             {
-                errorArgs.Title = TitleType.GetFileError;
+                errorArgs.Title = TitleType.Error;
                 errorArgs.Text = string.Format("备机{0}关闭MySQL服务操作失败。", tc.Client.LocalEndPoint);
                 InitConfig sendIC = new InitConfig(errorArgs);
                 toSendStr = sendIC.ToString();
@@ -252,7 +251,7 @@ namespace TelveNor
                         }
                         else
                         {
-                            sendReceiveResult(TitleType.GetFileError, TitleType.SendFile);
+                            sendReceiveResult(TitleType.Error, TitleType.SendFile);
                         }
                     }
                     else
@@ -272,10 +271,10 @@ namespace TelveNor
                         {
                             pc.wlog.updateState(string.Format("文件{0}接收完成。", ic.TargetPath), currentid);
                         }
-                        sendReceiveResult(TitleType.GetFileFinish, TitleType.SendFile);
+                        sendReceiveResult(TitleType.Sccess, TitleType.SendFile);
                     }
                 }
-                else if (ic.Title == TitleType.DeleteFile)
+                else if (ic.Title == TitleType.Delete)
                 {
                     string task = string.Format("{0}|{1}", SystemWatcherInfo.Delete, ic.TargetPath);
                     taskList.Enqueue(task);
@@ -283,9 +282,9 @@ namespace TelveNor
                     {
                         startDisposeTask();
                     }
-                    sendReceiveResult(TitleType.GetFileFinish, TitleType.DeleteFile);
+                    sendReceiveResult(TitleType.Sccess, TitleType.Delete);
                 }
-                else if (ic.Title == TitleType.RenameFile)
+                else if (ic.Title == TitleType.Rename)
                 {
                     string task = string.Format("{0}|{1}^{2}", SystemWatcherInfo.Renamed, ic.OldPath, ic.NewName);
                     taskList.Enqueue(task);
@@ -293,9 +292,9 @@ namespace TelveNor
                     {
                         startDisposeTask();
                     }
-                    sendReceiveResult(TitleType.GetFileFinish, TitleType.RenameFile);
+                    sendReceiveResult(TitleType.Sccess, TitleType.Rename);
                 }
-                else if (ic.Title == TitleType.ClosedServiceOrDB && ic.TaskName == TitleType.MySqlAllowSynchro)
+                else if (ic.Title == TitleType.StopTask && ic.TaskName == TitleType.MySQLBackSynchroStart)
                 {
                     pc.wlog.updateState("等待队列中的QL文件拼合完成......", currentid);
                     taskListCount = 0;

@@ -8,7 +8,6 @@ using System.Data;
 using System.Data.OracleClient;
 using System.Collections.Generic;
 using ProcessConfig;
-using Quality_assurance_system_DLL_Api;
 
 namespace TelveNor
 {
@@ -168,7 +167,7 @@ namespace TelveNor
             this.taskList = new Queue<string>();
             //其中，已进入备份状态的备机列表
             this.sccessTcList = new List<TcpClient>();
-            mySQLBackSynchroStartArgs.Title = TitleType.mysqlBackSynchroStart;
+            mySQLBackSynchroStartArgs.Title = TitleType.MySQLBackSynchroStart;
             //发送备份启动请求
             InitConfig init = new InitConfig(mySQLBackSynchroStartArgs);
             string str = init.ToString();
@@ -336,7 +335,7 @@ namespace TelveNor
 
 
             //先发送发送文件请求
-            sendFile.Title = TitleType.sendFileStart;
+            sendFile.Title = TitleType.SendFile;
             sendFile.Attribute = attribute.ToString();
             //备份路径加上文件名
             string fullTargetPath = Path.Combine(targetPath, name);
@@ -419,9 +418,9 @@ namespace TelveNor
             {
                 return GetResult.err;
             }
-            // A sendFileErr reply makes the whole file go again from the start request, and that
+            // An Error reply makes the whole file go again from the start request, and that
             // attempt's result is returned.
-            if (config.Title == TitleType.sendFileErr)
+            if (config.Title == TitleType.Error)
             {
                 pc.wlog.updateState(String.Format("重发文件{0}", sourcePath), par.Task.Currentid);
                 return sendFileStart(ref tc, sourcePath, targetPath, attribute);
@@ -583,7 +582,7 @@ namespace TelveNor
                 return;
             }
 
-            if (config.Title == TitleType.mysqlBackSynchroConfirm)
+            if (config.Title == TitleType.Sccess)
             {
                 sccessTcList.Add(tc);
             }
@@ -773,8 +772,8 @@ namespace TelveNor
                 {
                     // The reply to a rename is read but not inspected, so a standby failure is not
                     // logged here.
-                    rename.Title = TitleType.renameStart;
-                    rename.RenameMode = RenameModeType.backSynchro;
+                    rename.Title = TitleType.Rename;
+                    rename.RenameMode = RenameModeType.File;
                     string[] nameArray = taskArray[1].Split('^');
                     rename.OldPath = nameArray[0];
                     rename.NewName = nameArray[1];
@@ -791,8 +790,8 @@ namespace TelveNor
                 else if (swi.Equals(SystemWatcherInfo.Delete))
                 {
                     // As with renames, the reply to a delete is read and not inspected.
-                    delete.Title = TitleType.deleteStart;
-                    delete.DeleteMod = DeleteModeType.backSynchro;
+                    delete.Title = TitleType.Delete;
+                    delete.DeleteMod = DeleteModeType.File;
                     delete.TargetPath = taskArray[1];
                     InitConfig config = new InitConfig(delete);
                     string str = config.ToString();

@@ -10,7 +10,6 @@ using System.Net.Sockets;
 using System.ServiceProcess;
 using System.Text;
 using System.Threading;
-using TaskStateClass;
 
 namespace TelveNor
 {
@@ -123,7 +122,7 @@ namespace TelveNor
                 pc.wlog.updateState(@"读取协议时出错：" + ee.ToString(),currentid);
             }
 
-            if (ic.Title == TitleType.ReadyReceiveOraclQLFile)
+            if (ic.Title == TitleType.OracleBackSynchroStart)
             {
                 //删除备机备份目标文件夹内的冗余Ql文件。
                 DirectoryInfo di = new DirectoryInfo(backQlDir);
@@ -160,8 +159,8 @@ namespace TelveNor
             if (setOrclDBServer(oracleServiceName, false))
             {
                 //关闭Oracle服务成功。
-                successArgs.Title = TitleType.OracleServiceStopSuccess;
-                successArgs.Belong = TitleType.ReadyReceiveOraclQLFile;
+                successArgs.Title = TitleType.Sccess;
+                successArgs.Belong = TitleType.OracleBackSynchroStart;
                 successArgs.Text = string.Empty;
                 InitConfig icc = new InitConfig(successArgs);
                 sendc = icc.ToString();
@@ -169,7 +168,7 @@ namespace TelveNor
             else
             {
                 //关闭Oracle服务失败。
-                errorArgs.Title = TitleType.OracleServiceStopError;
+                errorArgs.Title = TitleType.Error;
                 errorArgs.Text = string.Format("备机{0}关闭Oracle服务操作失败。",
                                                tc.Client.LocalEndPoint.ToString());
                 InitConfig icc = new InitConfig(errorArgs);
@@ -212,7 +211,7 @@ namespace TelveNor
                 }
 
                 //接收文件。
-                if (ic.Title == TitleType.ReadySendOracleQLFile)
+                if (ic.Title == TitleType.SendFile)
                 {
                     isConnErr = false;
                     if (!isFullBackupComplete)
@@ -232,7 +231,7 @@ namespace TelveNor
                         {
                             return;
                         }
-                        sendReceiveResult(TitleType.OracleServiceStopError, TitleType.ReadySendOracleQLFile);
+                        sendReceiveResult(TitleType.Error, TitleType.SendFile);
                         continue;
                     }
 
@@ -261,9 +260,9 @@ namespace TelveNor
                         pc.wlog.updateState(string.Format("文件{0}接收完成。", ic.TargetPath),currentid);
                     }
 
-                    sendReceiveResult(TitleType.OracleServiceStopSuccess, TitleType.ReadySendOracleQLFile);
+                    sendReceiveResult(TitleType.Sccess, TitleType.SendFile);
                 }
-                else if (ic.Title == TitleType.ReadyStopTask && ic.TaskName == TitleType.ReadyReceiveOraclQLFile)
+                else if (ic.Title == TitleType.StopTask && ic.TaskName == TitleType.OracleBackSynchroStart)
                 {
                     pc.wlog.updateState("收到终止任务指令......",currentid);
                     pc.wlog.updateState("等待队列中的QL文0件拼合完成......",currentid);
@@ -340,7 +339,7 @@ namespace TelveNor
         /// <summary>
         /// 回应客户端已接收成功。
         /// </summary>
-        /// <param name="res">TitleType枚举值，例：OracleServiceStopSuccess</param>
+        /// <param name="res">TitleType枚举值，例：Sccess</param>
         private void sendReceiveResult(TitleType res, TitleType belong)
         {
             //回应客户端我已收到！

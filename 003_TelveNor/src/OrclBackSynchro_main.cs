@@ -15,7 +15,7 @@ namespace TelveNor
     {
         List<TcpClient> tcList;
         /// <summary>
-        /// Holds only the backups that answered the start request with AinmplatedSuccessfully. Full
+        /// Holds only the backups that answered the start request with Sccess. Full
         /// backup, change-log forwarding and the stop request go only to these.
         /// </summary>
         List<TcpClient> sccessTcList;               //成功添加至备机的列表
@@ -274,7 +274,7 @@ namespace TelveNor
             
             // sendFile is reused for every transfer. Title, Attribute and TargetPath are set each
             // time before it is serialized.
-            sendFile.Title = ProcessConfig.TitleType.SendFileStart;
+            sendFile.Title = ProcessConfig.TitleType.SendFile;
             sendFile.Attribute = attribute.ToString();
             //newTargetPath为备机文件存放地址
             sendFile.TargetPath = newTargetPath;
@@ -356,7 +356,7 @@ namespace TelveNor
                 return GetResult.err;
             }
 
-            if (ic.Title == TitleType.ErrInfo)
+            if (ic.Title == TitleType.Error)
             {
                 pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
                 return sendFileStart(ref tc, sourcePath, targetPath, attribute);
@@ -517,7 +517,7 @@ namespace TelveNor
             // Only backups that report success are kept for the rest of the task. Any other reply
             // is logged with its text. A null reply (no reply or a lost connection) drops the
             // backup without a log entry.
-            if (ic.Title == TitleType.AinmplatedSuccessfully)
+            if (ic.Title == TitleType.Sccess)
             {
                 sccessTcList.Add(tc);
             }
@@ -708,11 +708,11 @@ namespace TelveNor
             // breakpoint stop. Otherwise they are told to terminate.
             if (taskCount > 1)
             {
-                stopTaskArgs.StopTaskMode = StopTaskModeType.Breakpoint;
+                stopTaskArgs.StopTaskMode = StopTaskModeType.Exception;
             }
             else
             {
-                stopTaskArgs.StopTaskMode = StopTaskModeType.Terminate;
+                stopTaskArgs.StopTaskMode = StopTaskModeType.Normal;
             }
 
             //初始化InitConfig
@@ -740,7 +740,7 @@ namespace TelveNor
                     // list get no stop request.
                     return;
                 }
-                if (icResult.Title == TitleType.AinmplatedSuccessfully && icResult.Belong == TitleType.StopTask)
+                if (icResult.Title == TitleType.Sccess && icResult.Belong == TitleType.StopTask)
                 {
                     pc.wlog.updateState(string.Format("备机{0} Oracle同步任务已停止。",tcList[i].Client.RemoteEndPoint), par.Task.Currentid);
                 }

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.IO;
 using ProcessConfig;
 using LogProcessCenterClass;
-using TaskStateClass;
 using ExecuteIni;
 
 namespace TelveNor
@@ -275,7 +274,7 @@ namespace TelveNor
             }
 
 
-            sendFile.Title = TitleType.SendFileStart;
+            sendFile.Title = TitleType.SendFile;
             sendFile.Attribute = attribute.ToString();
             sendFile.TargetPath = realTargetPath;
             InitConfig initConfigSendFile = new InitConfig(sendFile);
@@ -343,11 +342,11 @@ namespace TelveNor
 
             }
 
-            // The sender waits for the backup's acknowledgement. A SendFileUncessuess reply
+            // The sender waits for the backup's acknowledgement. An Error reply
             // resends the same file, and this repeats for as long as that reply comes back.
             InitConfig icAccept = getReceiveInitConfig(tc, 200);
             if (icAccept == null) return GetResult.err;
-            if (icAccept.Title == TitleType.SendFileUncessuess)
+            if (icAccept.Title == TitleType.Error)
             {
                 pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
                 return sendFileStart(ref tc, sourcePath, targetPath, attribute);
@@ -496,7 +495,7 @@ namespace TelveNor
             pc.wlog.updateState(string.Format("等待备机{0}返回执行结果......", tc.Client.RemoteEndPoint), par.Task.Currentid);
             InitConfig ic = getReceiveInitConfig(tc, 200);
             if (ic == null) return;
-            if (ic.Title == TitleType.SQLBackSynchroSuccess)
+            if (ic.Title == TitleType.Sccess)
             {
                 sccessTcList.Add(tc);
             }
@@ -712,7 +711,7 @@ namespace TelveNor
                 //对于重命名事件的回调处理
                 else if (info.Equals(SystemWatcherInfo.Renamed))
                 {
-                    rename.Title = TitleType.RenameDoFile;
+                    rename.Title = TitleType.Rename;
                     rename.RenameMode = RenameModeType.File;
                     string[] dataBaseFileNames = taskSplit[1].Split('^');
                     rename.OldPath = dataBaseFileNames[0];
@@ -731,7 +730,7 @@ namespace TelveNor
                 //对于删除事件的回调处理
                 else if (info.Equals(SystemWatcherInfo.Delete))
                 {
-                    delete.Title = TitleType.DeleteFile;
+                    delete.Title = TitleType.Delete;
                     delete.DeleteMod = DeleteModeType.File;
                     delete.TargetPath = taskSplit[1];
                     InitConfig qlIcConfirm = new InitConfig(delete);

@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.Globalization;
 using ProcessConfig;
 using ExecuteIni;
+using PublicCoreDriver;
 namespace TelveNor
 {
     #region 备机
@@ -89,7 +90,7 @@ namespace TelveNor
                 taskListCount = 0;
                 pc.wlog.updateState("读取协议时出错：" + ex.ToString(),currentid);
             }
-            if (ic.Title == TitleType.TaskStart)
+            if (ic.Title == TitleType.SQLBackSynchroStart)
             {
                 DirectoryInfo diN = new DirectoryInfo(this.backQlDir);
                 if (diN.Exists)
@@ -155,15 +156,15 @@ namespace TelveNor
             string sendStr = string.Empty;
             if(setSQLDBServer(false))   //关闭服务
             {
-                successArgs.Title = TitleType.ProcessSuccess;
-                successArgs.Belong = TitleType.TaskStart;
+                successArgs.Title = TitleType.Sccess;
+                successArgs.Belong = TitleType.SQLBackSynchroStart;
                 successArgs.Text = string.Empty;
                 InitConfig successIc = new InitConfig(successArgs);
                 sendStr = successIc.ToString();
             }
             else
             {
-                errorArgs.Title = TitleType.ProcessError;
+                errorArgs.Title = TitleType.Error;
                 errorArgs.Text = string.Format("备机{0}关闭SQL服务操作失败。",tc.Client.LocalEndPoint);
                 InitConfig errorIc = new InitConfig(errorArgs);
                 sendStr = errorIc.ToString();
@@ -238,7 +239,7 @@ namespace TelveNor
                         pc.wlog.updateState("receiveQlFile出错：" + ex.ToString(),currentid);
                     }
                 }
-                if (ic.Title == TitleType.BackUpFullStart)
+                if (ic.Title == TitleType.SendFile)
                 {
                     if (!isFullBackupComplete)
                     {
@@ -259,7 +260,7 @@ namespace TelveNor
                         {
                             return;
                         }
-                        sendReceiveResult(TitleType.ProcessError, TitleType.BackUpFullStart);
+                        sendReceiveResult(TitleType.Error, TitleType.SendFile);
                        
                     }
                     else
@@ -279,10 +280,10 @@ namespace TelveNor
                         {
                             pc.wlog.updateState(string.Format("文件{0}接收完成。", ic.TargetPath),currentid);
                         }
-                        sendReceiveResult(TitleType.ProcessSuccess, TitleType.BackUpFullStart);
+                        sendReceiveResult(TitleType.Sccess, TitleType.SendFile);
                     }
                 }
-                else if (ic.Title == TitleType.DataDelete)
+                else if (ic.Title == TitleType.Delete)
                 {
                     string str = string.Format("{0}|{1}", SystemWatcherInfo.Delete, ic.TargetPath);
                     taskList.Enqueue(str);
@@ -290,9 +291,9 @@ namespace TelveNor
                     {
                         startDisposeTask();
                     }
-                    sendReceiveResult(TitleType.ProcessSuccess, TitleType.DataDelete);
+                    sendReceiveResult(TitleType.Sccess, TitleType.Delete);
                 }
-                else if (ic.Title == TitleType.DataRename)
+                else if (ic.Title == TitleType.Rename)
                 {
                     string str = string.Format("{0}|{1}^{2}",SystemWatcherInfo.Renamed, ic.OldPath, ic.NewName);
                     taskList.Enqueue(str);
@@ -300,9 +301,9 @@ namespace TelveNor
                     {
                         startDisposeTask();
                     }
-                    sendReceiveResult(TitleType.ProcessSuccess, TitleType.DataRename);
+                    sendReceiveResult(TitleType.Sccess, TitleType.Rename);
                 }
-                else if (ic.Title == TitleType.DataSetLength)
+                else if (ic.Title == TitleType.FileLength)
                 {
                     string str = string.Format("{0}|{1}^{2}",SystemWatcherInfo.Length, ic.FilePath, ic.Length);
                     taskList.Enqueue(str);
@@ -310,15 +311,15 @@ namespace TelveNor
                     {
                         startDisposeTask();
                     }
-                    sendReceiveResult(TitleType.ProcessSuccess, TitleType.DataSetLength);
+                    sendReceiveResult(TitleType.Sccess, TitleType.FileLength);
                 }
                 else if (ic.Title == TitleType.StopTask)
                 {
-                    if (ic.TaskName == TitleType.TaskStart)
+                    if (ic.TaskName == TitleType.SQLBackSynchroStart)
                     {
                         pc.wlog.updateState("等待队列中的QL文件拼合完成......",currentid);
                         taskListCount = 0;
-                        if (ic.StopTaskMode == StopTaskModeType.ActiveEnd)
+                        if (ic.StopTaskMode == StopTaskModeType.Normal)
                         {
                             this.isBrokenNetwork = false;
                         }
@@ -917,6 +918,8 @@ namespace TelveNor
     public class TaskArgs
     {
         public string Currentid;
+        public string Tasktype;
+        public string Datatype;
     }
 
     //主机参数
