@@ -129,3 +129,32 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     free(buf);
     return 1;
 }
+
+/*
+ * LoadLibrary, GetProcAddress and FreeLibrary (003 QYMLIDLL_USE loads asjwss.dll by path and calls
+ * its copy function): they map to dlopen, dlsym and dlclose. A "<dir>/<name>.dll" that is not a
+ * loadable file is looked for as "<dir>/lib<name>.so", the name the build gives each stub.
+ */
+#include <dlfcn.h>
+
+void *LoadLibrary(const char *name)
+{
+    char so[4096];
+    const char *base = strrchr(name, '/');
+    size_t n = strlen(name);
+    void *h = dlopen(name, RTLD_NOW);
+    if (h || n < 4 || strcasecmp(name + n - 4, ".dll") != 0) return h;
+    base = base ? base + 1 : name;
+    snprintf(so, sizeof so, "%.*slib%.*s.so", (int)(base - name), name, (int)(name + n - 4 - base), base);
+    return dlopen(so, RTLD_NOW);
+}
+
+void *GetProcAddress(void *handle, const char *name)
+{
+    return handle ? dlsym(handle, name) : NULL;
+}
+
+int FreeLibrary(void *handle)
+{
+    return handle && dlclose(handle) == 0;
+}

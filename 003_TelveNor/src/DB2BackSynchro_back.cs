@@ -316,6 +316,7 @@ namespace TelveNor
                     catch (Exception ex)
                     {
                         pc.wlog.updateState("receiveQlFile出错：" + ex.ToString(), currentid);
+                        return;
                     }
                 }
                 if (ic.Title == TitleType.SendFile)     //文件传输
@@ -330,6 +331,7 @@ namespace TelveNor
                         }
                     }
                     //文件流方式接收
+                    errStr = string.Empty;
                     sfo.ReceiveFile(tc, tc.GetStream(), ref errStr);//文件流方式接收
                     if (!errStr.Equals(string.Empty))
                     {
@@ -524,8 +526,7 @@ namespace TelveNor
             catch (IOException)
             {
                 Thread.Sleep(5);
-                readHeader(path);
-                return null;
+                return readHeader(path);
             }
             catch (Exception ex)
             {
@@ -617,7 +618,11 @@ namespace TelveNor
                     while (readSum < length)
                     {
                         sumLength = sourceFs.Read(fileBuffer, 0, fileBuffer.Length);
-                        writeFs.Write(fileBuffer, 0, fileBuffer.Length);
+                        if (sumLength <= 0)
+                        {
+                            break;
+                        }
+                        writeFs.Write(fileBuffer, 0, sumLength);
                         readSum += sumLength;
                     }
                 }
@@ -689,7 +694,7 @@ namespace TelveNor
         {
             try
             {
-                string root = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir).TrimEnd('\\') + "\\";
+                string root = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(path);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }

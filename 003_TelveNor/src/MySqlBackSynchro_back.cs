@@ -80,6 +80,7 @@ namespace TelveNor
             {
                 taskListCount = 0;
                 pc.wlog.updateState("读取协议时出错：" + ex.ToString(), currentid);
+                return;
             }
             if (recieveIC.Title == TitleType.MySQLBackSynchroStart)
             {
@@ -229,6 +230,7 @@ namespace TelveNor
                     catch (Exception ex)
                     {
                         pc.wlog.updateState("receiveQlFile出错：" + ex.ToString(), currentid);
+                        return;
                     }
                 }
                 if (ic.Title == TitleType.SendFile)
@@ -241,6 +243,7 @@ namespace TelveNor
                             isFullBackupComplete = true;
                         }
                     }
+                    saveFilePath = string.Empty;
                     sfo.ReceiveFile(tc, tc.GetStream(), ref saveFilePath);
                     if (!saveFilePath.Equals(string.Empty))
                     {
@@ -429,8 +432,7 @@ namespace TelveNor
             catch (IOException)
             {
                 Thread.Sleep(5);
-                readHeader(path);
-                return null;
+                return readHeader(path);
             }
             catch (Exception ex)
             {

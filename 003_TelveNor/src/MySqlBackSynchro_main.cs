@@ -637,7 +637,7 @@ namespace TelveNor
 
                 // The delete and rename handlers queue names relative to the MySQL source folder,
                 // and the standby applies them against its own target.
-                qlFsw.Filter = "*.*";
+                fsw.Filter = "*.*";
                 fsw.InternalBufferSize = 10000;
                 fsw.NotifyFilter = NotifyFilters.FileName;
                 //监控删除事件

@@ -120,6 +120,7 @@ namespace TelveNor
             {
                 taskListCount = 0;
                 pc.wlog.updateState(@"读取协议时出错：" + ee.ToString(),currentid);
+                return;
             }
 
             if (ic.Title == TitleType.OracleBackSynchroStart)
@@ -207,6 +208,7 @@ namespace TelveNor
                     catch (Exception ee)
                     {
                         pc.wlog.updateState("receiveQlFile出错：" + ee.ToString(),currentid);
+                        return;
                     }
                 }
 
@@ -223,6 +225,7 @@ namespace TelveNor
                         }
                     }
 
+                    receivePath = string.Empty;
                     sfo.ReceiveFile(tc, tc.GetStream(), ref receivePath);
                     if (!receivePath.Equals(string.Empty))
                     {
@@ -286,6 +289,7 @@ namespace TelveNor
                     taskListCount = 50;
                     isFullBackupComplete = false;
                     pc.wlog.updateState("Oracle同步任务已停止。准备开启ORACLE服务......",currentid);
+                    sendReceiveResult(TitleType.Sccess, TitleType.StopTask);
                     setOrclDBServer(oracleServiceName, true);
                     return;
                 }
@@ -476,7 +480,7 @@ namespace TelveNor
 
                 if (isBrokenNetwork && taskList.Count <= 50)
                 {
-                    if (!verifyOrcl(filePath))
+                    if (verifyOrcl(filePath))
                     {
                         break;
                     }

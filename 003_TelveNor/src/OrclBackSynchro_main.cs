@@ -742,7 +742,7 @@ namespace TelveNor
                 }
                 if (icResult.Title == TitleType.Sccess && icResult.Belong == TitleType.StopTask)
                 {
-                    pc.wlog.updateState(string.Format("备机{0} Oracle同步任务已停止。",tcList[i].Client.RemoteEndPoint), par.Task.Currentid);
+                    pc.wlog.updateState(string.Format("备机{0} Oracle同步任务已停止。",sccessTcList[i].Client.RemoteEndPoint), par.Task.Currentid);
                 }
             }
         }

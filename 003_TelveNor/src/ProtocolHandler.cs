@@ -114,6 +114,10 @@ namespace TelveNor
                     try
                     {
                         count = recieveNetStream.Read(recieveBuffers, 0, recieveBuffers.Length);
+                        if (count == 0)
+                        {
+                            throw new System.IO.IOException("无法从传输连接中读取数据: 远程主机已关闭连接。");
+                        }
                     }
                     catch (Exception ex)
                     {

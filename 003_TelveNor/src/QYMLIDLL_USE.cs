@@ -9,24 +9,24 @@ namespace TelveNor
 {
     public class QYMLIDLL_USE
     {
-        [DllImport("Kernel32", EntryPoint = "LoadLibrary", CharSet = CharSet.Ansi)]
-        public static extern int LoadLibrary(string funcname);
+        [DllImport("kernel32", EntryPoint = "LoadLibrary", CharSet = CharSet.Ansi)]
+        public static extern IntPtr LoadLibrary(string funcname);
 
-        [DllImport("Kernel32", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi)]
-        public static extern int GetProcAddress(int handle, string funcname);
+        [DllImport("kernel32", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi)]
+        public static extern IntPtr GetProcAddress(IntPtr handle, string funcname);
 
-        [DllImport("Kernel32", EntryPoint = "FreeLibrary", CharSet = CharSet.Ansi)]
-        public static extern int FreeLibrary(int handle);
+        [DllImport("kernel32", EntryPoint = "FreeLibrary", CharSet = CharSet.Ansi)]
+        public static extern int FreeLibrary(IntPtr handle);
 
-        public static Delegate GetFunctionAddress(int dllModule, string functionName, Type t)
+        public static Delegate GetFunctionAddress(IntPtr dllModule, string functionName, Type t)
         {
             // GetProcAddress returns 0 when the export is not found, and in that case this method
             // returns null.
-            int address = GetProcAddress(dllModule, functionName);
-            if (address == 0)
+            IntPtr address = GetProcAddress(dllModule, functionName);
+            if (address == IntPtr.Zero)
                 return null;
             else
-                return Marshal.GetDelegateForFunctionPointer(new IntPtr(address), t);
+                return Marshal.GetDelegateForFunctionPointer(address, t);
         }
 
         public static Delegate GetDelegateFromIntPtr(IntPtr address, Type t)
@@ -63,17 +63,18 @@ namespace TelveNor
             catch
             {
                 // The paths and flag are encoded with the system default ANSI code page, which is
-                // the form the native function is declared to take as signed bytes.
-                SByte[] sq1 = (SByte[])(Object)System.Text.Encoding.Default.GetBytes(source);
-                SByte[] sq2 = (SByte[])(Object)System.Text.Encoding.Default.GetBytes(det);
-                SByte[] sq3 = (SByte[])(Object)System.Text.Encoding.Default.GetBytes(flag);
+                // the form the native function is declared to take as signed bytes, and end in a
+                // zero byte as C strings do.
+                SByte[] sq1 = (SByte[])(Object)System.Text.Encoding.Default.GetBytes(source + "\0");
+                SByte[] sq2 = (SByte[])(Object)System.Text.Encoding.Default.GetBytes(det + "\0");
+                SByte[] sq3 = (SByte[])(Object)System.Text.Encoding.Default.GetBytes(flag + "\0");
                 // The byte arrays are pinned so their pointers stay valid while the native call
                 // runs.
                 fixed (SByte* a = sq1, b = sq2, h = sq3)
                 {
                     try
                     {
-                        int module; //DLL模块句柄
+                        IntPtr module; //DLL模块句柄
                         // The library is loaded from the application base directory each time this
                         // fallback runs, and freed after the call.
                         module = LoadLibrary(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "asjwss.dll"));

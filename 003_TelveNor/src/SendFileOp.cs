@@ -225,6 +225,8 @@ namespace TelveNor
                     do
                     {
                         int Csend = Nstream.Read(receivedBytes, 0, buff_size); //接受返回的结果
+                        if (Csend == 0)
+                            throw new IOException("无法从传输连接中读取数据: 远程主机已关闭连接。");
                         binaryStream.Write(receivedBytes, 0, Csend);
                         Csize += Csend;
                     } while (Csize < Convert.ToInt64(length));

@@ -89,6 +89,7 @@ namespace TelveNor
             {
                 taskListCount = 0;
                 pc.wlog.updateState("读取协议时出错：" + ex.ToString(),currentid);
+                return;
             }
             if (ic.Title == TitleType.SQLBackSynchroStart)
             {
@@ -237,6 +238,7 @@ namespace TelveNor
                     catch (Exception ex)
                     {
                         pc.wlog.updateState("receiveQlFile出错：" + ex.ToString(),currentid);
+                        return;
                     }
                 }
                 if (ic.Title == TitleType.SendFile)
@@ -249,6 +251,7 @@ namespace TelveNor
                             isFullBackupComplete = true;
                         }
                     }
+                    errTxt = string.Empty;
                     sfo.ReceiveFile(tc, tc.GetStream(), ref errTxt);
                    
 
@@ -589,7 +592,11 @@ namespace TelveNor
                     while (sumReadLength < length)
                     {
                         readLength = sourceFs.Read(fileBuffer, 0, fileBuffer.Length);
-                        fs.Write(fileBuffer, 0, fileBuffer.Length);
+                        if (readLength <= 0)
+                        {
+                            break;
+                        }
+                        fs.Write(fileBuffer, 0, readLength);
                         sumReadLength += readLength;
                     }
                 }
@@ -621,7 +628,7 @@ namespace TelveNor
         {
             try
             {
-                string baseDir = Path.GetFullPath(string.IsNullOrEmpty(targetDir) ? "." : targetDir).TrimEnd('\\') + "\\";
+                string baseDir = Path.GetFullPath(string.IsNullOrEmpty(targetDir) ? "." : targetDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string fullPath = Path.GetFullPath(path);
                 return fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
             }
@@ -808,6 +815,7 @@ namespace TelveNor
         public Boolean stopQlDrive(string localQlDir, string sourcePath)
         {
             string[] arr = getSplit(sourcePath);
+            localQlDir = localQlDir.TrimEnd('\\') + "\\";
             try
             {
                 foreach (string str in arr)

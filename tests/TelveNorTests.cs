@@ -1,0 +1,376 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using ProcessConfig;
+using TelveNor;
+using Xunit;
+
+// 003 TelveNor: a data sync's master (MasterClass) and standby (BackupClass.workStart) over loopback.
+// The task ini holds Windows paths, as the client writes them; MONO_IOMAP=all maps them here.
+public class TelveNorTests : IDisposable
+{
+    readonly string folder, src, tgt;
+    readonly string id = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    public TelveNorTests()
+    {
+        folder = Path.Combine(Path.GetTempPath(), "telvenor" + Guid.NewGuid().ToString("N"));
+        src = Path.Combine(folder, "src");
+        tgt = Path.Combine(folder, "tgt");
+        Directory.CreateDirectory(src);
+        Directory.CreateDirectory(tgt);
+        TaskStateClass.TaskconfigFilePath = folder + "/";
+        new TaskStateClass().SetTaskRequestState(id, "start");
+    }
+
+    public void Dispose()
+    {
+        new TaskStateClass().SetTaskRequestState(id, "stop");
+        LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
+        try { Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrclSync_" + id), true); } catch (IOException) { }
+    }
+
+    static string Win(string path) { return path.Replace('/', '\\'); }
+
+    void WriteIni(string datatype, string service, int port)
+    {
+        string ini = Path.Combine(folder, id + ".ini");
+        File.WriteAllText(ini, "[task]\r\nTaskName=sync " + id + "\r\nTasktype=1\r\nDatatype=" + datatype + "\r\n"
+            + "[Master]\r\nMasterIP=127.0.0.1\r\nSourceData=" + service + "[*1sp1*]" + Win(src) + "\r\nUser=u\r\nPwd=p\r\nOraclePort=1521\r\n"
+            + "[Remote]\r\nBackUpIP=127.0.0.1\r\nBackUpPort=" + port + "\r\nTargetPath=" + Win(tgt) + "\r\n");
+    }
+
+    /// <summary>A .ql change record in the layout the driver writes: header, then N bytes to go at offset O.</summary>
+    static byte[] QlRecord(string fileName, long offset, byte[] content)
+    {
+        byte[] header = Encoding.GetEncoding("GB2312").GetBytes("fileName:" + fileName + "length:" + content.Length + "offset:" + offset + "content:");
+        return header.Concat(content).ToArray();
+    }
+
+    static TcpClient[] Pair()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var a = new TcpClient();
+        a.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+        TcpClient b = listener.AcceptTcpClient();
+        listener.Stop();
+        a.ReceiveTimeout = 10000;
+        return new[] { a, b };
+    }
+
+    /// <summary>
+    /// The test plays the master against a standby started as the server starts it
+    /// (BackupClass.workStart on the accepted connection), with 003's own ProtocolHandler and SendFileOp.
+    /// </summary>
+    class Standby
+    {
+        public readonly TcpClient Master;
+        readonly ProtocolHandler ph;
+        readonly Thread thread;
+
+        public Standby(string id)
+        {
+            TcpClient[] pair = Pair();
+            Master = pair[0];
+            PublicClass pc = new PublicClass();
+            ph = new ProtocolHandler(ref pc, id);
+            thread = new Thread(() => new BackupClass().workStart(pair[1], id)) { IsBackground = true };
+            thread.Start();
+        }
+
+        public InitConfig Send(object args)
+        {
+            ph.sendProtocol(Master, new InitConfig(args).ToString());
+            return Receive();
+        }
+
+        public InitConfig Receive() { return ph.receiveProtocol(Master, 10000); }
+
+        public InitConfig SendFile(string file, string targetPath, SendFileAttribute attribute)
+        {
+            ph.sendProtocol(Master, new InitConfig(new SendFileArgs { Title = TitleType.SendFile, Attribute = attribute.ToString(), TargetPath = targetPath }).ToString());
+            string err = "";
+            Assert.True(new SendFileOp().SendFile(Master, Master.GetStream(), file, targetPath, ref err), err);
+            return Receive();
+        }
+
+        public void Stop(TitleType task, StopTaskModeType mode)
+        {
+            ph.sendProtocol(Master, new InitConfig(new StopTaskArgs { Title = TitleType.StopTask, TaskName = task, StopTaskMode = mode }).ToString());
+        }
+
+        public bool Ended() { return thread.Join(20000); }
+    }
+
+    /// <summary>Collects what the log centre pushes to a log viewer (both sides log through it).</summary>
+    class LogViewer : IDisposable
+    {
+        readonly TcpClient[] pair = Pair();
+        readonly MemoryStream pushed = new MemoryStream();
+
+        public LogViewer()
+        {
+            LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Add(pair[1]);
+            pair[0].ReceiveTimeout = 0;
+            new Thread(() =>
+            {
+                var buffer = new byte[10000];
+                int n;
+                try { while ((n = pair[0].GetStream().Read(buffer, 0, buffer.Length)) > 0) lock (pushed) pushed.Write(buffer, 0, n); }
+                catch (IOException) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        public bool WaitFor(string text)
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                lock (pushed)
+                    if (Encoding.UTF32.GetString(pushed.GetBuffer(), 0, (int)pushed.Length / 4 * 4).Contains(text)) return true;
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        public void Dispose() { pair[0].Close(); pair[1].Close(); }
+    }
+
+    [Theory]
+    [InlineData("oracle", "orcl")]
+    [InlineData("mssql", "mssqlserver")]
+    [InlineData("mysql", "MySQL")]
+    [InlineData("db2", "DB2")]
+    public void TheMasterGetsTheStandbysServiceErrorAndEndsAndTheStandbyEndsWhenTheConnectionDrops(string datatype, string service)
+    {
+        File.WriteAllText(Path.Combine(src, "data.dbf"), "data");
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        WriteIni(datatype, service, port);
+
+        // the server's listener: a "DataSync" command starts the standby on that connection (006 MyTask)
+        string command = null;
+        TcpClient standbySide = null;
+        var server = new Thread(() =>
+        {
+            standbySide = listener.AcceptTcpClient();
+            command = new Public_Function().get_NS_str(standbySide.GetStream(), 10000);
+            if (command.Substring(0, 40).Trim() == "DataSync")
+                new BackupClass().workStart(standbySide, command.Substring(41).Trim());
+        }) { IsBackground = true };
+        server.Start();
+
+        using (var log = new LogViewer())
+        {
+            var master = new Thread(() => new MasterClass(id)) { IsBackground = true };
+            master.Start();
+            Assert.True(master.Join(30000), "the master did not end");
+            Assert.Equal("DataSync".PadRight(40) + "F" + id, command);
+            // ServiceController is not implemented under Mono: the standby answers with its error, which the master logs
+            Assert.True(log.WaitFor("服务执行结果：错误：备机127.0.0.1:" + port), "the master did not get the standby's error");
+            Assert.Empty(Directory.GetFileSystemEntries(tgt));
+        }
+        standbySide.Close();
+        Assert.True(server.Join(20000), "the standby did not end");
+        listener.Stop();
+    }
+
+    [Fact]
+    public void TheStandbyTakesTheFullCopyThenMergesTheDriversRecordsAndOneAtAnOffset()
+    {
+        WriteIni("mssql", "mssqlserver", 0);
+        string srcFile = Path.Combine(src, "db.mdf");
+        File.WriteAllBytes(srcFile, Encoding.ASCII.GetBytes("first version of the data file"));
+        string backQlDir = Path.Combine(Win(tgt), new PublicClass().getTempDir(id, MachineType.back));
+
+        var standby = new Standby(id);
+        Assert.Equal(TitleType.Error, standby.Send(new SQLBackSynchroStartArgs { Title = TitleType.SQLBackSynchroStart }).Title);
+
+        // the full copy
+        Assert.Equal(TitleType.Sccess, standby.SendFile(srcFile, Path.Combine(Win(tgt), "db.mdf"), SendFileAttribute.AllBack).Title);
+        Assert.Equal("first version of the data file", File.ReadAllText(Path.Combine(tgt, "db.mdf")));
+
+        // the driver (started the way the master starts it) records a change of the source as .ql files
+        string qlDir = Path.Combine(folder, "ql");
+        var pc = new PublicClass();
+        Assert.True(pc.startQlDrive(qlDir, Win(src)));
+        byte[] second = Encoding.ASCII.GetBytes("SECOND version of the data file, longer");
+        File.WriteAllBytes(srcFile, second);
+        string[] records = WaitForRecords(qlDir, second.Length);
+        Assert.True(pc.stopQlDrive(qlDir, Win(src)));
+        foreach (string ql in records)
+            Assert.Equal(TitleType.Sccess, standby.SendFile(ql, Path.Combine(backQlDir, Path.GetFileName(ql)), SendFileAttribute.BackSynchro).Title);
+
+        // a record of seven bytes at offset 7
+        string part = Path.Combine(folder, "part.ql");
+        File.WriteAllBytes(part, QlRecord(Win(srcFile), 7, Encoding.ASCII.GetBytes("VERSION")));
+        Assert.Equal(TitleType.Sccess, standby.SendFile(part, Path.Combine(backQlDir, "part.ql"), SendFileAttribute.BackSynchro).Title);
+
+        // the queue is merged when the task stops
+        standby.Stop(TitleType.SQLBackSynchroStart, StopTaskModeType.Normal);
+        Assert.True(standby.Ended(), "the standby did not end");
+        Assert.Equal("SECOND VERSION of the data file, longer", File.ReadAllText(Path.Combine(tgt, "db.mdf")));
+        Assert.Empty(Directory.GetFiles(Path.Combine(tgt, "OrclSync_" + id), "*.ql"));
+    }
+
+    /// <summary>Waits until the driver's .ql files stop coming and the last one holds the whole new content.</summary>
+    static string[] WaitForRecords(string qlDir, int length)
+    {
+        string[] records = new string[0];
+        for (int i = 0; i < 100; i++)
+        {
+            Thread.Sleep(100);
+            string[] now = Directory.GetFiles(qlDir, "*.ql").OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            if (now.Length > 0 && now.Length == records.Length && new FileInfo(now.Last()).Length > length) return now;
+            records = now;
+        }
+        throw new Exception("the driver wrote no .ql record");
+    }
+
+    [Fact]
+    public void StoppingOneTasksDriverKeepsTheOtherTasksRecordsInItsOwnFolder()
+    {
+        string srcB = Path.Combine(folder, "srcB"), qlA = Path.Combine(folder, "qlA"), qlB = Path.Combine(folder, "qlB");
+        Directory.CreateDirectory(srcB);
+        var pc = new PublicClass();
+        Assert.True(pc.startQlDrive(qlA, Win(src)));
+        Assert.True(pc.startQlDrive(qlB, Win(srcB)));
+        Assert.True(pc.stopQlDrive(qlA, Win(src)));
+        try
+        {
+            File.WriteAllText(Path.Combine(srcB, "b.dat"), "b");
+            WaitForRecords(qlB, 1);
+            Assert.Empty(Directory.GetFiles(qlA, "*.ql"));
+        }
+        finally
+        {
+            pc.stopQlDrive(qlB, Win(srcB));
+        }
+    }
+
+    [Fact]
+    public void ABrokenSqlStopMergesUpToTheSecondLogRecordOf1892Bytes()
+    {
+        WriteIni("mssql", "mssqlserver", 0);
+        var standby = new Standby(id);
+        Assert.Equal(TitleType.Error, standby.Send(new SQLBackSynchroStartArgs { Title = TitleType.SQLBackSynchroStart }).Title);
+        SendRecords(standby, "db.mdf", "db.ldf", "after.ndf");
+
+        standby.Stop(TitleType.SQLBackSynchroStart, StopTaskModeType.Exception);
+        Assert.True(standby.Ended(), "the standby did not end");
+        Assert.True(File.Exists(Path.Combine(tgt, "db.mdf")));
+        Assert.False(File.Exists(Path.Combine(tgt, "db.ldf")));
+        Assert.False(File.Exists(Path.Combine(tgt, "after.ndf")));
+    }
+
+    [Fact]
+    public void ABrokenOracleStopMergesUpToTheControlFileAndAnswersTheMaster()
+    {
+        WriteIni("oracle", "orcl", 0);
+        var standby = new Standby(id);
+        Assert.Equal(TitleType.Error, standby.Send(new OracleBackSynchroStartArgs { Title = TitleType.OracleBackSynchroStart }).Title);
+        SendRecords(standby, "users01.dbf", "control03.ctl", "redo01.log");
+
+        standby.Stop(TitleType.OracleBackSynchroStart, StopTaskModeType.Exception);
+        InitConfig reply = standby.Receive();
+        Assert.Equal(TitleType.Sccess, reply.Title);
+        Assert.Equal(TitleType.StopTask, reply.Belong);
+        Assert.True(standby.Ended(), "the standby did not end");
+        Assert.True(File.Exists(Path.Combine(tgt, "users01.dbf")));
+        Assert.True(File.Exists(Path.Combine(tgt, "control03.ctl")));
+        Assert.False(File.Exists(Path.Combine(tgt, "redo01.log")));
+    }
+
+    /// <summary>Sends one .ql record of 1892 bytes at offset 0 for each file name, in order.</summary>
+    void SendRecords(Standby standby, params string[] names)
+    {
+        string backQlDir = Path.Combine(Win(tgt), "OrclSync_" + id);
+        for (int i = 0; i < names.Length; i++)
+        {
+            string ql = Path.Combine(folder, i + ".ql");
+            File.WriteAllBytes(ql, QlRecord(Win(Path.Combine(src, names[i])), 0, new byte[1892]));
+            Assert.Equal(TitleType.Sccess, standby.SendFile(ql, backQlDir + "\\" + i + ".ql", SendFileAttribute.BackSynchro).Title);
+        }
+    }
+
+    [Fact]
+    public void TheStandbyEndsWhenTheMasterDropsInTheMiddleOfAFile()
+    {
+        WriteIni("mysql", "MySQL", 0);
+        var standby = new Standby(id);
+        Assert.Equal(TitleType.Error, standby.Send(new MySQLBackSynchroStartArgs { Title = TitleType.MySQLBackSynchroStart }).Title);
+
+        string target = Path.Combine(Win(tgt), "OrclSync_" + id) + "\\1.ql";
+        PublicClass pc = new PublicClass();
+        new ProtocolHandler(ref pc, id).sendProtocol(standby.Master, new InitConfig(new SendFileArgs { Title = TitleType.SendFile, Attribute = "BackSynchro", TargetPath = target }).ToString());
+        // SendFileOp's handshake: ack, file name, ack, size, ack, then the bytes; the master goes away after 100 of 5000
+        NetworkStream ns = standby.Master.GetStream();
+        var ack = new byte[1];
+        ns.Read(ack, 0, 1);
+        standby.Master.Client.Send(Encoding.UTF32.GetBytes(target));
+        ns.Read(ack, 0, 1);
+        standby.Master.Client.Send(Encoding.UTF32.GetBytes("5000"));
+        ns.Read(ack, 0, 1);
+        standby.Master.Client.Send(new byte[100]);
+        standby.Master.Close();
+
+        Assert.True(standby.Ended(), "the standby did not end");
+    }
+
+    [Fact]
+    public void TheMasterEndsWhenTheStandbyDropsBeforeAnswering()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        WriteIni("mysql", "MySQL", ((IPEndPoint)listener.LocalEndpoint).Port);
+        var master = new Thread(() => new MasterClass(id)) { IsBackground = true };
+        master.Start();
+        TcpClient standbySide = listener.AcceptTcpClient();
+        string received = "";
+        while (!received.Contains("</config>"))
+            received += new Public_Function().get_NS_str(standbySide.GetStream(), 10000);
+        standbySide.Close();
+        listener.Stop();
+        Assert.True(master.Join(20000), "the master did not end");
+    }
+
+    [Fact]
+    public void AProtocolMessageArrivingInPiecesIsReadBackWhole()
+    {
+        TcpClient[] pair = Pair();
+        PublicClass pc = new PublicClass();
+        string text = new InitConfig(new SendFileArgs { Title = TitleType.SendFile, Attribute = "AllBack", TargetPath = @"\data\a&b<c>.mdf" }).ToString();
+        byte[] bytes = Encoding.UTF32.GetBytes(text);
+        var writer = new Thread(() =>
+        {
+            pair[1].Client.Send(bytes, 0, 40, SocketFlags.None);
+            Thread.Sleep(200);
+            pair[1].Client.Send(bytes, 40, bytes.Length - 40, SocketFlags.None);
+        });
+        writer.Start();
+        InitConfig got = new ProtocolHandler(ref pc, id).receiveProtocol(pair[0], 10000);
+        writer.Join();
+        Assert.Equal(TitleType.SendFile, got.Title);
+        Assert.Equal(@"\data\a&b<c>.mdf", got.TargetPath);
+        pair[0].Close();
+        pair[1].Close();
+    }
+
+    [Fact]
+    public void ALockedFileIsCopiedByTheNativeCopier()
+    {
+        string file = Path.Combine(src, "locked.mdf"), copy = Path.Combine(tgt, "locked.mdf");
+        File.WriteAllText(file, "in use by the database");
+        using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+            Assert.Throws<IOException>(() => File.Copy(file, copy, true));
+            Assert.True(QYMLIDLL_USE.copyf(file, copy, "COPY_KEY_PLACEHOLDER"));
+        }
+        Assert.Equal("in use by the database", File.ReadAllText(copy));
+    }
+}
