@@ -71,7 +71,7 @@ public class TelveNorTests : IDisposable
     {
         public readonly TcpClient Master;
         readonly ProtocolHandler ph;
-        readonly Thread thread;
+        public readonly Side Side;
 
         public Standby(string id)
         {
@@ -79,8 +79,7 @@ public class TelveNorTests : IDisposable
             Master = pair[0];
             PublicClass pc = new PublicClass();
             ph = new ProtocolHandler(ref pc, id);
-            thread = new Thread(() => new BackupClass().workStart(pair[1], id)) { IsBackground = true };
-            thread.Start();
+            Side = new Side(() => new BackupClass().workStart(pair[1], id));
         }
 
         public InitConfig Send(object args)
@@ -104,7 +103,25 @@ public class TelveNorTests : IDisposable
             ph.sendProtocol(Master, new InitConfig(new StopTaskArgs { Title = TitleType.StopTask, TaskName = task, StopTaskMode = mode }).ToString());
         }
 
-        public bool Ended() { return thread.Join(20000); }
+    }
+
+    /// <summary>One side of a session on its own thread; an exception out of it is not a clean end.</summary>
+    class Side
+    {
+        readonly Thread thread;
+        Exception failure;
+
+        public Side(Action run)
+        {
+            thread = new Thread(() => { try { run(); } catch (Exception e) { failure = e; } }) { IsBackground = true };
+            thread.Start();
+        }
+
+        public void EndsCleanly(string who)
+        {
+            Assert.True(thread.Join(30000), who + " did not end");
+            Assert.Null(failure);
+        }
     }
 
     /// <summary>Collects what the log centre pushes to a log viewer (both sides log through it).</summary>
@@ -156,27 +173,24 @@ public class TelveNorTests : IDisposable
         // the server's listener: a "DataSync" command starts the standby on that connection (006 MyTask)
         string command = null;
         TcpClient standbySide = null;
-        var server = new Thread(() =>
+        var server = new Side(() =>
         {
             standbySide = listener.AcceptTcpClient();
             command = new Public_Function().get_NS_str(standbySide.GetStream(), 10000);
             if (command.Substring(0, 40).Trim() == "DataSync")
                 new BackupClass().workStart(standbySide, command.Substring(41).Trim());
-        }) { IsBackground = true };
-        server.Start();
+        });
 
         using (var log = new LogViewer())
         {
-            var master = new Thread(() => new MasterClass(id)) { IsBackground = true };
-            master.Start();
-            Assert.True(master.Join(30000), "the master did not end");
+            new Side(() => new MasterClass(id)).EndsCleanly("the master");
             Assert.Equal("DataSync".PadRight(40) + "F" + id, command);
             // ServiceController is not implemented under Mono: the standby answers with its error, which the master logs
             Assert.True(log.WaitFor("服务执行结果：错误：备机127.0.0.1:" + port), "the master did not get the standby's error");
             Assert.Empty(Directory.GetFileSystemEntries(tgt));
         }
         standbySide.Close();
-        Assert.True(server.Join(20000), "the standby did not end");
+        server.EndsCleanly("the standby");
         listener.Stop();
     }
 
@@ -213,7 +227,7 @@ public class TelveNorTests : IDisposable
 
         // the queue is merged when the task stops
         standby.Stop(TitleType.SQLBackSynchroStart, StopTaskModeType.Normal);
-        Assert.True(standby.Ended(), "the standby did not end");
+        standby.Side.EndsCleanly("the standby");
         Assert.Equal("SECOND VERSION of the data file, longer", File.ReadAllText(Path.Combine(tgt, "db.mdf")));
         Assert.Empty(Directory.GetFiles(Path.Combine(tgt, "OrclSync_" + id), "*.ql"));
     }
@@ -262,7 +276,7 @@ public class TelveNorTests : IDisposable
         SendRecords(standby, "db.mdf", "db.ldf", "after.ndf");
 
         standby.Stop(TitleType.SQLBackSynchroStart, StopTaskModeType.Exception);
-        Assert.True(standby.Ended(), "the standby did not end");
+        standby.Side.EndsCleanly("the standby");
         Assert.True(File.Exists(Path.Combine(tgt, "db.mdf")));
         Assert.False(File.Exists(Path.Combine(tgt, "db.ldf")));
         Assert.False(File.Exists(Path.Combine(tgt, "after.ndf")));
@@ -280,7 +294,7 @@ public class TelveNorTests : IDisposable
         InitConfig reply = standby.Receive();
         Assert.Equal(TitleType.Sccess, reply.Title);
         Assert.Equal(TitleType.StopTask, reply.Belong);
-        Assert.True(standby.Ended(), "the standby did not end");
+        standby.Side.EndsCleanly("the standby");
         Assert.True(File.Exists(Path.Combine(tgt, "users01.dbf")));
         Assert.True(File.Exists(Path.Combine(tgt, "control03.ctl")));
         Assert.False(File.Exists(Path.Combine(tgt, "redo01.log")));
@@ -319,7 +333,21 @@ public class TelveNorTests : IDisposable
         standby.Master.Client.Send(new byte[100]);
         standby.Master.Close();
 
-        Assert.True(standby.Ended(), "the standby did not end");
+        standby.Side.EndsCleanly("the standby");
+    }
+
+    [Fact]
+    public void TheStandbyEndsWhenTheMasterDropsBetweenFiles()
+    {
+        WriteIni("oracle", "orcl", 0);
+        var standby = new Standby(id);
+        Assert.Equal(TitleType.Error, standby.Send(new OracleBackSynchroStartArgs { Title = TitleType.OracleBackSynchroStart }).Title);
+        string file = Path.Combine(src, "users01.dbf");
+        File.WriteAllText(file, "data");
+        Assert.Equal(TitleType.Sccess, standby.SendFile(file, Path.Combine(Win(tgt), "users01.dbf"), SendFileAttribute.AllBack).Title);
+        standby.Master.Close();
+
+        standby.Side.EndsCleanly("the standby");
     }
 
     [Fact]
@@ -328,15 +356,14 @@ public class TelveNorTests : IDisposable
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         WriteIni("mysql", "MySQL", ((IPEndPoint)listener.LocalEndpoint).Port);
-        var master = new Thread(() => new MasterClass(id)) { IsBackground = true };
-        master.Start();
+        var master = new Side(() => new MasterClass(id));
         TcpClient standbySide = listener.AcceptTcpClient();
         string received = "";
         while (!received.Contains("</config>"))
             received += new Public_Function().get_NS_str(standbySide.GetStream(), 10000);
         standbySide.Close();
         listener.Stop();
-        Assert.True(master.Join(20000), "the master did not end");
+        master.EndsCleanly("the master");
     }
 
     [Fact]
