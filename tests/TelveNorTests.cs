@@ -31,7 +31,8 @@ public class TelveNorTests : IDisposable
     {
         new TaskStateClass().SetTaskRequestState(id, "stop");
         LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
-        try { Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrclSync_" + id), true); } catch (IOException) { }
+        foreach (string dir in new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrclSync_" + id), folder })
+            try { Directory.Delete(dir, true); } catch (IOException) { }
     }
 
     static string Win(string path) { return path.Replace('/', '\\'); }
