@@ -42,7 +42,7 @@ namespace DatabaseBackup.FileWatcher
             for (int i = 0; i < regStrs.Length; i++)
             {
                 string[] sigReg = regStrs[i].Split('|');
-                if (regStrs.Length > 1 & i == 0)
+                if (i == 0)
                     strRtn = strRtn + "(" + sigReg[0] + ")";
                 else
                     strRtn = strRtn + "|(" + sigReg[0] + ")";

@@ -1010,7 +1010,7 @@ namespace DatabaseBackup.Transmission
 
             using (var qlWriteFile = new FileStream(_indexFile, FileMode.Open, FileAccess.ReadWrite))
             {
-                var writeSwt = new StreamWriter(qlWriteFile);
+                var writeSwt = new StreamWriter(qlWriteFile) { NewLine = "\r\n" };
 
                 //写入数据
                 //-2指从文件末尾向前移动 2 个字节
@@ -1026,7 +1026,7 @@ namespace DatabaseBackup.Transmission
                 else
                 {
                     //在这个数据文件的尾部写入如下内容  
-                    writeSwt.WriteLine("{0}{1}{2}{3}\r\n", "[*1sp1*]", fileName, "[*2sp2*]", fileLength);
+                    writeSwt.WriteLine("{0}{1}{2}{3}", "[*1sp1*]", fileName, "[*2sp2*]", fileLength);
                 }
 
                 //添加显式 Flush，确保没有东西留在文件流中

@@ -9,7 +9,7 @@ namespace DatabaseBackup.Transmission {
         /// Returns false instead of throwing when the socket rejects the option, so callers must
         /// check the result. A zero time or interval switches keep-alive off.
         /// </summary>
-        public static bool SetKeepAlive(Socket socket, uint time, uint interval) {
+        public static bool SetKeepAlive(this Socket socket, uint time, uint interval) {
             try {
                 uint[] vs = {
                     (uint) (time == 0 || interval == 0? 0 : 1),

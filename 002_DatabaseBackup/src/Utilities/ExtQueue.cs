@@ -134,6 +134,13 @@ namespace DatabaseBackup.Utilities
                     }
                 }
 
+                // Without a disk batch to read, the items enqueued in memory come next.
+                if (queueGet.Count == 0 && !isUsingCache)
+                {
+                    queueGet = queuePut;
+                    queuePut = new System.Collections.Generic.Queue<T>();
+                }
+
                 if (queueGet.Count > 0)
                 {
                     t = queueGet.Dequeue();
@@ -199,7 +206,7 @@ namespace DatabaseBackup.Utilities
                 }
                 else
                 {
-                    if (enQueue.Count < cacheSize)
+                    if (queuePut.Count < cacheSize)
                     {
                         queuePut.Enqueue(t);
                         count++;

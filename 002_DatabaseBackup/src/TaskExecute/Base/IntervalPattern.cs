@@ -124,6 +124,9 @@ namespace DatabaseBackup.TaskExecute.Base
                                     nextDateTime = dateTime.Date.AddDays(tInterval - mod).AddMilliseconds(timeSpan.TotalMilliseconds);
                             }
                             break;
+                        case IntervalType.SpecialTime:
+                            nextDateTime = _intervalStrategy.SpecialRunTime;
+                            break;
                         default:
                             if (_intervalStrategy.SpecificRunTime == null)
                                 throw new Exception("备份周期格式有误");

@@ -59,7 +59,7 @@ namespace DatabaseBackup.TaskExecute.Invoker
         {
             try
             {
-                while (Status == DatabaseBackup.TaskStatus.StartStatus)
+                while (Status == TaskStatus.StartStatus)
                 {
                     SendData sendData = SendFileOpWraper.ReceiveToSendData(_bufferSize);
 
@@ -216,13 +216,8 @@ namespace DatabaseBackup.TaskExecute.Invoker
                     SetManageType smtype = bsmp.SetManageType;
                     int keepnum = smtype.KeepNumOf;
                     var idxPath = TaskInstance.Remote.TargetPath;
-                    string sourcedata = TaskInstance.Master.SourceData;
-                    string[] inputs = sourcedata.Split(new string[] { "[*1sp1*]", "[*2sp2*]" }, StringSplitOptions.RemoveEmptyEntries);
-
-                    for (int i = 0; i < inputs.Length; i = i + 2)
+                    foreach (string sid in TaskInstance.Master.SidDictionary.Keys)
                     {
-                        string sid = inputs[i];
-
                         IndexData indexData = new IndexData(CurrentId, Path.Combine(idxPath, sid + "_index.index"), keepnum);
                         _mainIndexOperator.AddOrRemoveIndex(indexData, null, null);
                     }

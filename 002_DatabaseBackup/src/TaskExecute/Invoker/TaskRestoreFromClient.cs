@@ -47,9 +47,9 @@ namespace DatabaseBackup.TaskExecute.Invoker
                 TcpClient client = new TcpClient(TaskInstance.Remote.BackUpIP, Convert.ToInt32(TaskInstance.Remote.BackUpPort));
 
                 byte[] cmd = new byte[10000];
-                byte[] cmdControl = Encoding.UTF32.GetBytes("oraclebackupconnect");
+                byte[] cmdControl = Encoding.UTF32.GetBytes("oraclebackupconnect".PadRight(40, ' '));
                 byte[] cmdID = Encoding.UTF32.GetBytes("f" + taskID);
-                Array.Copy(cmdID, 0, cmd, 41, cmdID.Length);
+                Array.Copy(cmdID, 0, cmd, cmdControl.Length, cmdID.Length);
                 Array.Copy(cmdControl, cmd, cmdControl.Length);
 
                 client.GetStream().Write(cmd, 0, cmd.Length);

@@ -83,8 +83,8 @@ namespace DatabaseBackup.TaskExecute.Invoker
                     if (!Directory.Exists(filePath)) Directory.CreateDirectory(filePath);
                 }
             }
-            else if ((TaskInstance.Task.Tasktype == TaskType.Recovery &&
-                     TaskInstance.Remote.BackUpIP == "127.0.0.1") || TaskInstance.Master.MasterIP == TaskInstance.Remote.BackUpIP)
+            else if (TaskInstance.Task.Tasktype == TaskType.Recovery &&
+                     (TaskInstance.Remote.BackUpIP == "127.0.0.1" || TaskInstance.Master.MasterIP == TaskInstance.Remote.BackUpIP))
             {
                 #region 恢复模式为先恢复至备份机,再拷贝至现场机
                 // 得到备份路径
@@ -272,7 +272,7 @@ namespace DatabaseBackup.TaskExecute.Invoker
 
                         SendData sd = new SendData(CurrentId,
                                                    Cmd.
-                                                       ChangeToCloseNetSendDataSignOnceFullBackup);
+                                                       OneFullBackupComplete);
                         EnQueue(sd);
                     }
                 }

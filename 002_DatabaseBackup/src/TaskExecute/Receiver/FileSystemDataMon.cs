@@ -180,7 +180,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     }
                     else
                     {
-                        File.Delete(fileName);
+                        FileUtilities.DeleteToRecycle(fileName);
                         if (TaskExecuteBase.ShowInfo) TaskExecuteBase.OnDoSomething(new FilesArgs(fileName,"回收站", "删除单个文件"));
                     }
                 }
@@ -212,7 +212,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
 
             String targetName =  StringUtilities.ExtractFilename(backPath);
 
-            SendData sendData = new SendData(TaskExecuteBase.CurrentId, SendDataType.file, backPath,
+            SendData sendData = new SendData(TaskExecuteBase.CurrentId, SendDataType.Ql, backPath,
                 Path.Combine(Path.Combine(qlIndexDir, timestring), targetName), lastDir);
 
             // This is the queue length read before this item is added.

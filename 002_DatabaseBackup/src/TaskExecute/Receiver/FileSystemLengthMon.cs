@@ -104,7 +104,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
             {
                 FileInfo fileInfo = new FileInfo(path);
 
-                SendData data = new SendData(TaskExecuteBase.CurrentId, SendDataType.FileData, path, fileInfo.Length.ToString(), Cmd.FileLength);
+                SendData data = new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, path, fileInfo.Length.ToString(), Cmd.BackupFileGrow);
 
                 TaskExecuteBase.EnQueue(data);
             }

@@ -106,7 +106,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     while (!ChangeIndex(data))
                     {
                         Thread.Sleep(1000);
-                        if (log != null) log.LogWrite(data.Content, "更改索引失败：" + data.FileName + data.Content);
+                        if (log != null) log.LogWrite(data.CurrentId, "更改索引失败：" + data.FileName + data.Content);
                     }
                 }
             }

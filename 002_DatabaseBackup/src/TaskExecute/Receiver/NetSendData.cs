@@ -209,7 +209,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                 if ((sendData.Types != SendDataType.Cmd))
                 {
                     long lFileSize;
-                    if (!FileUtilities.CheckFileUsing(sendData.Source, out lFileSize))
+                    if (FileUtilities.CheckFileUsing(sendData.Source, out lFileSize))
                         return false;
                 }
 

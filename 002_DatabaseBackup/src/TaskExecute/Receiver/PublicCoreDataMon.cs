@@ -1,4 +1,5 @@
 using DatabaseBackup.TaskExecute.Base;
+using PublicCoreDriver;
 using DatabaseBackup.Utilities;
 using System;
 using System.Collections;
@@ -129,9 +130,10 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     // actually removed.
                     for (int m = 0; m < sourcePath.Count; m++)
                     {
-                        if (PublicDriverClass.MonitorPath.Contains(sourcePath[m]))
+                        string monitorPath = StringUtilities.RTrimText((string)sourcePath[m], @"\");
+                        if (PublicDriverClass.MonitorPath.Contains(monitorPath))
                         {
-                            PublicDriverClass.MonitorPath.Remove(sourcePath[m]);
+                            PublicDriverClass.MonitorPath.Remove(monitorPath);
                             i++;
                         }
                     }

@@ -73,7 +73,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Backup
                         + StringUtilities.DecodPath(fileLine);
 
                     var desIndex = Path.Combine(TaskExecuteBase.TaskInstance.Remote.TargetPath, sid + "_index.index");
-                    SendData idx = new SendData(TaskExecuteBase.CurrentId, SendDataType.File, desIndex, source, Cmd.CreateIndex);
+                    SendData idx = new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, desIndex, source, Cmd.CreateIndex);
                     TaskExecuteBase.EnQueue(idx);
                     #endregion
                     //主体文件

@@ -140,7 +140,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                                 double dev = Math.Abs(deviation.TotalSeconds);
                                 if (dev > allowDeviation)
                                 {
-                                    TaskExecuteBase.EnQueue(new SendData(TaskExecuteBase.CurrentId, SendDataType.Error, "欲恢复的数据不存在", null, Cmd.HaveNoFileCmd));
+                                    TaskExecuteBase.EnQueue(new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, "欲恢复的数据不存在", null, Cmd.Abort));
                                     return;
                                 }
                             }
@@ -151,7 +151,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                                 var preTime = Convert.ToDateTime(result[0]);
                                 if (restoreDt < preTime)  // 这里要确保前后都没有有效的备份集
                                 {
-                                    TaskExecuteBase.EnQueue(new SendData(TaskExecuteBase.CurrentId, SendDataType.Error, "欲恢复的数据不存在", null, Cmd.HaveNoFileCmd));
+                                    TaskExecuteBase.EnQueue(new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, "欲恢复的数据不存在", null, Cmd.Abort));
                                     return;
                                 }
                             }
@@ -179,7 +179,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                                             var qlCompareTime = Convert.ToDateTime(qlresult[0]);
                                             if ((restoreDt - qlCompareTime).TotalSeconds > allowDeviation)
                                             {
-                                                TaskExecuteBase.EnQueue(new SendData(TaskExecuteBase.CurrentId, SendDataType.Error, "欲恢复的数据不存在", null, Cmd.HaveNoFileCmd));
+                                                TaskExecuteBase.EnQueue(new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, "欲恢复的数据不存在", null, Cmd.Abort));
                                                 return;
                                             }
                                         }
@@ -191,7 +191,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                                     double dev = Math.Abs(deviation.TotalSeconds);
                                     if (dev > allowDeviation)
                                     {
-                                        TaskExecuteBase.EnQueue(new SendData(TaskExecuteBase.CurrentId, SendDataType.Error, "欲恢复的数据不存在", null, Cmd.HaveNoFileCmd));
+                                        TaskExecuteBase.EnQueue(new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, "欲恢复的数据不存在", null, Cmd.Abort));
                                         return;
                                     }
                                 }
@@ -213,7 +213,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                         {
                             // A set RestoreNewPath sends every file into that one directory
                             // instead of the original directories.
-                            SendData sda = new SendData(TaskExecuteBase.CurrentId, SendDataType.File, file, !string.IsNullOrEmpty(cmdFileName) ? Path.Combine(cmdFileName, StringUtilities.ExtractFilename(file)) : Path.Combine(value, StringUtilities.ExtractFilename(file)), Cmd.RestoreToTempDic);
+                            SendData sda = new SendData(TaskExecuteBase.CurrentId, SendDataType.Files, file, !string.IsNullOrEmpty(cmdFileName) ? Path.Combine(cmdFileName, StringUtilities.ExtractFilename(file)) : Path.Combine(value, StringUtilities.ExtractFilename(file)), Cmd.Restore);
                             sda.RemainNum = TaskExecuteBase.GetQueueCount();
                             TaskExecuteBase.EnQueue(sda);
                         }
@@ -221,7 +221,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                 }
                 else  //就木有找到，那跑什么.....
                 {
-                    SendData sd = new SendData(TaskExecuteBase.CurrentId, SendDataType.Error, "任务不存在，没办法进行恢复", null, Cmd.HaveNoFileCmd);
+                    SendData sd = new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, "任务不存在，没办法进行恢复", null, Cmd.Abort);
                     TaskExecuteBase.EnQueue(sd);
                     Status = TaskStatus.StopStatus;
                     return;
@@ -252,7 +252,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                                 for (int i = 2; i < infos.Length; i++)
                                 {
                                     var lostInfos = infos[i].Split(new string[] { "[*2sp2*]" }, StringSplitOptions.RemoveEmptyEntries);
-                                    SendData lost = new SendData(TaskExecuteBase.CurrentId, SendDataType.Error, lostInfos[0], lostInfos[1], Cmd.LostFile);
+                                    SendData lost = new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, lostInfos[0], lostInfos[1], Cmd.RestoreFileGrow);
                                     TaskExecuteBase.EnQueue(lost);
                                 }
                             }
@@ -272,13 +272,13 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                 }
 
                 // The end marker is queued only after all data and rollback files.
-                SendData sda0 = new SendData(TaskExecuteBase.CurrentId, Cmd.RestoreToTempDicEnd);
+                SendData sda0 = new SendData(TaskExecuteBase.CurrentId, Cmd.Complete);
                 TaskExecuteBase.EnQueue(sda0);
                 Status = TaskStatus.StopStatus;
             }
             catch (Exception ex)
             {
-                SendData sda0 = new SendData(TaskExecuteBase.CurrentId, SendDataType.Error, "任务处理异常：" + ex.Message, null, Cmd.HaveNoFileCmd);
+                SendData sda0 = new SendData(TaskExecuteBase.CurrentId, SendDataType.Cmd, "任务处理异常：" + ex.Message, null, Cmd.Abort);
                 TaskExecuteBase.EnQueue(sda0);                
                 TaskExecuteBase.OnOccurError(new TaskExceptionArgs(true, ex));
                 LogWrite(ex.ToString());
@@ -316,7 +316,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
             {
                 string q = file;
                 // The target name gets the prefix "re" and goes into the rollback temp directory.
-                SendData sda = new SendData(TaskExecuteBase.CurrentId, SendDataType.QlFile, q, Path.Combine(TaskExecuteBase.QlTempPath, "re" + StringUtilities.ExtractFilename(q)), Cmd.RestoreToTempDic);
+                SendData sda = new SendData(TaskExecuteBase.CurrentId, SendDataType.Ql, q, Path.Combine(TaskExecuteBase.QlTempPath, "re" + StringUtilities.ExtractFilename(q)), Cmd.Restore);
                 sda.RemainNum = TaskExecuteBase.GetQueueCount();
                 TaskExecuteBase.EnQueue(sda);
             }
@@ -344,8 +344,8 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                 throw new ArgumentNullException();
             // For example, "D:\ql\4096.ql" gives "4096.ql", and the number before the first dot
             // gives 4096; a name that is not numeric throws FormatException.
-            int indexA = compareA.LastIndexOf('\\') + 1;    //+1 表示去除掉'\\'符号
-            int indexB = compareB.LastIndexOf('\\') + 1;
+            int indexA = compareA.LastIndexOfAny(new char[] { '\\', '/' }) + 1;    //+1 表示去除掉'\\'符号
+            int indexB = compareB.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
             string tempA = compareA.Substring(indexA);
             string tempB = compareB.Substring(indexB);
             ulong A = Convert.ToUInt64(tempA.Split('.')[0]);
