@@ -498,7 +498,6 @@ namespace DatabaseBackup.Transmission
                 sendBinaryReader = new BinaryReader(sendFileStream);
                 sendBinaryReader.BaseStream.Seek(0, SeekOrigin.Begin);
                 var fileLen = sendFileStream.Length;
-                if (fileLen == 0) return true;
                 var headbyte = BitConverter.GetBytes(fileLen);
                 Array.Copy(headbyte, 0, sendTotalBytes, 4, headbyte.Length);
                 long sendLen = 0;
@@ -601,8 +600,8 @@ namespace DatabaseBackup.Transmission
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
-                    _tcpClientNet.Client.Send(replaySend);
                 }
+                _tcpClientNet.Client.Send(replaySend); //空文件也回应
                 receiveBWriter.Flush();
                 receiveFStream.Flush();
             }
@@ -802,8 +801,8 @@ namespace DatabaseBackup.Transmission
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
-                    _tcpClientNet.Client.Send(replaySend);
                 }
+                _tcpClientNet.Client.Send(replaySend); //空文件也回应
                 receiveBWriter.Flush();
                 receiveFStream.Flush();
             }
@@ -892,8 +891,8 @@ namespace DatabaseBackup.Transmission
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
-                    _tcpClientNet.Client.Send(replaySend);
                 }
+                _tcpClientNet.Client.Send(replaySend); //空文件也回应
                 receiveFStream.Flush();
             }
             result = true;
@@ -968,7 +967,7 @@ namespace DatabaseBackup.Transmission
         private void CreateIndexByCheckPoint(string fileName)
         {
             var point = StringUtilities.ExtractPath(fileName);
-            point = StringUtilities.RTrimText(point, "\\");
+            point = StringUtilities.RTrimText(point, Path.DirectorySeparatorChar.ToString());
             _restorePoint = Path.GetFileName(point);
             //将检查点写入记录文件
             string fileNam = _restorePoint.Split('_')[1];

@@ -63,12 +63,12 @@ namespace DatabaseBackup.Utilities
         }
 
         /// <summary>
-        /// 文件所在的目录，以 \ 结尾
+        /// 文件所在的目录，以目录分隔符结尾
         /// </summary>
         public static string ExtractPath(this string path)
         {
             int index = path.LastIndexOfAny(PathSeparators);
-            return index < 0 ? string.Empty : path.Substring(0, index) + "\\";
+            return index < 0 ? string.Empty : path.Substring(0, index) + Path.DirectorySeparatorChar;
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace DatabaseBackup.Utilities
         /// </summary>
         public static string GetLastDir(string filePath)
         {
-            return ExtractFilename(filePath.ExtractPath().RTrimText("\\"));
+            return ExtractFilename(filePath.ExtractPath().RTrimText(Path.DirectorySeparatorChar.ToString()));
         }
     }
 }

@@ -214,8 +214,7 @@ namespace DatabaseBackup.TaskExecute.Base
             {
                 operComm.Stop();
             }
-            if (!string.IsNullOrEmpty(currentId) && TaskExecuteManager.GetInvoker(currentId) == this)
-                TaskExecuteManager.RemoveInvoker(currentId);
+            RemoveInvoker();
         }
 
         public virtual void Suspend()
@@ -285,6 +284,16 @@ namespace DatabaseBackup.TaskExecute.Base
                 operComm.Dispose();
             }
             if (sendFileOpWraper != null) sendFileOpWraper.Dispose();
+            RemoveInvoker();
+        }
+
+        /// <summary>
+        /// 不再运行的任务从 TaskExecuteManager 中去掉
+        /// </summary>
+        private void RemoveInvoker()
+        {
+            if (!string.IsNullOrEmpty(currentId) && TaskExecuteManager.GetInvoker(currentId) == this)
+                TaskExecuteManager.RemoveInvoker(currentId);
         }
 
         #endregion
