@@ -94,6 +94,7 @@ public sealed class DatabaseBackupRun : IDisposable
     public DateTime QlPoint;
     public bool RegisteredWhileRunning;
     public bool RegisteredAfterStop;
+    public bool MonitoredAfterStop;
     private readonly List<string> workFolders = new List<string>();
 
     public DatabaseBackupRun()
@@ -113,7 +114,8 @@ public sealed class DatabaseBackupRun : IDisposable
 
         using (BackupServerSide server = new BackupServerSide())
         {
-            WriteTaskIni(TaskId, "2", "orcl[*1sp1*]" + Source, server.Port,
+            // the source folder written as a user enters it, with a trailing \
+            WriteTaskIni(TaskId, "2", "orcl[*1sp1*]" + Source + "\\", server.Port,
                 DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*]0");
             TaskServerInvoker invoker = new TaskServerInvoker(TaskId);
             workFolders.Add(invoker.QlTempPath);
@@ -126,11 +128,15 @@ public sealed class DatabaseBackupRun : IDisposable
                     Directory.GetFiles(Source).All(f => SameFile(f, Path.Combine(d, "0", Path.GetFileName(f))))));
                 RegisteredWhileRunning = TaskExecuteManager.GetInvoker(TaskId) != null;
 
-                File.AppendAllText(Path.Combine(Source, "users.dbf"), "changed after the full copy");
-                ChangedContent = File.ReadAllBytes(Path.Combine(Source, "users.dbf"));
+                // two changes after the full copy, each arriving as .ql records
                 string qlIndex = Path.Combine(SetDir, "ql_index");
-                QlContent = WaitFor(() => !Directory.Exists(qlIndex) ? null : Directory.GetFiles(qlIndex, "*.ql", SearchOption.AllDirectories)
-                    .Select(ReadQlContent).FirstOrDefault(c => c != null && c.SequenceEqual(ChangedContent)));
+                foreach (string change in new[] { "first change", "second change" })
+                {
+                    File.AppendAllText(Path.Combine(Source, "users.dbf"), change);
+                    ChangedContent = File.ReadAllBytes(Path.Combine(Source, "users.dbf"));
+                    QlContent = WaitFor(() => !Directory.Exists(qlIndex) ? null : Directory.GetFiles(qlIndex, "*.ql", SearchOption.AllDirectories)
+                        .Select(ReadQlContent).FirstOrDefault(c => c != null && c.SequenceEqual(ChangedContent)));
+                }
             }
             finally
             {
@@ -139,6 +145,7 @@ public sealed class DatabaseBackupRun : IDisposable
                 server.WaitForConnectionsToEnd();
             }
             RegisteredAfterStop = TaskExecuteManager.GetInvoker(TaskId) != null;
+            MonitoredAfterStop = PublicCoreDriver.PublicDriverClass.MonitorPath.Contains(Source);
         }
         IndexText = File.ReadAllText(Path.Combine(Target, "orcl_index.index"));
         string lastPoint = File.ReadAllLines(Path.Combine(SetDir, "ql_index", "ql_index.index")).Last(l => l.Length > 0);
@@ -216,7 +223,7 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
         Assert.Matches(@"^orcl_\d{14}$", setName);
         // one index line: set time, set folder, the source folders of the set
         Assert.Equal(DateTime.ParseExact(setName.Substring(5), "yyyyMMddHHmmss", null).ToString("yyyy-MM-dd HH:mm:ss")
-            + "[*1sp1*]" + setName + "[*1sp1*]0[*2sp2*]" + backup.Source + "\r\n", backup.IndexText);
+            + "[*1sp1*]" + setName + "[*1sp1*]0[*2sp2*]" + backup.Source + "\\\r\n", backup.IndexText);
         Assert.Equal(0, new FileInfo(Path.Combine(backup.SetDir, "0", "temp.log")).Length);
         // the change arrived as a .ql record under a checkpoint of the set
         Assert.Equal(backup.ChangedContent, backup.QlContent);
@@ -224,6 +231,8 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
         // TaskExecuteManager keeps the running task, and lets it go when it stops
         Assert.True(backup.RegisteredWhileRunning);
         Assert.False(backup.RegisteredAfterStop);
+        // the source folder is no longer monitored once the task stops
+        Assert.False(backup.MonitoredAfterStop);
     }
 
     [Fact]
@@ -292,15 +301,7 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
             ini.Write("Master", "SourceData", "a[*1sp1*]/data/a1[*2sp2*]/data/a2[*0sp0*]b[*1sp1*]/data/b1");
             ini.Write("Remote", "TargetPath", target);
 
-            TcpClient client = new TcpClient();
-            client.Connect(IPAddress.Loopback, server.Port);
-            byte[] cmd = new byte[10000];
-            byte[] cmdControl = Encoding.UTF32.GetBytes("oraclebackupconnect".PadRight(40, ' '));
-            Array.Copy(cmdControl, cmd, cmdControl.Length);
-            byte[] cmdID = Encoding.UTF32.GetBytes("f" + id);
-            Array.Copy(cmdID, 0, cmd, cmdControl.Length, cmdID.Length);
-            client.GetStream().Write(cmd, 0, cmd.Length);
-            using (SendFileOpWraper sender = new SendFileOpWraper(client, LogManager.GetInstance()))
+            using (SendFileOpWraper sender = Connect(server.Port, id))
             {
                 Assert.True(sender.SendAnyData(new SendData(id, Cmd.ClearBackupSet)));
                 DatabaseBackupRun.WaitFor(() => Directory.Exists(Path.Combine(target, "a_20240102120000"))
@@ -315,6 +316,61 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
             Assert.Equal(new[] { "2024-01-03 12:00:00[*1sp1*]" + sid + "_20240103120000[*1sp1*]0[*2sp2*]/data" },
                 File.ReadAllLines(Path.Combine(target, sid + "_index.index")));
         }
+    }
+
+    [Fact]
+    public void DataFileGrowthIsRecordedOnTheCheckpointAndRestoredAsTheFileLength()
+    {
+        // a copy of the set, so that the other tests keep theirs
+        string target = Path.Combine(backup.Root, "grow");
+        foreach (string dir in Directory.GetDirectories(backup.Target, "*", SearchOption.AllDirectories))
+            Directory.CreateDirectory(dir.Replace(backup.Target, target));
+        foreach (string file in Directory.GetFiles(backup.Target, "*", SearchOption.AllDirectories))
+            File.Copy(file, file.Replace(backup.Target, target));
+        string qlIndex = Path.Combine(target, Path.GetFileName(backup.SetDir), "ql_index", "ql_index.index");
+        // an index whose last line has no line end yet
+        File.WriteAllText(qlIndex, File.ReadAllText(qlIndex).TrimEnd('\r', '\n'));
+        string id = "grw" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        string dataFile = Path.Combine(backup.Source, "users.dbf");
+        using (BackupServerSide server = new BackupServerSide())
+        {
+            var ini = new DatabaseBackup.TaskClass.IniFile(TaskStateClass.TaskconfigFilePath + id + ".ini");
+            ini.Write("Task", "Tasktype", "2");
+            ini.Write("Task", "Datatype", "1");
+            ini.Write("Master", "SourceData", "orcl[*1sp1*]" + backup.Source);
+            ini.Write("Remote", "TargetPath", target);
+            using (SendFileOpWraper sender = Connect(server.Port, id))
+            {
+                // as FileSystemLengthMon reports a data file's new length
+                Assert.True(sender.SendAnyData(new SendData(id, SendDataType.Cmd, dataFile, "100000", Cmd.BackupFileGrow)));
+                Assert.True(sender.SendAnyData(new SendData(id, SendDataType.Cmd, dataFile, "120000", Cmd.BackupFileGrow)));
+            }
+            server.WaitForConnectionsToEnd();
+        }
+        string checkpoint = backup.QlPoint.ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]ql_" + backup.QlPoint.ToString("yyyyMMddHHmmss");
+        Assert.Equal(checkpoint + "[*1sp1*]" + dataFile + "[*2sp2*]100000[*1sp1*]" + dataFile + "[*2sp2*]120000\r\n",
+            File.ReadAllText(qlIndex));
+
+        string restoreTo = Path.Combine(backup.Root, "restore_grow");
+        TaskRestoreLocalInvoker invoker = new TaskRestoreLocalInvoker("orcl", target, backup.QlPoint, restoreTo);
+        Assert.Null(RunToEnd(invoker, invoker.Start));
+        byte[] restored = File.ReadAllBytes(Path.Combine(restoreTo, "users.dbf"));
+        Assert.Equal(120000, restored.Length);
+        Assert.Equal(backup.ChangedContent, restored.Take(backup.ChangedContent.Length).ToArray());
+    }
+
+    /// <summary>Connects to the backup server as the production side does: the oraclebackupconnect request, then frames.</summary>
+    private static SendFileOpWraper Connect(int port, string id)
+    {
+        TcpClient client = new TcpClient();
+        client.Connect(IPAddress.Loopback, port);
+        byte[] cmd = new byte[10000];
+        byte[] cmdControl = Encoding.UTF32.GetBytes("oraclebackupconnect".PadRight(40, ' '));
+        Array.Copy(cmdControl, cmd, cmdControl.Length);
+        byte[] cmdID = Encoding.UTF32.GetBytes("f" + id);
+        Array.Copy(cmdID, 0, cmd, cmdControl.Length, cmdID.Length);
+        client.GetStream().Write(cmd, 0, cmd.Length);
+        return new SendFileOpWraper(client, LogManager.GetInstance());
     }
 
     /// <summary>Starts the invoker, waits for its Completed or OccurError, stops it; returns the error text.</summary>
