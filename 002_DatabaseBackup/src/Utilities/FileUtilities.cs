@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using DatabaseBackup.CoreClass;
-using Microsoft.VisualBasic.FileIO;
 
 namespace DatabaseBackup.Utilities
 {
@@ -44,16 +43,23 @@ namespace DatabaseBackup.Utilities
         }
 
         /// <summary>
-        /// 把文件或目录删除到回收站，成功返回0
+        /// 把文件或目录删除到回收站（用户的 Trash 目录：files 下放删除的内容，info 下记原路径和删除时间），成功返回0
         /// </summary>
         public static int DeleteToRecycle(string path)
         {
             try
             {
-                if (Directory.Exists(path))
-                    FileSystem.DeleteDirectory(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+                string trash = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Trash");
+                string fullPath = Path.GetFullPath(path);
+                string name = Path.GetFileName(fullPath.TrimEnd(Path.DirectorySeparatorChar)) + "." + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+                Directory.CreateDirectory(Path.Combine(trash, "files"));
+                Directory.CreateDirectory(Path.Combine(trash, "info"));
+                if (Directory.Exists(fullPath))
+                    Directory.Move(fullPath, Path.Combine(Path.Combine(trash, "files"), name));
                 else
-                    FileSystem.DeleteFile(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+                    File.Move(fullPath, Path.Combine(Path.Combine(trash, "files"), name));
+                File.WriteAllText(Path.Combine(Path.Combine(trash, "info"), name + ".trashinfo"), "[Trash Info]\nPath="
+                    + Uri.EscapeUriString(fullPath) + "\nDeletionDate=" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "\n");
                 return 0;
             }
             catch (Exception ex)

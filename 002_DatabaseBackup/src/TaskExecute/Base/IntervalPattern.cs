@@ -98,7 +98,7 @@ namespace DatabaseBackup.TaskExecute.Base
             else
             {
                 if (lastTime < _runTime) lastTime = _runTime;
-                // Every schedule type fires at RunTime's time of day.
+                // Every schedule type but SpecialTime fires at RunTime's time of day.
                 TimeSpan timeSpan = _runTime.TimeOfDay;//计划任务在一天的执行时间戳
                 DateTime nextDateTime = new DateTime(0);
 
