@@ -498,7 +498,6 @@ namespace DatabaseBackup.Transmission
                 sendBinaryReader = new BinaryReader(sendFileStream);
                 sendBinaryReader.BaseStream.Seek(0, SeekOrigin.Begin);
                 var fileLen = sendFileStream.Length;
-                if (fileLen == 0) return true;
                 var headbyte = BitConverter.GetBytes(fileLen);
                 Array.Copy(headbyte, 0, sendTotalBytes, 4, headbyte.Length);
                 long sendLen = 0;
@@ -601,8 +600,8 @@ namespace DatabaseBackup.Transmission
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
-                    _tcpClientNet.Client.Send(replaySend);
                 }
+                _tcpClientNet.Client.Send(replaySend); //空文件也回应
                 receiveBWriter.Flush();
                 receiveFStream.Flush();
             }
@@ -802,8 +801,8 @@ namespace DatabaseBackup.Transmission
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
-                    _tcpClientNet.Client.Send(replaySend);
                 }
+                _tcpClientNet.Client.Send(replaySend); //空文件也回应
                 receiveBWriter.Flush();
                 receiveFStream.Flush();
             }
@@ -892,8 +891,8 @@ namespace DatabaseBackup.Transmission
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
-                    _tcpClientNet.Client.Send(replaySend);
                 }
+                _tcpClientNet.Client.Send(replaySend); //空文件也回应
                 receiveFStream.Flush();
             }
             result = true;
@@ -968,7 +967,7 @@ namespace DatabaseBackup.Transmission
         private void CreateIndexByCheckPoint(string fileName)
         {
             var point = StringUtilities.ExtractPath(fileName);
-            point = StringUtilities.RTrimText(point, "\\");
+            point = StringUtilities.RTrimText(point, Path.DirectorySeparatorChar.ToString());
             _restorePoint = Path.GetFileName(point);
             //将检查点写入记录文件
             string fileNam = _restorePoint.Split('_')[1];
@@ -1010,7 +1009,7 @@ namespace DatabaseBackup.Transmission
 
             using (var qlWriteFile = new FileStream(_indexFile, FileMode.Open, FileAccess.ReadWrite))
             {
-                var writeSwt = new StreamWriter(qlWriteFile);
+                var writeSwt = new StreamWriter(qlWriteFile) { NewLine = "\r\n" };
 
                 //写入数据
                 //-2指从文件末尾向前移动 2 个字节
@@ -1026,7 +1025,7 @@ namespace DatabaseBackup.Transmission
                 else
                 {
                     //在这个数据文件的尾部写入如下内容  
-                    writeSwt.WriteLine("{0}{1}{2}{3}\r\n", "[*1sp1*]", fileName, "[*2sp2*]", fileLength);
+                    writeSwt.WriteLine("{0}{1}{2}{3}", "[*1sp1*]", fileName, "[*2sp2*]", fileLength);
                 }
 
                 //添加显式 Flush，确保没有东西留在文件流中
