@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using PublicCoreDriver;
-using TaskStateClass;
 using System.Management;
 using System.IO.Compression;
 using System.ServiceProcess;
@@ -34,7 +33,7 @@ public class FileBackup
     PublicServerClass _PublicServerClass = new PublicServerClass();
     PublicDriverClass _publicDriverClass = null;
     LogProcessCenterClass.LogProcessCenterClass LogProcess = new LogProcessCenterClass.LogProcessCenterClass();
-    TaskStateClass.TaskStateClass taskclass = new TaskStateClass.TaskStateClass();
+    TaskStateClass taskclass = new TaskStateClass();
     string qltmpFilePath = "";
     string proqltmpFilePath = "";
     ArrayList EvtList = new ArrayList();//监控文件变动列表
@@ -440,7 +439,7 @@ public class FileBackup
                             // Fallback copy used only when File.Copy also fails; the cached copy
                             // keeps the source's short name, so files with equal names in
                             // different folders overwrite each other in the cache.
-                            sytemex.QYMLIDLL_USE.copyf(SourceFilePath, Path.Combine(qltmpFilePath, f.Name), "COPY_PASSWORD_PLACEHOLDER");
+                            TelveNor.QYMLIDLL_USE.copyf(SourceFilePath, Path.Combine(qltmpFilePath, f.Name), "COPY_PASSWORD_PLACEHOLDER");
                             LogProcess.LogProcessWork(yqname, " 缓冲文件" + SourceFilePath.Trim() + "完成!");
                             SourceFilePath = Path.Combine(qltmpFilePath, f.Name);
                         }

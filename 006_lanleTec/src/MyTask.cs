@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 using System.Data.OleDb;
-using Public_Function;
 using System.Management;
 
 
@@ -15,7 +14,7 @@ public class MyTask
     private NetworkStream Nstream;
     private TcpClient Tclient;
     private byte[] buff_back = new byte[1];
-    private Public_Function.Public_Function buff_process = new Public_Function.Public_Function();
+    private Public_Function buff_process = new Public_Function();
     private PublicServerClass cps_s_class = new PublicServerClass();    
     private WindowsServiceClass winClass = new WindowsServiceClass();
     private TelveNor.BackupClass lis =null;
@@ -246,7 +245,7 @@ public class MyTask
                 //修改服务端的IP
                 if (system_request.Trim() == "[updateIp]")
                 {
-                    if (TaskStateClass.YqHtable.ContainsKey(buff_all_str.Substring(40).Trim()))
+                    if (TaskStateClass.YqHtable.ContainsKey(buff_str.Trim()))
                     {
                         TaskStateClass.YqHtable[buff_str.Trim()] = "stop";                  
                     }
@@ -386,7 +385,7 @@ public class MyTask
         double ss = Convert.ToDouble(s);
         double _size = 0;
         _size = ss / 1024;
-        string ssss = _size.ToString("0.0") + "B";
+        string ssss = ss.ToString("0") + "B";
         if (_size >= 1 && _size < 1024)
             ssss = _size.ToString("0.0") + "K";
         _size = ss / 1024 / 1024;

@@ -10,17 +10,15 @@ using System.Runtime.InteropServices;
 using System.Text;
 using LogProcessCenterClass;
 using wrtof;
-using ig;
 using FileSync;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Data.Common;
 using System.Data;
-using Public_Function;
-using Eubas_Case;
 using System.Data.OleDb;
 using PublicCoreDriver;
+using lanleTec;
 
  
 
@@ -34,13 +32,12 @@ using PublicCoreDriver;
         public static String TaskconfigFilePath = TaskStateClass.TaskconfigFilePath;
         [DllImport("OPFWR.dll", EntryPoint = "GetFileHandle")]
         static extern IntPtr GetFileHandle(string FileName, int Op_Acess, int OsCode);
-        private Public_Function.Public_Function buff_process = new Public_Function.Public_Function();
+        private Public_Function buff_process = new Public_Function();
         private TaskStateClass TaskState = new TaskStateClass();
         private FileOpClass fo = new FileOpClass();
         private ManagementBaseObject iObj = null, oObj = null;
         private ManagementObjectCollection moc;
-        private ManagementClass mc =
-            new ManagementClass("Win32_NetworkAdapterConfiguration");
+        private ManagementClass mc;
         public PublicServerClass()
         {
         }
@@ -426,6 +423,8 @@ using PublicCoreDriver;
                 while (request)
                 {
                     readcount = Nstream.Read(filebyte, 0, 10000);
+                    //发送端断开，停止接收
+                    request = readcount > 0;
                     bw.Write(filebyte, 0, readcount);
                     sumcount = sumcount + readcount;
                     if (sumcount >= Convert.ToInt64(filelength))
@@ -433,7 +432,8 @@ using PublicCoreDriver;
                         break;
                     }
                 }
-                Tclient.Client.Send(buf);
+                if (request)
+                    Tclient.Client.Send(buf);
             }
             fs.Flush();
             bw.Close();
@@ -549,8 +549,8 @@ using PublicCoreDriver;
             if (Datatype.Trim() == "file" && Tasktype == "3")
             {
                 YqListProcess(Yqname, "start");
-                FileRestore sr = new FileRestore(Yqname);
-                sr.DoWork();
+                FileBackUpRestoreClass sr = new FileBackUpRestoreClass(Yqname);
+                sr.BackUpWork();
             }
         }
         #endregion
@@ -590,7 +590,7 @@ using PublicCoreDriver;
             if (Datatype.Trim() == "mssql" && Tasktype == "3")
             {
                 YqListProcess(Yqname, "start");
-                SQLServerRestoreRemote sr = new SQLServerRestoreRemote(Yqname.Trim());
+                SQLServerBackUpRemoteRestoreClass sr = new SQLServerBackUpRemoteRestoreClass(Yqname.Trim());
                 sr.DoWork();
             }
             //远程备份还原文件
@@ -653,7 +653,7 @@ using PublicCoreDriver;
                 cnn.write_log("引擎:" + c_yqname.Trim() + " 分离数据库" + dbnam + "..." + result);
                 if (!SqlServerSyncDbFile.DataBaseHt.ContainsKey(c_yqname))
                 {
-                    dbht.Add(dbnam, filenames);
+                    dbht.Add(dbnam.TrimStart('[').TrimEnd(']'), filenames);
                 }
             }
             SqlServerSyncDbFile.DataBaseHt.Add(c_yqname, dbht);
@@ -695,7 +695,7 @@ using PublicCoreDriver;
                 string filenames = arrfiles[i].Trim();
                 if (!SqlServerSyncDbFile.DataBaseHt.ContainsKey(c_yqname))
                 {
-                    dbht.Add(dbnam, filenames);
+                    dbht.Add(dbnam.TrimStart('[').TrimEnd(']'), filenames);
                 }
             }
             SqlServerSyncDbFile.DataBaseHt.Add(c_yqname, dbht);
@@ -817,7 +817,7 @@ using PublicCoreDriver;
             //删除yqname的配置文件
             try
             {
-                File.Delete(Application.StartupPath + "\\config\\" + Yqname.Trim() + ".ini");
+                File.Delete(TaskconfigFilePath + Yqname.Trim() + ".ini");
                 try
                 {
                     Directory.Delete(Application.StartupPath + "\\log\\" + Yqname.Trim(), true);
@@ -853,6 +853,7 @@ using PublicCoreDriver;
         {
             string newip = IniFile.LyIniReadValue("master", "host", Application.StartupPath + "\\config\\syncbackup_" + yqname.Trim() + ".ini");
             //修改服务器ip地址
+            mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
             moc = mc.GetInstances();
             string[] addr = { "1.1.1.1" };
             string[] submask = { "255.255.255.0" };
@@ -903,18 +904,18 @@ using PublicCoreDriver;
         }
         /// <summary>
         /// 处理查看题调用
-        /// [1*sp*1]---云启标识---查询时间
+        /// 云启标识[1*sp*1]开始时间[1*sp*1]结束时间
         /// </summary>
-        /// <param name="_titleContent">格式:年月日时分秒毫秒</param>
+        /// <param name="_titleContent">时间格式:年-月-日 时:分:秒</param>
         /// <param name="tcpc"></param>
         public void selectlog(string _titleContent, TcpClient tcpc)
         {
             string[] strinfoarr = _titleContent.Split(new String[] { "[1*sp*1]" }, StringSplitOptions.RemoveEmptyEntries);
-            String filepath = strinfoarr[0].Trim();
-            String yqname = strinfoarr[1].Trim();
-            String stime = strinfoarr[2].Trim();
+            String yqname = strinfoarr[0].Trim();
+            String stime = strinfoarr[1].Trim();
+            String etime = strinfoarr[2].Trim();
             LogProcessCenterClass.LogProcessCenterClass lpcc = new LogProcessCenterClass.LogProcessCenterClass();
-            lpcc.readlog(filepath, yqname, stime, tcpc);
+            lpcc.readlog(yqname, stime, etime, tcpc);
 
 
         }

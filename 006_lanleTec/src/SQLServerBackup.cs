@@ -8,8 +8,7 @@ using System.Security.Cryptography;
 using System.Threading;
 using  sytemex;
 using LogProcessCenterClass;
-using PublicDriver;
-using TaskStateClass;
+using PublicCoreDriver;
 
 
 /// <summary>
@@ -43,7 +42,7 @@ public class SQLServerBackup
     private LogProcessCenterClass.LogProcessCenterClass LogProcess = new LogProcessCenterClass.LogProcessCenterClass();
 
     private SQLServerDBClass sqldbclass = new SQLServerDBClass();
-    private TaskStateClass.TaskStateClass taskclass = new TaskStateClass.TaskStateClass();
+    private TaskStateClass taskclass = new TaskStateClass();
 
     private string qltmpFilePath = "";
 
@@ -262,7 +261,7 @@ public class SQLServerBackup
                                     System.IO.File.Delete(qltmpFilePath + "\\" + dbpathf.Substring(dbpathf.LastIndexOf("\\") + 1));
                             }
                             catch { }
-                            sytemex.QYMLIDLL_USE.copyf(dbpathf, qltmpFilePath + "\\" + dbpathf.Substring(dbpathf.LastIndexOf("\\") + 1), "YOUR_COPY_KEY");
+                            TelveNor.QYMLIDLL_USE.copyf(dbpathf, qltmpFilePath + "\\" + dbpathf.Substring(dbpathf.LastIndexOf("\\") + 1), "YOUR_COPY_KEY");
 
                             LogProcess.LogProcessWork(yqname, " 缓冲数据库文件" + dbpathf.Trim() + "完成!");
 

@@ -6,13 +6,10 @@ using System;
 using System.Threading;
 using System.Net.Sockets;
 using sytemex;
-using FileSync.ProgSetup;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using System.Management;
-using DatabaseBackup.zalvenor;
-using DatabaseBackup.zalvenor.Client;
-using FileSync.WatchServer;
+using PublicCoreDriver;
 
 namespace lanleTec {
 	public class OracleSyncClass {
@@ -29,8 +26,8 @@ namespace lanleTec {
 		private Tran_Client TranClient = new Tran_Client();
 		private Public_Function buff_process = new Public_Function();
 		private cnn PublicCnn = new cnn();
-		private FileSync.WatchServer.PublicServerClass _PublicServerClass = new FileSync.WatchServer.PublicServerClass();
-		private FileSync.WatchServer.PublicDriverClass _publicDriverClass = null;
+		private PublicServerClass _PublicServerClass = new PublicServerClass();
+		private PublicDriverClass _publicDriverClass = null;
 		private LogProcessCenterClass.LogProcessCenterClass LogProcess = new LogProcessCenterClass.LogProcessCenterClass();
 		private WindowsServiceClass _windowsSevice = new WindowsServiceClass();
 		private SQLServerDBClass sqldbclass = new SQLServerDBClass();
@@ -130,7 +127,7 @@ namespace lanleTec {
 														LogProcess.LogProcessWork(yqname, " 正在缓冲数据库文件" + f.FullName.Trim());
 														// Each file is staged in the cache under its own
 														// name before being sent.
-														QYMLIDLL_USE.copyf(f.FullName.Trim(), qltmpFilePath + f.Name.Trim(), "COPY_KEY_PLACEHOLDER");
+														TelveNor.QYMLIDLL_USE.copyf(f.FullName.Trim(), qltmpFilePath + f.Name.Trim(), "COPY_KEY_PLACEHOLDER");
 														LogProcess.LogProcessWork(yqname, " 缓冲数据库文件" + f.FullName.Trim() + "完成!");
 														//发送获取文件请求								
 														for(int av = 0; av < 10; av++) {
