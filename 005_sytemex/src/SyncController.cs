@@ -348,15 +348,16 @@ public class SyncController
                 // null cell value throws here.
                 if (dataGridView1.Rows[j].Cells[0].Value.ToString().ToLower() == "true")	//填入复选框
                 {
-                    string TaskName = dataGridView1.Rows[j].Cells[1].Value.ToString().Trim();
+                    //任务ID记在行上(CommClass.adddg)，任务列表和配置文件都按ID
+                    string TaskName = Convert.ToString(dataGridView1.Rows[j].Tag).Trim();
                     sytemex.IniFile system = new sytemex.IniFile(Application.StartupPath + "\\system.ini");
                     string tasklist = system.IniReadValue("system", "task");
-                    // The task list stores each name wrapped in "[*1sp1*]" on both sides. Only a
-                    // name whose delimiters on both sides survive in the stored string is removed;
+                    // The task list stores each id wrapped in "[*1sp1*]" on both sides. Only an
+                    // id whose delimiters on both sides survive in the stored string is removed;
                     // removing it also removes the delimiters around it.
                     system.IniWriteValue("system", "task", tasklist.Replace("[*1sp1*]" + TaskName + "[*1sp1*]", ""));	//因为是全局变量，所以实际上修改的全局变量
 
-                    // The ini file is named "Task_" plus the grid name. File.Delete does not throw
+                    // The ini file is named "Task_" plus the task id. File.Delete does not throw
                     // when the file is already gone.
                     File.Delete(sytemex.CommClass.TaskconfigFilePath + "Task_" + TaskName + ".ini");	//删除ini配置文件
                     dataGridView1.Rows.RemoveAt(j);

@@ -123,8 +123,9 @@ using System.Net.Sockets;
                             }
 
                             // The parent path is stripped as given, in upper case and in lower
-                            // case, so only the leaf name is shown.
-                            tv1.SelectedNode.Nodes.Add(dfh.Replace(path, "").Replace(path.ToUpper(), "").Replace(path.ToLower(), ""));  
+                            // case, so only the leaf name is shown. A server under Mono joins the
+                            // name to the path with "/", which is stripped too.
+                            tv1.SelectedNode.Nodes.Add(dfh.Replace(path, "").Replace(path.ToUpper(), "").Replace(path.ToLower(), "").TrimStart('/'));  
                             tv1.SelectedNode.LastNode.ImageIndex = 1; 
                             tv1.SelectedNode.LastNode.SelectedImageIndex = 1; 
 
@@ -154,7 +155,7 @@ using System.Net.Sockets;
                             string dfh = dirs.ToString().Trim();
                             if (dfh.ToLower().IndexOf("system volume information") < 0 && dfh.Trim() != "")
                             {
-                                tv1.SelectedNode.Nodes.Add(dfh.Replace(path, "").Replace(path.ToUpper(), "").Replace(path.ToLower(), ""));  //名称
+                                tv1.SelectedNode.Nodes.Add(dfh.Replace(path, "").Replace(path.ToUpper(), "").Replace(path.ToLower(), "").TrimStart('/'));  //名称
                                 tv1.SelectedNode.LastNode.ImageIndex = 3;
                                 tv1.SelectedNode.LastNode.SelectedImageIndex = 3;
                             }

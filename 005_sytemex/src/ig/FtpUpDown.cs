@@ -37,7 +37,9 @@ namespace ig
             try
             {
                 FileInfo fileInf = new FileInfo(filename);
-                FtpWebRequest reqFTP = Connect(ftpServerIP, ftpPath.Trim().TrimEnd('\\', '/') + "/" + fileInf.Name, WebRequestMethods.Ftp.UploadFile);
+                //文件名取最后一个 "\" 或 "/" 之后的部分(调用方用 "\" 连接路径)
+                string onlyFileName = filename.Substring(filename.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+                FtpWebRequest reqFTP = Connect(ftpServerIP, ftpPath.Trim().TrimEnd('\\', '/') + "/" + onlyFileName, WebRequestMethods.Ftp.UploadFile);
                 reqFTP.ContentLength = fileInf.Length;
                 using (FileStream fs = fileInf.OpenRead())
                 using (Stream strm = reqFTP.GetRequestStream())

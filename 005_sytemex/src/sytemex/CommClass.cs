@@ -192,6 +192,8 @@ namespace sytemex
                 dg1.Rows[rowindex].Cells[3].Value = type;
                 dg1.Rows[rowindex].Cells[4].Value = state;
                 dg1.Rows[rowindex].Cells[5].Value = starttime;
+                //任务ID(system.ini 的 task 列表项，配置文件 Task_<ID>.ini)记在行上，列表只显示任务名称
+                dg1.Rows[rowindex].Tag = ID;
             }
         }
 
@@ -207,6 +209,11 @@ namespace sytemex
             for (int i = 0; i < al.Count; i++)
             {
                 taskstruct desTs = getTaskStruct(al[i].ToString());
+                //只列出本窗口数据类型的任务(SQL Server 与 MySQL 的同步任务类型都是 "1")
+                if (desTs.data.Trim() != DataType.Trim())
+                {
+                    continue;
+                }
                 // Each digit is replaced on its own, so "2" shows as 数据备份 and "12" as 双机同步数据备份.
                 // The replacement text holds no digits, so later replacements never touch earlier
                 // output.
@@ -239,9 +246,9 @@ namespace sytemex
                 {
                     if (dg1.Rows[i].Cells[0].Value.ToString().ToLower() == "true")
                     {
-                        // Ticked rows "A" and "B" give "Task_A[1*sp*1]Task_B[1*sp*1]", with a
+                        // Ticked rows with ids "A" and "B" give "Task_A[1*sp*1]Task_B[1*sp*1]", with a
                         // trailing separator. If nothing is ticked, the result is "".
-                        taskid = taskid + "Task_" + dg1.Rows[i].Cells[1].Value.ToString() + "[1*sp*1]";
+                        taskid = taskid + "Task_" + dg1.Rows[i].Tag + "[1*sp*1]";
                     }
                 }
             }

@@ -456,10 +456,10 @@ namespace sytemex
             {
                 new local();
                 // Cell 1 is the column bound to "workname". Each task's settings are read from its
-                // own file named after the trimmed task name.
+                // own file named after the task id the row keeps (CommClass.adddg).
                 string workName = this.dataGridView1.Rows[e.RowIndex].Cells[1].Value.ToString();
                 this.dataGridView2.Rows[0].Cells[1].Value = workName;
-                IniFile taskFile = new IniFile(CommClass.TaskconfigFilePath + "Task_" + workName.Trim() + ".ini");
+                IniFile taskFile = new IniFile(CommClass.TaskconfigFilePath + "Task_" + Convert.ToString(this.dataGridView1.Rows[e.RowIndex].Tag).Trim() + ".ini");
                 string masterIp = taskFile.IniReadValue("Master", "MasterIP");
                 string backupIp = taskFile.IniReadValue("Remote", "BackUpIP");
                 // The stored list separator is replaced with commas for display.
@@ -529,7 +529,7 @@ namespace sytemex
                     // ignored.
                     if (this.dataGridView1.Rows[i].Cells[0].Value.ToString().ToLower() == "true")
                     {
-                        string str = this.dataGridView1.Rows[i].Cells[1].Value.ToString();
+                        string str = Convert.ToString(this.dataGridView1.Rows[i].Tag);
                         SyncController.edit_work_name = str.Trim();
                         new Db_Sync_Work_Source_Form().Show();
                         break;

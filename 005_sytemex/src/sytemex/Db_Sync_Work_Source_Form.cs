@@ -530,7 +530,8 @@ namespace sytemex
                 checkedListBox1.Items.Clear();
                 for (j = 0; j < tmp_gs.Length; j++)
                 {
-                    checkedListBox1.Items.Add(tmp_gs[j].Trim());
+                    //编辑时原来的数据库是选中的，下一步只认选中的数据库
+                    checkedListBox1.Items.Add(tmp_gs[j].Trim(), true);
 
                 }
             }

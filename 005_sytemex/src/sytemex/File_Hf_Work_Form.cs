@@ -103,6 +103,8 @@ namespace sytemex
             {
                 this.dataGridView2.Rows.Add(names[i], "");
             }
+            //文件恢复任务(任务类型 "3"，数据类型 "file"，服务端按这两项启动)
+            new CommClass().loadTaskDgList(this.dataGridView1, "3", "file");
         }
     }
 }

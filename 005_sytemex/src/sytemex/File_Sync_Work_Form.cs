@@ -103,6 +103,8 @@ namespace sytemex
             {
                 this.dataGridView2.Rows.Add(names[i], "");
             }
+            //文件同步任务(任务类型 "1"，数据类型 "file"，服务端按这两项启动)
+            new CommClass().loadTaskDgList(this.dataGridView1, "1", "file");
         }
     }
 }

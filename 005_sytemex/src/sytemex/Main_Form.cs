@@ -136,7 +136,8 @@ namespace sytemex
                     return;
                 }
                 CommClass.logTcpcHt[serverip.ToString()] = tcpc;
-                buff_process.Send_tcpc_Client(tcpc, 10000, SyncController.ProcessSendTitle("[RequestSystemLog]", ""));
+                //标签 "t"：服务端读完命令后连接保持打开(没有标签的命令服务端读不出，连接被关闭)
+                buff_process.Send_tcpc_Client(tcpc, 10000, SyncController.ProcessSendTitle("[RequestSystemLog]", "t"));
                 NetworkStream ns = tcpc.GetStream();
                 string log;
                 while ((log = buff_process.get_NS_str(ns, 10000)) != "")

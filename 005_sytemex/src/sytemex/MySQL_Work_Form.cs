@@ -123,8 +123,8 @@ namespace sytemex
                 string textArray1 = this.dataGridView1.Rows[e.RowIndex].Cells[1].Value.ToString();
                 this.dataGridView2.Rows[0].Cells[1].Value = textArray1;
                 // Column 1 of the task grid holds the task name, and each task's settings are read
-                // from Task_<name>.ini.
-                IniFile file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + textArray1.Trim() + ".ini");
+                // from Task_<id>.ini, the id kept on the row.
+                IniFile file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + Convert.ToString(this.dataGridView1.Rows[e.RowIndex].Tag).Trim() + ".ini");
                 string text1 = file1.IniReadValue("Master", "MasterIP");
                 string text2 = file1.IniReadValue("Remote", "BackUpIP");
                 // In the stored SourceData, the token "[*1sp1*]" stands for a comma between
@@ -178,7 +178,7 @@ namespace sytemex
             {
                 if (this.dataGridView1.Rows[i].Cells[0].Value.ToString().ToLower() == "true")
                 {
-                    string textArray1 = this.dataGridView1.Rows[i].Cells[1].Value.ToString();
+                    string textArray1 = Convert.ToString(this.dataGridView1.Rows[i].Tag);
                     SyncController.edit_work_name = textArray1.Trim();
                     MySQL_Work_Source_Form process = new MySQL_Work_Source_Form();
                     process.Show();

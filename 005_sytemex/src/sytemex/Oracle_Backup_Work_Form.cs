@@ -560,9 +560,9 @@ namespace sytemex
                 string Task_name = dataGridView1.Rows[e.RowIndex].Cells[1].Value.ToString();
                 dataGridView2.Rows[0].Cells[1].Value = Task_name;
 
-                // Column 1 of dataGridView1 is bound to workname. The trimmed name picks the
-                // settings file Task_<name>.ini, while the untrimmed name is what is shown.
-                IniFile ini_work = new IniFile(CommClass.TaskconfigFilePath + "Task_" + Task_name.Trim() + ".ini");
+                // Column 1 of dataGridView1 is bound to workname, the name shown. The task id kept
+                // on the row picks the settings file Task_<id>.ini.
+                IniFile ini_work = new IniFile(CommClass.TaskconfigFilePath + "Task_" + Convert.ToString(dataGridView1.Rows[e.RowIndex].Tag).Trim() + ".ini");
                 //主服务器ip
                 string master_ip = ini_work.IniReadValue("Master", "MasterIP");
                 //备用服务器ip
@@ -638,7 +638,7 @@ namespace sytemex
                 if (this.dataGridView1.Rows[rr].Cells[0].Value.ToString().ToLower() == "true")
                 {
 
-                    string name = this.dataGridView1.Rows[rr].Cells[1].Value.ToString();
+                    string name = Convert.ToString(this.dataGridView1.Rows[rr].Tag);
                     // The name is set before the source form is created.
                     SyncController.edit_work_name = name.Trim();
                     

@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The client's jobs against a real TaskListen (in this process, on an ephemeral port that the
+/// test gives the client as SyncController.port). The client dials every server on that one port,
+/// so the task's master (127.0.0.1) and standby (127.0.0.2) both reach this one server, which takes
+/// both roles; it keeps its own task-config folder with its copy of the task ini, as a server on
+/// another host would. Message boxes are answered OK by a UI timer, as a user would click them.
+/// </summary>
+public class ClientJobsTests : IDisposable
+{
+    readonly string folder = Path.Combine(Path.GetTempPath(), "clientjobs" + Guid.NewGuid().ToString("N")) + "/";
+    readonly string systemIni = Application.StartupPath + "/system.ini";
+    readonly string id = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+    readonly List<string> messages = new List<string>();
+    readonly Dictionary<string, Action<Form>> whenShown = new Dictionary<string, Action<Form>>();
+    readonly System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer();
+    LanleTecServer server;
+
+    public ClientJobsTests()
+    {
+        Directory.CreateDirectory(folder);
+        sytemex.CommClass.TaskconfigFilePath = folder;
+        SyncController.port = "9008";
+        SyncController.clear_edit_filework();
+        SyncController.TaskDgwList.Clear();
+        File.WriteAllText(folder + "~tmp.ini", "[task]\r\n");
+        SystemIni(2, id);
+        answer.Interval = 100;
+        answer.Tick += delegate
+        {
+            foreach (Form f in new List<Form>(OpenForms()))
+            {
+                if (f.GetType().Name == "MessageBoxForm")
+                {
+                    messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+                    f.DialogResult = DialogResult.OK;
+                }
+                else if (f.Visible && whenShown.ContainsKey(f.Name))
+                {
+                    Action<Form> act = whenShown[f.Name];
+                    whenShown.Remove(f.Name);
+                    act(f);
+                }
+            }
+        };
+        answer.Start();
+    }
+
+    public void Dispose()
+    {
+        answer.Stop();
+        foreach (Form f in OpenForms())
+        {
+            f.Dispose();
+        }
+        foreach (TcpClient c in sytemex.CommClass.logTcpcHt.Values)
+        {
+            c.Close();
+        }
+        sytemex.CommClass.logTcpcHt.Clear();
+        LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
+        if (server != null)
+        {
+            server.Dispose();
+        }
+        File.Delete(systemIni);
+        Directory.Delete(folder, true);
+        // the server's SQL Server jobs keep their caches in <StartupPath>/log/<task>
+        try { Directory.Delete(Path.Combine(Application.StartupPath, "log", "Task_" + id), true); } catch { }
+    }
+
+    // system.ini as the client writes it: n servers 127.0.0.1.. and the task ids
+    void SystemIni(int servers, params string[] tasks)
+    {
+        string ips = "", list = "";
+        for (int i = 1; i <= servers; i++) ips += "[*1sp1*]127.0.0." + i + "[*1sp1*]";
+        foreach (string t in tasks) list += "[*1sp1*]" + t + "[*1sp1*]";
+        File.WriteAllText(systemIni, "[system]\r\niplist=" + ips + "\r\ntask=" + list + "\r\n");
+    }
+
+    // a task ini as the wizard writes it, Task_<id>.ini in the given folder
+    static void WriteTask(string dir, string taskid, string name, string tasktype, string datatype)
+    {
+        File.WriteAllText(dir + "Task_" + taskid + ".ini", "[task]\r\nTaskName=" + name + "\r\nTasktype=" + tasktype + "\r\n_Tasktype=" + tasktype
+            + "\r\nDatatype=" + datatype + "\r\nCreatedate=2024-01-02\r\n[Master]\r\nMasterIP=127.0.0.1\r\nUser=sa\r\nPwd=pw\r\nSourceData=db1[*1sp1*]db2[*1sp1*]"
+            + "\r\n[Remote]\r\nBackUpIP=127.0.0.2\r\n");
+    }
+
+    void StartServer()
+    {
+        server = new LanleTecServer();
+        SyncController.port = server.Port.ToString();
+    }
+
+    static List<Form> OpenForms()
+    {
+        List<Form> forms = new List<Form>();
+        foreach (Form f in Application.OpenForms) forms.Add(f);
+        return forms;
+    }
+
+    static Form Open(string name)
+    {
+        Application.DoEvents();
+        return Application.OpenForms[name];
+    }
+
+    static T Find<T>(Control parent, string name) where T : Control
+    {
+        return (T)parent.Controls.Find(name, true)[0];
+    }
+
+    static DataGridView Grid(string form)
+    {
+        return (DataGridView)Open(form).Controls["dataGridView1"];
+    }
+
+    static List<string> Column(DataGridView dg, int col)
+    {
+        List<string> values = new List<string>();
+        foreach (DataGridViewRow row in dg.Rows) values.Add(Convert.ToString(row.Cells[col].Value));
+        return values;
+    }
+
+    // a link click: the form's own handler, as the click raises it
+    static void Click(Form f, string handler)
+    {
+        f.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { null, null });
+        Application.DoEvents();
+    }
+
+    static void WaitFor(Func<bool> done)
+    {
+        Stopwatch wait = Stopwatch.StartNew();
+        while (!done() && wait.ElapsedMilliseconds < 10000)
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+        Assert.True(done());
+    }
+
+    static void StartClient()
+    {
+        new sytemex.Main_Form().Show();
+        Application.DoEvents();
+    }
+
+    string ServerState()
+    {
+        return server.Ask("[RequestGetYqState]", "Task_" + id);
+    }
+
+    [Fact]
+    public void EachWorkFormListsTheTasksOfItsTypeAndDataTypeUnderTheirNames()
+    {
+        SystemIni(2, id, "my1", "fs1", "fb1", "fh1");
+        WriteTask(folder, id, "销售库同步", "1", "mssql");
+        WriteTask(folder, "my1", "my1", "1", "mysql");
+        WriteTask(folder, "fs1", "fs1", "1", "file");
+        WriteTask(folder, "fb1", "fb1", "2", "file");
+        WriteTask(folder, "fh1", "fh1", "3", "file");
+        StartClient();
+
+        Assert.Equal(new[] { "销售库同步" }, Column(Grid("Db_Sync_Work_Form"), 1));
+        Assert.Equal(new[] { "my1" }, Column(Grid("Oracle_Work_Form"), 1));
+        Assert.Equal(new[] { "fs1" }, Column(Grid("File_Sync_Work_Form"), 1));
+        Assert.Equal(new[] { "fb1" }, Column(Grid("File_Backup_Work_Form"), 1));
+        Assert.Equal(new[] { "fh1" }, Column(Grid("File_Hf_Work_Form"), 1));
+
+        // the row keeps the task id: a click shows the properties from Task_<id>.ini
+        Form work = Open("Db_Sync_Work_Form");
+        work.GetType().GetMethod("dataGridView1_CellMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(work, new object[] { null,
+            new DataGridViewCellMouseEventArgs(1, 0, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
+        List<string> props = Column((DataGridView)work.Controls["dataGridView2"], 1);
+        Assert.Equal("销售库同步", props[0]);
+        Assert.Equal("db1,db2,", props[2]);
+        Assert.Equal("127.0.0.2", props[3]);
+    }
+
+    [Fact]
+    public void StartAndStopAskTheMasterAndTheStandbyAndFollowTheStateTheyAnswer()
+    {
+        WriteTask(folder, id, "销售库同步", "1", "mssql");
+        // no server yet: the start stops at the master
+        SyncController.port = "19901";
+        StartClient();
+        DataGridView dg = Grid("Db_Sync_Work_Form");
+        dg.Rows[0].Cells[0].Value = true;
+        Form work = Open("Db_Sync_Work_Form");
+        Click(work, "link_start_LinkClicked");
+        Assert.Equal(new[] { "确定要执行任务吗?", "对不起,无法与主机服务通信!" }, messages.ToArray());
+
+        StartServer();
+        WriteTask(server.Folder, id, "销售库同步", "1", "mssql");
+        messages.Clear();
+        Click(work, "link_start_LinkClicked");
+        Assert.Equal(new[] { "确定要执行任务吗?" }, messages.ToArray());
+        // [RequestSQLServerSync] and [RequestJgServerStart] for Task_<id> set it running
+        WaitFor(() => ServerState() == "start");
+        Click(work, "link_start_LinkClicked");
+        Assert.Equal("当前任务运行中...停止任务才能重新启动!", messages[messages.Count - 1]);
+
+        messages.Clear();
+        Click(work, "link_close_LinkClicked");
+        Assert.Equal(new[] { "确定要停止任务吗?" }, messages.ToArray());
+        Assert.Equal("stop", ServerState());
+        Click(work, "link_close_LinkClicked");
+        Assert.Equal("任务已经停止!", messages[messages.Count - 1]);
+    }
+
+    [Fact]
+    public void EditAndDeleteRemoveTheTaskOnTheServersOnlyWhenItIsStopped()
+    {
+        StartServer();
+        WriteTask(folder, id, "销售库同步", "1", "mssql");
+        string serverCopy = server.Folder + "Task_" + id + ".ini";
+        WriteTask(server.Folder, id, "销售库同步", "1", "mssql");
+        StartClient();
+        Form work = Open("Db_Sync_Work_Form");
+        Grid("Db_Sync_Work_Form").Rows[0].Cells[0].Value = true;
+
+        // a running task is neither edited nor deleted
+        Assert.Equal("start", server.Ask("[RequestYqStateServer]", "Task_" + id + "[1*sp*1]start"));
+        Click(work, "linkLabel2_LinkClicked");
+        Click(work, "link_del_LinkClicked");
+        Assert.Equal(new[] { "当前任务运行中...停止任务才能编辑!", "确定要删除任务吗?", "当前任务运行中...停止任务才能删除!" }, messages.ToArray());
+        Assert.Null(Open("Db_Sync_Work_Source_Form"));
+        Assert.True(File.Exists(serverCopy));
+
+        // stopped: the edit deletes it on the servers and opens the wizard on the task, its databases ticked
+        Assert.Equal("stop", server.Ask("[RequestYqStateServer]", "Task_" + id + "[1*sp*1]stop"));
+        Click(work, "linkLabel2_LinkClicked");
+        WaitFor(() => !File.Exists(serverCopy));
+        Form source = Open("Db_Sync_Work_Source_Form");
+        Assert.Equal("127.0.0.1", Find<ComboBox>(source, "combox_ip").Text);
+        Assert.Equal("sa", Find<TextBox>(source, "textBox1").Text);
+        Assert.Equal(new object[] { "db1", "db2" }, Cast(Find<CheckedListBox>(source, "checkedListBox1").CheckedItems).ToArray());
+        sytemex.Db_Sync_Work_info_Form.close_all_work();
+
+        WriteTask(server.Folder, id, "销售库同步", "1", "mssql");
+        messages.Clear();
+        Click(work, "link_del_LinkClicked");
+        Assert.Equal(new[] { "确定要删除任务吗?" }, messages.ToArray());
+        WaitFor(() => !File.Exists(serverCopy));
+        Assert.False(File.Exists(folder + "Task_" + id + ".ini"));
+        Assert.Equal("", new sytemex.IniFile(systemIni).IniReadValue("system", "task"));
+        Assert.Equal(0, Grid("Db_Sync_Work_Form").RowCount);
+    }
+
+    static List<object> Cast(System.Collections.IEnumerable items)
+    {
+        List<object> list = new List<object>();
+        foreach (object o in items) list.Add(o);
+        return list;
+    }
+
+    [Fact]
+    public void ThePickerBrowsesTheStandbysFoldersAndPutsTheChosenOneInTheTargetBox()
+    {
+        StartServer();
+        StartClient();
+        Form target = new sytemex.Db_Sync_Create_Work_Remote_Form();
+        target.Show();
+        Find<ComboBox>(target, "combox_ip").SelectedIndex = 1;
+
+        List<string> drives = new List<string>();
+        List<string> folders = new List<string>();
+        whenShown["Remote_Dir_Form"] = delegate (Form picker)
+        {
+            TreeView tv = Find<TreeView>(picker, "treeView1");
+            Assert.Equal("127.0.0.2", tv.Nodes[0].Text);
+            foreach (TreeNode n in tv.Nodes[0].Nodes) drives.Add(n.Text);
+            // Mono's root "/" is the drive; the server lists its folders
+            TreeNode root = tv.Nodes[0].Nodes[drives.IndexOf("本地磁盘 ()")];
+            root.Expand();
+            foreach (TreeNode n in root.Nodes) folders.Add(n.Text);
+            root.Nodes[folders.IndexOf("tmp")].Checked = true;
+            Find<Button>(picker, "button1").PerformClick();
+        };
+        Find<Button>(target, "button1").PerformClick();
+
+        Assert.Contains("本地磁盘 ()", drives);
+        List<string> expected = new List<string>();
+        foreach (string d in Directory.GetDirectories("/")) expected.Add(Path.GetFileName(d));
+        expected.Sort();
+        folders.Sort();
+        Assert.Equal(expected, folders);
+        string chosen = Find<TextBox>(target, "txt_remote_path").Text;
+        Assert.Equal("\\tmp", chosen);
+        Assert.True(Directory.Exists(chosen));
+
+        Find<Button>(target, "but_next").PerformClick();
+        sytemex.IniFile guide = new sytemex.IniFile(folder + "Guide~TMP.ini");
+        Assert.Equal("127.0.0.2", guide.IniReadValue("Remote", "BackUpIP"));
+        Assert.Equal("\\tmp", guide.IniReadValue("Remote", "TargetPath"));
+    }
+
+    [Fact]
+    public void TheServersStatusLinesUpdateTheTaskListsAndTheRunInfo()
+    {
+        StartServer();
+        LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
+        WriteTask(folder, id, "文件同步1", "1", "file");
+        WriteTask(server.Folder, id, "文件同步1", "1", "file");
+        StartClient();
+        // the start asks the master and the standby for their log lines
+        WaitFor(() => LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Count == 2);
+        DataGridView dg = Grid("File_Sync_Work_Form");
+        Assert.Equal("无", dg[4, 0].Value);
+
+        // a line the server's task logs, with the state the server holds for it
+        new LogProcessCenterClass.LogProcessCenterClass().LogProcessWork("Task_" + id, "备机连接成功");
+        WaitFor(() => "任务停止." == Convert.ToString(dg[4, 0].Value));
+        Assert.Equal(DateTime.Now.Date, Convert.ToDateTime(dg[5, 0].Value).Date);
+
+        SyncController.load_all_work_list();
+        Assert.Equal(new[] { "任务停止." }, Column(Grid("SystemRunInfo_Form"), 3));
+    }
+
+    [Fact]
+    public void TheLicenceCapRefusesNewAndStartFromATenthServerUntilOneIsDeleted()
+    {
+        StartServer();
+        SystemIni(10, id);
+        WriteTask(folder, id, "销售库同步", "1", "mssql");
+        StartClient();
+        Form work = Open("Db_Sync_Work_Form");
+        Grid("Db_Sync_Work_Form").Rows[0].Cells[0].Value = true;
+        Click(work, "link_start_LinkClicked");
+        Click(work, "linkLabel1_LinkClicked_1");
+        Assert.Equal(new[] { "对不起,请在合法授权内,添加客户端IP!", "对不起,请在合法授权内,添加客户端IP!" }, messages.ToArray());
+        Assert.Null(Open("Db_Sync_Work_Source_Form"));
+        Assert.False(File.Exists(folder + "Guide~TMP.ini"));
+        Assert.Equal("stop", ServerState());
+
+        // the server list: delete the tenth server, selected in the tree
+        Form servers = Open("ServerForm");
+        TreeView tv = (TreeView)servers.Controls["treeView1"];
+        tv.SelectedNode = tv.Nodes[0].Nodes[9];
+        Click(servers, "link_del_LinkClicked");
+        Assert.Equal(9, ((DataGridView)servers.Controls["dataGridView1"]).RowCount);
+        Assert.DoesNotContain("127.0.0.10[", new sytemex.IniFile(systemIni).IniReadValue("system", "iplist"));
+
+        Click(work, "linkLabel1_LinkClicked_1");
+        Assert.NotNull(Open("Db_Sync_Work_Source_Form"));
+    }
+
+    [Fact]
+    public void TheFtpTestSendsAFileToAnFtpServerAndBackBeforeAnEntryCanBeAdded()
+    {
+        string ftp = Path.Combine(Path.GetTempPath(), "ftp" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(ftp, "root", "upload"));
+        Directory.CreateDirectory(Path.Combine(ftp, "empty"));
+        // the anonymous root and vsftpd's chroot folder must not be writable by others, the upload folder must
+        Process.Start("chmod", "755 " + Path.Combine(ftp, "root") + " " + Path.Combine(ftp, "empty")).WaitForExit();
+        Process.Start("chmod", "777 " + Path.Combine(ftp, "root", "upload")).WaitForExit();
+        // vsftpd (Debian), anonymous, on loopback port 19921, passive data ports 19922-19930
+        File.WriteAllText(Path.Combine(ftp, "vsftpd.conf"), "listen=YES\nlisten_address=127.0.0.1\nlisten_port=19921\nbackground=NO\n"
+            + "anonymous_enable=YES\nlocal_enable=NO\nwrite_enable=YES\nanon_upload_enable=YES\nanon_umask=022\nno_anon_password=YES\n"
+            + "anon_root=" + ftp + "/root\nsecure_chroot_dir=" + ftp + "/empty\npasv_min_port=19922\npasv_max_port=19930\nseccomp_sandbox=NO\n");
+        Process vsftpd = Process.Start(new ProcessStartInfo("vsftpd", ftp + "/vsftpd.conf") { UseShellExecute = false });
+        try
+        {
+            WaitFor(delegate
+            {
+                try { using (TcpClient c = new TcpClient("127.0.0.1", 19921)) return true; }
+                catch (SocketException) { return false; }
+            });
+            StartClient();
+            Click(Open("ServerForm"), "link_add_LinkClicked");
+            Form add = Open("ServerForm_Add");
+            // the FTP server's address, with its port, as the FTP test puts it in the ftp:// address
+            Find<TextBox>(add, "txt_serverip").Text = "127.0.0.1:19921";
+            Find<Button>(add, "but_next").PerformClick();
+            Form ftpset = Open("ServerForm_FTPset");
+            TabControl tabs = Find<TabControl>(ftpset, "tabControl1");
+            tabs.SelectedTab = tabs.TabPages["tabPage2"];
+            Application.DoEvents();
+            Button test = Find<Button>(ftpset, "button2");
+            Button addFtp = Find<Button>(ftpset, "but_Ftp_add");
+            Assert.True(test.Enabled);
+            Assert.True(Find<TextBox>(ftpset, "txt_Ftp_path").Enabled);
+            Assert.False(addFtp.Enabled);
+
+            // a folder the server does not have: no message, Add stays off
+            Find<TextBox>(ftpset, "txt_Ftp_path").Text = "nosuch";
+            test.PerformClick();
+            Assert.Empty(messages);
+            Assert.False(addFtp.Enabled);
+
+            Find<TextBox>(ftpset, "txt_Ftp_path").Text = "upload";
+            test.PerformClick();
+            Assert.Equal(new[] { "FTP通信正常!" }, messages.ToArray());
+            Assert.True(addFtp.Enabled);
+            Assert.Equal("0", File.ReadAllText(Path.Combine(ftp, "root", "upload", "check.txt")));
+            Assert.Equal("0", File.ReadAllText(Path.Combine(Application.StartupPath, "check.txt")));
+        }
+        finally
+        {
+            vsftpd.Kill();
+            vsftpd.WaitForExit(5000);
+            File.Delete(Path.Combine(Application.StartupPath, "check.txt"));
+            Directory.Delete(ftp, true);
+        }
+    }
+}
