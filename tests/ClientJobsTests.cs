@@ -275,6 +275,7 @@ public class ClientJobsTests : IDisposable
 
         List<string> drives = new List<string>();
         List<string> folders = new List<string>();
+        List<string> subfolders = new List<string>();
         whenShown["Remote_Dir_Form"] = delegate (Form picker)
         {
             TreeView tv = Find<TreeView>(picker, "treeView1");
@@ -284,25 +285,32 @@ public class ClientJobsTests : IDisposable
             TreeNode root = tv.Nodes[0].Nodes[drives.IndexOf("本地磁盘 ()")];
             root.Expand();
             foreach (TreeNode n in root.Nodes) folders.Add(n.Text);
-            root.Nodes[folders.IndexOf("tmp")].Checked = true;
+            TreeNode usr = root.Nodes[folders.IndexOf("usr")];
+            usr.Expand();
+            foreach (TreeNode n in usr.Nodes) subfolders.Add(n.Text);
+            usr.Nodes[subfolders.IndexOf("local")].Checked = true;
             Find<Button>(picker, "button1").PerformClick();
         };
         Find<Button>(target, "button1").PerformClick();
 
         Assert.Contains("本地磁盘 ()", drives);
-        List<string> expected = new List<string>();
-        foreach (string d in Directory.GetDirectories("/")) expected.Add(Path.GetFileName(d));
-        expected.Sort();
-        folders.Sort();
-        Assert.Equal(expected, folders);
+        Assert.Equal(Names("/"), folders);
+        Assert.Equal(Names("/usr"), subfolders);
         string chosen = Find<TextBox>(target, "txt_remote_path").Text;
-        Assert.Equal("\\tmp", chosen);
+        Assert.Equal("\\usr\\local", chosen);
         Assert.True(Directory.Exists(chosen));
 
         Find<Button>(target, "but_next").PerformClick();
         sytemex.IniFile guide = new sytemex.IniFile(folder + "Guide~TMP.ini");
         Assert.Equal("127.0.0.2", guide.IniReadValue("Remote", "BackUpIP"));
-        Assert.Equal("\\tmp", guide.IniReadValue("Remote", "TargetPath"));
+        Assert.Equal("\\usr\\local", guide.IniReadValue("Remote", "TargetPath"));
+    }
+
+    static List<string> Names(string dir)
+    {
+        List<string> names = new List<string>();
+        foreach (string d in Directory.GetDirectories(dir)) names.Add(Path.GetFileName(d));
+        return names;
     }
 
     [Fact]

@@ -214,6 +214,9 @@ using System.Net.Sockets;
                     //直接是盘符加入
                     //形成实际目录才后面的是盘符得要求
                     string disk = tn.Text.Replace("本地磁盘", "").Replace("可移动磁盘", "").Replace("(", "").Replace(")", "") + "\\";
+                    //Mono 上的根目录 "/" 盘符显示为空，请求 "/"(请求 "\" 时返回的 "\/usr" 这类路径 Mono 当作 UNC 路径打不开)
+                    if (disk.Trim() == "\\")
+                        disk = "/";
                     Add_Node_Dir_File(tn, disk.Trim(), tv, combox_ip, _port);
 
                 }

@@ -202,7 +202,7 @@ namespace sytemex
                         // case.
                         if (infostrarry[ii].Trim() != "" & infostrarry[ii].ToString().ToUpper().IndexOf("A") < 0)
                         {
-                            //盘符去掉末尾的分隔符("C:\" 显示为 "C:")，展开时再加上 "\"；Mono 上的根目录 "/" 显示为空，展开时为 "\"
+                            //盘符去掉末尾的分隔符("C:\" 显示为 "C:"，Mono 上的根目录 "/" 显示为空)，展开时再加上分隔符
                             tv.Nodes[0].Nodes.Add("本地磁盘 (" + infostrarry[ii].ToString().TrimEnd('\\', '/') + ")");
                             // The placeholder child makes the expand box appear before the drive's
                             // folders are fetched in BeforeExpand.
