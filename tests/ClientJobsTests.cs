@@ -95,6 +95,14 @@ public class ClientJobsTests : IDisposable
             + "\r\n[Remote]\r\nBackUpIP=127.0.0.2\r\n");
     }
 
+    // the server's copy: no databases or target folder, so the SQL Server jobs that a start runs
+    // there end at once (SQL Server can't run here)
+    void WriteServerTask(string name, string tasktype, string datatype)
+    {
+        File.WriteAllText(server.Folder + "Task_" + id + ".ini", "[task]\r\nTaskName=" + name + "\r\nTasktype=" + tasktype + "\r\n_Tasktype=" + tasktype
+            + "\r\nDatatype=" + datatype + "\r\n[Master]\r\nMasterIP=127.0.0.1\r\n[Remote]\r\nBackUpIP=127.0.0.2\r\n");
+    }
+
     void StartServer()
     {
         server = new LanleTecServer();
@@ -201,7 +209,7 @@ public class ClientJobsTests : IDisposable
         Assert.Equal(new[] { "确定要执行任务吗?", "对不起,无法与主机服务通信!" }, messages.ToArray());
 
         StartServer();
-        WriteTask(server.Folder, id, "销售库同步", "1", "mssql");
+        WriteServerTask("销售库同步", "1", "mssql");
         messages.Clear();
         Click(work, "link_start_LinkClicked");
         Assert.Equal(new[] { "确定要执行任务吗?" }, messages.ToArray());
@@ -224,7 +232,7 @@ public class ClientJobsTests : IDisposable
         StartServer();
         WriteTask(folder, id, "销售库同步", "1", "mssql");
         string serverCopy = server.Folder + "Task_" + id + ".ini";
-        WriteTask(server.Folder, id, "销售库同步", "1", "mssql");
+        WriteServerTask("销售库同步", "1", "mssql");
         StartClient();
         Form work = Open("Db_Sync_Work_Form");
         Grid("Db_Sync_Work_Form").Rows[0].Cells[0].Value = true;
@@ -247,7 +255,7 @@ public class ClientJobsTests : IDisposable
         Assert.Equal(new object[] { "db1", "db2" }, Cast(Find<CheckedListBox>(source, "checkedListBox1").CheckedItems).ToArray());
         sytemex.Db_Sync_Work_info_Form.close_all_work();
 
-        WriteTask(server.Folder, id, "销售库同步", "1", "mssql");
+        WriteServerTask("销售库同步", "1", "mssql");
         messages.Clear();
         Click(work, "link_del_LinkClicked");
         Assert.Equal(new[] { "确定要删除任务吗?" }, messages.ToArray());
@@ -319,7 +327,7 @@ public class ClientJobsTests : IDisposable
         StartServer();
         LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
         WriteTask(folder, id, "文件同步1", "1", "file");
-        WriteTask(server.Folder, id, "文件同步1", "1", "file");
+        WriteServerTask("文件同步1", "1", "file");
         StartClient();
         // the start asks the master and the standby for their log lines
         WaitFor(() => LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Count == 2);
