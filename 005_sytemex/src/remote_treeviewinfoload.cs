@@ -123,8 +123,9 @@ using System.Net.Sockets;
                             }
 
                             // The parent path is stripped as given, in upper case and in lower
-                            // case, so only the leaf name is shown.
-                            tv1.SelectedNode.Nodes.Add(dfh.Replace(path, "").Replace(path.ToUpper(), "").Replace(path.ToLower(), ""));  
+                            // case, so only the leaf name is shown. A server under Mono joins the
+                            // name to the path with "/", which is stripped too.
+                            tv1.SelectedNode.Nodes.Add(dfh.Replace(path, "").Replace(path.ToUpper(), "").Replace(path.ToLower(), "").TrimStart('/'));  
                             tv1.SelectedNode.LastNode.ImageIndex = 1; 
                             tv1.SelectedNode.LastNode.SelectedImageIndex = 1; 
 
@@ -154,7 +155,7 @@ using System.Net.Sockets;
                             string dfh = dirs.ToString().Trim();
                             if (dfh.ToLower().IndexOf("system volume information") < 0 && dfh.Trim() != "")
                             {
-                                tv1.SelectedNode.Nodes.Add(dfh.Replace(path, "").Replace(path.ToUpper(), "").Replace(path.ToLower(), ""));  //名称
+                                tv1.SelectedNode.Nodes.Add(dfh.Replace(path, "").Replace(path.ToUpper(), "").Replace(path.ToLower(), "").TrimStart('/'));  //名称
                                 tv1.SelectedNode.LastNode.ImageIndex = 3;
                                 tv1.SelectedNode.LastNode.SelectedImageIndex = 3;
                             }
@@ -213,6 +214,9 @@ using System.Net.Sockets;
                     //直接是盘符加入
                     //形成实际目录才后面的是盘符得要求
                     string disk = tn.Text.Replace("本地磁盘", "").Replace("可移动磁盘", "").Replace("(", "").Replace(")", "") + "\\";
+                    //Mono 上的根目录 "/" 盘符显示为空，请求 "/"(请求 "\" 时返回的 "\/usr" 这类路径 Mono 当作 UNC 路径打不开)
+                    if (disk.Trim() == "\\")
+                        disk = "/";
                     Add_Node_Dir_File(tn, disk.Trim(), tv, combox_ip, _port);
 
                 }
