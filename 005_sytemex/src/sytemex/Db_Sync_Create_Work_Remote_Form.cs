@@ -13,10 +13,6 @@ namespace sytemex
     {
         private IContainer components = null;
         private Panel panel3;
-        private Label label1;
-        private LinkLabel linkLabel1;
-        private LinkLabel linkLabel2;
-        private LinkLabel linkLabel4;
         private Label label2;
         private Label label4;
         private ComboBox combox_ip;
@@ -48,83 +44,18 @@ namespace sytemex
 
         private void InitializeComponent()
         {
-            this.panel3 = new Panel();
-            this.label1 = new Label();
-            this.linkLabel1 = new LinkLabel();
-            this.linkLabel2 = new LinkLabel();
-            this.linkLabel4 = new LinkLabel();
-            this.label2 = new Label();
+            this.panel3 = Db_Sync_Work_info_Form.step_panel(1);
+            this.label2 = Db_Sync_Work_info_Form.step_title("目标目录");
             this.label4 = new Label();
             this.combox_ip = new ComboBox();
             this.label5 = new Label();
             this.txt_remote_path = new TextBox();
             this.button1 = new Button();
-            this.panel1 = new Panel();
+            this.panel1 = Db_Sync_Work_info_Form.step_line();
             this.but_back = new Button();
             this.but_next = new Button();
-            this.but_Cancel = new Button();
-            this.panel3.SuspendLayout();
+            this.but_Cancel = Db_Sync_Work_info_Form.cancel_button();
             this.SuspendLayout();
-            // 
-            // label1
-            // 
-            this.label1.AutoSize = true;
-            this.label1.BackColor = Color.FromArgb(72, 104, 106);
-            this.label1.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
-            this.label1.ForeColor = Color.White;
-            this.label1.Location = new Point(26, 19);
-            this.label1.Name = "label1";
-            this.label1.Text = "任务向导";
-            // 
-            // linkLabel1
-            // 
-            this.linkLabel1.AutoSize = true;
-            this.linkLabel1.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel1.LinkColor = Color.Black;
-            this.linkLabel1.Location = new Point(67, 52);
-            this.linkLabel1.Name = "linkLabel1";
-            this.linkLabel1.Text = "源 目 录";
-            // 
-            // linkLabel2
-            // 
-            this.linkLabel2.AutoSize = true;
-            this.linkLabel2.BackColor = Color.White;
-            this.linkLabel2.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel2.LinkColor = Color.Black;
-            this.linkLabel2.Location = new Point(67, 78);
-            this.linkLabel2.Name = "linkLabel2";
-            this.linkLabel2.Text = "目标目录";
-            // 
-            // linkLabel4
-            // 
-            this.linkLabel4.AutoSize = true;
-            this.linkLabel4.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel4.LinkColor = Color.Black;
-            this.linkLabel4.Location = new Point(67, 103);
-            this.linkLabel4.Name = "linkLabel4";
-            this.linkLabel4.Text = "任务信息";
-            // 
-            // panel3
-            // 
-            this.panel3.BackColor = Color.FromArgb(191, 208, 215);
-            this.panel3.Controls.Add(this.label1);
-            this.panel3.Controls.Add(this.linkLabel1);
-            this.panel3.Controls.Add(this.linkLabel2);
-            this.panel3.Controls.Add(this.linkLabel4);
-            this.panel3.Location = new Point(-3, -1);
-            this.panel3.Name = "panel3";
-            this.panel3.Size = new Size(169, 543);
-            this.panel3.TabIndex = 40;
-            // 
-            // label2
-            // 
-            this.label2.AutoSize = true;
-            this.label2.BackColor = Color.FromArgb(72, 104, 106);
-            this.label2.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
-            this.label2.ForeColor = Color.White;
-            this.label2.Location = new Point(202, 19);
-            this.label2.Name = "label2";
-            this.label2.Text = "目标目录";
             // 
             // label4
             // 
@@ -165,13 +96,6 @@ namespace sytemex
             this.button1.Text = "浏览...";
             this.button1.Click += new EventHandler(this.button1_Click);
             // 
-            // panel1
-            // 
-            this.panel1.BorderStyle = BorderStyle.Fixed3D;
-            this.panel1.Location = new Point(-5, 541);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new Size(859, 4);
-            // 
             // but_back
             // 
             this.but_back.Location = new Point(585, 546);
@@ -189,15 +113,6 @@ namespace sytemex
             this.but_next.TabIndex = 5;
             this.but_next.Text = "下一步";
             this.but_next.Click += new EventHandler(this.but_next_Click);
-            // 
-            // but_Cancel
-            // 
-            this.but_Cancel.Location = new Point(747, 546);
-            this.but_Cancel.Name = "but_Cancel";
-            this.but_Cancel.Size = new Size(75, 23);
-            this.but_Cancel.TabIndex = 6;
-            this.but_Cancel.Text = "取消";
-            this.but_Cancel.Click += new EventHandler(this.but_Cancel_Click);
             // 
             // Db_Sync_Create_Work_Remote_Form
             // 
@@ -221,25 +136,17 @@ namespace sytemex
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "系统设置(目标目录)";
             this.Load += new EventHandler(this.Db_Sync_Create_Work_Remote_Form_Load);
-            this.panel3.ResumeLayout(false);
-            this.panel3.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
         }
 
         private void Db_Sync_Create_Work_Remote_Form_Load(object sender, EventArgs e)
         {
-            IniFile ini_file1 = new IniFile(Application.StartupPath + "\\system.ini");
-            string[] ipglist = ini_file1.IniReadValue("system", "iplist").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
-            combox_ip.Items.Clear();
-            for (int i = 0; i < ipglist.Length; i++)
-            {
-                combox_ip.Items.Add(ipglist[i].Trim());
-            }
+            Db_Sync_Work_info_Form.ip_items(combox_ip);
             //编辑任务时带出原来的备机和目标目录
             if (SyncController.edit_work_name.Trim() != "")
             {
-                ini_file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + SyncController.edit_work_name + ".ini");
+                IniFile ini_file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + SyncController.edit_work_name + ".ini");
                 combox_ip.Text = ini_file1.IniReadValue("Remote", "BackUpIP");
                 txt_remote_path.Text = ini_file1.IniReadValue("Remote", "TargetPath");
             }
@@ -294,11 +201,6 @@ namespace sytemex
                 source.Visible = true;
             }
             this.Visible = false;
-        }
-
-        private void but_Cancel_Click(object sender, EventArgs e)
-        {
-            Db_Sync_Work_info_Form.close_all_work();
         }
     }
 }

@@ -8,15 +8,12 @@ namespace sytemex
     /// <summary>
     /// 任务向导第三步(任务信息)：填写任务名称，完成时把任务类型、数据类型、名称和创建时间写入
     /// Guide~TMP.ini，复制成 Task_&lt;名称&gt;.ini，名称加入 system.ini 的任务列表，刷新工作窗口的任务列表
+    /// (向导三步共用的步骤栏、标题、分隔线、取消按钮和服务器列表也在这里)
     /// </summary>
     public class Db_Sync_Work_info_Form : Form
     {
         private IContainer components = null;
         private Panel panel3;
-        private Label label1;
-        private LinkLabel linkLabel1;
-        private LinkLabel linkLabel2;
-        private LinkLabel linkLabel4;
         private Label label2;
         private Label label4;
         private TextBox txt_taskname;
@@ -48,80 +45,15 @@ namespace sytemex
 
         private void InitializeComponent()
         {
-            this.panel3 = new Panel();
-            this.label1 = new Label();
-            this.linkLabel1 = new LinkLabel();
-            this.linkLabel2 = new LinkLabel();
-            this.linkLabel4 = new LinkLabel();
-            this.label2 = new Label();
+            this.panel3 = step_panel(2);
+            this.label2 = step_title("任务信息");
             this.label4 = new Label();
             this.txt_taskname = new TextBox();
-            this.panel1 = new Panel();
+            this.panel1 = step_line();
             this.but_back = new Button();
             this.but_ok = new Button();
-            this.but_Cancel = new Button();
-            this.panel3.SuspendLayout();
+            this.but_Cancel = cancel_button();
             this.SuspendLayout();
-            // 
-            // label1
-            // 
-            this.label1.AutoSize = true;
-            this.label1.BackColor = Color.FromArgb(72, 104, 106);
-            this.label1.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
-            this.label1.ForeColor = Color.White;
-            this.label1.Location = new Point(26, 19);
-            this.label1.Name = "label1";
-            this.label1.Text = "任务向导";
-            // 
-            // linkLabel1
-            // 
-            this.linkLabel1.AutoSize = true;
-            this.linkLabel1.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel1.LinkColor = Color.Black;
-            this.linkLabel1.Location = new Point(67, 52);
-            this.linkLabel1.Name = "linkLabel1";
-            this.linkLabel1.Text = "源 目 录";
-            // 
-            // linkLabel2
-            // 
-            this.linkLabel2.AutoSize = true;
-            this.linkLabel2.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel2.LinkColor = Color.Black;
-            this.linkLabel2.Location = new Point(67, 78);
-            this.linkLabel2.Name = "linkLabel2";
-            this.linkLabel2.Text = "目标目录";
-            // 
-            // linkLabel4
-            // 
-            this.linkLabel4.AutoSize = true;
-            this.linkLabel4.BackColor = Color.White;
-            this.linkLabel4.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel4.LinkColor = Color.Black;
-            this.linkLabel4.Location = new Point(67, 103);
-            this.linkLabel4.Name = "linkLabel4";
-            this.linkLabel4.Text = "任务信息";
-            // 
-            // panel3
-            // 
-            this.panel3.BackColor = Color.FromArgb(191, 208, 215);
-            this.panel3.Controls.Add(this.label1);
-            this.panel3.Controls.Add(this.linkLabel1);
-            this.panel3.Controls.Add(this.linkLabel2);
-            this.panel3.Controls.Add(this.linkLabel4);
-            this.panel3.Location = new Point(-3, -1);
-            this.panel3.Name = "panel3";
-            this.panel3.Size = new Size(169, 543);
-            this.panel3.TabIndex = 40;
-            // 
-            // label2
-            // 
-            this.label2.AutoSize = true;
-            this.label2.BackColor = Color.FromArgb(72, 104, 106);
-            this.label2.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
-            this.label2.ForeColor = Color.White;
-            this.label2.Location = new Point(202, 19);
-            this.label2.Name = "label2";
-            this.label2.Text = "任务信息";
             // 
             // label4
             // 
@@ -136,13 +68,6 @@ namespace sytemex
             this.txt_taskname.Name = "txt_taskname";
             this.txt_taskname.Size = new Size(200, 21);
             this.txt_taskname.TabIndex = 1;
-            // 
-            // panel1
-            // 
-            this.panel1.BorderStyle = BorderStyle.Fixed3D;
-            this.panel1.Location = new Point(-5, 541);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new Size(859, 4);
             // 
             // but_back
             // 
@@ -161,15 +86,6 @@ namespace sytemex
             this.but_ok.TabIndex = 5;
             this.but_ok.Text = "完成";
             this.but_ok.Click += new EventHandler(this.but_ok_Click);
-            // 
-            // but_Cancel
-            // 
-            this.but_Cancel.Location = new Point(747, 546);
-            this.but_Cancel.Name = "but_Cancel";
-            this.but_Cancel.Size = new Size(75, 23);
-            this.but_Cancel.TabIndex = 6;
-            this.but_Cancel.Text = "取消";
-            this.but_Cancel.Click += new EventHandler(this.but_Cancel_Click);
             // 
             // Db_Sync_Work_info_Form
             // 
@@ -190,8 +106,6 @@ namespace sytemex
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "系统设置(任务信息)";
             this.Load += new EventHandler(this.Db_Sync_Work_info_Form_Load);
-            this.panel3.ResumeLayout(false);
-            this.panel3.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
         }
@@ -224,6 +138,108 @@ namespace sytemex
                 {
                     fm.Close();
                 }
+            }
+        }
+
+        /// <summary>
+        /// 向导窗口左边的步骤栏：源目录、目标目录、任务信息，当前一步(step 0、1、2)白底
+        /// </summary>
+        public static Panel step_panel(int step)
+        {
+            Panel panel3 = new Panel();
+            Label label1 = new Label();
+            panel3.SuspendLayout();
+            label1.AutoSize = true;
+            label1.BackColor = Color.FromArgb(72, 104, 106);
+            label1.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
+            label1.ForeColor = Color.White;
+            label1.Location = new Point(26, 19);
+            label1.Name = "label1";
+            label1.Text = "任务向导";
+            panel3.BackColor = Color.FromArgb(191, 208, 215);
+            panel3.Controls.Add(label1);
+            string[] names = { "linkLabel1", "linkLabel2", "linkLabel4" };
+            string[] texts = { "源 目 录", "目标目录", "任务信息" };
+            int[] tops = { 52, 78, 103 };
+            for (int i = 0; i < names.Length; i++)
+            {
+                LinkLabel link = new LinkLabel();
+                link.AutoSize = true;
+                if (i == step)
+                {
+                    link.BackColor = Color.White;
+                }
+                link.LinkBehavior = LinkBehavior.NeverUnderline;
+                link.LinkColor = Color.Black;
+                link.Location = new Point(67, tops[i]);
+                link.Name = names[i];
+                link.Text = texts[i];
+                panel3.Controls.Add(link);
+            }
+            panel3.Location = new Point(-3, -1);
+            panel3.Name = "panel3";
+            panel3.Size = new Size(169, 543);
+            panel3.TabIndex = 40;
+            panel3.ResumeLayout(false);
+            panel3.PerformLayout();
+            return panel3;
+        }
+
+        /// <summary>
+        /// 向导窗口右边的标题
+        /// </summary>
+        public static Label step_title(string text)
+        {
+            Label label2 = new Label();
+            label2.AutoSize = true;
+            label2.BackColor = Color.FromArgb(72, 104, 106);
+            label2.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
+            label2.ForeColor = Color.White;
+            label2.Location = new Point(202, 19);
+            label2.Name = "label2";
+            label2.Text = text;
+            return label2;
+        }
+
+        /// <summary>
+        /// 向导窗口下面按钮上方的分隔线
+        /// </summary>
+        public static Panel step_line()
+        {
+            Panel panel1 = new Panel();
+            panel1.BorderStyle = BorderStyle.Fixed3D;
+            panel1.Location = new Point(-5, 541);
+            panel1.Name = "panel1";
+            panel1.Size = new Size(859, 4);
+            return panel1;
+        }
+
+        /// <summary>
+        /// 向导窗口的取消按钮：关闭向导的所有窗口
+        /// </summary>
+        public static Button cancel_button()
+        {
+            Button but_Cancel = new Button();
+            but_Cancel.Location = new Point(747, 546);
+            but_Cancel.Name = "but_Cancel";
+            but_Cancel.Size = new Size(75, 23);
+            but_Cancel.TabIndex = 6;
+            but_Cancel.Text = "取消";
+            but_Cancel.Click += delegate { close_all_work(); };
+            return but_Cancel;
+        }
+
+        /// <summary>
+        /// system.ini 的服务器列表(iplist)放进选择框
+        /// </summary>
+        public static void ip_items(ComboBox combox_ip)
+        {
+            IniFile ini_file1 = new IniFile(Application.StartupPath + "\\system.ini");
+            string[] ipglist = ini_file1.IniReadValue("system", "iplist").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
+            combox_ip.Items.Clear();
+            for (int i = 0; i < ipglist.Length; i++)
+            {
+                combox_ip.Items.Add(ipglist[i].Trim());
             }
         }
 
@@ -284,9 +300,5 @@ namespace sytemex
             close_all_work();
         }
 
-        private void but_Cancel_Click(object sender, EventArgs e)
-        {
-            close_all_work();
-        }
     }
 }

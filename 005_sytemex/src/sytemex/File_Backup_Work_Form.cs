@@ -1,110 +1,13 @@
-using System;
-using System.ComponentModel;
-using System.Drawing;
-using System.Windows.Forms;
-
 namespace sytemex
 {
     /// <summary>
-    /// 文件备份任务窗口：上面的任务列表和下面的任务属性(10行，第10行是详细信息)，
-    /// InitDgwList 把 dataGridView1 收进任务列表集合，sync_log 按服务端状态更新它们
+    /// 文件备份任务窗口：与 File_Sync_Work_Form 相同，列出任务类型 "2" 的文件任务
     /// </summary>
-    public class File_Backup_Work_Form : Form
+    public class File_Backup_Work_Form : File_Sync_Work_Form
     {
-        private IContainer components = null;
-        private DataGridView dataGridView1;
-        private DataGridView dataGridView2;
-
         public File_Backup_Work_Form()
+            : base("File_Backup_Work_Form", "2")
         {
-            InitializeComponent();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        private void InitializeComponent()
-        {
-            DataGridViewCellStyle headerStyle = new DataGridViewCellStyle();
-            this.dataGridView1 = new DataGridView();
-            this.dataGridView2 = new DataGridView();
-            ((ISupportInitialize)(this.dataGridView1)).BeginInit();
-            ((ISupportInitialize)(this.dataGridView2)).BeginInit();
-            this.SuspendLayout();
-            headerStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            headerStyle.BackColor = Color.FromArgb(35, 140, 213);
-            headerStyle.ForeColor = Color.White;
-            // 
-            // dataGridView1
-            // 
-            this.dataGridView1.AllowUserToAddRows = false;
-            this.dataGridView1.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            this.dataGridView1.BackgroundColor = Color.FromArgb(236, 235, 231);
-            this.dataGridView1.ColumnHeadersDefaultCellStyle = headerStyle;
-            this.dataGridView1.EnableHeadersVisualStyles = false;
-            this.dataGridView1.Columns.Add(new DataGridViewCheckBoxColumn());
-            this.dataGridView1.Columns.Add("workname", "任务名称");
-            this.dataGridView1.Columns.Add("data_type", "数据类型");
-            this.dataGridView1.Columns.Add("work_type", "任务类型");
-            this.dataGridView1.Columns.Add("work_state", "状态");
-            this.dataGridView1.Columns.Add("work_start", "开始执行时间");
-            this.dataGridView1.Columns[0].HeaderText = "选择";
-            this.dataGridView1.Columns[0].Width = 39;
-            this.dataGridView1.Columns[5].Width = 150;
-            this.dataGridView1.Location = new Point(5, 5);
-            this.dataGridView1.Name = "dataGridView1";
-            this.dataGridView1.RowHeadersVisible = false;
-            this.dataGridView1.Size = new Size(672, 200);
-            this.dataGridView1.TabIndex = 0;
-            // 
-            // dataGridView2
-            // 
-            this.dataGridView2.AllowUserToAddRows = false;
-            this.dataGridView2.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            this.dataGridView2.BackgroundColor = Color.FromArgb(236, 235, 231);
-            this.dataGridView2.ColumnHeadersVisible = false;
-            this.dataGridView2.Columns.Add("name", "属性");
-            this.dataGridView2.Columns.Add("value", "值");
-            this.dataGridView2.Columns[0].Width = 120;
-            this.dataGridView2.Columns[1].Width = 550;
-            this.dataGridView2.Location = new Point(5, 210);
-            this.dataGridView2.Name = "dataGridView2";
-            this.dataGridView2.RowHeadersVisible = false;
-            this.dataGridView2.Size = new Size(672, 326);
-            this.dataGridView2.TabIndex = 1;
-            // 
-            // File_Backup_Work_Form
-            // 
-            this.AutoScaleDimensions = new SizeF(6F, 12F);
-            this.AutoScaleMode = AutoScaleMode.Font;
-            this.BackColor = Color.FromArgb(236, 235, 231);
-            this.ClientSize = new Size(680, 541);
-            this.Controls.Add(this.dataGridView1);
-            this.Controls.Add(this.dataGridView2);
-            this.FormBorderStyle = FormBorderStyle.None;
-            this.Name = "File_Backup_Work_Form";
-            this.Text = "File_Backup_Work_Form";
-            this.Load += new EventHandler(this.File_Backup_Work_Form_Load);
-            ((ISupportInitialize)(this.dataGridView1)).EndInit();
-            ((ISupportInitialize)(this.dataGridView2)).EndInit();
-            this.ResumeLayout(false);
-        }
-
-        private void File_Backup_Work_Form_Load(object sender, EventArgs e)
-        {
-            string[] names = { "任务名称", "主服务器IP", "源目录", "备用服务器IP", "目标目录", "任务创建者", "任务创建时间", "端口号", "端口状态", "详细信息" };
-            for (int i = 0; i < names.Length; i++)
-            {
-                this.dataGridView2.Rows.Add(names[i], "");
-            }
-            //文件备份任务(任务类型 "2"，数据类型 "file"，服务端按这两项启动)
-            new CommClass().loadTaskDgList(this.dataGridView1, "2", "file");
         }
     }
 }

@@ -7,17 +7,29 @@ namespace sytemex
 {
     /// <summary>
     /// 文件同步任务窗口：上面的任务列表和下面的任务属性(10行，第10行是详细信息)，
-    /// InitDgwList 把 dataGridView1 收进任务列表集合，sync_log 按服务端状态更新它们
+    /// InitDgwList 把 dataGridView1 收进任务列表集合，sync_log 按服务端状态更新它们；
+    /// 文件备份、文件恢复和双机切换窗口也用它，只是窗口名和列出的任务类型不同
     /// </summary>
     public class File_Sync_Work_Form : Form
     {
         private IContainer components = null;
         private DataGridView dataGridView1;
         private DataGridView dataGridView2;
+        //列出的任务类型(null：不列任务)
+        private string tasktype;
 
         public File_Sync_Work_Form()
+            : this("File_Sync_Work_Form", "1")
+        {
+        }
+
+        //主窗口和 SyncController 按窗口名查找这些窗口
+        protected File_Sync_Work_Form(string name, string tasktype)
         {
             InitializeComponent();
+            this.Name = name;
+            this.Text = name;
+            this.tasktype = tasktype;
         }
 
         protected override void Dispose(bool disposing)
@@ -88,8 +100,6 @@ namespace sytemex
             this.Controls.Add(this.dataGridView1);
             this.Controls.Add(this.dataGridView2);
             this.FormBorderStyle = FormBorderStyle.None;
-            this.Name = "File_Sync_Work_Form";
-            this.Text = "File_Sync_Work_Form";
             this.Load += new EventHandler(this.File_Sync_Work_Form_Load);
             ((ISupportInitialize)(this.dataGridView1)).EndInit();
             ((ISupportInitialize)(this.dataGridView2)).EndInit();
@@ -103,8 +113,11 @@ namespace sytemex
             {
                 this.dataGridView2.Rows.Add(names[i], "");
             }
-            //文件同步任务(任务类型 "1"，数据类型 "file"，服务端按这两项启动)
-            new CommClass().loadTaskDgList(this.dataGridView1, "1", "file");
+            //文件任务(任务类型 同步 "1"、备份 "2"、恢复 "3"，数据类型 "file"，服务端按这两项启动)，双机切换窗口不列任务
+            if (tasktype != null)
+            {
+                new CommClass().loadTaskDgList(this.dataGridView1, tasktype, "file");
+            }
         }
     }
 }

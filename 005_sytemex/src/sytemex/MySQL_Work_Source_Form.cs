@@ -6,17 +6,13 @@ using System.Windows.Forms;
 namespace sytemex
 {
     /// <summary>
-    /// 任务向导第一步(源目录)--MySQL同步：主服务器、实例、用户、密码和数据库(多个用逗号分开)，
-    /// 下一步把 [Master] MasterIP、Instance、User、Pwd、SourceData 写入 Guide~TMP.ini，进入目标目录
+    /// 任务向导第一步(源目录)--MySQL同步，Oracle备份(Oracle_Backup_Work_Source_Form)也用它：主服务器、实例、用户、密码和
+    /// 数据库(多个用逗号分开)，下一步把 [Master] MasterIP、Instance、User、Pwd、SourceData 写入 Guide~TMP.ini，进入目标目录
     /// </summary>
     public class MySQL_Work_Source_Form : Form
     {
         private IContainer components = null;
         private Panel panel3;
-        private Label label1;
-        private LinkLabel linkLabel1;
-        private LinkLabel linkLabel2;
-        private LinkLabel linkLabel4;
         private Label label2;
         private Label label4;
         private ComboBox combox_ip;
@@ -33,8 +29,16 @@ namespace sytemex
         private Button but_Cancel;
 
         public MySQL_Work_Source_Form()
+            : this("MySQL_Work_Source_Form", "系统设置(源目录)--MySQL同步")
+        {
+        }
+
+        //向导按窗口名分辨任务种类(Db_Sync_Work_info_Form.work_kinds)
+        protected MySQL_Work_Source_Form(string name, string text)
         {
             InitializeComponent();
+            this.Name = name;
+            this.Text = text;
         }
 
         protected override void Dispose(bool disposing)
@@ -48,12 +52,8 @@ namespace sytemex
 
         private void InitializeComponent()
         {
-            this.panel3 = new Panel();
-            this.label1 = new Label();
-            this.linkLabel1 = new LinkLabel();
-            this.linkLabel2 = new LinkLabel();
-            this.linkLabel4 = new LinkLabel();
-            this.label2 = new Label();
+            this.panel3 = Db_Sync_Work_info_Form.step_panel(0);
+            this.label2 = Db_Sync_Work_info_Form.step_title("源目录");
             this.label4 = new Label();
             this.combox_ip = new ComboBox();
             this.label3 = new Label();
@@ -64,71 +64,10 @@ namespace sytemex
             this.textBox2 = new TextBox();
             this.label7 = new Label();
             this.textBox3 = new TextBox();
-            this.panel1 = new Panel();
+            this.panel1 = Db_Sync_Work_info_Form.step_line();
             this.but_next = new Button();
-            this.but_Cancel = new Button();
-            this.panel3.SuspendLayout();
+            this.but_Cancel = Db_Sync_Work_info_Form.cancel_button();
             this.SuspendLayout();
-            // 
-            // label1
-            // 
-            this.label1.AutoSize = true;
-            this.label1.BackColor = Color.FromArgb(72, 104, 106);
-            this.label1.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
-            this.label1.ForeColor = Color.White;
-            this.label1.Location = new Point(26, 19);
-            this.label1.Name = "label1";
-            this.label1.Text = "任务向导";
-            // 
-            // linkLabel1
-            // 
-            this.linkLabel1.AutoSize = true;
-            this.linkLabel1.BackColor = Color.White;
-            this.linkLabel1.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel1.LinkColor = Color.Black;
-            this.linkLabel1.Location = new Point(67, 52);
-            this.linkLabel1.Name = "linkLabel1";
-            this.linkLabel1.Text = "源 目 录";
-            // 
-            // linkLabel2
-            // 
-            this.linkLabel2.AutoSize = true;
-            this.linkLabel2.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel2.LinkColor = Color.Black;
-            this.linkLabel2.Location = new Point(67, 78);
-            this.linkLabel2.Name = "linkLabel2";
-            this.linkLabel2.Text = "目标目录";
-            // 
-            // linkLabel4
-            // 
-            this.linkLabel4.AutoSize = true;
-            this.linkLabel4.LinkBehavior = LinkBehavior.NeverUnderline;
-            this.linkLabel4.LinkColor = Color.Black;
-            this.linkLabel4.Location = new Point(67, 103);
-            this.linkLabel4.Name = "linkLabel4";
-            this.linkLabel4.Text = "任务信息";
-            // 
-            // panel3
-            // 
-            this.panel3.BackColor = Color.FromArgb(191, 208, 215);
-            this.panel3.Controls.Add(this.label1);
-            this.panel3.Controls.Add(this.linkLabel1);
-            this.panel3.Controls.Add(this.linkLabel2);
-            this.panel3.Controls.Add(this.linkLabel4);
-            this.panel3.Location = new Point(-3, -1);
-            this.panel3.Name = "panel3";
-            this.panel3.Size = new Size(169, 543);
-            this.panel3.TabIndex = 40;
-            // 
-            // label2
-            // 
-            this.label2.AutoSize = true;
-            this.label2.BackColor = Color.FromArgb(72, 104, 106);
-            this.label2.Font = new Font("宋体", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 134);
-            this.label2.ForeColor = Color.White;
-            this.label2.Location = new Point(202, 19);
-            this.label2.Name = "label2";
-            this.label2.Text = "源目录";
             // 
             // label4
             // 
@@ -199,13 +138,6 @@ namespace sytemex
             this.textBox3.Name = "textBox3";
             this.textBox3.Size = new Size(400, 21);
             // 
-            // panel1
-            // 
-            this.panel1.BorderStyle = BorderStyle.Fixed3D;
-            this.panel1.Location = new Point(-5, 541);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new Size(859, 4);
-            // 
             // but_next
             // 
             this.but_next.Location = new Point(666, 546);
@@ -214,15 +146,6 @@ namespace sytemex
             this.but_next.TabIndex = 5;
             this.but_next.Text = "下一步";
             this.but_next.Click += new EventHandler(this.but_next_Click);
-            // 
-            // but_Cancel
-            // 
-            this.but_Cancel.Location = new Point(747, 546);
-            this.but_Cancel.Name = "but_Cancel";
-            this.but_Cancel.Size = new Size(75, 23);
-            this.but_Cancel.TabIndex = 6;
-            this.but_Cancel.Text = "取消";
-            this.but_Cancel.Click += new EventHandler(this.but_Cancel_Click);
             // 
             // MySQL_Work_Source_Form
             // 
@@ -246,29 +169,19 @@ namespace sytemex
             this.Controls.Add(this.but_Cancel);
             this.Controls.Add(this.panel3);
             this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            this.Name = "MySQL_Work_Source_Form";
             this.StartPosition = FormStartPosition.CenterScreen;
-            this.Text = "系统设置(源目录)--MySQL同步";
             this.Load += new EventHandler(this.MySQL_Work_Source_Form_Load);
-            this.panel3.ResumeLayout(false);
-            this.panel3.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
         }
 
         private void MySQL_Work_Source_Form_Load(object sender, EventArgs e)
         {
-            IniFile ini_file1 = new IniFile(Application.StartupPath + "\\system.ini");
-            string[] ipglist = ini_file1.IniReadValue("system", "iplist").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
-            combox_ip.Items.Clear();
-            for (int i = 0; i < ipglist.Length; i++)
-            {
-                combox_ip.Items.Add(ipglist[i].Trim());
-            }
+            Db_Sync_Work_info_Form.ip_items(combox_ip);
             //编辑任务时带出原来的设置
             if (SyncController.edit_work_name.Trim() != "")
             {
-                ini_file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + SyncController.edit_work_name + ".ini");
+                IniFile ini_file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + SyncController.edit_work_name + ".ini");
                 combox_ip.Text = ini_file1.IniReadValue("Master", "MasterIP");
                 txt_sl.Text = ini_file1.IniReadValue("Master", "Instance");
                 textBox1.Text = ini_file1.IniReadValue("Master", "User");
@@ -317,11 +230,6 @@ namespace sytemex
                 new Db_Sync_Create_Work_Remote_Form().Show();
             }
             this.Visible = false;
-        }
-
-        private void but_Cancel_Click(object sender, EventArgs e)
-        {
-            Db_Sync_Work_info_Form.close_all_work();
         }
     }
 }
