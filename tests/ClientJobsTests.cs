@@ -15,53 +15,19 @@ using Xunit;
 /// both roles; it keeps its own task-config folder with its copy of the task ini, as a server on
 /// another host would. Message boxes are answered OK by a UI timer, as a user would click them.
 /// </summary>
-public class ClientJobsTests : IDisposable
+public class ClientJobsTests : ClientFormTests
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "clientjobs" + Guid.NewGuid().ToString("N")) + "/";
-    readonly string systemIni = Application.StartupPath + "/system.ini";
     readonly string id = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
-    readonly List<string> messages = new List<string>();
-    readonly Dictionary<string, Action<Form>> whenShown = new Dictionary<string, Action<Form>>();
-    readonly System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer();
     LanleTecServer server;
 
-    public ClientJobsTests()
+    public ClientJobsTests() : base("clientjobs")
     {
-        Directory.CreateDirectory(folder);
-        sytemex.CommClass.TaskconfigFilePath = folder;
-        SyncController.port = "9008";
-        SyncController.clear_edit_filework();
         SyncController.TaskDgwList.Clear();
-        File.WriteAllText(folder + "~tmp.ini", "[task]\r\n");
         SystemIni(2, id);
-        answer.Interval = 100;
-        answer.Tick += delegate
-        {
-            foreach (Form f in new List<Form>(OpenForms()))
-            {
-                if (f.GetType().Name == "MessageBoxForm")
-                {
-                    messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-                    f.DialogResult = DialogResult.OK;
-                }
-                else if (f.Visible && whenShown.ContainsKey(f.Name))
-                {
-                    Action<Form> act = whenShown[f.Name];
-                    whenShown.Remove(f.Name);
-                    act(f);
-                }
-            }
-        };
-        answer.Start();
     }
 
-    public void Dispose()
+    protected override void StopServers()
     {
-        answer.Stop();
-        foreach (Form f in OpenForms())
-        {
-            f.Dispose();
-        }
         foreach (TcpClient c in sytemex.CommClass.logTcpcHt.Values)
         {
             c.Close();
@@ -72,8 +38,6 @@ public class ClientJobsTests : IDisposable
         {
             server.Dispose();
         }
-        File.Delete(systemIni);
-        Directory.Delete(folder, true);
         // the server's SQL Server jobs keep their caches in <StartupPath>/log/<task>
         try { Directory.Delete(Path.Combine(Application.StartupPath, "log", "Task_" + id), true); } catch { }
     }
@@ -109,41 +73,9 @@ public class ClientJobsTests : IDisposable
         SyncController.port = server.Port.ToString();
     }
 
-    static List<Form> OpenForms()
-    {
-        List<Form> forms = new List<Form>();
-        foreach (Form f in Application.OpenForms) forms.Add(f);
-        return forms;
-    }
-
-    static Form Open(string name)
-    {
-        Application.DoEvents();
-        return Application.OpenForms[name];
-    }
-
-    static T Find<T>(Control parent, string name) where T : Control
-    {
-        return (T)parent.Controls.Find(name, true)[0];
-    }
-
     static DataGridView Grid(string form)
     {
         return (DataGridView)Open(form).Controls["dataGridView1"];
-    }
-
-    static List<string> Column(DataGridView dg, int col)
-    {
-        List<string> values = new List<string>();
-        foreach (DataGridViewRow row in dg.Rows) values.Add(Convert.ToString(row.Cells[col].Value));
-        return values;
-    }
-
-    // a link click: the form's own handler, as the click raises it
-    static void Click(Form f, string handler)
-    {
-        f.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { null, null });
-        Application.DoEvents();
     }
 
     static void WaitFor(Func<bool> done)

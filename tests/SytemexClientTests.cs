@@ -14,62 +14,25 @@ using Xunit;
 /// system.ini beside the test host and task ini files in a temporary task-config folder.
 /// Message boxes and modal dialogs are answered by a UI timer, as a user would click them.
 /// </summary>
-public class SytemexClientTests : IDisposable
+public class SytemexClientTests : ClientFormTests
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "sytemex" + Guid.NewGuid().ToString("N")) + "/";
-    readonly string systemIni = Application.StartupPath + "/system.ini";
-    readonly List<string> messages = new List<string>();
-    readonly Dictionary<string, Action<Form>> whenShown = new Dictionary<string, Action<Form>>();
-    readonly System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer();
     TcpListener server;
 
-    public SytemexClientTests()
+    public SytemexClientTests() : base("sytemex")
     {
-        Directory.CreateDirectory(folder);
-        sytemex.CommClass.TaskconfigFilePath = folder;
-        SyncController.port = "9008";
-        SyncController.clear_edit_filework();
         sytemex.Remote_Dir_Form.remotepath = "";
-        File.WriteAllText(folder + "~tmp.ini", "[task]\r\n");
         File.WriteAllText(systemIni, "[system]\r\niplist=[*1sp1*]127.0.0.1[*1sp1*][*1sp1*]127.0.0.2[*1sp1*]\r\n"
             + "task=[*1sp1*]sync1[*1sp1*][*1sp1*]bak1[*1sp1*]\r\n");
         WriteTask("sync1", "1", "mssql", "db1[*1sp1*]db2[*1sp1*]");
         WriteTask("bak1", "2", "oracle", "orcl[*1sp1*]");
-
-        answer.Interval = 100;
-        answer.Tick += delegate
-        {
-            foreach (Form f in OpenForms())
-            {
-                if (f.GetType().Name == "MessageBoxForm")
-                {
-                    messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-                    f.DialogResult = DialogResult.OK;
-                }
-                else if (f.Visible && whenShown.ContainsKey(f.Name))
-                {
-                    Action<Form> act = whenShown[f.Name];
-                    whenShown.Remove(f.Name);
-                    act(f);
-                }
-            }
-        };
-        answer.Start();
     }
 
-    public void Dispose()
+    protected override void StopServers()
     {
-        answer.Stop();
-        foreach (Form f in OpenForms())
-        {
-            f.Dispose();
-        }
         if (server != null)
         {
             server.Stop();
         }
-        File.Delete(systemIni);
-        Directory.Delete(folder, true);
     }
 
     void WriteTask(string name, string tasktype, string datatype, string source)
@@ -77,44 +40,6 @@ public class SytemexClientTests : IDisposable
         File.WriteAllText(folder + "Task_" + name + ".ini", "[task]\r\nTaskName=" + name + "\r\nTasktype=" + tasktype + "\r\n_Tasktype=" + tasktype
             + "\r\nDatatype=" + datatype + "\r\nCreatedate=2024-01-02\r\n[Master]\r\nMasterIP=127.0.0.1\r\nSourceData=" + source
             + "\r\n[Remote]\r\nBackUpIP=127.0.0.2\r\n");
-    }
-
-    static List<Form> OpenForms()
-    {
-        List<Form> forms = new List<Form>();
-        foreach (Form f in Application.OpenForms)
-        {
-            forms.Add(f);
-        }
-        return forms;
-    }
-
-    static Form Open(string name)
-    {
-        Application.DoEvents();
-        return Application.OpenForms[name];
-    }
-
-    static T Find<T>(Control parent, string name) where T : Control
-    {
-        return (T)parent.Controls.Find(name, true)[0];
-    }
-
-    static List<string> Column(DataGridView dg, int col)
-    {
-        List<string> values = new List<string>();
-        foreach (DataGridViewRow row in dg.Rows)
-        {
-            values.Add(Convert.ToString(row.Cells[col].Value));
-        }
-        return values;
-    }
-
-    //a link or picture click: the form's own handler, as the click raises it
-    static void Click(Form f, string handler)
-    {
-        f.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { null, null });
-        Application.DoEvents();
     }
 
     static string Guide(string section, string key, string folder)
