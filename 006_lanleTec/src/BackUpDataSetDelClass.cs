@@ -69,6 +69,8 @@ public class BackUpDataSetDelClass
                     // HeadName-yyyy-MM-dd@HH#mm#ss.
                     HeadName = fcolls[i].Name.Replace("-index", "");
                     Fileindex = TargetPath + "\\" + HeadName + "-index";
+                    //每个索引只比较自己的备份集时间
+                    ArrFile.Clear();
                     Sr = File.OpenText(Fileindex);
                     while ((lineInfo = Sr.ReadLine()) != null)
                     {

@@ -77,7 +77,8 @@ public class FileBackUpClass
         string bkWayFlag = "";
         LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        NetworkStream Nstream = TcClient.GetStream();
+        //连接失败时没有网络流，先判断连接再取流
+        NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
         if (TcClient.Client.Connected == true)
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
@@ -234,6 +235,8 @@ public class FileBackUpClass
                         _PublicServerClass.RequestYqStateServer(yqname, "stop");
                     }
                 }
+                //停止监听
+                File_Watcher(false, dbpath);
             }
 
 
@@ -475,21 +478,22 @@ public class FileBackUpClass
 
                 }
 
-                try
-                {
-                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-
-                }
-                catch
-                {
-
-                }
                 // Each file is tried up to 10 times. After each try, a dropped connection is
-                // reopened, and the loop stops at the first "true".
+                // reopened, and the loop stops at the first "true". Every try sends the receive
+                // request again, because a new connection waits for it before the file.
                 for (int i = 0; i < 10; i++)
                 {
                     if (cnn.allbreak_Sig == 1) break;
                     if (InterrupProcess() == false) break;
+                    try
+                    {
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+
+                    }
+                    catch
+                    {
+
+                    }
                     _return = TranClient.SendFile(TcClient, Nstream, d.FullName.Trim(), cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim()));
                     LogProcess.LogProcessWork(yqname, " 传输文件:" + d.FullName.Trim() + "(" + _return.Replace("true", "成功") + ")...");
                     if (TcClient.Client.Connected == false)
@@ -773,8 +777,16 @@ public class FileBackUpClass
     /// </summary>
     /// <param name="true_false">false:关闭　ture:开启</param>
     /// <param name="_files_list">要监控的目录绝对路径</param>
+    ArrayList watchers = new ArrayList();
     private void File_Watcher(bool true_false, string[] _files_list)
     {
+        //关闭：停止并释放开启时建立的监听
+        if (!true_false)
+        {
+            foreach (FileSystemWatcher w in watchers) { w.EnableRaisingEvents = false; w.Dispose(); }
+            watchers.Clear();
+            return;
+        }
         // One watcher per non-empty source path, covering subfolders. Blank entries are skipped.
         for (int i = 0; i < _files_list.Length; i++)
         {
@@ -796,6 +808,7 @@ public class FileBackUpClass
                 fileWatcher1.Changed += new FileSystemEventHandler(fileWatcher1_Changed);
                 fileWatcher1.Renamed += new RenamedEventHandler(fileWatcher1_Renamed);
                 fileWatcher1.EnableRaisingEvents = true_false;
+                watchers.Add(fileWatcher1);
             }
         }
     }

@@ -176,9 +176,9 @@ public class FileBackUpRestoreClass
     {
         // The first 11 characters hold the action tag plus a one-letter kind, "f" for file or "d"
         // for directory, e.g. "[*create*]f"; the rest is the recorded path, made relative by
-        // stripping the source directory prefix.
+        // stripping the source directory prefix (the watcher recorded it with this system's separator).
         string Header = Event.Substring(0, 11);
-        string realiFile = Event.Substring(11).Replace(sourcedir + "\\", "");
+        string realiFile = Event.Substring(11).Replace(sourcedir + Path.DirectorySeparatorChar, "");
 
         if (Header == "[*create*]f")
         {

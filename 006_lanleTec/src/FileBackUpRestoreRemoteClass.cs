@@ -123,7 +123,8 @@ public class FileBackUpRestoreRemoteClass
             TcpClient _TcpClient = TranClient.ConnectNet(masterip.Trim(), port.Trim());
 
 
-            NetworkStream Nstream = _TcpClient.GetStream();
+            //连接失败时没有网络流，先判断连接再取流
+            NetworkStream Nstream = _TcpClient.Client.Connected ? _TcpClient.GetStream() : null;
 
             // If the connection is not established, nothing is sent and the method goes straight
             // to stopping the task.
@@ -209,13 +210,11 @@ public class FileBackUpRestoreRemoteClass
                         {
                             string[] S = s.Split(new string[] { "[1*sp*1]" }, StringSplitOptions.RemoveEmptyEntries);
 
-                            // An exact match on the point in time sends that full set directly and
-                            // skips the goNextTimePount path. goNextTimePount stays empty in that
-                            // case, so the later existence checks only test remoteDbSavePath
-                            // itself and an "incr--index" file.
+                            // An exact match on the point in time takes that full set, which the
+                            // code below sends with its increment index.
                             if (S[3].Trim() == TimePointStr)
                             {
-                                DirSearch(remoteDbSavePath + "\\" + hostnameStr + "-" + TimePointStr, _TcpClient, Nstream, remoteDbSavePath + "\\" + hostnameStr + "-" + TimePointStr, HfPath);
+                                goNextTimePount = hostnameStr + "-" + TimePointStr;
                                 break;
                             }
                             else if (dt > Convert.ToDateTime((S[3].Trim().Replace("@", " ").Replace("#", ":"))))
@@ -236,9 +235,9 @@ public class FileBackUpRestoreRemoteClass
 
 
                     }
-                    // If no record was earlier than the point, goNextTimePount is "". The check
-                    // then tests remoteDbSavePath itself, and a match would send its whole tree.
-                    if (Directory.Exists(remoteDbSavePath + "\\" + goNextTimePount))
+                    // If no record was earlier than the point, goNextTimePount is "" and no set is
+                    // sent (remoteDbSavePath itself would send every set).
+                    if (goNextTimePount != "" && Directory.Exists(remoteDbSavePath + "\\" + goNextTimePount))
                     {
                         DirSearch(remoteDbSavePath + "\\" + goNextTimePount, _TcpClient, Nstream, remoteDbSavePath + "\\" + goNextTimePount, HfPath);
                     }
@@ -365,8 +364,8 @@ public class FileBackUpRestoreRemoteClass
                         LogProcess.LogProcessWork(yqname, " 正在传输文件" + f.FullName.Trim());
 
                         // This probes that the file can be opened for reading. If it cannot, for
-                        // example because it is locked, the break stops sending every remaining
-                        // file in this folder, not only this one.
+                        // example because it is locked, that file is skipped and the rest of the
+                        // folder is sent.
                         if (File.Exists(f.FullName.Trim()))
                         {
                             FileStream fs = null;
@@ -382,27 +381,25 @@ public class FileBackUpRestoreRemoteClass
                                     fs.Close();
                                 }
                                 catch { }
-                                break;
+                                continue;
                             }
                         }
 
 
-                        try
-                        {
-                            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-
-
-                        }
-                        catch{}
-
                         // Each file gets up to 10 send attempts and stops at the first "true"
-                        // result. After each attempt a lost connection triggers a reconnect.
+                        // result. After each attempt a lost connection triggers a reconnect, and
+                        // every attempt sends the receive request again for the new connection.
                         for (int i=0;i<10;i++)
                         {
                             if (cnn.allbreak_Sig != 1)
                             {
                                 if (InterrupProcess())
                                 {
+                                    try
+                                    {
+                                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+                                    }
+                                    catch{}
 
                                     str = TranClient.SendFile(TcClient, Nstream, f.FullName.Trim(), f.FullName.Replace(localTimpointPath, RemoteBkPath.Trim()));
 
@@ -411,11 +408,11 @@ public class FileBackUpRestoreRemoteClass
                                     if (!TcClient.Client.Connected)
                                     {
                                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
-                                        // The reconnect goes to remoteip while the first
-                                        // connection in DoWork went to masterip. The new client
-                                        // and stream replace the parameters only for the rest of
-                                        // this call. The caller keeps its own references.
-                                        TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
+                                        // The reconnect goes to masterip, as the first connection
+                                        // in DoWork. The new client and stream replace the
+                                        // parameters only for the rest of this call. The caller
+                                        // keeps its own references.
+                                        TcClient = TranClient.ConnectNet(masterip.Trim(), port.Trim());
 
                                         if (TcClient.Client.Connected)
                                         {
@@ -471,7 +468,7 @@ public class FileBackUpRestoreRemoteClass
                                     if (!TcClient.Client.Connected)
                                     {
                                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
-                                        TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
+                                        TcClient = TranClient.ConnectNet(masterip.Trim(), port.Trim());
                                         if (TcClient.Client.Connected)
                                         {
                                             Nstream = TcClient.GetStream();

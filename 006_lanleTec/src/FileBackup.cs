@@ -93,7 +93,8 @@ public class FileBackup
         string WriteLogText = "";
         LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient ConTcpClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        NetworkStream TranNetworkStream = ConTcpClient.GetStream();
+        //连接失败时没有网络流，先判断连接再取流
+        NetworkStream TranNetworkStream = ConTcpClient.Client.Connected ? ConTcpClient.GetStream() : null;
         if (ConTcpClient.Client.Connected)
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
@@ -263,8 +264,16 @@ public class FileBackup
         _PublicServerClass.YqState(yqname, "f");
 
     }
+    ArrayList watchers = new ArrayList();
     private void File_Watcher(bool true_false, string[] _path_list)
     {
+        //关闭：停止并释放开启时建立的监听
+        if (!true_false)
+        {
+            foreach (FileSystemWatcher w in watchers) { w.EnableRaisingEvents = false; w.Dispose(); }
+            watchers.Clear();
+            return;
+        }
         for (int i = 0; i < _path_list.Length; i++)
         {
             if (_path_list[i].Trim() == "")
@@ -289,13 +298,19 @@ public class FileBackup
             fileWatcher1.Renamed += new RenamedEventHandler(fileWatcher1_Renamed);
             // 启用监听
             fileWatcher1.EnableRaisingEvents = true_false;
+            watchers.Add(fileWatcher1);
         }
     }
     private void Ql_File_Watcher(bool true_false, string path)
     {
+        //关闭：开启时建立的监听已在 watchers 中，由 File_Watcher(false, ...) 一并释放
+        if (!true_false)
+        {
+            return;
+        }
         FileSystemWatcher tmpwatch = new FileSystemWatcher();
-        //监听目录
-        tmpwatch.Path = path.Trim();
+        //监听目录（缓存目录由反斜杠拼成，Mono 的监听只认本机分隔符）
+        tmpwatch.Path = path.Trim().Replace('\\', Path.DirectorySeparatorChar);
         // 根据需要监听其子目录
         tmpwatch.IncludeSubdirectories = true;
         // 监听 Changed，Created 事件
@@ -307,6 +322,7 @@ public class FileBackup
         tmpwatch.Created += new FileSystemEventHandler(QlFile_Created);
         // 启用监听
         tmpwatch.EnableRaisingEvents = true_false;
+        watchers.Add(tmpwatch);
     }
     private void QlFile_Created(object sender, FileSystemEventArgs e)
     {
@@ -448,13 +464,9 @@ public class FileBackup
                 else
                     continue;
 
-                try
-                {
-                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-                }
-                catch { }
                 // Each file is tried up to 10 times, reconnecting after a dropped connection; the
-                // cached copy is deleted after a "true" reply.
+                // cached copy is deleted after a "true" reply. Every attempt sends the receive
+                // request again, because a new connection waits for it before the file.
                 for (int i = 0; i < 10; i++)
                 {
                     if (cnn.allbreak_Sig == 1)
@@ -466,6 +478,11 @@ public class FileBackup
                     {
                         break;
                     }
+                    try
+                    {
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+                    }
+                    catch { }
                     _return = TranClient.SendFile(TcClient, Nstream, SourceFilePath.Trim(), cnn.replace_str_lt(f.FullName, dbpath, RemoteBkPath.Trim()));
                     LogProcess.LogProcessWork(yqname, " 传输文件:" + f.FullName.Trim() + "(" + _return.Replace("true", "成功") + ")...");
                     if (!TcClient.Client.Connected)

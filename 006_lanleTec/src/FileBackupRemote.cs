@@ -209,11 +209,18 @@ public class FileBackupRemote
         }
     }
 
+    private FileSystemWatcher RemotePathWatcher = null;
     /// <summary> 监视 主端口 的通讯目录 </summary>
-    /// <param name="true_false">true启动，false关闭监视.无论true or false都重新建立监视...</param>
+    /// <param name="true_false">true启动，false关闭并释放启动时建立的监视</param>
     /// <param name="path">监视路径</param>
     private void Ql_RemotePath_File_Watcher(bool true_false, string path)
     {
+        //关闭：停止并释放开启时建立的监听
+        if (!true_false)
+        {
+            if (RemotePathWatcher != null) { RemotePathWatcher.EnableRaisingEvents = false; RemotePathWatcher.Dispose(); RemotePathWatcher = null; }
+            return;
+        }
         System.IO.FileSystemWatcher sesio;
         sesio = new FileSystemWatcher();
         sesio.Path = path.Trim();
@@ -224,6 +231,7 @@ public class FileBackupRemote
         sesio.InternalBufferSize = 10000000;
         sesio.Created += new System.IO.FileSystemEventHandler(this.QlFileRemotePath_Created);
         sesio.EnableRaisingEvents = true_false;
+        RemotePathWatcher = sesio;
     }
     /// <summary>. RemotePath 进来的是 ql文件 </summary>
     private void QlFileRemotePath_Created(object sender, System.IO.FileSystemEventArgs e)
@@ -510,7 +518,9 @@ public class FileBackupRemote
                 string _tb = SWCheck.GetMd5(SourcePath[i].Trim());
                 // A record belongs to a source when it contains that source's MD5 name or its raw
                 // path, ignoring case. The first matching source in configured order wins.
-                if (content.ToLower().IndexOf(_tb.ToLower()) >= 0 || content.ToLower().IndexOf(SourcePath[i].Trim().ToLower()) >= 0)
+                // 模式"1"下主机的事件记录写的是备份目录中的路径（各源目录都映射到TargetPath），含TargetPath的也属本任务
+                if (content.ToLower().IndexOf(_tb.ToLower()) >= 0 || content.ToLower().IndexOf(SourcePath[i].Trim().ToLower()) >= 0
+                    || (this.Tasktype.Trim() != "2" && content.ToLower().IndexOf(this.remoteDbSavePath.Trim().ToLower()) >= 0))
                 {
                     _PathName = tempstr;
                     _SourcePath = SourcePath[i].Trim();

@@ -45,6 +45,8 @@ public class FileOpClass
         if (op11 == "[*delete*]f")
         {
             if (File.Exists(path)) File.Delete(path);
+            //删除事件发生时目录已不在，主机无法分辨文件与目录，一律按文件发来；此处为目录时删除目录
+            else if (Directory.Exists(path)) Directory.Delete(path, true);
         }
         if (op11 == "[*rename*]f" || op11 == "[*rename*]d")
         {

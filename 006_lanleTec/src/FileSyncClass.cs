@@ -61,7 +61,8 @@ public class FileSyncClass
         NetworkStream Nstream;
         //传输连接
         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        Nstream = TcClient.GetStream();
+        //连接失败时没有网络流，先判断连接再取流
+        Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
         if (TcClient.Client.Connected == true)
         {
             {
@@ -228,22 +229,23 @@ public class FileSyncClass
                     }
                 }
 
-                try
-                {
-                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-                }
-                catch
-                {
-
-                }
                 // Up to 10 send attempts per file, reconnecting after a drop. After 10 failures
-                // the file is left unsent.
+                // the file is left unsent. Each attempt sends the receive request again, because a
+                // new connection waits for it before the file.
                 for (int _reChecannel = 0; _reChecannel < 10; _reChecannel++)
                 {
                     if (cnn.allbreak_Sig == 1)
                         break;
                     if (InterrupProcess() == false)
                         break;
+                    try
+                    {
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+                    }
+                    catch
+                    {
+
+                    }
                     _done = TranClient.SendFile(TcClient, Nstream, f.FullName.Trim(), cnn.replace_str_lt(f.FullName, dbpath, remoteDbSavePath.Trim()));
                     LogProcess.LogProcessWork(yqname, " 传输文件:" + f.FullName.Trim() + "(" + _done.Replace("true", "成功") + ")...");
                     if (TcClient.Client.Connected == false)
@@ -467,8 +469,16 @@ public class FileSyncClass
     /// <param name="true_false">监听开关</param>
     /// <param name="_files_list">监听目录</param>
     /// <returns></returns>
+    System.Collections.Generic.List<FileSystemWatcher> watchers = new System.Collections.Generic.List<FileSystemWatcher>();
     private void File_Watcher(bool true_false, string[] _files_list)
     {
+        //关闭：停止并释放开启时建立的监听
+        if (!true_false)
+        {
+            foreach (FileSystemWatcher w in watchers) { w.EnableRaisingEvents = false; w.Dispose(); }
+            watchers.Clear();
+            return;
+        }
         for (int i = 0; i < _files_list.Length; i++)
         {
             if (_files_list[i].Trim() == "")
@@ -488,6 +498,7 @@ public class FileSyncClass
             fileWatcher1.Changed += new FileSystemEventHandler(fileWatcher1_Changed); //修改
             fileWatcher1.Renamed += new RenamedEventHandler(fileWatcher1_Renamed); //重命名
             fileWatcher1.EnableRaisingEvents = true_false;
+            watchers.Add(fileWatcher1);
         }
     }
     private void fileWatcher1_Created(object sender, FileSystemEventArgs e)
@@ -504,6 +515,7 @@ public class FileSyncClass
     }
     private void fileWatcher1_Deleted(object sender, FileSystemEventArgs e)
     {
+        //删除后路径已不存在，这里总判为文件；备机 FileOpClass 按备机上该路径是文件还是目录删除
         if (Directory.Exists(e.FullPath.ToString().Trim()))
         {
             checkEvt("[*delete*]d" + e.FullPath.Trim());

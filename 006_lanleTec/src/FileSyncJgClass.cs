@@ -72,6 +72,16 @@ public class FileSyncJgClass
             //引擎如有挂起则进程等待，停止则跳出进程
             if (!InterrupProcess()) break;
 
+            //把目标目录中收到的增量文件写入本地
+            try
+            {
+                _WriteIncrFilesData(remoteDbSavePath);
+            }
+            catch (Exception e)
+            {
+                LogProcess.LogProcessWork(yqname, " " + remoteip + " 检测写数据(" + e.Message + ")...");
+            }
+
             System.Threading.Thread.Sleep(1000);
         }
 
@@ -110,6 +120,8 @@ public class FileSyncJgClass
 
            
             string _reasds = Encoding.UTF8.GetString(readByte);
+            //驱动记录的文件头按系统代码页解码，与 w_ql 中按 Encoding.Default 计算的字节差一致
+            if (_reasds.IndexOf("fileName:") >= 0) _reasds = Encoding.Default.GetString(readByte);
 
             fs.Close();
             Read_c = _reasds.Trim();
@@ -274,7 +286,8 @@ public class FileSyncJgClass
 
             // Only the last path segment of the sender's name is kept, so every target lands
             // directly in SavePath.
-            string writerPath = SavePath + "\\" + fileName.Substring(fileName.LastIndexOf(@"\") + 1);
+            //按本机的目录分隔符拼接，名字中两种分隔符都认，以便下面的目录检查在 Mono 上也成立
+            string writerPath = Path.Combine(SavePath, fileName.Substring(fileName.Replace('/', '\\').LastIndexOf(@"\") + 1));
             // A name that resolves outside SavePath is refused and reported as a failure, which
             // stops the whole batch.
             if (!IsInsideFolder(SavePath, writerPath.Replace("\r\n", ""))) return false;

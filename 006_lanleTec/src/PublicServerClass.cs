@@ -549,8 +549,8 @@ using lanleTec;
             if (Datatype.Trim() == "file" && Tasktype == "3")
             {
                 YqListProcess(Yqname, "start");
-                FileBackUpRestoreClass sr = new FileBackUpRestoreClass(Yqname);
-                sr.BackUpWork();
+                FileRestore sr = new FileRestore(Yqname);
+                sr.DoWork();
             }
         }
         #endregion

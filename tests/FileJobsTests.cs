@@ -1,0 +1,355 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+/// <summary>
+/// Two servers as a user starts them: lanleTec.exe under mono-service, each from its own copy of
+/// the output folder, with its own port and task-config folder (a master and a standby).
+/// </summary>
+public sealed class FileJobServers : IDisposable
+{
+    public const int MasterPort = 19700, StandbyPort = 19701;
+    public readonly string Root = Path.Combine(Path.GetTempPath(), "filejobs" + Guid.NewGuid().ToString("N"));
+    public readonly string Master, Standby;
+    private readonly List<Process> processes = new List<Process>();
+
+    public FileJobServers()
+    {
+        Master = Path.Combine(Root, "master");
+        Standby = Path.Combine(Root, "standby");
+        try
+        {
+            processes.Add(Start(Master, MasterPort));
+            processes.Add(Start(Standby, StandbyPort));
+            Assert.Equal("ok", Ask(MasterPort, "[TestInfo]", ""));
+            Assert.Equal("ok", Ask(StandbyPort, "[TestInfo]", ""));
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
+    }
+
+    private static Process Start(string dir, int port)
+    {
+        string bin = AppDomain.CurrentDomain.BaseDirectory;
+        Directory.CreateDirectory(Path.Combine(dir, "tasks"));
+        foreach (string f in Directory.GetFiles(bin))
+            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == "lanleTec.exe")
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+        File.WriteAllText(Path.Combine(dir, "lanleTec.exe.config"),
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+            "<add key=\"port\" value=\"" + port + "\" /><add key=\"TaskconfigFilePath\" value=\"" + dir + "/tasks/\" />" +
+            "</appSettings></configuration>");
+        Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe " + dir + "/mono-service.exe").WaitForExit();
+        var psi = new ProcessStartInfo("mono", dir + "/mono-service.exe -l:" + dir + "/lanleTec.lock -d:" + dir + " " + dir + "/lanleTec.exe");
+        psi.UseShellExecute = false;
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        return Process.Start(psi);
+    }
+
+    /// <summary>The same task ini in both servers' task folders, as the client hands it to both.</summary>
+    public void WriteTask(string task, string ini)
+    {
+        File.WriteAllText(Path.Combine(Master, "tasks", task + ".ini"), ini);
+        File.WriteAllText(Path.Combine(Standby, "tasks", task + ".ini"), ini);
+    }
+
+    public string NewFolder(string name)
+    {
+        string dir = Path.Combine(Root, name + Guid.NewGuid().ToString("N").Substring(0, 8));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static TcpClient Connect(int port)
+    {
+        var wait = Stopwatch.StartNew();
+        while (true)
+        {
+            var tc = new TcpClient();
+            try
+            {
+                tc.Connect(IPAddress.Loopback, port);
+                tc.ReceiveTimeout = 10000;
+                return tc;
+            }
+            catch (SocketException)
+            {
+                tc.Close();
+                if (wait.ElapsedMilliseconds > 20000) throw;
+                Thread.Sleep(200);
+            }
+        }
+    }
+
+    public static string Ask(int port, string title, string body)
+    {
+        using (var tc = Connect(port))
+        {
+            LanleTecServer.Send(tc, title, "f" + body);
+            return LanleTecServer.Read(tc);
+        }
+    }
+
+    /// <summary>A command the way the client sends it (label "f"); the connection stays open while the job runs.</summary>
+    public static TcpClient Begin(int port, string title, string body)
+    {
+        var tc = Connect(port);
+        LanleTecServer.Send(tc, title, "f" + body);
+        return tc;
+    }
+
+    /// <summary>The server closes a command's connection when its job has ended.</summary>
+    public static void AssertEnded(TcpClient tc)
+    {
+        tc.ReceiveTimeout = 15000;
+        Assert.Equal(0, tc.GetStream().Read(new byte[4], 0, 4));
+        tc.Close();
+    }
+
+    public static void StopTask(string task)
+    {
+        Assert.Equal("stop", Ask(MasterPort, "[RequestYqStateServer]", task + "[1*sp*1]stop"));
+        Assert.Equal("stop", Ask(StandbyPort, "[RequestYqStateServer]", task + "[1*sp*1]stop"));
+    }
+
+    public void Dispose()
+    {
+        foreach (Process p in processes)
+        {
+            try { Process.Start("kill", p.Id.ToString()).WaitForExit(); } catch { }
+            try { if (!p.WaitForExit(10000)) p.Kill(); } catch { }
+        }
+        try { Directory.Delete(Root, true); } catch { }
+    }
+}
+
+public static class Tree
+{
+    /// <summary>Relative path of every folder and file under root, with each file's text.</summary>
+    public static string Of(string root)
+    {
+        var lines = new List<string>();
+        foreach (string d in Directory.GetDirectories(root, "*", SearchOption.AllDirectories))
+            lines.Add(d.Substring(root.Length) + "/");
+        foreach (string f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+        {
+            string text = "";
+            try { text = File.ReadAllText(f); } catch (IOException) { }
+            lines.Add(f.Substring(root.Length) + "=" + text);
+        }
+        lines.Sort(StringComparer.Ordinal);
+        return string.Join("\n", lines);
+    }
+
+    public static bool WaitFor(Func<bool> done, int ms = 15000)
+    {
+        var wait = Stopwatch.StartNew();
+        while (wait.ElapsedMilliseconds < ms)
+        {
+            try { if (done()) return true; } catch (IOException) { }
+            Thread.Sleep(100);
+        }
+        return done();
+    }
+
+    /// <summary>Waits until target holds the same tree as source (the target may hold extra names listed in except).</summary>
+    public static void AssertMirrors(string source, string target, params string[] except)
+    {
+        Func<string> tgt = () => string.Join("\n", Of(target).Split('\n').Where(l => !except.Any(e => l.StartsWith("/" + e))));
+        WaitFor(() => Of(source) == tgt());
+        Assert.Equal(Of(source), tgt());
+    }
+}
+
+/// <summary>
+/// The file jobs between a running master and standby, started by the commands the client sends:
+/// [RequestSQLServerSync] to the master and [RequestJgServerStart] to the standby (Tasktype 1, 2, 3),
+/// [autojg] m/r (Tasktype 4), stopped by [RequestYqStateServer].
+/// </summary>
+public class FileJobsTests : IClassFixture<FileJobServers>
+{
+    private readonly FileJobServers servers;
+
+    public FileJobsTests(FileJobServers servers)
+    {
+        this.servers = servers;
+    }
+
+    private static string Ini(string tasktype, string source, int backupPort, string target, int saveCount = 0)
+    {
+        return "[Task]\nDatatype=file\nTasktype=" + tasktype + "\n[Master]\nMasterIP=127.0.0.1\nSourceData=" + source +
+            "\nSaveCount=" + saveCount + "\n[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + backupPort + "\nTargetPath=" + target + "\n";
+    }
+
+    private string Source(string name)
+    {
+        string src = servers.NewFolder(name);
+        Directory.CreateDirectory(Path.Combine(src, "sub"));
+        File.WriteAllText(Path.Combine(src, "a.txt"), "first\n");
+        File.WriteAllText(Path.Combine(src, "sub", "b.txt"), "second\n");
+        return src;
+    }
+
+    [Fact]
+    public void FileBackupCopiesTheSourceThenItsChangesUntilStopped()
+    {
+        string src = Source("src"), tgt = servers.NewFolder("tgt");
+        servers.WriteTask("fb1", Ini("1", src + "[*1sp1*]", FileJobServers.StandbyPort, tgt));
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "fb1");
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fb1");
+        try
+        {
+            // the full copy, and the index of the source folders
+            Tree.AssertMirrors(src, tgt, "bakindex");
+            Assert.Equal(src + "[*1sp1*]", File.ReadAllText(Path.Combine(tgt, "bakindex")));
+
+            // a change and a new file come through the driver's .ql records
+            File.AppendAllText(Path.Combine(src, "a.txt"), "more\n");
+            File.WriteAllText(Path.Combine(src, "c.txt"), "new\n");
+            Tree.AssertMirrors(src, tgt, "bakindex");
+            // a delete, a rename and a new folder come through the master's own event records
+            File.Delete(Path.Combine(src, "sub", "b.txt"));
+            File.Move(Path.Combine(src, "c.txt"), Path.Combine(src, "c2.txt"));
+            Directory.CreateDirectory(Path.Combine(src, "d"));
+            Tree.AssertMirrors(src, tgt, "bakindex");
+
+            FileJobServers.StopTask("fb1");
+            FileJobServers.AssertEnded(master);
+            FileJobServers.AssertEnded(standby);
+        }
+        finally
+        {
+            FileJobServers.StopTask("fb1");
+            master.Close();
+            standby.Close();
+        }
+    }
+
+    [Fact]
+    public void FileBackupType2KeepsASetPerSourceAndTheRestorePutsItBack()
+    {
+        string srcA = Source("docs"), srcB = servers.NewFolder("pics"), tgt = servers.NewFolder("sets");
+        File.WriteAllText(Path.Combine(srcB, "x.txt"), "picture\n");
+        servers.WriteTask("fb2", Ini("2", srcA + "[*1sp1*]" + srcB, FileJobServers.StandbyPort, tgt, 1));
+        string setA = Path.Combine(tgt, SWCheck.GetMd5(srcA)), setB = Path.Combine(tgt, SWCheck.GetMd5(srcB));
+        string queue = Path.Combine(setA, Path.GetFileName(srcA) + ".Zalvenor");
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "fb2");
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fb2");
+        try
+        {
+            // each source in its own set, named by the MD5 of its path, with its increment queue
+            Tree.AssertMirrors(srcA, setA, Path.GetFileName(queue));
+            Tree.AssertMirrors(srcB, setB, Path.GetFileName(srcB) + ".Zalvenor");
+            Assert.Equal(srcA + "[*1sp1*]" + srcB + "[*1sp1*]", File.ReadAllText(Path.Combine(tgt, "bakindex")));
+
+            // the newest SaveCount (1) increment stays in the queue, the older ones are applied
+            File.AppendAllText(Path.Combine(srcA, "a.txt"), "more\n");
+            Assert.True(Tree.WaitFor(() => Directory.Exists(queue) && Directory.GetFiles(queue, "*.ql").Length == 1));
+            File.AppendAllText(Path.Combine(srcA, "a.txt"), "again\n");
+            Assert.True(Tree.WaitFor(() => File.ReadAllText(Path.Combine(setA, "a.txt")).StartsWith("first\nmore\n")));
+            Thread.Sleep(500);
+            Assert.Single(Directory.GetFiles(queue, "*.ql"));
+
+            FileJobServers.StopTask("fb2");
+            FileJobServers.AssertEnded(master);
+            FileJobServers.AssertEnded(standby);
+        }
+        finally
+        {
+            FileJobServers.StopTask("fb2");
+            master.Close();
+            standby.Close();
+        }
+
+        // restore (Tasktype 3): the standby that holds the set is the master of the restore task
+        string rest = servers.NewFolder("restore");
+        servers.WriteTask("fr3", Ini("3", tgt + "[*1sp1*]" + srcA, FileJobServers.MasterPort, rest));
+        TcpClient sender = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestSQLServerSync]", "fr3");
+        TcpClient receiver = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestJgServerStart]", "fr3");
+        try
+        {
+            FileJobServers.AssertEnded(receiver);
+            FileJobServers.AssertEnded(sender);
+            // the set with its queued increment applied; the queue, bakindex and restoreend are gone
+            Assert.Equal(Tree.Of(srcA), Tree.Of(rest));
+            Assert.Equal("stop", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestGetYqState]", "fr3"));
+        }
+        finally
+        {
+            FileJobServers.StopTask("fr3");
+            sender.Close();
+            receiver.Close();
+        }
+    }
+
+    [Fact]
+    public void FileSyncMirrorsCreatesChangesRenamesAndDeletes()
+    {
+        string src = Source("live"), tgt = servers.NewFolder("mirror");
+        servers.WriteTask("fs4", Ini("4", src, FileJobServers.StandbyPort, tgt));
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[autojg]", "fs4[1*sp*1]m");
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[autojg]", "fs4[1*sp*1]r");
+        try
+        {
+            Tree.AssertMirrors(src, tgt);
+            File.AppendAllText(Path.Combine(src, "a.txt"), "more\n");
+            Directory.CreateDirectory(Path.Combine(src, "d2"));
+            Tree.AssertMirrors(src, tgt);
+            File.WriteAllText(Path.Combine(src, "d2", "c.txt"), "new\n");
+            Tree.AssertMirrors(src, tgt);
+            File.Move(Path.Combine(src, "sub", "b.txt"), Path.Combine(src, "sub", "b2.txt"));
+            Directory.Move(Path.Combine(src, "d2"), Path.Combine(src, "d3"));
+            Tree.AssertMirrors(src, tgt);
+            // a deleted folder goes with its content
+            Directory.Delete(Path.Combine(src, "sub"), true);
+            File.Delete(Path.Combine(src, "a.txt"));
+            Tree.AssertMirrors(src, tgt);
+
+            FileJobServers.StopTask("fs4");
+            FileJobServers.AssertEnded(master);
+            FileJobServers.AssertEnded(standby);
+        }
+        finally
+        {
+            FileJobServers.StopTask("fs4");
+            master.Close();
+            standby.Close();
+        }
+    }
+
+    [Fact]
+    public void TheFileSyncCommandWritesAQlRecordAtItsOffset()
+    {
+        string tgt = servers.NewFolder("records");
+        servers.WriteTask("fsc", Ini("4", "/src", FileJobServers.StandbyPort, tgt));
+        File.WriteAllText(Path.Combine(tgt, "data.bin"), "0123456789");
+        TcpClient standby = FileJobServers.Connect(FileJobServers.StandbyPort);
+        LanleTecServer.Send(standby, "FileSync", "ffsc");
+        try
+        {
+            // two records in the driver's layout, applied in the order of their numbers
+            File.WriteAllBytes(Path.Combine(tgt, "10.ql"), Encoding.ASCII.GetBytes("fileName:/src/data.binlength:2offset:8content:ZZ"));
+            File.WriteAllBytes(Path.Combine(tgt, "9.ql"), Encoding.ASCII.GetBytes("fileName:\\src\\data.binlength:3offset:4content:XYZ"));
+            Assert.True(Tree.WaitFor(() => Directory.GetFiles(tgt, "*.ql").Length == 0));
+            Assert.Equal("0123XYZ7ZZ", File.ReadAllText(Path.Combine(tgt, "data.bin")));
+
+            FileJobServers.StopTask("fsc");
+            FileJobServers.AssertEnded(standby);
+        }
+        finally
+        {
+            FileJobServers.StopTask("fsc");
+            standby.Close();
+        }
+    }
+}
