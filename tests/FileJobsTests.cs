@@ -176,7 +176,7 @@ public static class Tree
 /// [RequestSQLServerSync] to the master and [RequestJgServerStart] to the standby (Tasktype 1, 2, 3),
 /// [autojg] m/r (Tasktype 4), stopped by [RequestYqStateServer].
 /// </summary>
-public class FileJobsTests : IClassFixture<FileJobServers>
+public partial class FileJobsTests : IClassFixture<FileJobServers>
 {
     private readonly FileJobServers servers;
 

@@ -150,7 +150,8 @@ public class FileBackUpRestoreRemoteClass
                 tmpFilePath = System.IO.Path.Combine(Path.GetDirectoryName(HfPath), yqname);
                 // The target temp folder is created on the master first. Index files and increment
                 // folders are later written under tmpFilePath.
-                buff_process.Send_tcpc_Client(_TcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + tmpFilePath));
+                buff_process.Send_tcpc_Client(_TcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + tmpFilePath));
+                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
 
                 // With explicit source entries in the settings, only those paths are restored and
                 // the index-based full and increment lookup is skipped.
@@ -294,7 +295,8 @@ public class FileBackUpRestoreRemoteClass
 
                         for (int j = 0; j < alst.Count; j++)
                         {
-                            buff_process.Send_tcpc_Client(_TcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString()))));
+                            buff_process.Send_tcpc_Client(_TcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString()))));
+                            buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
 
                             DirSearch(alst[j].ToString(), _TcpClient, Nstream, alst[j].ToString(), System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString())));
 
@@ -348,6 +350,8 @@ public class FileBackUpRestoreRemoteClass
         try
         {
             string str = "";
+            //与 FullName 同一写法（完整路径、本机分隔符），下面的替换才能成立
+            localTimpointPath = Path.GetFullPath(localTimpointPath);
 
             DirectoryInfo d = new DirectoryInfo(p);
 

@@ -1,0 +1,254 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The scheduled backup and the point-in-time restore, which no command starts: their public
+/// calls, run here as the dispatcher runs a job (state "start", then the call), against the
+/// running servers. And the master's file copy when the standby drops the connection.
+/// </summary>
+public partial class FileJobsTests
+{
+    private string tasks;
+
+    /// <summary>A task ini for the jobs run in this process, in this process's task-config folder.</summary>
+    private void LocalTask(string task, string ini)
+    {
+        if (tasks == null)
+        {
+            tasks = servers.NewFolder("calltasks") + "/";
+        }
+        TaskStateClass.TaskconfigFilePath = tasks;
+        PublicServerClass.TaskconfigFilePath = tasks;
+        File.WriteAllText(tasks + task + ".ini", ini);
+        new PublicServerClass().YqListProcess(task, "start");
+    }
+
+    /// <summary>A job's call on its own thread, so that a job that hangs fails the test instead.</summary>
+    private static void Run(Action job)
+    {
+        Exception error = null;
+        var thread = new Thread(() => { try { job(); } catch (Exception e) { error = e; } }) { IsBackground = true };
+        thread.Start();
+        Assert.True(thread.Join(30000), "the job did not end");
+        if (error != null) throw new Exception("the job threw", error);
+    }
+
+    private static string T(DateTime t)
+    {
+        return t.ToString("yyyy-MM-dd@HH#mm#ss");
+    }
+
+    private static void Clean(string task)
+    {
+        try { Directory.Delete(Path.Combine(Application.StartupPath, "log", task), true); } catch { }
+        try { Directory.Delete(Path.Combine(Application.StartupPath, "log", task + "incrql"), true); } catch { }
+        try { Directory.Delete(Path.Combine(Application.StartupPath, "hc", task), true); } catch { }
+    }
+
+    [Fact]
+    public void ScheduledBackupAddsATimedSetPerSourceIndexesItAndPrunesEachHead()
+    {
+        string docs = Path.Combine(Source("src"), "docs"), pics = Path.Combine(Path.GetDirectoryName(docs), "pics"), tgt = servers.NewFolder("timed");
+        Directory.CreateDirectory(Path.Combine(docs, "sub"));
+        File.WriteAllText(Path.Combine(docs, "sub", "b.txt"), "second\n");
+        Directory.CreateDirectory(pics);
+        File.WriteAllText(Path.Combine(pics, "x.txt"), "picture\n");
+        // two older sets of each source, indexed as earlier runs left them; two sets are kept
+        var old = new[] { new DateTime(2024, 3, 1, 8, 0, 0), new DateTime(2024, 3, 2, 8, 0, 0), new DateTime(2024, 4, 1, 8, 0, 0), new DateTime(2024, 4, 2, 8, 0, 0) };
+        for (int i = 0; i < 4; i++)
+        {
+            string head = i < 2 ? "docs" : "pics";
+            Directory.CreateDirectory(Path.Combine(tgt, head + "-" + T(old[i])));
+            File.AppendAllText(Path.Combine(tgt, head + "-index"), head + "[1*sp*1]" + tgt + "[1*sp*1]" + tgt + "/" + T(old[i]) + "[1*sp*1]" + T(old[i]) + "[1*sp*1]fbk[1*sp*1]/old/" + head + "\n");
+        }
+        servers.WriteTask("fbk", "[Task]\nDatatype=file\nBackupSetManagePattern=1[*1sp1*]0[*1sp1*]0[*2sp2*]2\n[Remote]\nTargetPath=" + tgt + "\n");
+        // schedule type 5: one run, started a minute ago; backup pattern 1: full sets only
+        LocalTask("fbk", Ini("1", docs + "[*1sp1*]" + pics, FileJobServers.StandbyPort, tgt).Replace("[Task]\n",
+            "[Task]\nIntervalPattern=" + DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]5[*2sp2*][*2sp2*]\nBackUpPattern=1\n"));
+        try
+        {
+            Run(() => new FileBackUpClass("fbk").BackUpWork());
+
+            foreach (string src in new[] { docs, pics })
+            {
+                string head = Path.GetFileName(src);
+                string[] lines = File.ReadAllLines(Path.Combine(tgt, head + "-index"));
+                Assert.Equal(2, lines.Length);
+                string[] f = lines[1].Split(new[] { "[1*sp*1]" }, StringSplitOptions.None);
+                Assert.Equal(new[] { head, tgt, tgt + "\\" + f[3], f[3], "fbk", src }, f);
+                Assert.Equal(Tree.Of(src), Tree.Of(Path.Combine(tgt, head + "-" + f[3])));
+                Assert.Contains(T(old[head == "docs" ? 1 : 3]), lines[0]);
+                Assert.Equal(new[] { head + "-" + T(old[head == "docs" ? 1 : 3]), head + "-" + f[3] },
+                    Directory.GetDirectories(tgt, head + "-*").Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            }
+            // the run stops the task on both sides
+            Assert.Equal("stop", new PublicServerClass().GetYqState("fbk"));
+            Assert.Equal("stop", FileJobServers.Ask(FileJobServers.StandbyPort, "[RequestGetYqState]", "fbk"));
+        }
+        finally
+        {
+            Clean("fbk");
+        }
+    }
+
+    /// <summary>
+    /// Backup sets as the scheduled backup lays them out on the standby: full sets docs-T1 and
+    /// docs-T2 in docs-index, increments of T1 (a change at I1, a new file at I2) in
+    /// incr-docs-T1-index, each in its folder.
+    /// </summary>
+    private string TimedSets(DateTime t1, DateTime i1, DateTime i2, DateTime t2)
+    {
+        string sets = servers.NewFolder("held");
+        foreach (DateTime t in new[] { t1, t2 })
+        {
+            Directory.CreateDirectory(Path.Combine(sets, "docs-" + T(t), "sub"));
+            File.WriteAllText(Path.Combine(sets, "docs-" + T(t), "a.txt"), "a at " + T(t));
+            File.WriteAllText(Path.Combine(sets, "docs-" + T(t), "sub", "b.txt"), "b at " + T(t));
+            File.AppendAllText(Path.Combine(sets, "docs-index"), "docs[1*sp*1]" + sets + "[1*sp*1]" + sets + "/" + T(t) + "[1*sp*1]" + T(t) + "[1*sp*1]pit[1*sp*1]/src/docs\n");
+        }
+        Directory.CreateDirectory(Path.Combine(sets, "docs-" + T(i1)));
+        File.WriteAllText(Path.Combine(sets, "docs-" + T(i1), "a.txt"), "a changed");
+        Directory.CreateDirectory(Path.Combine(sets, "docs-" + T(i2)));
+        File.WriteAllText(Path.Combine(sets, "docs-" + T(i2), "c.txt"), "c");
+        File.WriteAllText(Path.Combine(sets, "incr-docs-" + T(t1) + "-index"),
+            "incr-docs-" + T(t1) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "/docs-" + T(i1) + "[2*sp*2][*change*]f/src/docs/a.txt[1*sp*1]" + T(i1) + "[1*sp*1]/src/docs\n" +
+            "incr-docs-" + T(t1) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "/docs-" + T(i2) + "[2*sp*2][*create*]f/src/docs/c.txt[1*sp*1]" + T(i2) + "[1*sp*1]/src/docs\n");
+        return sets;
+    }
+
+    private string PointInTimeTask(string sets, string restore, DateTime at, DateTime full)
+    {
+        return "[Task]\nDatatype=file\nBackUpPattern=2\nIntervalPattern=docs-" + at.ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*]" +
+            full.ToString("yyyy-MM-dd HH:mm:ss") + "</src/docs>\n[Master]\nMasterIP=127.0.0.1\nSourceData=" + restore +
+            "\n[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + FileJobServers.MasterPort + "\nTargetPath=" + sets + "\n";
+    }
+
+    [Fact]
+    public void PointInTimeRestoreSendsTheSetBeforeTheTimeAndReplaysItsIncrementsUpToIt()
+    {
+        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
+        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t1.AddDays(1));
+        string restore = Path.Combine(servers.NewFolder("site"), "docs");
+        Directory.CreateDirectory(restore);
+        LocalTask("pit", PointInTimeTask(sets, restore, t1.AddMinutes(15), t1));
+
+        // the standby that holds the sets sends them to the master's server
+        Run(() => new FileBackUpRestoreRemoteClass("pit").DoWork());
+        Assert.True(File.Exists(Path.Combine(restore, "docs-end-restore")));
+        // the master applies the increments before the chosen time to the full set
+        new PublicServerClass().YqListProcess("pit", "start");
+        Run(() => new FileBackUpRestoreClass("pit").BackUpWork());
+
+        Assert.Equal("/a.txt=a changed\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
+        Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(restore), "pit")));
+        Assert.Equal("stop", new PublicServerClass().GetYqState("pit"));
+    }
+
+    [Fact]
+    public void PointInTimeRestoreAtAFullSetsOwnTimeSendsThatSetOnly()
+    {
+        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
+        var t2 = t1.AddDays(1);
+        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t2);
+        string restore = Path.Combine(servers.NewFolder("site"), "docs");
+        Directory.CreateDirectory(restore);
+        LocalTask("pit", PointInTimeTask(sets, restore, t2, t1));
+
+        Run(() => new FileBackUpRestoreRemoteClass("pit").DoWork());
+
+        Assert.Equal("/a.txt=a at " + T(t2) + "\n/docs-end-restore=end\n/sub/\n/sub/b.txt=b at " + T(t2), Tree.Of(restore));
+    }
+
+    [Fact]
+    public void AFileBackupWithNoStandbyEndsAndMarksTheTaskStopped()
+    {
+        LocalTask("nostandby", Ini("1", Source("lonely"), 19702, servers.NewFolder("none")));
+        try
+        {
+            Run(() => new FileBackup("nostandby").DoWork());
+            Assert.Equal("f", TaskStateClass.YqRunHtable["nostandby"]);
+        }
+        finally
+        {
+            Clean("nostandby");
+        }
+    }
+
+    /// <summary>A standby's receive, as PublicServerClass.ReceiveFile answers the sender.</summary>
+    private static byte[] Receive(NetworkStream ns, out string name)
+    {
+        var buf = new byte[10000];
+        ns.WriteByte(0);
+        name = Encoding.UTF32.GetString(buf, 0, ns.Read(buf, 0, buf.Length));
+        ns.WriteByte(0);
+        long length = Convert.ToInt64(Encoding.UTF32.GetString(buf, 0, ns.Read(buf, 0, buf.Length)));
+        ns.WriteByte(0);
+        var data = new MemoryStream();
+        while (data.Length < length)
+            data.Write(buf, 0, ns.Read(buf, 0, (int)Math.Min(buf.Length, length - data.Length)));
+        if (length > 0) ns.WriteByte(0);
+        return data.ToArray();
+    }
+
+    private static string Title(NetworkStream ns)
+    {
+        var buf = new byte[10000];
+        return Encoding.UTF32.GetString(buf, 0, ns.Read(buf, 0, buf.Length));
+    }
+
+    [Fact]
+    public void AFileCopyCutByTheStandbyIsSentAgainWithItsReceiveRequestOnTheNewConnection()
+    {
+        string src = servers.NewFolder("cut");
+        File.WriteAllText(Path.Combine(src, "a.txt"), "payload");
+        string tgt = servers.NewFolder("cuttarget");
+        var standby = new TcpListener(IPAddress.Loopback, 19702);
+        standby.Start();
+        LocalTask("cut", Ini("1", src, 19702, tgt));
+        var job = new Thread(() => new FileBackup("cut").DoWork()) { IsBackground = true };
+        job.Start();
+        try
+        {
+            string name;
+            using (TcpClient first = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = first.GetStream();
+                first.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
+                new Public_Function().Send_tcpc_Client(first, 10000, "true");
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Receive(ns, out name);
+                Assert.Equal(Path.Combine(tgt, "bakindex"), name);
+                // the copy of a.txt: the standby takes the request and the name, then drops
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                ns.WriteByte(0);
+                Assert.Equal(Path.Combine(tgt, "a.txt"), Title(ns));
+                first.Client.LingerState = new LingerOption(true, 0);
+            }
+            // the master connects again and starts the file over with its receive request
+            using (TcpClient second = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Assert.Equal("payload", Encoding.ASCII.GetString(Receive(ns, out name)));
+                Assert.Equal(Path.Combine(tgt, "a.txt"), name);
+                new PublicServerClass().YqListProcess("cut", "stop");
+                Assert.True(job.Join(10000));
+            }
+        }
+        finally
+        {
+            new PublicServerClass().YqListProcess("cut", "stop");
+            standby.Stop();
+            Clean("cut");
+        }
+    }
+}
