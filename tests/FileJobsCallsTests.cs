@@ -72,9 +72,13 @@ public partial class FileJobsTests
         // schedule type 5: one run, started a minute ago; backup pattern 1: full sets only
         LocalTask("fbk", Ini("1", docs + "[*1sp1*]" + pics, FileJobServers.StandbyPort, tgt).Replace("[Task]\n",
             "[Task]\nIntervalPattern=" + DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]5[*2sp2*][*2sp2*]\nBackUpPattern=1\n"));
+        // the standby side of the scheduled backup only waits for the stop
+        var standbySide = new Thread(() => new FileBackUpRemoteClass("fbk").DoWork()) { IsBackground = true };
+        standbySide.Start();
         try
         {
             Run(() => new FileBackUpClass("fbk").BackUpWork());
+            Assert.True(standbySide.Join(10000));
 
             foreach (string src in new[] { docs, pics })
             {
@@ -94,6 +98,7 @@ public partial class FileJobsTests
         }
         finally
         {
+            new PublicServerClass().YqListProcess("fbk", "stop");
             Clean("fbk");
         }
     }

@@ -51,7 +51,7 @@ public class FileRestore
         string strInfo = "";
         LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        if (TcClient.Client.Connected && SourceData != "")
+        if (TcClient.Client.Connected)
         {
             NetworkStream Nstream = TcClient.GetStream();
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
@@ -62,19 +62,22 @@ public class FileRestore
             strInfo = TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[RequestDelDirFiles]", "t" + Path.Combine(remoteDbSavePath, zalvenorName) + "[*1sp1*]*.*"));
             LogProcess.LogProcessWork(yqname, " 清理备份集..." + strInfo);
 
-            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-            strInfo = TranClient.SendFile(TcClient, Nstream, Path.Combine(BackupSetPath, "bakindex"), Path.Combine(remoteDbSavePath, "bakindex"));
-            LogProcess.LogProcessWork(yqname, " 传输索引文件" + Path.Combine(BackupSetPath, "bakindex") + "(" + strInfo.Replace("true", "成功") + ")!");
+            if (File.Exists(Path.Combine(BackupSetPath, "bakindex")))
+            {
+                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+                strInfo = TranClient.SendFile(TcClient, Nstream, Path.Combine(BackupSetPath, "bakindex"), Path.Combine(remoteDbSavePath, "bakindex"));
+                LogProcess.LogProcessWork(yqname, " 传输索引文件" + Path.Combine(BackupSetPath, "bakindex") + "(" + strInfo.Replace("true", "成功") + ")!");
+            }
 
             //全集文件
             DirSearch(setPath, setPath, zalvenorName, TcClient, Nstream);
 
-            //增量数据，按序号传，最新的 savecount 个不传
+            //增量数据，按序号传，最新的 savecount 个不传；备机从该目录读取增量，没有增量也要建立
+            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + Path.Combine(remoteDbSavePath, zalvenorName)));
+            buff_process.get_NS_str(Nstream, 1);
             string qlPath = Path.Combine(setPath, zalvenorName);
             if (Directory.Exists(qlPath))
             {
-                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + Path.Combine(remoteDbSavePath, zalvenorName)));
-                buff_process.get_NS_str(Nstream, 1);
                 ArrayList templist = new ArrayList();
                 foreach (FileInfo di in new DirectoryInfo(qlPath).GetFiles("*.ql"))
                     templist.Add(Convert.ToInt32(di.Name.Replace(".ql", "").Trim()));
@@ -110,21 +113,28 @@ public class FileRestore
     //传送目录下的文件与子目录，跳过增量目录
     private void DirSearch(string p, string setPath, string zalvenorName, TcpClient TcClient, NetworkStream Nstream)
     {
-        DirectoryInfo d = new DirectoryInfo(p);
-        foreach (FileInfo f in d.GetFiles())
+        try
         {
-            if (cnn.allbreak_Sig == 1 || !InterrupProcess()) return;
-            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-            string strInfo = TranClient.SendFile(TcClient, Nstream, f.FullName, remoteDbSavePath + f.FullName.Substring(setPath.Length));
-            LogProcess.LogProcessWork(yqname, " 传输文件:" + f.FullName + "(" + strInfo.Replace("true", "成功") + ")...");
+            DirectoryInfo d = new DirectoryInfo(p);
+            foreach (FileInfo f in d.GetFiles())
+            {
+                if (cnn.allbreak_Sig == 1 || !InterrupProcess()) return;
+                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+                string strInfo = TranClient.SendFile(TcClient, Nstream, f.FullName, remoteDbSavePath + f.FullName.Substring(setPath.Length));
+                LogProcess.LogProcessWork(yqname, " 传输文件:" + f.FullName + "(" + strInfo.Replace("true", "成功") + ")...");
+            }
+            foreach (DirectoryInfo d1 in d.GetDirectories())
+            {
+                if (p == setPath && d1.Name == zalvenorName) continue;
+                if (cnn.allbreak_Sig == 1 || !InterrupProcess()) return;
+                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + d1.FullName.Substring(setPath.Length)));
+                buff_process.get_NS_str(Nstream, 1);
+                DirSearch(d1.FullName, setPath, zalvenorName, TcClient, Nstream);
+            }
         }
-        foreach (DirectoryInfo d1 in d.GetDirectories())
+        catch (Exception ex)
         {
-            if (p == setPath && d1.Name == zalvenorName) continue;
-            if (cnn.allbreak_Sig == 1 || !InterrupProcess()) return;
-            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + d1.FullName.Substring(setPath.Length)));
-            buff_process.get_NS_str(Nstream, 1);
-            DirSearch(d1.FullName, setPath, zalvenorName, TcClient, Nstream);
+            LogProcess.LogProcessWork(yqname, " 传输备份集错误(" + ex.Message + ")...");
         }
     }
 
