@@ -144,16 +144,23 @@ public partial class FileJobsTests
         Directory.CreateDirectory(restore);
         LocalTask("pit", PointInTimeTask(sets, restore, t1.AddMinutes(15), t1));
 
-        // the standby that holds the sets sends them to the master's server
-        Run(() => new FileBackUpRestoreRemoteClass("pit").DoWork());
-        Assert.True(File.Exists(Path.Combine(restore, "docs-end-restore")));
-        // the master applies the increments before the chosen time to the full set
-        new PublicServerClass().YqListProcess("pit", "start");
-        Run(() => new FileBackUpRestoreClass("pit").BackUpWork());
+        try
+        {
+            // the standby that holds the sets sends them to the master's server
+            Run(() => new FileBackUpRestoreRemoteClass("pit").DoWork());
+            Assert.True(File.Exists(Path.Combine(restore, "docs-end-restore")));
+            // the master applies the increments before the chosen time to the full set
+            new PublicServerClass().YqListProcess("pit", "start");
+            Run(() => new FileBackUpRestoreClass("pit").BackUpWork());
 
-        Assert.Equal("/a.txt=a changed\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
-        Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(restore), "pit")));
-        Assert.Equal("stop", new PublicServerClass().GetYqState("pit"));
+            Assert.Equal("/a.txt=a changed\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
+            Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(restore), "pit")));
+            Assert.Equal("stop", new PublicServerClass().GetYqState("pit"));
+        }
+        finally
+        {
+            Clean("pit");
+        }
     }
 
     [Fact]

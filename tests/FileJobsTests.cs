@@ -28,8 +28,9 @@ public sealed class FileJobServers : IDisposable
         {
             processes.Add(Start(Master, MasterPort));
             processes.Add(Start(Standby, StandbyPort));
-            Assert.Equal("ok", Ask(MasterPort, "[TestInfo]", ""));
-            Assert.Equal("ok", Ask(StandbyPort, "[TestInfo]", ""));
+            // these two answer, not a server left on the port by an earlier run
+            Assert.Equal(Master, Ask(MasterPort, "[RequestHostAppPath]", ""));
+            Assert.Equal(Standby, Ask(StandbyPort, "[RequestHostAppPath]", ""));
         }
         catch
         {
@@ -126,8 +127,7 @@ public sealed class FileJobServers : IDisposable
     {
         foreach (Process p in processes)
         {
-            try { Process.Start("kill", p.Id.ToString()).WaitForExit(); } catch { }
-            try { if (!p.WaitForExit(10000)) p.Kill(); } catch { }
+            try { p.Kill(); p.WaitForExit(10000); } catch { }
         }
         try { Directory.Delete(Root, true); } catch { }
     }

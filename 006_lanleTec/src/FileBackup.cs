@@ -212,7 +212,11 @@ public class FileBackup
                     {
                         break;
                     }
-                    _ProcessIncrFilesData();
+                    //监听线程同时在往 EvtList 加事件、取记录序号，处理时锁住
+                    lock (EvtList)
+                    {
+                        _ProcessIncrFilesData();
+                    }
                     _SendIncrFilesData(ConTcpClient, TranNetworkStream, remoteDbSavePath);
                     // After an outage the loop reconnects and keeps going; queued records stay in
                     // EvtSendList and are resent over the new connection.
@@ -330,8 +334,11 @@ public class FileBackup
         {
             return;
         }
-        EvtNum++;
-        EvtList.Add(e.FullPath.ToString().Trim() + "[*1sp1*]" + EvtNum.ToString() + ".ql");
+        lock (EvtList)
+        {
+            EvtNum++;
+            EvtList.Add(e.FullPath.ToString().Trim() + "[*1sp1*]" + EvtNum.ToString() + ".ql");
+        }
     }
     private void fileWatcher1_Created(object sender, FileSystemEventArgs e)
     {
@@ -396,14 +403,17 @@ public class FileBackup
         // Drops an event that equals the last queued one, so a burst of identical watcher events
         // for one path queues a single record; a different event in between lets the same one
         // queue again.
-        if (EvtListLast == evt_s || EvtListLast.Replace("[*create*]", "") == evt_s.Replace("[*change*]", ""))
+        lock (EvtList)
         {
+            if (EvtListLast == evt_s || EvtListLast.Replace("[*create*]", "") == evt_s.Replace("[*change*]", ""))
+            {
 
-        }
-        else
-        {
-            EvtList.Add(evt_s);
-            EvtListLast = evt_s;
+            }
+            else
+            {
+                EvtList.Add(evt_s);
+                EvtListLast = evt_s;
+            }
         }
     }
     /// <summary>
@@ -649,6 +659,11 @@ public class FileBackup
                     EVTqlFile = (Path.GetFileName(EvtSendList[0].ToString()));
                 }
                 if (cnn.allbreak_Sig == 1)
+                {
+                    break;
+                }
+                //驱动记录总带文件头，长度为0是驱动刚建立还没写入的记录，下一轮再发
+                if (tmpjs.Length > 1 && File.Exists(Evttype) && new FileInfo(Evttype).Length == 0)
                 {
                     break;
                 }

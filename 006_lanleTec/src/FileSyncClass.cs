@@ -8,7 +8,7 @@ using PublicCoreDriver;
 /// <summary>
 /// Mirrors a task's source folders to the backup machine. The whole tree is sent first, and then
 /// queued watcher events are replayed. EvtList is filled by watcher threads under lock in checkEvt
-/// and drained by the SyncWork loop.
+/// and drained by the SyncWork loop under the same lock.
 /// </summary>
 public class FileSyncClass
 {
@@ -349,7 +349,7 @@ public class FileSyncClass
                     {
                         if (!File.Exists(_filename))
                         {
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
                     }
@@ -357,7 +357,7 @@ public class FileSyncClass
                     {
                         if (!Directory.Exists(_filename))
                         {
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
                     }
@@ -386,7 +386,7 @@ public class FileSyncClass
                             // Locked files are set aside rather than retried at the head, so one
                             // busy file does not hold up the rest of the queue.
                             EvtList_Tmp.Add(EvtList[0].ToString());
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
 
@@ -433,7 +433,7 @@ public class FileSyncClass
                 }
                 if (_done == "true")
                 {
-                    EvtList.RemoveAt(0);
+                    lock (EvtList) EvtList.RemoveAt(0);
                 }
                 else
                     break;
@@ -451,7 +451,7 @@ public class FileSyncClass
         {
             while (true)
             {
-                EvtList.Add(EvtList_Tmp[0].ToString());
+                lock (EvtList) EvtList.Add(EvtList_Tmp[0].ToString());
                 // Set-aside events go back at the tail in their original order. EvtListLast
                 // becomes the last one re-added, so an identical new event arriving next is not
                 // queued twice.
