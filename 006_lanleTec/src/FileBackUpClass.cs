@@ -77,7 +77,8 @@ public class FileBackUpClass
         string bkWayFlag = "";
         LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        NetworkStream Nstream = TcClient.GetStream();
+        //连接失败时没有网络流，先判断连接再取流
+        NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
         if (TcClient.Client.Connected == true)
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
@@ -158,7 +159,8 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 bkWayFlag = "";
-                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
 
                                 // A full-copy record is sent to the host only when the last file
@@ -202,7 +204,8 @@ public class FileBackUpClass
                                 for (int i = 0; i < dbpath.Length; i++)
                                 {
                                     bkWayFlag = "";
-                                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                                     DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
 
                                     if (bkWayFlag == "true")
@@ -234,6 +237,8 @@ public class FileBackUpClass
                         _PublicServerClass.RequestYqStateServer(yqname, "stop");
                     }
                 }
+                //停止监听
+                File_Watcher(false, dbpath);
             }
 
 
@@ -303,7 +308,8 @@ public class FileBackUpClass
                     for (int i = 0; i < dbpath.Length; i++)
                     {
                         _return = "";
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                         DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
@@ -330,7 +336,8 @@ public class FileBackUpClass
                         for (int i = 0; i < dbpath.Length; i++)
                         {
                             _return = "";
-                            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                            buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                             DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                             if (_return == "true")
                             {
@@ -357,7 +364,8 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 _return = "";
-                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
@@ -384,7 +392,8 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 _return = "";
-                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
@@ -402,7 +411,8 @@ public class FileBackUpClass
                     for (int i = 0; i < dbpath.Length; i++)
                     {
                         _return = "";
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                         DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
@@ -475,21 +485,22 @@ public class FileBackUpClass
 
                 }
 
-                try
-                {
-                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-
-                }
-                catch
-                {
-
-                }
                 // Each file is tried up to 10 times. After each try, a dropped connection is
-                // reopened, and the loop stops at the first "true".
+                // reopened, and the loop stops at the first "true". Every try sends the receive
+                // request again, because a new connection waits for it before the file.
                 for (int i = 0; i < 10; i++)
                 {
                     if (cnn.allbreak_Sig == 1) break;
                     if (InterrupProcess() == false) break;
+                    try
+                    {
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+
+                    }
+                    catch
+                    {
+
+                    }
                     _return = TranClient.SendFile(TcClient, Nstream, d.FullName.Trim(), cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim()));
                     LogProcess.LogProcessWork(yqname, " 传输文件:" + d.FullName.Trim() + "(" + _return.Replace("true", "成功") + ")...");
                     if (TcClient.Client.Connected == false)
@@ -698,7 +709,8 @@ public class FileBackUpClass
                             continue;
                         }
 
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePathOld));
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
+                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "sqlserver"));
 
                         EvtResult = TranClient.SendFile(TcClient, Nstream, filePath.Trim(), cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim()));
@@ -715,7 +727,8 @@ public class FileBackUpClass
                 }
                 else if (evtType == "[*create*]d")
                 {
-                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteDbSavePathOld));
+                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
+                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                     LogProcess.LogProcessWork(yqname, " 传输目录:" + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + evtType + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim())));
 
@@ -773,8 +786,16 @@ public class FileBackUpClass
     /// </summary>
     /// <param name="true_false">false:关闭　ture:开启</param>
     /// <param name="_files_list">要监控的目录绝对路径</param>
+    ArrayList watchers = new ArrayList();
     private void File_Watcher(bool true_false, string[] _files_list)
     {
+        //关闭：停止并释放开启时建立的监听
+        if (!true_false)
+        {
+            foreach (FileSystemWatcher w in watchers) { w.EnableRaisingEvents = false; w.Dispose(); }
+            watchers.Clear();
+            return;
+        }
         // One watcher per non-empty source path, covering subfolders. Blank entries are skipped.
         for (int i = 0; i < _files_list.Length; i++)
         {
@@ -796,6 +817,7 @@ public class FileBackUpClass
                 fileWatcher1.Changed += new FileSystemEventHandler(fileWatcher1_Changed);
                 fileWatcher1.Renamed += new RenamedEventHandler(fileWatcher1_Renamed);
                 fileWatcher1.EnableRaisingEvents = true_false;
+                watchers.Add(fileWatcher1);
             }
         }
     }
