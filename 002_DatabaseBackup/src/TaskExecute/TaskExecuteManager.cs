@@ -9,22 +9,25 @@ namespace DatabaseBackup.TaskExecute
         public static TaskExecuteBase GetInvoker(string currentId)
         {
             TaskExecuteBase invoker = null;
-            if (dictionary.ContainsKey(currentId))
-                invoker = dictionary[currentId];
+            lock (dictionary)
+                if (dictionary.ContainsKey(currentId))
+                    invoker = dictionary[currentId];
             return invoker;
         }
         public static bool RemoveInvoker(string currentId)
         {
             if (string.IsNullOrEmpty(currentId))
                 throw new System.ArgumentNullException();
-            return dictionary.Remove(currentId);
+            lock (dictionary)
+                return dictionary.Remove(currentId);
         }
         public static void PutInvoker(string currentId, TaskExecuteBase taskInvoker)
         {
             if (string.IsNullOrEmpty(currentId))
                 throw new System.ArgumentNullException();
-            if (!dictionary.ContainsKey(currentId))
-                dictionary.Add(currentId, taskInvoker);
+            lock (dictionary)
+                if (!dictionary.ContainsKey(currentId))
+                    dictionary.Add(currentId, taskInvoker);
         }
 
     }
