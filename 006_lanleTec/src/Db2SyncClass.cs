@@ -72,7 +72,7 @@ public class Db2SyncClass
         //连接到备机
         LogProcess.LogProcessWork(yqname, "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        NetworkStream Nstream = TcClient.GetStream();
+        NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
         if (TcClient.Client.Connected == true)
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
@@ -172,12 +172,7 @@ public class Db2SyncClass
             {
                 if (dbpath[i].Trim() == "")
                 { continue; }
-                if (cnn.allbreak_Sig == 1)
-                    break;
-                bool InterrupProcess_state = InterrupProcess();
-                if (!InterrupProcess_state)
-                    break;
-                //停止对此目录的监视
+                //停止对此目录的监视(任务已停止，不再检测任务状态)
                 PublicDriverClass.PathCount = PublicDriverClass.PathCount - 1;
                 PublicDriverClass.MonitorPath.Remove(dbpath[i]);
                 PublicDriverClass.SavePath.Remove(qltmpFilePath);
@@ -325,10 +320,8 @@ public class Db2SyncClass
                     }
                 }
 
-                try { buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while")); }
-                catch { }
-                // Each file gets up to 10 attempts. It ends early on a confirmed send, a stop or a
-                // break.
+                // Each file gets up to 10 attempts, each announced by its own receive request. It
+                // ends early on a confirmed send, a stop or a break.
                 for (int n = 0; n < 10; n++)
                 {
                     if (cnn.allbreak_Sig == 1)
@@ -342,6 +335,8 @@ public class Db2SyncClass
 
                     if (System.IO.File.Exists(tmp_file.Trim()))
                     {
+                        try { buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while")); }
+                        catch { }
                         System.IO.FileStream fs_ = null;
                         try
                         {
@@ -601,9 +596,9 @@ public class Db2SyncClass
                     else
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 重新连接备机 " + remoteip + " 失败!");
                 }
-                // An event that was not confirmed is still removed after the link check, so it is
-                // not retried.
-                EvtList.RemoveAt(0);
+                // An event that was not confirmed stays at the head of the queue and is sent again
+                // on the next call, over the re-opened link.
+                break;
             }
             cnn.write_log(EvtList.Count + " invoke " + CheckReqOrder_str);
         }

@@ -238,7 +238,7 @@ public class SQLServerRestore
         string strInfo = "";
         LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        NetworkStream Nstream = TcClient.GetStream();
+        NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
         // Nothing is sent when the first connection fails. The task is still stopped at the end if
         // the master and remote IPs differ.
         if (TcClient.Client.Connected)
@@ -305,8 +305,9 @@ public class SQLServerRestore
                         // The data files are read from the backup set folder by file name, not
                         // from their original paths.
                         localFilepath = Path.Combine(BackupSetPath, localFilepath.Substring(localFilepath.LastIndexOf("\\") + 1));
-                        // Each round makes up to 10 send attempts. The loop ends only on stop, the
-                        // global break signal, or when the result of the last attempt was "true".
+                        // Each round makes up to 10 send attempts and ends at the first that
+                        // returns "true". The loop ends on stop, the global break signal, or a sent
+                        // file.
                         while (true)
                         {
                             if (cnn.allbreak_Sig == 1) break;
@@ -327,6 +328,7 @@ public class SQLServerRestore
 
                                 strInfo = TranClient.SendFile(TcClient, Nstream, localFilepath, remoteDbSavePath + "\\" + localFilepath.Substring(localFilepath.LastIndexOf("\\") + 1));
                                 LogProcess.LogProcessWork(yqname, " 传输数据库文件" + localFilepath.Trim() + "(" + strInfo.Replace("true", "成功") + ")!");
+                                if (strInfo.Trim() == "true") break;
 
                                 // A dropped connection is reopened and the stream is replaced, so
                                 // later sends use the new socket. If reconnecting fails, the next

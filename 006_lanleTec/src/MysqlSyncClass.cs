@@ -47,7 +47,7 @@ public class MysqlSyncClass
     {
         LogProcess.LogProcessWork(yqname, "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        NetworkStream Nstream = TcClient.GetStream();
+        NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
 
         if (TcClient.Client.Connected)
         {
@@ -136,10 +136,10 @@ public class MysqlSyncClass
             // after the loop ends.
             File_Watcher(false, dbpath);
 
+            // The task has stopped here, so the paths are unregistered without a state check.
             for (int i = 0; i < dbpath.Length; i++)
             {
                 if (dbpath[i].Trim() == "") continue;
-                if (cnn.allbreak_Sig == 1) break; if (!this.InterrupProcess()) break;
                 PublicDriverClass.PathCount--;
                 PublicDriverClass.MonitorPath.Remove(dbpath[i]);
                 PublicDriverClass.SavePath.Remove(qltmpFilePath);
@@ -267,14 +267,8 @@ public class MysqlSyncClass
                         catch { }
                     }
                 }
-                try
-                {
-                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-                }
-                catch { }
-
-                // Each file gets up to 10 attempts, with a reconnect between attempts when the
-                // socket has dropped.
+                // Each file gets up to 10 attempts, each announced by its own receive request,
+                // with a reconnect between attempts when the socket has dropped.
                 for (int i = 0; i < 10; i++)
                 {
                     if (cnn.allbreak_Sig == 1) break;
@@ -284,6 +278,11 @@ public class MysqlSyncClass
 
                     if (File.Exists(lpath.Trim()))
                     {
+                        try
+                        {
+                            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+                        }
+                        catch { }
                         #region
                         long f_l = 0;
                         FileStream Fi = null;

@@ -75,9 +75,7 @@ public class OracleBackUpClass
 
         LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        // GetStream is called before Connected is checked, so a client that never connected fails
-        // here rather than reaching the failure log below.
-        NetworkStream Nstream = TcClient.GetStream();
+        NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
         if (TcClient.Client.Connected)
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
@@ -198,9 +196,9 @@ public class OracleBackUpClass
                                 if (_return.Trim() == "true")
                                 {
                                     // The incremental notice names the full copy it follows
-                                    // (tincr-<db>-<full time>) and, unlike the full notice, does
-                                    // not carry yqname.
-                                    TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + dbSt.dbname + "-" + ntime + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime1 + "[1*sp*1]" + ntime1 + "[1*sp*1]" + dbSt.dbpathFile));
+                                    // (tincr-<db>-<full time>); like the full notice it carries
+                                    // yqname in field 4, the task whose old sets the server prunes.
+                                    TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + dbSt.dbname + "-" + ntime + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime1 + "[1*sp*1]" + ntime1 + "[1*sp*1]" + yqname + "[1*sp*1]" + dbSt.dbpathFile));
                                 }
                             }
                         }
@@ -223,7 +221,7 @@ public class OracleBackUpClass
 
                             if (_return.Trim() == "true")
                             {
-                                TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + dbSt.dbname + "-" + ntime + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime1 + "[1*sp*1]" + ntime1 + "[1*sp*1]" + dbSt.dbpathFile));
+                                TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + dbSt.dbname + "-" + ntime + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime1 + "[1*sp*1]" + ntime1 + "[1*sp*1]" + yqname + "[1*sp*1]" + dbSt.dbpathFile));
                             }
                         }
                                 

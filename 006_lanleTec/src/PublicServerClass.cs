@@ -80,6 +80,10 @@ using lanleTec;
         public void RequestYqStateServer(String Yqname, String _State)
         {
             YqListProcess(Yqname, _State);
+            //停止运行中的数据库备份任务(DatabaseBackup)
+            DatabaseBackup.TaskExecute.Base.TaskExecuteBase invoker = DatabaseBackup.TaskExecute.TaskExecuteManager.GetInvoker(Yqname.Trim());
+            if (_State.Trim() == "stop" && invoker != null)
+                invoker.Stop();
         }
         /// <summary>
         /// 云启操作列表
@@ -511,6 +515,51 @@ using lanleTec;
             //设置工作状态
             String Tasktype = IniFile.LyIniReadValue("Task", "Tasktype", TaskconfigFilePath + Yqname.Trim() + ".ini");
             String Datatype = IniFile.LyIniReadValue("Task", "Datatype", TaskconfigFilePath + Yqname.Trim() + ".ini");
+            //设有时间周期(IntervalPattern)的备份、恢复任务为定时备份
+            String IntervalPattern = IniFile.LyIniReadValue("Task", "IntervalPattern", TaskconfigFilePath + Yqname.Trim() + ".ini");
+            //oracle/mysql/db2 双机同步(TelveNor)，备机端由主机的 DataSync 命令启动
+            if ((Datatype.Trim() == "oracle" || Datatype.Trim() == "mysql" || Datatype.Trim() == "db2") && Tasktype == "1")
+            {
+                YqListProcess(Yqname, "start");
+                YqState(Yqname, "t");
+                new TelveNor.MasterClass(Yqname.Trim());
+            }
+            //sqlserver 定时备份、时间点恢复
+            if (Datatype.Trim() == "mssql" && Tasktype == "2" && IntervalPattern.Trim() != "")
+            {
+                YqListProcess(Yqname, "start");
+                YqState(Yqname, "t");
+                SQLServerBackUpClass sb = new SQLServerBackUpClass(Yqname.Trim());
+                sb.BackUpWork();
+            }
+            if (Datatype.Trim() == "mssql" && Tasktype == "3" && IntervalPattern.Trim() != "")
+            {
+                YqListProcess(Yqname, "start");
+                SQLServerBkRestoreClass sr = new SQLServerBkRestoreClass(Yqname.Trim());
+                sr.BackUpWork();
+            }
+            //oracle 定时备份、时间点恢复
+            if (Datatype.Trim() == "oracle" && Tasktype == "2")
+            {
+                YqListProcess(Yqname, "start");
+                YqState(Yqname, "t");
+                OracleBackUpClass ob = new OracleBackUpClass(Yqname.Trim());
+                ob.BackUpWork();
+            }
+            if (Datatype.Trim() == "oracle" && Tasktype == "3")
+            {
+                YqListProcess(Yqname, "start");
+                OracleBackUpRestoreClass orc = new OracleBackUpRestoreClass(Yqname.Trim());
+                orc.BackUpWork();
+            }
+            //其他数据类型的数据库备份、恢复(DatabaseBackup)，备份服务器端由 oraclebackupconnect 命令启动
+            if (Datatype.Trim() != "" && Datatype.Trim() != "mssql" && Datatype.Trim() != "file" && Datatype.Trim() != "oracle" && (Tasktype == "2" || Tasktype == "3"))
+            {
+                YqListProcess(Yqname, "start");
+                YqState(Yqname, "t");
+                DatabaseBackup.TaskExecute.Invoker.TaskServerInvoker ts = new DatabaseBackup.TaskExecute.Invoker.TaskServerInvoker(Yqname.Trim());
+                ts.Start();
+            }
 
             if (Datatype.Trim() == "mssql" && Tasktype == "1")
             {
@@ -519,14 +568,14 @@ using lanleTec;
                 SQLServerBackup sb = new SQLServerBackup(Yqname.Trim());
                 sb.DoWork();
             }
-            if (Datatype.Trim() == "mssql" && Tasktype == "2")
+            if (Datatype.Trim() == "mssql" && Tasktype == "2" && IntervalPattern.Trim() == "")
             {
                 YqListProcess(Yqname, "start");
                 YqState(Yqname, "t");
                 SQLServerBackup sb = new SQLServerBackup(Yqname.Trim());
                 sb.DoWork();
             }
-            if (Datatype.Trim() == "mssql" && Tasktype == "3")
+            if (Datatype.Trim() == "mssql" && Tasktype == "3" && IntervalPattern.Trim() == "")
             {
                 YqListProcess(Yqname, "start");
                 SQLServerRestore sr = new SQLServerRestore(Yqname.Trim());
@@ -572,6 +621,36 @@ using lanleTec;
             String Tasktype = IniFile.LyIniReadValue("Task", "Tasktype", TaskconfigFilePath + Yqname.Trim() + ".ini");
             //远程备份还原文件
             String Datatype = IniFile.LyIniReadValue("Task", "Datatype", TaskconfigFilePath + Yqname.Trim() + ".ini");
+            //设有时间周期(IntervalPattern)的备份、恢复任务为定时备份
+            String IntervalPattern = IniFile.LyIniReadValue("Task", "IntervalPattern", TaskconfigFilePath + Yqname.Trim() + ".ini");
+            //sqlserver 定时备份、时间点恢复(备机把备份集传回主机)
+            if (Datatype.Trim() == "mssql" && Tasktype == "2" && IntervalPattern.Trim() != "")
+            {
+                YqListProcess(Yqname, "start");
+                YqState(Yqname, "t");
+                SQLServerBackUpRemoteClass sb = new SQLServerBackUpRemoteClass(Yqname.Trim());
+                sb.DoWork();
+            }
+            if (Datatype.Trim() == "mssql" && Tasktype == "3" && IntervalPattern.Trim() != "")
+            {
+                YqListProcess(Yqname, "start");
+                SQLServerBackUpRemoteRestoreClass sr = new SQLServerBackUpRemoteRestoreClass(Yqname.Trim());
+                sr.DoWork();
+            }
+            //oracle 定时备份、时间点恢复(备机把备份集传回主机)
+            if (Datatype.Trim() == "oracle" && Tasktype == "2")
+            {
+                YqListProcess(Yqname, "start");
+                YqState(Yqname, "t");
+                OracleBackUpClassRemoteClass ob = new OracleBackUpClassRemoteClass(Yqname.Trim());
+                ob.DoWork();
+            }
+            if (Datatype.Trim() == "oracle" && Tasktype == "3")
+            {
+                YqListProcess(Yqname, "start");
+                OracleBackUpRestoreRemoteClass orc = new OracleBackUpRestoreRemoteClass(Yqname.Trim());
+                orc.DoWork();
+            }
 
             if (Datatype.Trim() == "mssql" && Tasktype == "1")
             {
@@ -580,17 +659,18 @@ using lanleTec;
                 SQLServerBackupRemote sb = new SQLServerBackupRemote(Yqname.Trim());
                 sb.DoWork();
             }
-            if (Datatype.Trim() == "mssql" && Tasktype == "2")
+            if (Datatype.Trim() == "mssql" && Tasktype == "2" && IntervalPattern.Trim() == "")
             {
                 YqListProcess(Yqname, "start");
                 YqState(Yqname, "t");
                 SQLServerBackupRemote sb = new SQLServerBackupRemote(Yqname.Trim());
                 sb.DoWork();
             }
-            if (Datatype.Trim() == "mssql" && Tasktype == "3")
+            //恢复备份集：接收主机 SQLServerRestore 发来的数据文件和增量，收到 restoreend 后结束
+            if (Datatype.Trim() == "mssql" && Tasktype == "3" && IntervalPattern.Trim() == "")
             {
                 YqListProcess(Yqname, "start");
-                SQLServerBackUpRemoteRestoreClass sr = new SQLServerBackUpRemoteRestoreClass(Yqname.Trim());
+                SQLServerBackupRemote sr = new SQLServerBackupRemote(Yqname.Trim());
                 sr.DoWork();
             }
             //远程备份还原文件

@@ -149,7 +149,7 @@ public class SQLServerBackUpClass
         string _return = "";
         LogProcess.LogProcessWork(yqname.Trim(),"主机:"+masterip+"正在连接备机:"+remoteip.Trim()+"...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-        NetworkStream Nstream = TcClient.GetStream();
+        NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
         if (TcClient.Client.Connected)
         {
             String rets;
@@ -442,10 +442,12 @@ public class SQLServerBackUpClass
             if (cnn.allbreak_Sig == 1)
                 break;
             DbStruct _DbStruct = (DbStruct)dbStructList[i];
+            //备份文件名和索引用不带方括号的库名，与恢复端按SourceData查找的名称一致
+            string dbname = _DbStruct.dbname.TrimStart('[').TrimEnd(']');
             //真实的绝对路径
             string bkDate = bkDateNow;
-            string local_FileNamepath = local_path + "\\" + _DbStruct.dbname + bkDate + ".fbk";
-            string bkFileNamepath = remoteDbSavePath + "\\" + _DbStruct.dbname + bkDate + ".fbk";
+            string local_FileNamepath = local_path + "\\" + dbname + bkDate + ".fbk";
+            string bkFileNamepath = remoteDbSavePath + "\\" + dbname + bkDate + ".fbk";
             while (true)
             {
                 if (cnn.allbreak_Sig == 1)
@@ -492,7 +494,7 @@ public class SQLServerBackUpClass
                     if (_return.Trim()=="true")
                     {//[SendSqlServerDbFullBkInfo]sqldbName[1*sp*1]path[1*sp*1]logName
                         //[1*sp*1]date[1*sp*1]yqname
-                        TranClient.Get_Info(TcClient,PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]","t"+ _DbStruct.dbname + "[1*sp*1]"+ remoteDbSavePath + "[1*sp*1]" + _DbStruct.logicName + "[1*sp*1]" + bkDate+ "[1*sp*1]" + yqname));
+                        TranClient.Get_Info(TcClient,PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]","t"+ dbname + "[1*sp*1]"+ remoteDbSavePath + "[1*sp*1]" + _DbStruct.logicName + "[1*sp*1]" + bkDate+ "[1*sp*1]" + yqname));
                         if (File.Exists(local_FileNamepath))
                         {
                             try
@@ -542,21 +544,19 @@ public class SQLServerBackUpClass
                     if (cnn.allbreak_Sig == 1)
                         break;
                     DbStruct _DbStruct = (DbStruct)dbStructList[i];
+                    string dbname = _DbStruct.dbname.TrimStart('[').TrimEnd(']');
                     //真实的绝对路径
                     string bkDate = System.DateTime.Now.ToString("yyyy-MM-dd@HH#mm#ss");
-                    string local_FileNamepath = local_path + "\\" + _DbStruct.dbname + bkDate + ".ibk";
-                    string bkFileNamepath = remoteDbSavePath + "\\" + _DbStruct.dbname + bkDate + ".ibk";
+                    string local_FileNamepath = local_path + "\\" + dbname + bkDate + ".ibk";
+                    string bkFileNamepath = remoteDbSavePath + "\\" + dbname + bkDate + ".ibk";
                     SQLServerDBClass._SQLServerDBClass.master_conn = "server=" + connectserver.Trim() + ";database=master;uid=" + _DbStruct.dbuser + ";pwd=" + _DbStruct.dbpwd + ";Max Pool Size=512;User Instance=False;pooling=false";
                     sqldbclass.ENQCC("use msdb exec sp_delete_database_backuphistory  '" + _DbStruct.dbname.Replace("'", "''") + "'");
                     sqldbclass.ENQCC("BACKUP LOG " + _DbStruct.dbname + " to disk='" + local_FileNamepath.Replace("'", "''") + "'");
-                    // This loop has no retry limit. It repeats the info message and the send until
-                    // the standby machine confirms receipt, the socket being reconnected after any
-                    // drop.
+                    // This loop has no retry limit. It repeats the send until the standby machine
+                    // confirms receipt, the socket being reconnected after any drop; the info
+                    // message goes once, after the confirmed send.
                     while (true)
                     {
-                        //[SendSqlServerDbincrBkInfo]sqldbName[1*sp*1]path[1*sp*1]logName 
-                        //[1*sp*1]date[1*sp*1]bkDateNow
-                        TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbincrBkInfo]", "t" + _DbStruct.dbname + "[1*sp*1]"+ remoteDbSavePath + "[1*sp*1]" + _DbStruct.logicName + "[1*sp*1]" + bkDate + "[1*sp*1]" + bkDateNow));
                         try
                         {
                             buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
@@ -568,6 +568,9 @@ public class SQLServerBackUpClass
                         LogProcess.LogProcessWork(yqname, " 备份数据库增量" + _DbStruct.dbname + "(" + _return.Replace("true", "成功") + ")!");
                         if (_return.Trim()=="true")
                         {
+                            //[SendSqlServerDbincrBkInfo]sqldbName[1*sp*1]path[1*sp*1]logName 
+                            //[1*sp*1]date[1*sp*1]bkDateNow
+                            TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbincrBkInfo]", "t" + dbname + "[1*sp*1]"+ remoteDbSavePath + "[1*sp*1]" + _DbStruct.logicName + "[1*sp*1]" + bkDate + "[1*sp*1]" + bkDateNow));
                             if (File.Exists(local_FileNamepath))
                             {
                                 try

@@ -115,11 +115,11 @@ public class SQLServerBackUpRemoteClass
 				for (	; EvtList.Count > 0; )
 				{
 					string tmpp = EvtList[0].ToString();
-					// The constructor sits outside the try, so a file still locked by its writer
-					// throws here, ends the outer loop, and stops the worker.
-					FileStream fileStreamHandle = new FileStream(tmpp, FileMode.Open, FileAccess.Read);
 					try
 					{
+						// A file still being written by the receiver can't be opened yet; it stays at the
+						// head of the queue and is retried on the next pass.
+						FileStream fileStreamHandle = new FileStream(tmpp, FileMode.Open, FileAccess.Read);
 						// Reading Length makes the handle prove usable before it is kept and
 						// dequeued.
 						long length = fileStreamHandle.Length;

@@ -388,7 +388,7 @@ public class SQLServerBackUpRemoteRestoreClass
             LogProcess.LogProcessWork(yqname.Trim(), "服务器:" + remoteip + "正在连接:" + masterip.Trim() + "...");
             // One connection carries every file for every database, in sequence.
             TcpClient socket = TranClient.ConnectNet(masterip.Trim(), port.Trim());
-            NetworkStream streamToMaster = socket.GetStream();
+            NetworkStream streamToMaster = socket.Client.Connected ? socket.GetStream() : null;
             if (socket.Client.Connected)
             {
                 LogProcess.LogProcessWork(yqname, "服务器:" + remoteip + "备份集服务器:" + masterip.Trim() + "成功!");

@@ -74,7 +74,7 @@ public class SQLServerBackup
         remoteDbSavePath = IniFile.LyIniReadValue("Remote", "TargetPath", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
         string[] dblist = IniFile.LyIniReadValue("Master", "SourceData", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
         doubleactive = IniFile.LyIniReadValue("Master", "doubleactive", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
-        Tasktype = IniFile.LyIniReadValue("Task", "_Tasktype", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        Tasktype = IniFile.LyIniReadValue("Task", "Tasktype", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
         
         
         connectserver = masterip;
@@ -94,12 +94,9 @@ public class SQLServerBackup
                       ChcekpointOp.Add(dbne.Trim());
                 }
                
-                // Names starting with a character in cnn.number are bracket-quoted before use in
-                // the connection. This throws on an empty name, but blank entries were already
-                // skipped.
-                if (cnn.number.IndexOf(dbne.Substring(0, 1)) >= 0)
-                    dbne = "[" + dbne + "]";
-              
+                // The name goes to the standby (bakindex, <db>.Zalvenor, [SqlServerDbCreate]) as it
+                // stands in SourceData, which is how the standby looks it up; SQLServerDBClass
+                // passes it to SQL Server as a parameter, so it needs no bracket quoting.
                 DbStruct dbstruct = new DbStruct(connectserver, dbuser, dbpwd, dbne);
                 dbStructList.Add(dbstruct);
             }
@@ -109,10 +106,8 @@ public class SQLServerBackup
 	{
 		string ret = "";
 		LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip+ "正在连接备机:" + remoteip.Trim() + "...");
-		// The result is used without a null check; if ConnectNet returns null, this line or the
-		// next throws.
 		TcpClient tcpClient = this.TranClient.ConnectNet(this.remoteip.Trim(), this.port.Trim());
-		NetworkStream ns = tcpClient.GetStream();
+		NetworkStream ns = tcpClient.Client.Connected ? tcpClient.GetStream() : null;
 		if (tcpClient.Client.Connected)
 		{
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
@@ -390,6 +385,9 @@ public class SQLServerBackup
                 PublicDriverClass.SavePath.Remove(qltmpFilePath);
 			    PublicDriverClass.Update();
             }
+            // Releases the checkpoint entries that this instance set.
+            for (int ic = 0; ic < ChcekpointOp.Count; ic++)
+                taskclass.RemoveMssqlDbForChcekPoint(ChcekpointOp[ic].ToString());
 			LogProcess.LogProcessWork(yqname, " 主机:" + masterip + " 已停止!");
 			
 		}

@@ -66,7 +66,7 @@ public class SQLServerBackupRemote
         dbuser = IniFile.LyIniReadValue("Master", "User", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
         dbpwd = IniFile.LyIniReadValue("Master", "Pwd", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
         string filecount = IniFile.LyIniReadValue("Master", "SaveCount", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
-        Tasktype = IniFile.LyIniReadValue("Task", "_Tasktype", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
+        Tasktype = IniFile.LyIniReadValue("Task", "Tasktype", PublicServerClass.TaskconfigFilePath + yqname.Trim() + ".ini");
         try
         {
             savecount = Convert.ToInt32(filecount);
@@ -153,9 +153,11 @@ public class SQLServerBackupRemote
                     }
                     else
                     {
-                        if (Tasktype.Trim() == "1") _SyncWriteIncrFilesData(remoteDbSavePath);
+                        //恢复任务(3)与同步方式1一样直接写入根目录下的ql
+                        if (Tasktype.Trim() == "1" || Tasktype.Trim() == "3") _SyncWriteIncrFilesData(remoteDbSavePath);
                         else _IncreIndexClass(remoteDbSavePath);
-
+                        //恢复任务：主机发完增量后发送restoreend,增量全部写入后结束
+                        if (Tasktype.Trim() == "3" && File.Exists(Path.Combine(remoteDbSavePath, "restoreend")) && Directory.GetFiles(remoteDbSavePath, "*.ql").Length == 0) break;
                     }
                 }
                 Thread.Sleep(20);
@@ -166,8 +168,14 @@ public class SQLServerBackupRemote
             LogProcess.LogProcessWork(yqname, " 备机:" + remoteip + "发生异常" + ex.Message);
         }
         //2012-7-22之后增加的
-        if (Tasktype.Trim() == "1") _PublicServerClass.RequestAttachSQLServerDB(yqname);
+        if (Tasktype.Trim() == "1" || Tasktype.Trim() == "3") _PublicServerClass.RequestAttachSQLServerDB(yqname);
         GroupHt.Clear();
+        if (Tasktype.Trim() == "3")
+        {
+            File.Delete(Path.Combine(remoteDbSavePath, "restoreend"));
+            File.Delete(Path.Combine(remoteDbSavePath, "bakindex"));
+            _PublicServerClass.YqListProcess(yqname, "stop");
+        }
 
 
         if (Tasktype.Trim() == "2")//loosun数据同步方式

@@ -102,7 +102,7 @@ public class SQLServerSyncClass
         string retStr = "";
         LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
         TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());//连接备机
-        NetworkStream Nstream = TcClient.GetStream();
+        NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
         if (TcClient.Client.Connected)
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
@@ -319,9 +319,11 @@ public class SQLServerSyncClass
         for (int i = 0; i < dbStructList.Count; i++)
         {
             DbStruct dbs = (DbStruct)dbStructList[i];
-            if (ChcekpointOp.IndexOf(dbs.dbname.Trim()) >= 0 && taskclass.GetMssqlDbForChcekPoint(dbs.dbname.Trim()))
+            //检查点登记的是不带方括号的库名
+            string plainname = dbs.dbname.Trim().TrimStart('[').TrimEnd(']');
+            if (ChcekpointOp.IndexOf(plainname) >= 0 && taskclass.GetMssqlDbForChcekPoint(plainname))
             {
-                taskclass.RemoveMssqlDbForChcekPoint(dbs.dbname.Trim());
+                taskclass.RemoveMssqlDbForChcekPoint(plainname);
 
             }
         }

@@ -24,7 +24,8 @@ namespace PublicCoreDriver
         public static int PathCount = 0;
 
         private static readonly ArrayList watchers = new ArrayList();
-        private static long qlNumber = DateTime.Now.Ticks;
+        // 记录文件名是整数（读取方按 Int32 排序）：从 2020 年起的秒数开始，逐个加一
+        private static int qlNumber = (int)(DateTime.Now - new DateTime(2020, 1, 1)).TotalSeconds;
 
         /// <summary>
         /// 把 MonitorPath / SavePath 的当前内容交给驱动：按对重建监控

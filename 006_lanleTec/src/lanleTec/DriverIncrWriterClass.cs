@@ -115,7 +115,8 @@ namespace lanleTec
                 string length = read_c.Substring(read_c.IndexOf("length:") + 7, read_c.IndexOf("offset:") - read_c.IndexOf("length:") - 7);
                 string offset = read_c.Substring(read_c.IndexOf("offset:") + 7, read_c.IndexOf("content:") - read_c.IndexOf("offset:") - 7);
                 int content_start = read_c.IndexOf("content:") + 8;
-                WR_S = w(ReadPath, content_start, Convert.ToInt32(length), FileName, Convert.ToInt64(offset), yqname);
+                //文件名中多字节字符多占的字节数加到内容起始位置上
+                WR_S = w(ReadPath, content_start + LeaderDataLength, Convert.ToInt32(length), FileName, Convert.ToInt64(offset), yqname);
             }
             catch (Exception exp)
             {

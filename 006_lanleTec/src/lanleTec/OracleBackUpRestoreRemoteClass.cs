@@ -72,7 +72,7 @@ namespace lanleTec
                 #region 向备节点服务器发出连接请求
                 System.Net.Sockets.TcpClient TcClient = TranClient.ConnectNet(masterip.Trim(), port.Trim());
                 #endregion
-                System.Net.Sockets.NetworkStream Nstream = TcClient.GetStream();
+                System.Net.Sockets.NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
                 if (TcClient.Client.Connected)
                 {
                     LogProcess.LogProcessWork(yqname, "服务器:" + remoteip + "备份集服务器:" + masterip.Trim() + "成功!");
@@ -269,17 +269,6 @@ namespace lanleTec
                     }
                     #endregion
 
-                    #region 通知备机反馈器准备接收文件
-                    try
-                    {
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
-                    }
-                    catch
-                    {
-
-                    }
-                    #endregion
-
                     #region 传输数据
                     for (int i = 0; i < 10; i++)
                     {
@@ -287,6 +276,17 @@ namespace lanleTec
                         if (cnn.allbreak_Sig == 1) break;
                         InterrupCMD = InterrupProcess();
                         if (!InterrupCMD) break;
+                        #endregion
+
+                        #region 通知备机反馈器准备接收文件(每次重试都重新请求)
+                        try
+                        {
+                            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
+                        }
+                        catch
+                        {
+
+                        }
                         #endregion
 
                         SendReturnStr = TranClient.SendFile(TcClient, Nstream, fi.FullName.Trim(), fi.FullName.Replace(localTimpointPath, RemoteBkPath.Trim()));
@@ -297,8 +297,8 @@ namespace lanleTec
                         {
                             LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
 
-                            #region 连接备机
-                            TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
+                            #region 重新连接主机(本会话连接的是主机)
+                            TcClient = TranClient.ConnectNet(masterip.Trim(), port.Trim());
                             #endregion
                             if (TcClient.Client.Connected)
                             {
@@ -349,7 +349,7 @@ namespace lanleTec
                         {
                             LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
 
-                            TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
+                            TcClient = TranClient.ConnectNet(masterip.Trim(), port.Trim());
                             
                             if (TcClient.Client.Connected)
                             {

@@ -63,7 +63,7 @@ namespace lanleTec {
 				LogProcess.LogProcessWork(yqname, "主机:" + masterip + "正在连接备机:" + remoteip.Trim() + "...");
 				OracleDbStruct dbstruct = (OracleDbStruct)dbStructList[0];
 				TcpClient TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
-				NetworkStream Nstream = TcClient.GetStream();
+				NetworkStream Nstream = TcClient.Client.Connected ? TcClient.GetStream() : null;
 				if(TcClient.Client.Connected == true) {
 					LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "成功!");
 					LogProcess.LogProcessWork(yqname, " 备机正关闭OracleService" + dbstruct.dbname.Trim() + "服务...");

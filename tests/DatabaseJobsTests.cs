@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The second server of the two-server jobs: lanleTec.exe under mono-service in its own folder and
+/// process, on a fixed port, started as the README starts it. One process serves all tests of a class.
+/// </summary>
+public sealed class DatabaseJobsServer : IDisposable
+{
+    public const int Port = 19801;
+    public readonly string Dir;
+    public readonly string Tasks;
+    private readonly Process process;
+
+    public DatabaseJobsServer()
+    {
+        Dir = Path.Combine(Path.GetTempPath(), "dbjobs-server" + Guid.NewGuid().ToString("N"));
+        Tasks = Path.Combine(Dir, "tasks") + "/";
+        Directory.CreateDirectory(Tasks);
+        string bin = AppDomain.CurrentDomain.BaseDirectory;
+        foreach (string f in Directory.GetFiles(bin))
+            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == "lanleTec.exe")
+                File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
+        File.WriteAllText(Path.Combine(Dir, "lanleTec.exe.config"),
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+            "<add key=\"port\" value=\"" + Port + "\" /><add key=\"TaskconfigFilePath\" value=\"" + Tasks + "\" />" +
+            "</appSettings></configuration>");
+        Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe " + Dir + "/mono-service.exe").WaitForExit();
+        var psi = new ProcessStartInfo("mono", Dir + "/mono-service.exe -l:" + Dir + "/lanleTec.lock -d:" + Dir + " " + Dir + "/lanleTec.exe");
+        psi.UseShellExecute = false;
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        process = Process.Start(psi);
+        var wait = Stopwatch.StartNew();
+        while (true)
+        {
+            try
+            {
+                if (DatabaseJobs.Ask(Port, "[TestInfo]", "") == "ok") break;
+            }
+            catch (SocketException)
+            {
+            }
+            if (wait.ElapsedMilliseconds > 20000)
+            {
+                Dispose();
+                throw new TimeoutException("the second server did not start");
+            }
+            Thread.Sleep(200);
+        }
+    }
+
+    public void Dispose()
+    {
+        try { Process.Start("kill", process.Id.ToString()).WaitForExit(); } catch { }
+        if (!process.WaitForExit(10000)) process.Kill();
+        try { Directory.Delete(Dir, true); } catch { }
+    }
+}
+
+/// <summary>Frames to a server as the client sends them, task ini files, a log viewer.</summary>
+public static class DatabaseJobs
+{
+    public static TcpClient Connect(int port)
+    {
+        var tc = new TcpClient();
+        tc.Connect(IPAddress.Loopback, port);
+        // longer than one failed SQL Server connection (15 s)
+        tc.ReceiveTimeout = 40000;
+        return tc;
+    }
+
+    /// <summary>One command, label "f", and its reply.</summary>
+    public static string Ask(int port, string title, string body)
+    {
+        using (TcpClient tc = Connect(port))
+        {
+            LanleTecServer.Send(tc, title, "f" + body);
+            return LanleTecServer.Read(tc);
+        }
+    }
+
+    /// <summary>One command, label "f", not waiting for the job it starts.</summary>
+    public static void Start(int port, string title, string body)
+    {
+        using (TcpClient tc = Connect(port))
+            LanleTecServer.Send(tc, title, "f" + body);
+    }
+
+    public static bool WaitFor(Func<bool> done, int seconds)
+    {
+        var wait = Stopwatch.StartNew();
+        while (wait.ElapsedMilliseconds < seconds * 1000)
+        {
+            try
+            {
+                if (done()) return true;
+            }
+            catch (IOException)
+            {
+            }
+            Thread.Sleep(100);
+        }
+        return false;
+    }
+
+    /// <summary>The content of a .ql change record: the bytes after its "content:" header.</summary>
+    public static byte[] QlContent(string ql)
+    {
+        byte[] all = File.ReadAllBytes(ql);
+        int at = Encoding.ASCII.GetString(all, 0, Math.Min(all.Length, 400)).IndexOf("content:");
+        return at < 0 ? null : all.Skip(at + 8).ToArray();
+    }
+
+    public static string[] Fields(string line, string separator)
+    {
+        return line.Split(new[] { separator }, StringSplitOptions.None);
+    }
+}
+
+/// <summary>What a server pushes to a log viewer ([RequestSystemLog]).</summary>
+public sealed class JobLog : IDisposable
+{
+    private readonly TcpClient tc;
+    private readonly MemoryStream pushed = new MemoryStream();
+
+    public JobLog(int port)
+    {
+        tc = DatabaseJobs.Connect(port);
+        tc.ReceiveTimeout = 0;
+        LanleTecServer.Send(tc, "[RequestSystemLog]", "tlog");
+        new Thread(() =>
+        {
+            var buffer = new byte[10000];
+            int n;
+            try { while ((n = tc.GetStream().Read(buffer, 0, buffer.Length)) > 0) lock (pushed) pushed.Write(buffer, 0, n); }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        Thread.Sleep(300);
+    }
+
+    public string Text
+    {
+        get { lock (pushed) return Encoding.UTF32.GetString(pushed.GetBuffer(), 0, (int)pushed.Length / 4 * 4); }
+    }
+
+    public bool WaitFor(string text, int seconds)
+    {
+        return DatabaseJobs.WaitFor(() => Text.Contains(text), seconds);
+    }
+
+    public int Count(string text)
+    {
+        string all = Text;
+        int count = 0;
+        for (int at = all.IndexOf(text); at >= 0; at = all.IndexOf(text, at + text.Length)) count++;
+        return count;
+    }
+
+    public void Dispose()
+    {
+        tc.Close();
+    }
+}
+
+/// <summary>
+/// The database jobs of the server between two servers on this machine: one TaskListen in this process,
+/// one lanleTec service in its own process. The task ini is written into both task folders, the jobs
+/// are started with the client's commands, and the files the jobs write are compared.
+/// </summary>
+public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<DatabaseJobsServer>, IDisposable
+{
+    private readonly LanleTecServer here;
+    private readonly DatabaseJobsServer other;
+    private readonly string root;
+    private readonly string task = "dbj" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    public DatabaseJobsTests(LanleTecServer here, DatabaseJobsServer other)
+    {
+        this.here = here;
+        this.other = other;
+        here.UseFolder();
+        root = Path.Combine(Path.GetTempPath(), "dbjobs" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(root);
+    }
+
+    public void Dispose()
+    {
+        foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
+            try { DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop"); } catch { }
+        Thread.Sleep(500);
+        LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
+        foreach (string dir in new[] { root, Path.Combine(Application.StartupPath, "log", task), Path.Combine(Application.StartupPath, "hc", task) })
+            try { Directory.Delete(dir, true); } catch { }
+    }
+
+    private string NewDir(string name)
+    {
+        string dir = Path.Combine(root, name);
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>The task ini in both task folders: [Task] keys, then [Master] and [Remote].</summary>
+    private void WriteTask(string taskType, string dataType, string sourceData, string targetPath, int backUpPort, params string[] taskKeys)
+    {
+        string ini = "[Task]\nTaskName=" + task + "\nTasktype=" + taskType + "\nDatatype=" + dataType + "\n" + string.Join("\n", taskKeys) + "\n"
+            + "[Master]\nMasterIP=127.0.0.1\nSourceData=" + sourceData + "\nUser=sa\nPwd=pwd\n"
+            + "[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + backUpPort + "\nTargetPath=" + targetPath + "\n";
+        File.WriteAllText(here.Folder + task + ".ini", ini);
+        File.WriteAllText(other.Tasks + task + ".ini", ini);
+    }
+
+    private static string Past(int days)
+    {
+        return DateTime.Now.AddDays(-days).ToString("yyyy-MM-dd HH:mm:ss");
+    }
+
+    [Fact]
+    public void OracleBackupSendsAFullSetThenTheDriversChangesWithTheirIndexLines()
+    {
+        string src = NewDir("oradata"), sets = NewDir("sets");
+        var data = new byte[30000];
+        new Random(7).NextBytes(data);
+        File.WriteAllBytes(Path.Combine(src, "users01.dbf"), data);
+        File.WriteAllText(Path.Combine(src, "control01.ctl"), "control file");
+        // the master (this process) sends to the standby (the other process) on BackUpPort
+        WriteTask("2", "oracle", "orcl[*1sp1*]" + src, sets, DatabaseJobsServer.Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]1[*2sp2*]1");
+
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+
+            // the full set in a folder named by its time, and its line in <db>-index
+            string index = Path.Combine(sets, "orcl-index");
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(index) && File.ReadAllText(index).Length > 0, 30), "no full set index");
+            string[] full = DatabaseJobs.Fields(File.ReadAllLines(index)[0], "[1*sp*1]");
+            Assert.Equal("orcl", full[0]);
+            Assert.Equal(task, full[4]);
+            Assert.Equal(src, full[5]);
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(sets, full[3], "users01.dbf")));
+            Assert.Equal("control file", File.ReadAllText(Path.Combine(sets, full[3], "control01.ctl")));
+
+            // a change of the data file comes as the driver's .ql record in an increment folder
+            File.AppendAllText(Path.Combine(src, "users01.dbf"), "changed");
+            byte[] changed = File.ReadAllBytes(Path.Combine(src, "users01.dbf"));
+            string incrIndex = Path.Combine(sets, "incr-orcl-" + full[3] + "-index");
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(incrIndex) && Directory.GetFiles(sets, "*.ql", SearchOption.AllDirectories)
+                .Any(ql => DatabaseJobs.QlContent(ql).SequenceEqual(changed)), 40), "no increment");
+            // the increment's line names the task in field 4, as the full set's line does
+            string[] incr = DatabaseJobs.Fields(File.ReadAllLines(incrIndex)[0], "[1*sp*1]");
+            Assert.Equal(task, incr[4]);
+            Assert.Equal(src, incr[5]);
+
+            DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(log.WaitFor("已停止", 20), "the master did not stop");
+        }
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+}
