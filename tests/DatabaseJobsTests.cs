@@ -224,6 +224,89 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         return DateTime.Now.AddDays(-days).ToString("yyyy-MM-dd HH:mm:ss");
     }
 
+    private static string T(DateTime t)
+    {
+        return t.ToString("yyyy-MM-dd@HH#mm#ss");
+    }
+
+    /// <summary>A .ql change record as the driver writes it: fileName, length, offset, then the bytes.</summary>
+    private static void WriteQl(string ql, string fileName, long offset, string content)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(ql));
+        byte[] header = Encoding.Default.GetBytes("fileName:" + fileName + "length:" + content.Length + "offset:" + offset + "content:");
+        File.WriteAllBytes(ql, header.Concat(Encoding.ASCII.GetBytes(content)).ToArray());
+    }
+
+    [Fact]
+    public void SqlServerRestoreSendsTheSetAndTheStandbyMergesItsIncrementsThenEnds()
+    {
+        // a backup set as the SQL Server sync's standby keeps it: bakindex, data files, <db>.Zalvenor
+        string set = NewDir("set"), target = NewDir("restored");
+        File.WriteAllText(Path.Combine(set, "bakindex"), "sales[*2sp2*]sales.mdf[*2sp2*]sales_log.ldf[*2sp2*][*1sp1*]");
+        File.WriteAllText(Path.Combine(set, "sales.mdf"), "data pages of sales");
+        File.WriteAllText(Path.Combine(set, "sales_log.ldf"), "log of sales");
+        // increments recorded on a Windows master
+        WriteQl(Path.Combine(set, "sales.Zalvenor", "1.ql"), @"D:\Data\sales.mdf", 5, "PAGES");
+        WriteQl(Path.Combine(set, "sales.Zalvenor", "2.ql"), @"D:\Data\sales.mdf", 14, "SALES, grown");
+        // the master (this process) sends to the standby (the other process) on BackUpPort
+        WriteTask("3", "mssql", set + "[*1sp1*]sales", target, DatabaseJobsServer.Port);
+
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+            Assert.True(log.WaitFor("已停止", 40), "the master did not end");
+            // each data file is sent once
+            Assert.Equal(1, log.Count("sales.mdf(成功)!"));
+            Assert.Equal(1, log.Count("sales_log.ldf(成功)!"));
+        }
+        Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "restoreend")), 30), "the standby did not end");
+        Assert.Equal("data PAGES of SALES, grown", File.ReadAllText(Path.Combine(target, "sales.mdf")));
+        Assert.Equal("log of sales", File.ReadAllText(Path.Combine(target, "sales_log.ldf")));
+        Assert.Empty(Directory.GetFiles(target, "*.ql"));
+        Assert.False(File.Exists(Path.Combine(target, "bakindex")));
+        Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task));
+    }
+
+    [Fact]
+    public void OracleRestoreBringsBackTheSetBeforeThePointAndReplaysItsIncrementsAtTheirOffsets()
+    {
+        // the master's data folder, and a data file whose name takes more bytes than characters
+        string datadir = NewDir("oradata"), sets = NewDir("sets");
+        string dataFile = Path.Combine(datadir, "用户01.dbf");
+        File.WriteAllText(dataFile, "stale data file");
+        // the sets as the Oracle backup laid them out on the standby: a full set, two increments
+        DateTime full = DateTime.Now.AddHours(-3), incr1 = full.AddHours(1), point = incr1.AddMinutes(30), incr2 = full.AddHours(2);
+        Directory.CreateDirectory(Path.Combine(sets, T(full)));
+        File.WriteAllText(Path.Combine(sets, T(full), "用户01.dbf"), "first version of data");
+        File.WriteAllText(Path.Combine(sets, T(full), "control01.ctl"), "control file");
+        File.WriteAllText(Path.Combine(sets, "orcl-index"), "orcl[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(full) + "[1*sp*1]" + T(full) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n");
+        File.WriteAllText(Path.Combine(sets, "incr-orcl-" + T(full) + "-index"),
+            "incr-orcl-" + T(full) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(incr1) + "[1*sp*1]" + T(incr1) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n"
+            + "incr-orcl-" + T(full) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(incr2) + "[1*sp*1]" + T(incr2) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n");
+        WriteQl(Path.Combine(sets, T(incr1), "3.ql"), dataFile, 6, "VERSION");
+        WriteQl(Path.Combine(sets, T(incr2), "4.ql"), dataFile, 0, "LATER");
+        // the standby (this process) sends to the master (the other process) on BackUpPort
+        WriteTask("3", "oracle", "orcl[*1sp1*]" + datadir, sets, DatabaseJobsServer.Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]" + point.ToString("yyyy-MM-dd HH:mm:ss"));
+
+        using (var log = new JobLog(DatabaseJobsServer.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+            Assert.True(log.WaitFor("正在等待文件恢复数据", 20), "the master does not wait");
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+            Assert.True(log.WaitFor("恢复完成!", 30), "the master did not restore");
+            // the Windows service of the database can't be stopped here: the master logs it and goes on
+            Assert.Contains("主机端OracleServiceORCL服务(false)", log.Text);
+        }
+        Assert.Equal("first VERSION of data", File.ReadAllText(dataFile));
+        Assert.Equal("control file", File.ReadAllText(Path.Combine(datadir, "control01.ctl")));
+        // the old data folder is kept aside, the received sets are cleaned up
+        Assert.Equal("stale data file", File.ReadAllText(Path.Combine(Directory.GetDirectories(root, "oradata*").Single(d => d != datadir), "用户01.dbf")));
+        Assert.False(Directory.Exists(Path.Combine(root, task)));
+        Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task));
+    }
+
     [Fact]
     public void OracleBackupSendsAFullSetThenTheDriversChangesWithTheirIndexLines()
     {

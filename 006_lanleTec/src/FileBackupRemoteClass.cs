@@ -326,7 +326,9 @@ public class SQLServerRestore
                                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
                                 }catch{}
 
-                                strInfo = TranClient.SendFile(TcClient, Nstream, localFilepath, remoteDbSavePath + "\\" + localFilepath.Substring(localFilepath.LastIndexOf("\\") + 1));
+                                // Path.Combine above joins with the system's separator, so the file name is
+                                // taken with Path.GetFileName.
+                                strInfo = TranClient.SendFile(TcClient, Nstream, localFilepath, remoteDbSavePath + "\\" + Path.GetFileName(localFilepath));
                                 LogProcess.LogProcessWork(yqname, " 传输数据库文件" + localFilepath.Trim() + "(" + strInfo.Replace("true", "成功") + ")!");
                                 if (strInfo.Trim() == "true") break;
 

@@ -231,6 +231,8 @@ namespace lanleTec
             try
             {
                 string SendReturnStr = "";
+                //与 FullName 同一写法(分隔符统一)，下面才能替换成主机上的路径
+                localTimpointPath = Path.GetFullPath(localTimpointPath);
                 DirectoryInfo di = new DirectoryInfo(p);
                 FileInfo[] Files = di.GetFiles();
                 DirectoryInfo[] Dires = di.GetDirectories();
