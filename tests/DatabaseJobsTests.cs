@@ -198,7 +198,9 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             try { DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop"); } catch { }
         Thread.Sleep(500);
         LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
-        foreach (string dir in new[] { root, Path.Combine(Application.StartupPath, "log", task), Path.Combine(Application.StartupPath, "hc", task) })
+        string bin = AppDomain.CurrentDomain.BaseDirectory;
+        foreach (string dir in new[] { root, Path.Combine(Application.StartupPath, "log", task), Path.Combine(Application.StartupPath, "hc", task),
+            Path.Combine(bin, "OrclSync_" + task), Path.Combine(bin, "QlTemp_" + task), Path.Combine(bin, "Temp_" + task) })
             try { Directory.Delete(dir, true); } catch { }
     }
 
@@ -266,6 +268,80 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         Assert.Empty(Directory.GetFiles(target, "*.ql"));
         Assert.False(File.Exists(Path.Combine(target, "bakindex")));
         Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task));
+    }
+
+    [Fact]
+    public void DataSyncTasksStartTelveNorsMasterWhichStartsItsStandbyWithDataSync()
+    {
+        string src = NewDir("src"), target = NewDir("target");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "data");
+        WriteTask("1", "oracle", "orcl[*1sp1*]" + src, target, DatabaseJobsServer.Port);
+
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+            // the standby, started by the master's DataSync, first stops the database's Windows
+            // service; that can't be done here, so it answers with its error and the master ends
+            Assert.True(log.WaitFor("服务执行结果：错误：备机127.0.0.1:" + DatabaseJobsServer.Port, 30), "the master got no answer from the standby");
+        }
+        Assert.Empty(Directory.GetFileSystemEntries(target));
+    }
+
+    [Fact]
+    public void OtherDatabaseBackupTasksRunDatabaseBackupsInvokerUntilTheTaskIsStopped()
+    {
+        string src = NewDir("mysqldata"), sets = NewDir("sets");
+        File.WriteAllText(Path.Combine(src, "ibdata1"), "mysql data");
+        // a MySQL backup: no 006 class backs up MySQL, so DatabaseBackup's invoker runs it and the
+        // other server stores it (oraclebackupconnect, TaskClientInvoker)
+        WriteTask("2", "mysql", "mysqldb[*1sp1*]" + src, sets, DatabaseJobsServer.Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]1[*2sp2*]0");
+
+        DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+        DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+        Assert.True(DatabaseJobs.WaitFor(() => Directory.GetDirectories(sets, "mysqldb_*").Any(set =>
+            File.Exists(Path.Combine(set, "0", "ibdata1")) && File.ReadAllText(Path.Combine(set, "0", "ibdata1")) == "mysql data"), 30), "no backup set");
+        Assert.NotNull(DatabaseBackup.TaskExecute.TaskExecuteManager.GetInvoker(task));
+
+        // the client's stop ends the invoker and its monitoring
+        Assert.Equal("stop", DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop"));
+        Assert.True(DatabaseJobs.WaitFor(() => DatabaseBackup.TaskExecute.TaskExecuteManager.GetInvoker(task) == null, 10), "the invoker still runs");
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+
+    [Fact]
+    public void SqlServerPointInTimeRestoreSendsTheBackupsUpToThePointBackToTheMaster()
+    {
+        // the backups as the scheduled SQL Server backup and the server's notices laid them out
+        string sets = NewDir("sets"), restore = NewDir("restore");
+        DateTime full = DateTime.Now.AddHours(-3), log1 = full.AddHours(1), point = log1.AddMinutes(30), log2 = full.AddHours(2);
+        File.WriteAllText(Path.Combine(sets, "sales-index"), "sales[1*sp*1]" + sets + "[1*sp*1]sales_data*sales_log*[1*sp*1]" + T(full) + "[1*sp*1]" + task + "\n");
+        File.WriteAllText(Path.Combine(sets, "sales" + T(full) + ".fbk"), "full backup");
+        File.WriteAllText(Path.Combine(sets, "sales-" + T(full) + "-incr"),
+            "sales[1*sp*1]" + sets + "[1*sp*1]sales_data*sales_log*[1*sp*1]" + T(log1) + "[1*sp*1]" + T(full) + "\n"
+            + "sales[1*sp*1]" + sets + "[1*sp*1]sales_data*sales_log*[1*sp*1]" + T(log2) + "[1*sp*1]" + T(full) + "\n");
+        File.WriteAllText(Path.Combine(sets, "sales" + T(log1) + ".ibk"), "log backup 1");
+        File.WriteAllText(Path.Combine(sets, "sales" + T(log2) + ".ibk"), "log backup 2");
+        // the standby (this process) sends to the master (the other process) on BackUpPort
+        WriteTask("3", "mssql", "sales[*2sp2*]" + restore, sets, DatabaseJobsServer.Port,
+            "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]" + point.ToString("yyyy-MM-dd HH:mm:ss"));
+
+        using (var masterLog = new JobLog(DatabaseJobsServer.Port))
+        using (var standbyLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+            Assert.True(masterLog.WaitFor("正在等待数据库sales恢复数据", 20), "the master does not wait");
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+            // after the end marker the master reads the sets and goes to SQL Server with RESTORE
+            Assert.True(masterLog.WaitFor("正在处理sales 增量集", 30), "the master did not take the sets");
+            Assert.Contains("回传数据库增量备份集sales" + T(log1) + ".ibk(成功)", standbyLog.Text);
+            Assert.DoesNotContain(T(log2) + ".ibk", standbyLog.Text);
+        }
+        Assert.Equal("full backup", File.ReadAllText(Path.Combine(restore, "sales" + T(full) + ".fbk")));
+        Assert.Equal("log backup 1", File.ReadAllText(Path.Combine(restore, "sales" + T(log1) + ".ibk")));
+        Assert.False(File.Exists(Path.Combine(restore, "sales" + T(log2) + ".ibk")));
+        Assert.Equal("stop", DatabaseJobs.Ask(here.Port, "[RequestGetYqState]", task));
     }
 
     [Fact]
