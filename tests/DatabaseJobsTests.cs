@@ -289,6 +289,48 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void MysqlSwitchOverMirrorsTheDataFolderAndTheStandbyAppliesRecordsInsideItsFolder()
+    {
+        string src = NewDir("mysql"), target = NewDir("standby");
+        Directory.CreateDirectory(Path.Combine(src, "shop"));
+        File.WriteAllText(Path.Combine(src, "ibdata1"), "innodb pages");
+        File.WriteAllText(Path.Combine(src, "shop", "orders.frm"), "orders table");
+        File.WriteAllText(Path.Combine(target, "old.frm"), "left from before");
+        // the master (this process) sends to the standby (the other process) on BackUpPort
+        WriteTask("4", "mysql", "MySQL[*1sp1*]" + src, target, DatabaseJobsServer.Port);
+
+        using (var standbyLog = new JobLog(DatabaseJobsServer.Port))
+        using (var masterLog = new JobLog(here.Port))
+        {
+            // the standby stops MySQL (its Windows service: the error path here) and empties its folder
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
+            Assert.True(standbyLog.WaitFor("开启...", 20), "the standby did not start");
+            Assert.False(File.Exists(Path.Combine(target, "old.frm")));
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+
+            // the full copy, then a new file as a watcher event, then the driver's records
+            Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllText(Path.Combine(target, "shop", "orders.frm")) == "orders table"
+                && File.ReadAllText(Path.Combine(target, "ibdata1")) == "innodb pages", 20), "no full copy");
+            File.WriteAllText(Path.Combine(src, "shop", "items.frm"), "items table");
+            Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllText(Path.Combine(target, "shop", "items.frm")) == "items table", 20), "the new file did not come");
+            Assert.True(DatabaseJobs.WaitFor(() => Directory.GetFiles(target, "*.ql").Length > 0, 20), "no driver record came");
+
+            // a record naming a file in the standby's folder is written at its offset; records naming
+            // the master's own folder (the driver's) are kept, not applied
+            WriteQl(Path.Combine(target, "1.ql"), Path.Combine(target, "ibdata1"), 7, "PAGES");
+            Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "1.ql")), 20), "the record was not applied");
+            Assert.Equal("innodb PAGES", File.ReadAllText(Path.Combine(target, "ibdata1")));
+            Assert.Equal("innodb pages", File.ReadAllText(Path.Combine(src, "ibdata1")));
+
+            foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
+                DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(standbyLog.WaitFor("正在启动MySQL服务", 20), "the standby did not stop");
+            Assert.True(masterLog.WaitFor("已停止", 20), "the master did not stop");
+        }
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+
+    [Fact]
     public void OtherDatabaseBackupTasksRunDatabaseBackupsInvokerUntilTheTaskIsStopped()
     {
         string src = NewDir("mysqldata"), sets = NewDir("sets");
