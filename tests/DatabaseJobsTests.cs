@@ -289,6 +289,59 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void Db2SwitchOverAsksTheStandbyToStopItsServicesCopiesTheDataAndStartsThemOnStop()
+    {
+        string src = NewDir("db2"), target = NewDir("standby");
+        File.WriteAllText(Path.Combine(src, "SQL00001.dat"), "table space");
+        WriteTask("4", "db2", "DB2[*1sp1*]" + src, target, DatabaseJobsServer.Port, "SwitchService=1[*1sp1*]DB2[*1sp1*]DB2DAS00");
+
+        using (var standbyLog = new JobLog(DatabaseJobsServer.Port))
+        using (var masterLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
+            Assert.True(standbyLog.WaitFor("开启...", 20), "the standby did not start");
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllText(Path.Combine(target, "SQL00001.dat")) == "table space", 20), "no full copy");
+            // [ServiceStop] for each switch-over service: Windows services can't be stopped here
+            Assert.True(masterLog.WaitFor("备机正关闭DB2DAS00服务", 5));
+            Assert.Equal(2, masterLog.Count("详细信息: false"));
+
+            // the standby writes a record's bytes into the file the record names
+            WriteQl(Path.Combine(target, "1.ql"), Path.Combine(target, "SQL00001.dat"), 6, "SPACE");
+            Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "1.ql")), 20), "the record was not applied");
+            Assert.Equal("table SPACE", File.ReadAllText(Path.Combine(target, "SQL00001.dat")));
+
+            // on stop the standby starts the switch-over services
+            foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
+                DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(standbyLog.WaitFor("正在启动DB2DAS00", 20), "the standby did not stop");
+            Assert.True(masterLog.WaitFor("已停止", 20), "the master did not stop");
+        }
+    }
+
+    [Fact]
+    public void ADb2ChangeWhoseSendFailsIsSentAgainUntilTheStandbyTakesIt()
+    {
+        string src = NewDir("db2"), target = NewDir("standby");
+        File.WriteAllText(Path.Combine(src, "SQL00001.dat"), "table space");
+        WriteTask("4", "db2", "DB2[*1sp1*]" + src, target, DatabaseJobsServer.Port);
+
+        using (var masterLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(Path.Combine(target, "SQL00001.dat")), 20), "no full copy");
+            // a folder where the new file should land makes the standby drop the connection
+            Directory.CreateDirectory(Path.Combine(target, "SQL00002.dat"));
+            var data = new byte[2000000];
+            new Random(3).NextBytes(data);
+            File.WriteAllBytes(Path.Combine(src, "SQL00002.dat"), data);
+            Assert.True(masterLog.WaitFor("重新连接备机 127.0.0.1 成功", 20), "the send did not fail");
+            Directory.Delete(Path.Combine(target, "SQL00002.dat"));
+            Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllBytes(Path.Combine(target, "SQL00002.dat")).SequenceEqual(data), 20), "the change was not sent again");
+        }
+    }
+
+    [Fact]
     public void MysqlSwitchOverMirrorsTheDataFolderAndTheStandbyAppliesRecordsInsideItsFolder()
     {
         string src = NewDir("mysql"), target = NewDir("standby");
