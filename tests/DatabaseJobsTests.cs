@@ -289,6 +289,33 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void OracleSwitchOverCopiesTheDataFilesToTheirOwnPathsThenSendsTheDriversRecords()
+    {
+        string src = NewDir("oradata"), target = NewDir("standby");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "users table space");
+        WriteTask("4", "oracle", "orcl[*1sp1*]" + src, target, DatabaseJobsServer.Port);
+
+        using (var masterLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            // the standby's Oracle service can't be stopped here; each data file goes to the same
+            // path on the standby (here the same machine)
+            Assert.True(masterLog.WaitFor("传输数据库文件" + Path.Combine(src, "users01.dbf") + "(成功)!", 20), "no full copy");
+            Assert.Contains("备机正关闭OracleServiceorcl服务", masterLog.Text);
+            Assert.Equal("users table space", File.ReadAllText(Path.Combine(src, "users01.dbf")));
+
+            File.AppendAllText(Path.Combine(src, "users01.dbf"), ", changed");
+            Assert.True(DatabaseJobs.WaitFor(() => Directory.GetFiles(target, "*.ql").Any(ql =>
+                Encoding.ASCII.GetString(DatabaseJobs.QlContent(ql)) == "users table space, changed"), 20), "no driver record came");
+
+            DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(masterLog.WaitFor("已停止", 20), "the master did not stop");
+        }
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+
+    [Fact]
     public void Db2SwitchOverAsksTheStandbyToStopItsServicesCopiesTheDataAndStartsThemOnStop()
     {
         string src = NewDir("db2"), target = NewDir("standby");
