@@ -199,7 +199,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         Thread.Sleep(500);
         LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
         string bin = AppDomain.CurrentDomain.BaseDirectory;
-        foreach (string dir in new[] { root, Path.Combine(Application.StartupPath, "log", task), Path.Combine(Application.StartupPath, "hc", task),
+        foreach (string dir in new[] { root, Path.Combine(Application.StartupPath, "log", task), Path.Combine(Application.StartupPath, "hc", task), Path.Combine(Application.StartupPath, "log", task + "b"),
             Path.Combine(bin, "OrclSync_" + task), Path.Combine(bin, "QlTemp_" + task), Path.Combine(bin, "Temp_" + task) })
             try { Directory.Delete(dir, true); } catch { }
     }
@@ -213,6 +213,11 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
 
     /// <summary>The task ini in both task folders: [Task] keys, then [Master] and [Remote].</summary>
     private void WriteTask(string taskType, string dataType, string sourceData, string targetPath, int backUpPort, params string[] taskKeys)
+    {
+        WriteTask(task, taskType, dataType, sourceData, targetPath, backUpPort, taskKeys);
+    }
+
+    private void WriteTask(string task, string taskType, string dataType, string sourceData, string targetPath, int backUpPort, params string[] taskKeys)
     {
         string ini = "[Task]\nTaskName=" + task + "\nTasktype=" + taskType + "\nDatatype=" + dataType + "\n" + string.Join("\n", taskKeys) + "\n"
             + "[Master]\nMasterIP=127.0.0.1\nSourceData=" + sourceData + "\nUser=sa\nPwd=pwd\n"
@@ -237,6 +242,63 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         Directory.CreateDirectory(Path.GetDirectoryName(ql));
         byte[] header = Encoding.Default.GetBytes("fileName:" + fileName + "length:" + content.Length + "offset:" + offset + "content:");
         File.WriteAllBytes(ql, header.Concat(Encoding.ASCII.GetBytes(content)).ToArray());
+    }
+
+    [Fact]
+    public void SqlServerCommandsAndMastersTakeTheirErrorPathsWithoutASqlServer()
+    {
+        string data = NewDir("data");
+        // a sync task (SQLServerBackup) and a scheduled backup task (SQLServerBackUpClass)
+        WriteTask("1", "mssql", "sales", NewDir("target"), DatabaseJobsServer.Port);
+        WriteTask(task + "b", "2", "mssql", "sales", NewDir("target2"), DatabaseJobsServer.Port, "BackUpPattern=1", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]1");
+        var asks = new[]
+        {
+            new[] { "[RequestSQL ServerDbList]", "127.0.0.1[dbuser]sa[dbpwd]pwd" },
+            new[] { "[RequestSQL ServerDbFiles]", "127.0.0.1[*1sp1*][*1sp1*]sa[*1sp1*]pwd[*1sp1*]" + data },
+            new[] { "[SqlServerDbCreate]", task + "[dbname]sales*[datafile]sales.mdf*sales_log.ldf*#" },
+            new[] { "[SqlServerServiceClose]", "127.0.0.1" },
+            new[] { "[ServiceStop]", task + "#MSSQLSERVER" },
+        };
+        var replies = new string[asks.Length];
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task + "b");
+            // each SQL Server connection fails after its 15 s timeout: the commands run side by side
+            var threads = asks.Select((ask, i) => new Thread(() => replies[i] = DatabaseJobs.Ask(here.Port, ask[0], ask[1]))).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => Assert.True(t.Join(40000)));
+            Assert.True(log.WaitFor("启动任务:" + task + "b发生错误!", 20), "the scheduled backup's master did not end");
+            Assert.True(log.WaitFor("启动任务:" + task + "发生错误!", 20), "the sync's master did not end");
+            Assert.Contains("SQLServerBackUpClass..ctor", log.Text);
+            Assert.Contains("SQLServerBackup..ctor", log.Text);
+        }
+        Assert.Equal(new[] { "-1", "-1", "sussessull", "false", "false" }, replies);
+        // the detach failed, the database's files are kept for the attach at the end of the sync
+        Assert.Equal("sales.mdf*sales_log.ldf*", ((System.Collections.Hashtable)SqlServerSyncDbFile.DataBaseHt[task])["sales"]);
+    }
+
+    [Fact]
+    public void TheScheduledSqlServerBackupsStandbyKeepsEachReceivedFileOpenUntilTheTaskStops()
+    {
+        string target = NewDir("target");
+        WriteTask("2", "mssql", "sales", target, DatabaseJobsServer.Port, "BackUpPattern=1", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]1");
+        DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+        string error = "";
+        Assert.True(DatabaseJobs.WaitFor(() => new TaskStateClass().GetTaskRunState(task, ref error) == "t", 10));
+        // a backup file that is still being written when the standby sees it
+        string fbk = Path.Combine(target, "sales" + T(DateTime.Now) + ".fbk");
+        using (var writing = new FileStream(fbk, FileMode.CreateNew, FileAccess.Write))
+        {
+            writing.Write(new byte[1000], 0, 1000);
+            Thread.Sleep(2000);
+        }
+        Assert.True(DatabaseJobs.WaitFor(() => SQLServerBackUpRemoteClass.FileStreamHandleList.Count == 1, 10), "the file was not taken");
+        Assert.Equal("t", new TaskStateClass().GetTaskRunState(task, ref error));
+
+        DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+        Assert.True(DatabaseJobs.WaitFor(() => new TaskStateClass().GetTaskRunState(task, ref error) == "f", 10), "the standby did not stop");
+        Assert.Empty(SQLServerBackUpRemoteClass.FileStreamHandleList);
     }
 
     [Fact]
