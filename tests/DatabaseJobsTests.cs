@@ -44,7 +44,8 @@ public sealed class DatabaseJobsServer : IDisposable
         {
             try
             {
-                if (DatabaseJobs.Ask(Port, "[TestInfo]", "") == "ok") break;
+                // the answer must come from this folder's server, not from one left on the port
+                if (DatabaseJobs.Ask(Port, "[RequestHostAppPath]", "") == Dir) break;
             }
             catch (SocketException)
             {
@@ -157,12 +158,16 @@ public sealed class JobLog : IDisposable
         return DatabaseJobs.WaitFor(() => Text.Contains(text), seconds);
     }
 
-    public int Count(string text)
+    /// <summary>Waits for a line of the task (任务名称:task) that holds the text.</summary>
+    public bool WaitFor(string task, string text, int seconds)
     {
-        string all = Text;
-        int count = 0;
-        for (int at = all.IndexOf(text); at >= 0; at = all.IndexOf(text, at + text.Length)) count++;
-        return count;
+        return DatabaseJobs.WaitFor(() => Text.Split('\n').Any(line => line.StartsWith("任务名称:" + task + "[1*sp*1]") && line.Contains(text)), seconds);
+    }
+
+    /// <summary>The lines of the task that hold the text.</summary>
+    public int Count(string task, string text)
+    {
+        return Text.Split('\n').Count(line => line.StartsWith("任务名称:" + task + "[1*sp*1]") && line.Contains(text));
     }
 
     public void Dispose()
@@ -286,6 +291,8 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
         string error = "";
         Assert.True(DatabaseJobs.WaitFor(() => new TaskStateClass().GetTaskRunState(task, ref error) == "t", 10));
+        // the run state is set just before the standby starts watching its folder
+        Thread.Sleep(1000);
         // a backup file that is still being written when the standby sees it
         string fbk = Path.Combine(target, "sales" + T(DateTime.Now) + ".fbk");
         using (var writing = new FileStream(fbk, FileMode.CreateNew, FileAccess.Write))
@@ -319,10 +326,10 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         {
             DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
             DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
-            Assert.True(log.WaitFor("已停止", 40), "the master did not end");
+            Assert.True(log.WaitFor(task, "已停止", 40), "the master did not end");
             // each data file is sent once
-            Assert.Equal(1, log.Count("sales.mdf(成功)!"));
-            Assert.Equal(1, log.Count("sales_log.ldf(成功)!"));
+            Assert.Equal(1, log.Count(task, "sales.mdf(成功)!"));
+            Assert.Equal(1, log.Count(task, "sales_log.ldf(成功)!"));
         }
         Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "restoreend")), 30), "the standby did not end");
         Assert.Equal("data PAGES of SALES, grown", File.ReadAllText(Path.Combine(target, "sales.mdf")));
@@ -363,7 +370,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
             // the standby's Oracle service can't be stopped here; each data file goes to the same
             // path on the standby (here the same machine)
-            Assert.True(masterLog.WaitFor("传输数据库文件" + Path.Combine(src, "users01.dbf") + "(成功)!", 20), "no full copy");
+            Assert.True(masterLog.WaitFor(task, "传输数据库文件" + Path.Combine(src, "users01.dbf") + "(成功)!", 20), "no full copy");
             Assert.Contains("备机正关闭OracleServiceorcl服务", masterLog.Text);
             Assert.Equal("users table space", File.ReadAllText(Path.Combine(src, "users01.dbf")));
 
@@ -372,7 +379,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
                 Encoding.ASCII.GetString(DatabaseJobs.QlContent(ql)) == "users table space, changed"), 20), "no driver record came");
 
             DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
-            Assert.True(masterLog.WaitFor("已停止", 20), "the master did not stop");
+            Assert.True(masterLog.WaitFor(task, "已停止", 20), "the master did not stop");
         }
         Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
     }
@@ -388,12 +395,12 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         using (var masterLog = new JobLog(here.Port))
         {
             DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
-            Assert.True(standbyLog.WaitFor("开启...", 20), "the standby did not start");
+            Assert.True(standbyLog.WaitFor(task, "开启...", 20), "the standby did not start");
             DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
             Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllText(Path.Combine(target, "SQL00001.dat")) == "table space", 20), "no full copy");
             // [ServiceStop] for each switch-over service: Windows services can't be stopped here
-            Assert.True(masterLog.WaitFor("备机正关闭DB2DAS00服务", 5));
-            Assert.Equal(2, masterLog.Count("详细信息: false"));
+            Assert.True(masterLog.WaitFor(task, "备机正关闭DB2DAS00服务", 5));
+            Assert.Equal(2, masterLog.Count(task, "详细信息: false"));
 
             // the standby writes a record's bytes into the file the record names
             WriteQl(Path.Combine(target, "1.ql"), Path.Combine(target, "SQL00001.dat"), 6, "SPACE");
@@ -403,8 +410,8 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             // on stop the standby starts the switch-over services
             foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
                 DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
-            Assert.True(standbyLog.WaitFor("正在启动DB2DAS00", 20), "the standby did not stop");
-            Assert.True(masterLog.WaitFor("已停止", 20), "the master did not stop");
+            Assert.True(standbyLog.WaitFor(task, "正在启动DB2DAS00", 20), "the standby did not stop");
+            Assert.True(masterLog.WaitFor(task, "已停止", 20), "the master did not stop");
         }
     }
 
@@ -424,7 +431,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             var data = new byte[2000000];
             new Random(3).NextBytes(data);
             File.WriteAllBytes(Path.Combine(src, "SQL00002.dat"), data);
-            Assert.True(masterLog.WaitFor("重新连接备机 127.0.0.1 成功", 20), "the send did not fail");
+            Assert.True(masterLog.WaitFor(task, "重新连接备机 127.0.0.1 成功", 20), "the send did not fail");
             Directory.Delete(Path.Combine(target, "SQL00002.dat"));
             Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllBytes(Path.Combine(target, "SQL00002.dat")).SequenceEqual(data), 20), "the change was not sent again");
         }
@@ -446,7 +453,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         {
             // the standby stops MySQL (its Windows service: the error path here) and empties its folder
             DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
-            Assert.True(standbyLog.WaitFor("开启...", 20), "the standby did not start");
+            Assert.True(standbyLog.WaitFor(task, "开启...", 20), "the standby did not start");
             Assert.False(File.Exists(Path.Combine(target, "old.frm")));
             DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
 
@@ -466,8 +473,8 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
 
             foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
                 DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
-            Assert.True(standbyLog.WaitFor("正在启动MySQL服务", 20), "the standby did not stop");
-            Assert.True(masterLog.WaitFor("已停止", 20), "the master did not stop");
+            Assert.True(standbyLog.WaitFor(task, "正在启动MySQL服务", 20), "the standby did not stop");
+            Assert.True(masterLog.WaitFor(task, "已停止", 20), "the master did not stop");
         }
         Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
     }
@@ -515,10 +522,10 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         using (var standbyLog = new JobLog(here.Port))
         {
             DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
-            Assert.True(masterLog.WaitFor("正在等待数据库sales恢复数据", 20), "the master does not wait");
+            Assert.True(masterLog.WaitFor(task, "正在等待数据库sales恢复数据", 20), "the master does not wait");
             DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
             // after the end marker the master reads the sets and goes to SQL Server with RESTORE
-            Assert.True(masterLog.WaitFor("正在处理sales 增量集", 30), "the master did not take the sets");
+            Assert.True(masterLog.WaitFor(task, "正在处理sales 增量集", 30), "the master did not take the sets");
             Assert.Contains("回传数据库增量备份集sales" + T(log1) + ".ibk(成功)", standbyLog.Text);
             Assert.DoesNotContain(T(log2) + ".ibk", standbyLog.Text);
         }
@@ -553,9 +560,9 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         using (var log = new JobLog(DatabaseJobsServer.Port))
         {
             DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
-            Assert.True(log.WaitFor("正在等待文件恢复数据", 20), "the master does not wait");
+            Assert.True(log.WaitFor(task, "正在等待文件恢复数据", 20), "the master does not wait");
             DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
-            Assert.True(log.WaitFor("恢复完成!", 30), "the master did not restore");
+            Assert.True(log.WaitFor(task, "恢复完成!", 30), "the master did not restore");
             // the Windows service of the database can't be stopped here: the master logs it and goes on
             Assert.Contains("主机端OracleServiceORCL服务(false)", log.Text);
         }
@@ -606,7 +613,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             Assert.Equal(src, incr[5]);
 
             DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
-            Assert.True(log.WaitFor("已停止", 20), "the master did not stop");
+            Assert.True(log.WaitFor(task, "已停止", 20), "the master did not stop");
         }
         Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
     }

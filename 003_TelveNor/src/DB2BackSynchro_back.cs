@@ -525,6 +525,8 @@ namespace TelveNor
             }
             catch (IOException)
             {
+                //文件已不存在（所在目录已删除）时不再重试
+                if (!File.Exists(path)) return null;
                 Thread.Sleep(5);
                 return readHeader(path);
             }

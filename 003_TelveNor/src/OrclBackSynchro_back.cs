@@ -643,6 +643,8 @@ namespace TelveNor
             catch (IOException)
             {
                 //解决mergeFile()执行期间，读取ql文件时，文件可能被执行写入操作后出现的错误。
+                //文件已不存在（所在目录已删除）时不再重试
+                if (!File.Exists(path)) return null;
                 Thread.Sleep(5);
                 return readHeader(path);
             }

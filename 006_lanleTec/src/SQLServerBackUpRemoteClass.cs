@@ -58,6 +58,9 @@ public class SQLServerBackUpRemoteClass
     string[] dblist = new string[0]; 
 
     private ArrayList EvtList = new ArrayList();
+    // The watchers are kept here so that they stay alive while the task runs, and are stopped
+    // when it ends.
+    private ArrayList watcherList = new ArrayList();
     public  string[] serviceList;
     public string[] jgyyexeList;
     public SQLServerBackUpRemoteClass(string _yqname)
@@ -152,6 +155,11 @@ public class SQLServerBackUpRemoteClass
 			fileStreamHandle.Close();
             FileStreamHandleList.RemoveAt(0);
 		}
+        foreach (FileSystemWatcher watcher in watcherList)
+        {
+            watcher.EnableRaisingEvents = false;
+            watcher.Dispose();
+        }
         LogProcess.LogProcessWork(yqname, " 备机:" + remoteip + " 已停止!");
         this._PublicServerClass.YqState(yqname, "f");
     }
@@ -163,9 +171,8 @@ public class SQLServerBackUpRemoteClass
         {
             if (_files_list[i].Trim() == "")
                 continue;
-            // The watcher is referenced only through its event subscription; nothing keeps it
-            // alive, so the garbage collector may collect it and event delivery stops.
             FileSystemWatcher fileSystemWatcher = new FileSystemWatcher();
+            watcherList.Add(fileSystemWatcher);
             fileSystemWatcher.Path = _files_list[i].ToString().Trim();
             fileSystemWatcher.IncludeSubdirectories = true;
             fileSystemWatcher.NotifyFilter = (NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.Security);
