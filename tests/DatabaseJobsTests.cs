@@ -385,7 +385,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
-    public void Db2SwitchOverAsksTheStandbyToStopItsServicesCopiesTheDataAndStartsThemOnStop()
+    public void Db2SwitchOverAsksTheStandbyToStopItsServicesCopiesTheDataAndTheManualSwitchOverStartsThem()
     {
         string src = NewDir("db2"), target = NewDir("standby");
         File.WriteAllText(Path.Combine(src, "SQL00001.dat"), "table space");
@@ -407,10 +407,11 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "1.ql")), 20), "the record was not applied");
             Assert.Equal("table SPACE", File.ReadAllText(Path.Combine(target, "SQL00001.dat")));
 
-            // on stop the standby starts the switch-over services
-            foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
-                DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            // the manual switch-over on the standby stops its side, which then starts the
+            // switch-over services (Windows services: the error path here)
+            Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[HandJg]", task));
             Assert.True(standbyLog.WaitFor(task, "正在启动DB2DAS00", 20), "the standby did not stop");
+            DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
             Assert.True(masterLog.WaitFor(task, "已停止", 20), "the master did not stop");
         }
     }
