@@ -439,6 +439,18 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void AMasterThatCannotReachItsStandbyLogsItAndEnds()
+    {
+        // nothing listens on BackUpPort
+        WriteTask("4", "mysql", "MySQL[*1sp1*]" + NewDir("mysql"), NewDir("standby"), DatabaseJobsServer.Port + 98);
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            Assert.True(log.WaitFor(task, "连接备机:127.0.0.1失败!", 20), "the master did not log the failed connection");
+        }
+    }
+
+    [Fact]
     public void MysqlSwitchOverMirrorsTheDataFolderAndTheStandbyAppliesRecordsInsideItsFolder()
     {
         string src = NewDir("mysql"), target = NewDir("standby");
