@@ -1,0 +1,633 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The second server of the two-server jobs: lanleTec.exe under mono-service in its own folder and
+/// process, on a fixed port, started as the README starts it. One process serves all tests of a class.
+/// </summary>
+public sealed class DatabaseJobsServer : IDisposable
+{
+    public const int Port = 19801;
+    public readonly string Dir;
+    public readonly string Tasks;
+    private readonly Process process;
+
+    public DatabaseJobsServer()
+    {
+        Dir = Path.Combine(Path.GetTempPath(), "dbjobs-server" + Guid.NewGuid().ToString("N"));
+        Tasks = Path.Combine(Dir, "tasks") + "/";
+        Directory.CreateDirectory(Tasks);
+        string bin = AppDomain.CurrentDomain.BaseDirectory;
+        foreach (string f in Directory.GetFiles(bin))
+            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == "lanleTec.exe")
+                File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
+        File.WriteAllText(Path.Combine(Dir, "lanleTec.exe.config"),
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+            "<add key=\"port\" value=\"" + Port + "\" /><add key=\"TaskconfigFilePath\" value=\"" + Tasks + "\" />" +
+            "</appSettings></configuration>");
+        Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe " + Dir + "/mono-service.exe").WaitForExit();
+        var psi = new ProcessStartInfo("mono", Dir + "/mono-service.exe -l:" + Dir + "/lanleTec.lock -d:" + Dir + " " + Dir + "/lanleTec.exe");
+        psi.UseShellExecute = false;
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        process = Process.Start(psi);
+        var wait = Stopwatch.StartNew();
+        while (true)
+        {
+            try
+            {
+                // the answer must come from this folder's server, not from one left on the port
+                if (DatabaseJobs.Ask(Port, "[RequestHostAppPath]", "") == Dir) break;
+            }
+            catch (SocketException)
+            {
+            }
+            if (wait.ElapsedMilliseconds > 20000)
+            {
+                Dispose();
+                throw new TimeoutException("the second server did not start");
+            }
+            Thread.Sleep(200);
+        }
+    }
+
+    public void Dispose()
+    {
+        try { Process.Start("kill", process.Id.ToString()).WaitForExit(); } catch { }
+        if (!process.WaitForExit(10000)) process.Kill();
+        try { Directory.Delete(Dir, true); } catch { }
+    }
+}
+
+/// <summary>Frames to a server as the client sends them, task ini files, a log viewer.</summary>
+public static class DatabaseJobs
+{
+    public static TcpClient Connect(int port)
+    {
+        var tc = new TcpClient();
+        tc.Connect(IPAddress.Loopback, port);
+        // longer than one failed SQL Server connection (15 s)
+        tc.ReceiveTimeout = 40000;
+        return tc;
+    }
+
+    /// <summary>One command, label "f", and its reply.</summary>
+    public static string Ask(int port, string title, string body)
+    {
+        using (TcpClient tc = Connect(port))
+        {
+            LanleTecServer.Send(tc, title, "f" + body);
+            return LanleTecServer.Read(tc);
+        }
+    }
+
+    /// <summary>One command, label "f", not waiting for the job it starts.</summary>
+    public static void Start(int port, string title, string body)
+    {
+        using (TcpClient tc = Connect(port))
+            LanleTecServer.Send(tc, title, "f" + body);
+    }
+
+    public static bool WaitFor(Func<bool> done, int seconds)
+    {
+        var wait = Stopwatch.StartNew();
+        while (wait.ElapsedMilliseconds < seconds * 1000)
+        {
+            try
+            {
+                if (done()) return true;
+            }
+            catch (IOException)
+            {
+            }
+            Thread.Sleep(100);
+        }
+        return false;
+    }
+
+    /// <summary>The content of a .ql change record: the bytes after its "content:" header.</summary>
+    public static byte[] QlContent(string ql)
+    {
+        byte[] all = File.ReadAllBytes(ql);
+        int at = Encoding.ASCII.GetString(all, 0, Math.Min(all.Length, 400)).IndexOf("content:");
+        return at < 0 ? null : all.Skip(at + 8).ToArray();
+    }
+
+    public static string[] Fields(string line, string separator)
+    {
+        return line.Split(new[] { separator }, StringSplitOptions.None);
+    }
+}
+
+/// <summary>What a server pushes to a log viewer ([RequestSystemLog]).</summary>
+public sealed class JobLog : IDisposable
+{
+    private readonly TcpClient tc;
+    private readonly MemoryStream pushed = new MemoryStream();
+
+    public JobLog(int port)
+    {
+        tc = DatabaseJobs.Connect(port);
+        tc.ReceiveTimeout = 0;
+        LanleTecServer.Send(tc, "[RequestSystemLog]", "tlog");
+        new Thread(() =>
+        {
+            var buffer = new byte[10000];
+            int n;
+            try { while ((n = tc.GetStream().Read(buffer, 0, buffer.Length)) > 0) lock (pushed) pushed.Write(buffer, 0, n); }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        Thread.Sleep(300);
+    }
+
+    public string Text
+    {
+        get { lock (pushed) return Encoding.UTF32.GetString(pushed.GetBuffer(), 0, (int)pushed.Length / 4 * 4); }
+    }
+
+    public bool WaitFor(string text, int seconds)
+    {
+        return DatabaseJobs.WaitFor(() => Text.Contains(text), seconds);
+    }
+
+    /// <summary>Waits for a line of the task (任务名称:task) that holds the text.</summary>
+    public bool WaitFor(string task, string text, int seconds)
+    {
+        return DatabaseJobs.WaitFor(() => Text.Split('\n').Any(line => line.StartsWith("任务名称:" + task + "[1*sp*1]") && line.Contains(text)), seconds);
+    }
+
+    /// <summary>The lines of the task that hold the text.</summary>
+    public int Count(string task, string text)
+    {
+        return Text.Split('\n').Count(line => line.StartsWith("任务名称:" + task + "[1*sp*1]") && line.Contains(text));
+    }
+
+    public void Dispose()
+    {
+        tc.Close();
+    }
+}
+
+/// <summary>
+/// The database jobs of the server between two servers on this machine: one TaskListen in this process,
+/// one lanleTec service in its own process. The task ini is written into both task folders, the jobs
+/// are started with the client's commands, and the files the jobs write are compared.
+/// </summary>
+public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<DatabaseJobsServer>, IDisposable
+{
+    private readonly LanleTecServer here;
+    private readonly DatabaseJobsServer other;
+    private readonly string root;
+    private readonly string task = "dbj" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    public DatabaseJobsTests(LanleTecServer here, DatabaseJobsServer other)
+    {
+        this.here = here;
+        this.other = other;
+        here.UseFolder();
+        root = Path.Combine(Path.GetTempPath(), "dbjobs" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(root);
+    }
+
+    public void Dispose()
+    {
+        foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
+            try { DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop"); } catch { }
+        Thread.Sleep(500);
+        LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
+        string bin = AppDomain.CurrentDomain.BaseDirectory;
+        foreach (string dir in new[] { root, Path.Combine(Application.StartupPath, "log", task), Path.Combine(Application.StartupPath, "hc", task), Path.Combine(Application.StartupPath, "log", task + "b"),
+            Path.Combine(bin, "OrclSync_" + task), Path.Combine(bin, "QlTemp_" + task), Path.Combine(bin, "Temp_" + task) })
+            try { Directory.Delete(dir, true); } catch { }
+    }
+
+    private string NewDir(string name)
+    {
+        string dir = Path.Combine(root, name);
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>The task ini in both task folders: [Task] keys, then [Master] and [Remote].</summary>
+    private void WriteTask(string taskType, string dataType, string sourceData, string targetPath, int backUpPort, params string[] taskKeys)
+    {
+        WriteTask(task, taskType, dataType, sourceData, targetPath, backUpPort, taskKeys);
+    }
+
+    private void WriteTask(string task, string taskType, string dataType, string sourceData, string targetPath, int backUpPort, params string[] taskKeys)
+    {
+        string ini = "[Task]\nTaskName=" + task + "\nTasktype=" + taskType + "\nDatatype=" + dataType + "\n" + string.Join("\n", taskKeys) + "\n"
+            + "[Master]\nMasterIP=127.0.0.1\nSourceData=" + sourceData + "\nUser=sa\nPwd=pwd\n"
+            + "[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + backUpPort + "\nTargetPath=" + targetPath + "\n";
+        File.WriteAllText(here.Folder + task + ".ini", ini);
+        File.WriteAllText(other.Tasks + task + ".ini", ini);
+    }
+
+    private static string Past(int days)
+    {
+        return DateTime.Now.AddDays(-days).ToString("yyyy-MM-dd HH:mm:ss");
+    }
+
+    private static string T(DateTime t)
+    {
+        return t.ToString("yyyy-MM-dd@HH#mm#ss");
+    }
+
+    /// <summary>A .ql change record as the driver writes it: fileName, length, offset, then the bytes.</summary>
+    private static void WriteQl(string ql, string fileName, long offset, string content)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(ql));
+        byte[] header = Encoding.Default.GetBytes("fileName:" + fileName + "length:" + content.Length + "offset:" + offset + "content:");
+        File.WriteAllBytes(ql, header.Concat(Encoding.ASCII.GetBytes(content)).ToArray());
+    }
+
+    [Fact]
+    public void SqlServerCommandsAndMastersTakeTheirErrorPathsWithoutASqlServer()
+    {
+        string data = NewDir("data");
+        // a sync task (SQLServerBackup) and a scheduled backup task (SQLServerBackUpClass)
+        WriteTask("1", "mssql", "sales", NewDir("target"), DatabaseJobsServer.Port);
+        WriteTask(task + "b", "2", "mssql", "sales", NewDir("target2"), DatabaseJobsServer.Port, "BackUpPattern=1", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]1");
+        var asks = new[]
+        {
+            new[] { "[RequestSQL ServerDbList]", "127.0.0.1[dbuser]sa[dbpwd]pwd" },
+            new[] { "[RequestSQL ServerDbFiles]", "127.0.0.1[*1sp1*][*1sp1*]sa[*1sp1*]pwd[*1sp1*]" + data },
+            new[] { "[SqlServerDbCreate]", task + "[dbname]sales*[datafile]sales.mdf*sales_log.ldf*#" },
+            new[] { "[SqlServerServiceClose]", "127.0.0.1" },
+            new[] { "[ServiceStop]", task + "#MSSQLSERVER" },
+        };
+        var replies = new string[asks.Length];
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task + "b");
+            // each SQL Server connection fails after its 15 s timeout: the commands run side by side
+            var threads = asks.Select((ask, i) => new Thread(() => replies[i] = DatabaseJobs.Ask(here.Port, ask[0], ask[1]))).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => Assert.True(t.Join(40000)));
+            Assert.True(log.WaitFor("启动任务:" + task + "b发生错误!", 20), "the scheduled backup's master did not end");
+            Assert.True(log.WaitFor("启动任务:" + task + "发生错误!", 20), "the sync's master did not end");
+            Assert.Contains("SQLServerBackUpClass..ctor", log.Text);
+            Assert.Contains("SQLServerBackup..ctor", log.Text);
+        }
+        Assert.Equal(new[] { "-1", "-1", "sussessull", "false", "false" }, replies);
+        // the detach failed, the database's files are kept for the attach at the end of the sync
+        Assert.Equal("sales.mdf*sales_log.ldf*", ((System.Collections.Hashtable)SqlServerSyncDbFile.DataBaseHt[task])["sales"]);
+    }
+
+    [Fact]
+    public void TheScheduledSqlServerBackupsStandbyKeepsEachReceivedFileOpenUntilTheTaskStops()
+    {
+        string target = NewDir("target");
+        WriteTask("2", "mssql", "sales", target, DatabaseJobsServer.Port, "BackUpPattern=1", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]1");
+        DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+        string error = "";
+        Assert.True(DatabaseJobs.WaitFor(() => new TaskStateClass().GetTaskRunState(task, ref error) == "t", 10));
+        // the run state is set just before the standby starts watching its folder
+        Thread.Sleep(1000);
+        // a backup file that is still being written when the standby sees it
+        string fbk = Path.Combine(target, "sales" + T(DateTime.Now) + ".fbk");
+        using (var writing = new FileStream(fbk, FileMode.CreateNew, FileAccess.Write))
+        {
+            writing.Write(new byte[1000], 0, 1000);
+            Thread.Sleep(2000);
+        }
+        Assert.True(DatabaseJobs.WaitFor(() => SQLServerBackUpRemoteClass.FileStreamHandleList.Count == 1, 10), "the file was not taken");
+        Assert.Equal("t", new TaskStateClass().GetTaskRunState(task, ref error));
+
+        DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+        Assert.True(DatabaseJobs.WaitFor(() => new TaskStateClass().GetTaskRunState(task, ref error) == "f", 10), "the standby did not stop");
+        Assert.Empty(SQLServerBackUpRemoteClass.FileStreamHandleList);
+    }
+
+    [Fact]
+    public void SqlServerRestoreSendsTheSetAndTheStandbyMergesItsIncrementsThenEnds()
+    {
+        // a backup set as the SQL Server sync's standby keeps it: bakindex, data files, <db>.Zalvenor
+        string set = NewDir("set"), target = NewDir("restored");
+        File.WriteAllText(Path.Combine(set, "bakindex"), "sales[*2sp2*]sales.mdf[*2sp2*]sales_log.ldf[*2sp2*][*1sp1*]");
+        File.WriteAllText(Path.Combine(set, "sales.mdf"), "data pages of sales");
+        File.WriteAllText(Path.Combine(set, "sales_log.ldf"), "log of sales");
+        // increments recorded on a Windows master
+        WriteQl(Path.Combine(set, "sales.Zalvenor", "1.ql"), @"D:\Data\sales.mdf", 5, "PAGES");
+        WriteQl(Path.Combine(set, "sales.Zalvenor", "2.ql"), @"D:\Data\sales.mdf", 14, "SALES, grown");
+        // the master (this process) sends to the standby (the other process) on BackUpPort
+        WriteTask("3", "mssql", set + "[*1sp1*]sales", target, DatabaseJobsServer.Port);
+
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+            Assert.True(log.WaitFor(task, "已停止", 40), "the master did not end");
+            // each data file is sent once
+            Assert.Equal(1, log.Count(task, "sales.mdf(成功)!"));
+            Assert.Equal(1, log.Count(task, "sales_log.ldf(成功)!"));
+        }
+        Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "restoreend")), 30), "the standby did not end");
+        Assert.Equal("data PAGES of SALES, grown", File.ReadAllText(Path.Combine(target, "sales.mdf")));
+        Assert.Equal("log of sales", File.ReadAllText(Path.Combine(target, "sales_log.ldf")));
+        Assert.Empty(Directory.GetFiles(target, "*.ql"));
+        Assert.False(File.Exists(Path.Combine(target, "bakindex")));
+        Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task));
+    }
+
+    [Fact]
+    public void DataSyncTasksStartTelveNorsMasterWhichStartsItsStandbyWithDataSync()
+    {
+        string src = NewDir("src"), target = NewDir("target");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "data");
+        WriteTask("1", "oracle", "orcl[*1sp1*]" + src, target, DatabaseJobsServer.Port);
+
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+            // the standby, started by the master's DataSync, first stops the database's Windows
+            // service; that can't be done here, so it answers with its error and the master ends
+            Assert.True(log.WaitFor("服务执行结果：错误：备机127.0.0.1:" + DatabaseJobsServer.Port, 30), "the master got no answer from the standby");
+        }
+        Assert.Empty(Directory.GetFileSystemEntries(target));
+    }
+
+    [Fact]
+    public void OracleSwitchOverCopiesTheDataFilesToTheirOwnPathsThenSendsTheDriversRecords()
+    {
+        string src = NewDir("oradata"), target = NewDir("standby");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "users table space");
+        WriteTask("4", "oracle", "orcl[*1sp1*]" + src, target, DatabaseJobsServer.Port);
+
+        using (var masterLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            // the standby's Oracle service can't be stopped here; each data file goes to the same
+            // path on the standby (here the same machine)
+            Assert.True(masterLog.WaitFor(task, "传输数据库文件" + Path.Combine(src, "users01.dbf") + "(成功)!", 20), "no full copy");
+            Assert.Contains("备机正关闭OracleServiceorcl服务", masterLog.Text);
+            Assert.Equal("users table space", File.ReadAllText(Path.Combine(src, "users01.dbf")));
+
+            File.AppendAllText(Path.Combine(src, "users01.dbf"), ", changed");
+            Assert.True(DatabaseJobs.WaitFor(() => Directory.GetFiles(target, "*.ql").Any(ql =>
+                Encoding.ASCII.GetString(DatabaseJobs.QlContent(ql)) == "users table space, changed"), 20), "no driver record came");
+
+            DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(masterLog.WaitFor(task, "已停止", 20), "the master did not stop");
+        }
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+
+    [Fact]
+    public void Db2SwitchOverAsksTheStandbyToStopItsServicesCopiesTheDataAndTheManualSwitchOverStartsThem()
+    {
+        string src = NewDir("db2"), target = NewDir("standby");
+        File.WriteAllText(Path.Combine(src, "SQL00001.dat"), "table space");
+        WriteTask("4", "db2", "DB2[*1sp1*]" + src, target, DatabaseJobsServer.Port, "SwitchService=1[*1sp1*]DB2[*1sp1*]DB2DAS00");
+
+        using (var standbyLog = new JobLog(DatabaseJobsServer.Port))
+        using (var masterLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
+            Assert.True(standbyLog.WaitFor(task, "开启...", 20), "the standby did not start");
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllText(Path.Combine(target, "SQL00001.dat")) == "table space", 20), "no full copy");
+            // [ServiceStop] for each switch-over service: Windows services can't be stopped here
+            Assert.True(masterLog.WaitFor(task, "备机正关闭DB2DAS00服务", 5));
+            Assert.Equal(2, masterLog.Count(task, "详细信息: false"));
+
+            // the standby writes a record's bytes into the file the record names
+            WriteQl(Path.Combine(target, "1.ql"), Path.Combine(target, "SQL00001.dat"), 6, "SPACE");
+            Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "1.ql")), 20), "the record was not applied");
+            Assert.Equal("table SPACE", File.ReadAllText(Path.Combine(target, "SQL00001.dat")));
+
+            // the manual switch-over on the standby stops its side, which then starts the
+            // switch-over services (Windows services: the error path here)
+            Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[HandJg]", task));
+            Assert.True(standbyLog.WaitFor(task, "正在启动DB2DAS00", 20), "the standby did not stop");
+            DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(masterLog.WaitFor(task, "已停止", 20), "the master did not stop");
+        }
+    }
+
+    [Fact]
+    public void ADb2ChangeWhoseSendFailsIsSentAgainUntilTheStandbyTakesIt()
+    {
+        string src = NewDir("db2"), target = NewDir("standby");
+        File.WriteAllText(Path.Combine(src, "SQL00001.dat"), "table space");
+        WriteTask("4", "db2", "DB2[*1sp1*]" + src, target, DatabaseJobsServer.Port);
+
+        using (var masterLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(Path.Combine(target, "SQL00001.dat")), 20), "no full copy");
+            // a folder where the new file should land makes the standby drop the connection
+            Directory.CreateDirectory(Path.Combine(target, "SQL00002.dat"));
+            var data = new byte[2000000];
+            new Random(3).NextBytes(data);
+            File.WriteAllBytes(Path.Combine(src, "SQL00002.dat"), data);
+            Assert.True(masterLog.WaitFor(task, "重新连接备机 127.0.0.1 成功", 20), "the send did not fail");
+            Directory.Delete(Path.Combine(target, "SQL00002.dat"));
+            Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllBytes(Path.Combine(target, "SQL00002.dat")).SequenceEqual(data), 20), "the change was not sent again");
+        }
+    }
+
+    [Fact]
+    public void AMasterThatCannotReachItsStandbyLogsItAndEnds()
+    {
+        // nothing listens on BackUpPort
+        WriteTask("4", "mysql", "MySQL[*1sp1*]" + NewDir("mysql"), NewDir("standby"), DatabaseJobsServer.Port + 98);
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            Assert.True(log.WaitFor(task, "连接备机:127.0.0.1失败!", 20), "the master did not log the failed connection");
+        }
+    }
+
+    [Fact]
+    public void MysqlSwitchOverMirrorsTheDataFolderAndTheStandbyAppliesRecordsInsideItsFolder()
+    {
+        string src = NewDir("mysql"), target = NewDir("standby");
+        Directory.CreateDirectory(Path.Combine(src, "shop"));
+        File.WriteAllText(Path.Combine(src, "ibdata1"), "innodb pages");
+        File.WriteAllText(Path.Combine(src, "shop", "orders.frm"), "orders table");
+        File.WriteAllText(Path.Combine(target, "old.frm"), "left from before");
+        // the master (this process) sends to the standby (the other process) on BackUpPort
+        WriteTask("4", "mysql", "MySQL[*1sp1*]" + src, target, DatabaseJobsServer.Port);
+
+        using (var standbyLog = new JobLog(DatabaseJobsServer.Port))
+        using (var masterLog = new JobLog(here.Port))
+        {
+            // the standby stops MySQL (its Windows service: the error path here) and empties its folder
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
+            Assert.True(standbyLog.WaitFor(task, "开启...", 20), "the standby did not start");
+            Assert.False(File.Exists(Path.Combine(target, "old.frm")));
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+
+            // the full copy, then a new file as a watcher event, then the driver's records
+            Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllText(Path.Combine(target, "shop", "orders.frm")) == "orders table"
+                && File.ReadAllText(Path.Combine(target, "ibdata1")) == "innodb pages", 20), "no full copy");
+            File.WriteAllText(Path.Combine(src, "shop", "items.frm"), "items table");
+            Assert.True(DatabaseJobs.WaitFor(() => File.ReadAllText(Path.Combine(target, "shop", "items.frm")) == "items table", 20), "the new file did not come");
+            Assert.True(DatabaseJobs.WaitFor(() => Directory.GetFiles(target, "*.ql").Length > 0, 20), "no driver record came");
+
+            // a record naming a file in the standby's folder is written at its offset; records naming
+            // the master's own folder (the driver's) are kept, not applied
+            WriteQl(Path.Combine(target, "1.ql"), Path.Combine(target, "ibdata1"), 7, "PAGES");
+            Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "1.ql")), 20), "the record was not applied");
+            Assert.Equal("innodb PAGES", File.ReadAllText(Path.Combine(target, "ibdata1")));
+            Assert.Equal("innodb pages", File.ReadAllText(Path.Combine(src, "ibdata1")));
+
+            foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
+                DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(standbyLog.WaitFor(task, "正在启动MySQL服务", 20), "the standby did not stop");
+            Assert.True(masterLog.WaitFor(task, "已停止", 20), "the master did not stop");
+        }
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+
+    [Fact]
+    public void OtherDatabaseBackupTasksRunDatabaseBackupsInvokerUntilTheTaskIsStopped()
+    {
+        string src = NewDir("mysqldata"), sets = NewDir("sets");
+        File.WriteAllText(Path.Combine(src, "ibdata1"), "mysql data");
+        // a MySQL backup: no 006 class backs up MySQL, so DatabaseBackup's invoker runs it and the
+        // other server stores it (oraclebackupconnect, TaskClientInvoker)
+        WriteTask("2", "mysql", "mysqldb[*1sp1*]" + src, sets, DatabaseJobsServer.Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]1[*2sp2*]0");
+
+        DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+        DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+        Assert.True(DatabaseJobs.WaitFor(() => Directory.GetDirectories(sets, "mysqldb_*").Any(set =>
+            File.Exists(Path.Combine(set, "0", "ibdata1")) && File.ReadAllText(Path.Combine(set, "0", "ibdata1")) == "mysql data"), 30), "no backup set");
+        Assert.NotNull(DatabaseBackup.TaskExecute.TaskExecuteManager.GetInvoker(task));
+
+        // the client's stop ends the invoker and its monitoring
+        Assert.Equal("stop", DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop"));
+        Assert.True(DatabaseJobs.WaitFor(() => DatabaseBackup.TaskExecute.TaskExecuteManager.GetInvoker(task) == null, 10), "the invoker still runs");
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+
+    [Fact]
+    public void SqlServerPointInTimeRestoreSendsTheBackupsUpToThePointBackToTheMaster()
+    {
+        // the backups as the scheduled SQL Server backup and the server's notices laid them out
+        string sets = NewDir("sets"), restore = NewDir("restore");
+        DateTime full = DateTime.Now.AddHours(-3), log1 = full.AddHours(1), point = log1.AddMinutes(30), log2 = full.AddHours(2);
+        File.WriteAllText(Path.Combine(sets, "sales-index"), "sales[1*sp*1]" + sets + "[1*sp*1]sales_data*sales_log*[1*sp*1]" + T(full) + "[1*sp*1]" + task + "\n");
+        File.WriteAllText(Path.Combine(sets, "sales" + T(full) + ".fbk"), "full backup");
+        File.WriteAllText(Path.Combine(sets, "sales-" + T(full) + "-incr"),
+            "sales[1*sp*1]" + sets + "[1*sp*1]sales_data*sales_log*[1*sp*1]" + T(log1) + "[1*sp*1]" + T(full) + "\n"
+            + "sales[1*sp*1]" + sets + "[1*sp*1]sales_data*sales_log*[1*sp*1]" + T(log2) + "[1*sp*1]" + T(full) + "\n");
+        File.WriteAllText(Path.Combine(sets, "sales" + T(log1) + ".ibk"), "log backup 1");
+        File.WriteAllText(Path.Combine(sets, "sales" + T(log2) + ".ibk"), "log backup 2");
+        // the standby (this process) sends to the master (the other process) on BackUpPort
+        WriteTask("3", "mssql", "sales[*2sp2*]" + restore, sets, DatabaseJobsServer.Port,
+            "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]" + point.ToString("yyyy-MM-dd HH:mm:ss"));
+
+        using (var masterLog = new JobLog(DatabaseJobsServer.Port))
+        using (var standbyLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+            Assert.True(masterLog.WaitFor(task, "正在等待数据库sales恢复数据", 20), "the master does not wait");
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+            // after the end marker the master reads the sets and goes to SQL Server with RESTORE
+            Assert.True(masterLog.WaitFor(task, "正在处理sales 增量集", 30), "the master did not take the sets");
+            Assert.Contains("回传数据库增量备份集sales" + T(log1) + ".ibk(成功)", standbyLog.Text);
+            Assert.DoesNotContain(T(log2) + ".ibk", standbyLog.Text);
+        }
+        Assert.Equal("full backup", File.ReadAllText(Path.Combine(restore, "sales" + T(full) + ".fbk")));
+        Assert.Equal("log backup 1", File.ReadAllText(Path.Combine(restore, "sales" + T(log1) + ".ibk")));
+        Assert.False(File.Exists(Path.Combine(restore, "sales" + T(log2) + ".ibk")));
+        Assert.Equal("stop", DatabaseJobs.Ask(here.Port, "[RequestGetYqState]", task));
+    }
+
+    [Fact]
+    public void OracleRestoreBringsBackTheSetBeforeThePointAndReplaysItsIncrementsAtTheirOffsets()
+    {
+        // the master's data folder, and a data file whose name takes more bytes than characters
+        string datadir = NewDir("oradata"), sets = NewDir("sets");
+        string dataFile = Path.Combine(datadir, "用户01.dbf");
+        File.WriteAllText(dataFile, "stale data file");
+        // the sets as the Oracle backup laid them out on the standby: a full set, two increments
+        DateTime full = DateTime.Now.AddHours(-3), incr1 = full.AddHours(1), point = incr1.AddMinutes(30), incr2 = full.AddHours(2);
+        Directory.CreateDirectory(Path.Combine(sets, T(full)));
+        File.WriteAllText(Path.Combine(sets, T(full), "用户01.dbf"), "first version of data");
+        File.WriteAllText(Path.Combine(sets, T(full), "control01.ctl"), "control file");
+        File.WriteAllText(Path.Combine(sets, "orcl-index"), "orcl[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(full) + "[1*sp*1]" + T(full) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n");
+        File.WriteAllText(Path.Combine(sets, "incr-orcl-" + T(full) + "-index"),
+            "incr-orcl-" + T(full) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(incr1) + "[1*sp*1]" + T(incr1) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n"
+            + "incr-orcl-" + T(full) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(incr2) + "[1*sp*1]" + T(incr2) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n");
+        WriteQl(Path.Combine(sets, T(incr1), "3.ql"), dataFile, 6, "VERSION");
+        WriteQl(Path.Combine(sets, T(incr2), "4.ql"), dataFile, 0, "LATER");
+        // the standby (this process) sends to the master (the other process) on BackUpPort
+        WriteTask("3", "oracle", "orcl[*1sp1*]" + datadir, sets, DatabaseJobsServer.Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]" + point.ToString("yyyy-MM-dd HH:mm:ss"));
+
+        using (var log = new JobLog(DatabaseJobsServer.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+            Assert.True(log.WaitFor(task, "正在等待文件恢复数据", 20), "the master does not wait");
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+            Assert.True(log.WaitFor(task, "恢复完成!", 30), "the master did not restore");
+            // the Windows service of the database can't be stopped here: the master logs it and goes on
+            Assert.Contains("主机端OracleServiceORCL服务(false)", log.Text);
+        }
+        Assert.Equal("first VERSION of data", File.ReadAllText(dataFile));
+        Assert.Equal("control file", File.ReadAllText(Path.Combine(datadir, "control01.ctl")));
+        // the old data folder is kept aside, the received sets are cleaned up
+        Assert.Equal("stale data file", File.ReadAllText(Path.Combine(Directory.GetDirectories(root, "oradata*").Single(d => d != datadir), "用户01.dbf")));
+        Assert.False(Directory.Exists(Path.Combine(root, task)));
+        Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task));
+    }
+
+    [Fact]
+    public void OracleBackupSendsAFullSetThenTheDriversChangesWithTheirIndexLines()
+    {
+        string src = NewDir("oradata"), sets = NewDir("sets");
+        var data = new byte[30000];
+        new Random(7).NextBytes(data);
+        File.WriteAllBytes(Path.Combine(src, "users01.dbf"), data);
+        File.WriteAllText(Path.Combine(src, "control01.ctl"), "control file");
+        // the master (this process) sends to the standby (the other process) on BackUpPort
+        WriteTask("2", "oracle", "orcl[*1sp1*]" + src, sets, DatabaseJobsServer.Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]1[*2sp2*]1");
+
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+
+            // the full set in a folder named by its time, and its line in <db>-index
+            string index = Path.Combine(sets, "orcl-index");
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(index) && File.ReadAllText(index).Length > 0, 30), "no full set index");
+            string[] full = DatabaseJobs.Fields(File.ReadAllLines(index)[0], "[1*sp*1]");
+            Assert.Equal("orcl", full[0]);
+            Assert.Equal(task, full[4]);
+            Assert.Equal(src, full[5]);
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(sets, full[3], "users01.dbf")));
+            Assert.Equal("control file", File.ReadAllText(Path.Combine(sets, full[3], "control01.ctl")));
+
+            // a change of the data file comes as the driver's .ql record in an increment folder
+            File.AppendAllText(Path.Combine(src, "users01.dbf"), "changed");
+            byte[] changed = File.ReadAllBytes(Path.Combine(src, "users01.dbf"));
+            string incrIndex = Path.Combine(sets, "incr-orcl-" + full[3] + "-index");
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(incrIndex) && Directory.GetFiles(sets, "*.ql", SearchOption.AllDirectories)
+                .Any(ql => DatabaseJobs.QlContent(ql).SequenceEqual(changed)), 40), "no increment");
+            // the increment's line names the task in field 4, as the full set's line does
+            string[] incr = DatabaseJobs.Fields(File.ReadAllLines(incrIndex)[0], "[1*sp*1]");
+            Assert.Equal(task, incr[4]);
+            Assert.Equal(src, incr[5]);
+
+            DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(log.WaitFor(task, "已停止", 20), "the master did not stop");
+        }
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+}
