@@ -317,6 +317,27 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
     }
 
     [Fact]
+    public void AnOracleSetNoticePrunesEachDatabasesSetsApart()
+    {
+        string task = "oprune" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        string target = NewFolder("otarget");
+        string ini = server.Folder + task + ".ini";
+        IniFile.IniWriteValue("Task", "Datatype", "oracle", ini);
+        IniFile.IniWriteValue("Task", "BackupSetManagePattern", "1[*1sp1*]0[*1sp1*]0[*2sp2*]2", ini);
+        IniFile.IniWriteValue("Remote", "TargetPath", target, ini);
+        var t0 = new DateTime(2024, 3, 1, 8, 0, 0);
+        // orcl has two sets and orcl2 one: with two kept, neither database loses a set
+        foreach (string[] set in new[] { new[] { "orcl", "0" }, new[] { "orcl", "1" }, new[] { "orcl2", "2" } })
+        {
+            string time = T(t0.AddDays(int.Parse(set[1])));
+            Directory.CreateDirectory(Path.Combine(target, time));
+            Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", set[0] + "[1*sp*1]" + target + "[1*sp*1]" + Path.Combine(target, time) + "[1*sp*1]" + time + "[1*sp*1]" + task + "[1*sp*1]/u01/" + set[0]));
+        }
+        Assert.True(Directory.Exists(Path.Combine(target, T(t0))));
+        Assert.Equal(2, File.ReadAllLines(Path.Combine(target, "orcl-index")).Length);
+    }
+
+    [Fact]
     public void BackupSetQueriesAnswerFromTheIndexesTheNoticesWrite()
     {
         string target = NewFolder("sets");

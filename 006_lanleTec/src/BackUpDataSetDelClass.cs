@@ -196,6 +196,8 @@ public class BackUpDataSetDelClass
 
                     HeadName = fcolls[i].Name.Replace("-index", "");
                     Fileindex = TargetPath + "\\" + HeadName + "-index";
+                    //每个索引只比较自己的备份集时间
+                    ArrFile.Clear();
                     Sr = File.OpenText(Fileindex);
                     while ((lineInfo = Sr.ReadLine()) != null)
                     {
@@ -298,6 +300,8 @@ public class BackUpDataSetDelClass
                     // Each set's incremental list is named HeadName-<time>-incr, which "*-index"
                     // does not match.
                     HeadName = fcolls[i].Name.Replace("-index", "");
+                    //每个库只比较自己的备份集时间
+                    ArrFile.Clear();
 
                     FileInfo[] colls = dirinfo.GetFiles(HeadName + "*" + ".fbk");
                     foreach (FileInfo item in colls)

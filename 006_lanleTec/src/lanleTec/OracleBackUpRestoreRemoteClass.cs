@@ -144,7 +144,8 @@ namespace lanleTec
                         objreader.Close();
 
                         #region 查询备份完全集
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteHotBackSavePath + "\\" + returnFilepath));
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteHotBackSavePath + "\\" + returnFilepath));
+                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                         DirSearch(remoteDbSavePath + "\\" + returnFilepath, TcClient, Nstream, remoteDbSavePath + "\\" + returnFilepath, remoteHotBackSavePath + "\\" + returnFilepath);
                         #endregion
                     }
@@ -179,7 +180,8 @@ namespace lanleTec
                             //检查是否有相同的还原时间点
                             if (Convert.ToDateTime(timepoint[3].Trim().Replace("#", ":").Replace("@", " ")) <= TimeDetail)
                             {
-                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestDirSync]", "t[*create*]d" + remoteHotBackSavePath + "\\" + timepoint[3].Trim()));
+                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteHotBackSavePath + "\\" + timepoint[3].Trim()));
+                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
 
                                 DirSearch(remoteDbSavePath + "\\" + timepoint[3].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + timepoint[3].Trim(), remoteHotBackSavePath + "\\" + timepoint[3].Trim());
                             }
