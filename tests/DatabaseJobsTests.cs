@@ -256,6 +256,8 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         // a sync task (SQLServerBackup) and a scheduled backup task (SQLServerBackUpClass)
         WriteTask("1", "mssql", "sales", NewDir("target"), DatabaseJobsServer.Port);
         WriteTask(task + "b", "2", "mssql", "sales", NewDir("target2"), DatabaseJobsServer.Port, "BackUpPattern=1", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]1");
+        // a switch-over task (SQLServerSyncClass) and a standby's register then attach
+        WriteTask(task + "c", "4", "mssql", "sales", NewDir("target3"), DatabaseJobsServer.Port);
         var asks = new[]
         {
             new[] { "[RequestSQL ServerDbList]", "127.0.0.1[dbuser]sa[dbpwd]pwd" },
@@ -263,6 +265,8 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             new[] { "[SqlServerDbCreate]", task + "[dbname]sales*[datafile]sales.mdf*sales_log.ldf*#" },
             new[] { "[SqlServerServiceClose]", "127.0.0.1" },
             new[] { "[ServiceStop]", task + "#MSSQLSERVER" },
+            new[] { "[autojg]", task + "c[1*sp*1]m" },
+            new[] { "[RequestmssqlReg]", task + "c[dbname]sales*[datafile]sales.mdf*sales_log.ldf*#", "[SqlServerLoad]", task + "c" },
         };
         var replies = new string[asks.Length];
         using (var log = new JobLog(here.Port))
@@ -270,15 +274,21 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
             DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task + "b");
             // each SQL Server connection fails after its 15 s timeout: the commands run side by side
-            var threads = asks.Select((ask, i) => new Thread(() => replies[i] = DatabaseJobs.Ask(here.Port, ask[0], ask[1]))).ToList();
+            var threads = asks.Select((ask, i) => new Thread(() =>
+            {
+                for (int n = 0; n < ask.Length; n += 2) replies[i] += DatabaseJobs.Ask(here.Port, ask[n], ask[n + 1]);
+            })).ToList();
             threads.ForEach(t => t.Start());
-            threads.ForEach(t => Assert.True(t.Join(40000)));
+            threads.ForEach(t => Assert.True(t.Join(70000)));
+            Assert.Equal(0, log.Count(task + "c", "正在连接备机"));
             Assert.True(log.WaitFor("启动任务:" + task + "b发生错误!", 20), "the scheduled backup's master did not end");
             Assert.True(log.WaitFor("启动任务:" + task + "发生错误!", 20), "the sync's master did not end");
             Assert.Contains("SQLServerBackUpClass..ctor", log.Text);
             Assert.Contains("SQLServerBackup..ctor", log.Text);
         }
-        Assert.Equal(new[] { "-1", "-1", "sussessull", "false", "false" }, replies);
+        // the switch-over's master ends at its SQL Server lookup and the server closes the connection;
+        // the attach fails and is answered "ok"
+        Assert.Equal(new[] { "-1", "-1", "sussessull", "false", "false", "", "sussessullok" }, replies);
         // the detach failed, the database's files are kept for the attach at the end of the sync
         Assert.Equal("sales.mdf*sales_log.ldf*", ((System.Collections.Hashtable)SqlServerSyncDbFile.DataBaseHt[task])["sales"]);
     }
