@@ -624,14 +624,18 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(sets, full[3], "users01.dbf")));
             Assert.Equal("control file", File.ReadAllText(Path.Combine(sets, full[3], "control01.ctl")));
 
-            // a change of the data file comes as the driver's .ql record in an increment folder
+            // a change of the data file, made after the first incremental pass, comes as the driver's .ql
+            // record in an increment folder indexed under the full set's time
+            Assert.True(DatabaseJobs.WaitFor(() => Directory.GetDirectories(sets).Length >= 3, 30), "no second incremental pass");
             File.AppendAllText(Path.Combine(src, "users01.dbf"), "changed");
             byte[] changed = File.ReadAllBytes(Path.Combine(src, "users01.dbf"));
             string incrIndex = Path.Combine(sets, "incr-orcl-" + full[3] + "-index");
-            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(incrIndex) && Directory.GetFiles(sets, "*.ql", SearchOption.AllDirectories)
-                .Any(ql => DatabaseJobs.QlContent(ql).SequenceEqual(changed)), 40), "no increment");
+            Func<string[], bool> holdsChange = line => Directory.Exists(Path.Combine(sets, line[3]))
+                && Directory.GetFiles(Path.Combine(sets, line[3]), "*.ql").Any(ql => DatabaseJobs.QlContent(ql).SequenceEqual(changed));
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(incrIndex) && File.ReadAllLines(incrIndex)
+                .Any(line => holdsChange(DatabaseJobs.Fields(line, "[1*sp*1]"))), 40), "no increment");
             // the increment's line names the task in field 4, as the full set's line does
-            string[] incr = DatabaseJobs.Fields(File.ReadAllLines(incrIndex)[0], "[1*sp*1]");
+            string[] incr = File.ReadAllLines(incrIndex).Select(line => DatabaseJobs.Fields(line, "[1*sp*1]")).First(holdsChange);
             Assert.Equal(task, incr[4]);
             Assert.Equal(src, incr[5]);
 

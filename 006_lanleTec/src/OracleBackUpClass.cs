@@ -135,6 +135,7 @@ public class OracleBackUpClass
                 }
                 //首次完全全局备份
                 bool fullState = false;
+                string fullTime = "";//完全备份的时间，其后的增量索引按它命名
                 
                 while (true)
                 {
@@ -214,6 +215,7 @@ public class OracleBackUpClass
                                     TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + dbSt.dbname + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime + "[1*sp*1]" + ntime + "[1*sp*1]" + yqname + "[1*sp*1]" + dbSt.dbpathFile));
                                 }
                                 fullState = true;
+                                fullTime = ntime;
                             }
                             string ntime1 = DateTime.Now.ToString("yyyy-MM-dd@HH#mm#ss");
                             System.Threading.Thread.Sleep(1000);
@@ -221,7 +223,7 @@ public class OracleBackUpClass
 
                             if (_return.Trim() == "true")
                             {
-                                TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + dbSt.dbname + "-" + ntime + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime1 + "[1*sp*1]" + ntime1 + "[1*sp*1]" + yqname + "[1*sp*1]" + dbSt.dbpathFile));
+                                TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + dbSt.dbname + "-" + fullTime + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime1 + "[1*sp*1]" + ntime1 + "[1*sp*1]" + yqname + "[1*sp*1]" + dbSt.dbpathFile));
                             }
                         }
                                 
