@@ -216,6 +216,7 @@ public class OracleBackUpClass
                                 }
                                 fullState = true;
                                 fullTime = ntime;
+                                _return = "";//增量只按本次增量的发送结果记索引
                             }
                             string ntime1 = DateTime.Now.ToString("yyyy-MM-dd@HH#mm#ss");
                             System.Threading.Thread.Sleep(1000);
