@@ -638,6 +638,8 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             string[] incr = File.ReadAllLines(incrIndex).Select(line => DatabaseJobs.Fields(line, "[1*sp*1]")).First(holdsChange);
             Assert.Equal(task, incr[4]);
             Assert.Equal(src, incr[5]);
+            // no line takes the full set's own folder for an increment
+            Assert.DoesNotContain(File.ReadAllLines(incrIndex), line => DatabaseJobs.Fields(line, "[1*sp*1]")[3] == full[3]);
 
             DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
             Assert.True(log.WaitFor(task, "已停止", 20), "the master did not stop");
