@@ -25,37 +25,16 @@ public sealed class DatabaseJobsServer : IDisposable
     {
         Dir = Path.Combine(Path.GetTempPath(), "dbjobs-server" + Guid.NewGuid().ToString("N"));
         Tasks = Path.Combine(Dir, "tasks") + "/";
-        Directory.CreateDirectory(Tasks);
-        string bin = AppDomain.CurrentDomain.BaseDirectory;
-        foreach (string f in Directory.GetFiles(bin))
-            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == "lanleTec.exe")
-                File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
-        File.WriteAllText(Path.Combine(Dir, "lanleTec.exe.config"),
-            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
-            "<add key=\"port\" value=\"" + Port + "\" /><add key=\"TaskconfigFilePath\" value=\"" + Tasks + "\" />" +
-            "</appSettings></configuration>");
-        Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe " + Dir + "/mono-service.exe").WaitForExit();
-        var psi = new ProcessStartInfo("mono", Dir + "/mono-service.exe -l:" + Dir + "/lanleTec.lock -d:" + Dir + " " + Dir + "/lanleTec.exe");
-        psi.UseShellExecute = false;
-        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-        process = Process.Start(psi);
-        var wait = Stopwatch.StartNew();
-        while (true)
+        process = FileJobServers.Start(Dir, Port);
+        try
         {
-            try
-            {
-                // the answer must come from this folder's server, not from one left on the port
-                if (DatabaseJobs.Ask(Port, "[RequestHostAppPath]", "") == Dir) break;
-            }
-            catch (SocketException)
-            {
-            }
-            if (wait.ElapsedMilliseconds > 20000)
-            {
-                Dispose();
-                throw new TimeoutException("the second server did not start");
-            }
-            Thread.Sleep(200);
+            // the answer must come from this folder's server, not from one left on the port
+            Assert.Equal(Dir, FileJobServers.Ask(Port, "[RequestHostAppPath]", ""));
+        }
+        catch
+        {
+            Dispose();
+            throw;
         }
     }
 

@@ -39,7 +39,7 @@ public sealed class FileJobServers : IDisposable
         }
     }
 
-    private static Process Start(string dir, int port)
+    public static Process Start(string dir, int port)
     {
         string bin = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(Path.Combine(dir, "tasks"));
