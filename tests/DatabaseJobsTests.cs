@@ -25,7 +25,7 @@ public sealed class DatabaseJobsServer : IDisposable
     {
         Dir = Path.Combine(Path.GetTempPath(), "dbjobs-server" + Guid.NewGuid().ToString("N"));
         Tasks = Path.Combine(Dir, "tasks") + "/";
-        process = FileJobServers.Start(Dir, Port);
+        process = LanleTecServiceTests.StartService(Dir, Port);
         try
         {
             // the answer must come from this folder's server, not from one left on the port

@@ -26,8 +26,8 @@ public sealed class FileJobServers : IDisposable
         Standby = Path.Combine(Root, "standby");
         try
         {
-            processes.Add(Start(Master, MasterPort));
-            processes.Add(Start(Standby, StandbyPort));
+            processes.Add(LanleTecServiceTests.StartService(Master, MasterPort));
+            processes.Add(LanleTecServiceTests.StartService(Standby, StandbyPort));
             // these two answer, not a server left on the port by an earlier run
             Assert.Equal(Master, Ask(MasterPort, "[RequestHostAppPath]", ""));
             Assert.Equal(Standby, Ask(StandbyPort, "[RequestHostAppPath]", ""));
@@ -37,24 +37,6 @@ public sealed class FileJobServers : IDisposable
             Dispose();
             throw;
         }
-    }
-
-    public static Process Start(string dir, int port)
-    {
-        string bin = AppDomain.CurrentDomain.BaseDirectory;
-        Directory.CreateDirectory(Path.Combine(dir, "tasks"));
-        foreach (string f in Directory.GetFiles(bin))
-            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == "lanleTec.exe")
-                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-        File.WriteAllText(Path.Combine(dir, "lanleTec.exe.config"),
-            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
-            "<add key=\"port\" value=\"" + port + "\" /><add key=\"TaskconfigFilePath\" value=\"" + dir + "/tasks/\" />" +
-            "</appSettings></configuration>");
-        Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe " + dir + "/mono-service.exe").WaitForExit();
-        var psi = new ProcessStartInfo("mono", dir + "/mono-service.exe -l:" + dir + "/lanleTec.lock -d:" + dir + " " + dir + "/lanleTec.exe");
-        psi.UseShellExecute = false;
-        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-        return Process.Start(psi);
     }
 
     /// <summary>The same task ini in both servers' task folders, as the client hands it to both.</summary>

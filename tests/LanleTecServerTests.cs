@@ -397,7 +397,7 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
 /// </summary>
 public class LanleTecServiceTests
 {
-    private static Process StartService(string dir, int port)
+    public static Process StartService(string dir, int port)
     {
         string bin = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(Path.Combine(dir, "tasks"));
@@ -417,29 +417,6 @@ public class LanleTecServiceTests
         return Process.Start(psi);
     }
 
-    private static string Ask(int port, string title, string body)
-    {
-        var wait = Stopwatch.StartNew();
-        while (true)
-        {
-            try
-            {
-                using (var tc = new TcpClient())
-                {
-                    tc.Connect(IPAddress.Loopback, port);
-                    tc.ReceiveTimeout = 10000;
-                    LanleTecServer.Send(tc, title, "f" + body);
-                    return LanleTecServer.Read(tc);
-                }
-            }
-            catch (SocketException)
-            {
-                if (wait.ElapsedMilliseconds > 20000) throw;
-                Thread.Sleep(200);
-            }
-        }
-    }
-
     [Fact]
     public void TwoServicesRunSideBySideOnTheirOwnPortsAndFolders()
     {
@@ -453,9 +430,9 @@ public class LanleTecServiceTests
             File.WriteAllText(Path.Combine(master, "tasks", "t1.ini"), "[Task]\nDatatype=file\n");
             File.WriteAllText(Path.Combine(standby, "tasks", "t1.ini"), "[Task]\nDatatype=file\n");
 
-            Assert.Equal(master, Ask(19651, "[RequestHostAppPath]", ""));
-            Assert.Equal(standby, Ask(19652, "[RequestHostAppPath]", ""));
-            Assert.Equal("successful", Ask(19652, "[RequestDeleteYq]", "t1"));
+            Assert.Equal(master, FileJobServers.Ask(19651, "[RequestHostAppPath]", ""));
+            Assert.Equal(standby, FileJobServers.Ask(19652, "[RequestHostAppPath]", ""));
+            Assert.Equal("successful", FileJobServers.Ask(19652, "[RequestDeleteYq]", "t1"));
             Assert.True(File.Exists(Path.Combine(master, "tasks", "t1.ini")));
             Assert.False(File.Exists(Path.Combine(standby, "tasks", "t1.ini")));
         }
