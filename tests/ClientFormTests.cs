@@ -85,6 +85,26 @@ public abstract class ClientFormTests : IDisposable
         return values;
     }
 
+    protected static sytemex.Main_Form StartClient()
+    {
+        sytemex.Main_Form main = new sytemex.Main_Form();
+        main.Show();
+        Application.DoEvents();
+        return main;
+    }
+
+    protected static DataGridView Grid(string form)
+    {
+        return (DataGridView)Open(form).Controls["dataGridView1"];
+    }
+
+    // a left click on the first task row of a work form's list
+    protected static void ClickFirstRow(Form work)
+    {
+        work.GetType().GetMethod("dataGridView1_CellMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(work, new object[] { null,
+            new DataGridViewCellMouseEventArgs(1, 0, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
+    }
+
     // a link or picture click: the form's own handler, as the click raises it
     protected static void Click(Form f, string handler)
     {

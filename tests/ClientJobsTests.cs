@@ -73,11 +73,6 @@ public class ClientJobsTests : ClientFormTests
         SyncController.port = server.Port.ToString();
     }
 
-    static DataGridView Grid(string form)
-    {
-        return (DataGridView)Open(form).Controls["dataGridView1"];
-    }
-
     static void WaitFor(Func<bool> done)
     {
         Stopwatch wait = Stopwatch.StartNew();
@@ -87,12 +82,6 @@ public class ClientJobsTests : ClientFormTests
             Thread.Sleep(20);
         }
         Assert.True(done());
-    }
-
-    static void StartClient()
-    {
-        new sytemex.Main_Form().Show();
-        Application.DoEvents();
     }
 
     string ServerState()
@@ -119,8 +108,7 @@ public class ClientJobsTests : ClientFormTests
 
         // the row keeps the task id: a click shows the properties from Task_<id>.ini
         Form work = Open("Db_Sync_Work_Form");
-        work.GetType().GetMethod("dataGridView1_CellMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(work, new object[] { null,
-            new DataGridViewCellMouseEventArgs(1, 0, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
+        ClickFirstRow(work);
         List<string> props = Column((DataGridView)work.Controls["dataGridView2"], 1);
         Assert.Equal("销售库同步", props[0]);
         Assert.Equal("db1,db2,", props[2]);

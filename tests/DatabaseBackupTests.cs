@@ -435,11 +435,8 @@ public class DatabaseBackupScheduleAndLogTests
     [Fact]
     public void LogManagerHandsTaskLinesToTheLogCenterViewers()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var viewer = new TcpClient();
-        viewer.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-        TcpClient serverSide = listener.AcceptTcpClient();
+        TcpClient[] pair = LanleTecServer.Pair();
+        TcpClient viewer = pair[0], serverSide = pair[1];
         LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Add(serverSide);
         try
         {
@@ -460,7 +457,7 @@ public class DatabaseBackupScheduleAndLogTests
         {
             LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
             viewer.Close();
-            listener.Stop();
+            serverSide.Close();
         }
     }
 }

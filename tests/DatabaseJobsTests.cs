@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static Tree;
 
 /// <summary>
 /// The second server of the two-server jobs: lanleTec.exe under mono-service in its own folder and
@@ -25,7 +26,7 @@ public sealed class DatabaseJobsServer : IDisposable
     {
         Dir = Path.Combine(Path.GetTempPath(), "dbjobs-server" + Guid.NewGuid().ToString("N"));
         Tasks = Path.Combine(Dir, "tasks") + "/";
-        process = LanleTecServiceTests.StartService(Dir, Port);
+        process = FileJobServers.Start(Dir, Port);
         try
         {
             // the answer must come from this folder's server, not from one left on the port
@@ -49,47 +50,21 @@ public sealed class DatabaseJobsServer : IDisposable
 /// <summary>Frames to a server as the client sends them, task ini files, a log viewer.</summary>
 public static class DatabaseJobs
 {
-    public static TcpClient Connect(int port)
-    {
-        var tc = new TcpClient();
-        tc.Connect(IPAddress.Loopback, port);
-        // longer than one failed SQL Server connection (15 s)
-        tc.ReceiveTimeout = 40000;
-        return tc;
-    }
-
-    /// <summary>One command, label "f", and its reply.</summary>
+    /// <summary>One command, label "f", and its reply; longer than one failed SQL Server connection (15 s).</summary>
     public static string Ask(int port, string title, string body)
     {
-        using (TcpClient tc = Connect(port))
-        {
-            LanleTecServer.Send(tc, title, "f" + body);
-            return LanleTecServer.Read(tc);
-        }
+        return FileJobServers.Ask(port, title, body, 40000);
     }
 
     /// <summary>One command, label "f", not waiting for the job it starts.</summary>
     public static void Start(int port, string title, string body)
     {
-        using (TcpClient tc = Connect(port))
-            LanleTecServer.Send(tc, title, "f" + body);
+        FileJobServers.Begin(port, title, body).Close();
     }
 
     public static bool WaitFor(Func<bool> done, int seconds)
     {
-        var wait = Stopwatch.StartNew();
-        while (wait.ElapsedMilliseconds < seconds * 1000)
-        {
-            try
-            {
-                if (done()) return true;
-            }
-            catch (IOException)
-            {
-            }
-            Thread.Sleep(100);
-        }
-        return false;
+        return Tree.WaitFor(done, seconds * 1000);
     }
 
     /// <summary>The content of a .ql change record: the bytes after its "content:" header.</summary>
@@ -106,25 +81,31 @@ public static class DatabaseJobs
     }
 }
 
-/// <summary>What a server pushes to a log viewer ([RequestSystemLog]).</summary>
+/// <summary>What the log centre pushes to a log viewer.</summary>
 public sealed class JobLog : IDisposable
 {
-    private readonly TcpClient tc;
+    private readonly TcpClient[] ends;
     private readonly MemoryStream pushed = new MemoryStream();
 
-    public JobLog(int port)
+    /// <summary>A log viewer of the server on the port ([RequestSystemLog]).</summary>
+    public JobLog(int port) : this(FileJobServers.Connect(port))
     {
-        tc = DatabaseJobs.Connect(port);
-        tc.ReceiveTimeout = 0;
-        LanleTecServer.Send(tc, "[RequestSystemLog]", "tlog");
+        LanleTecServer.Send(ends[0], "[RequestSystemLog]", "tlog");
+        Thread.Sleep(300);
+    }
+
+    /// <summary>Reads what is pushed to the first end; every end is closed at the end.</summary>
+    public JobLog(params TcpClient[] ends)
+    {
+        this.ends = ends;
+        ends[0].ReceiveTimeout = 0;
         new Thread(() =>
         {
             var buffer = new byte[10000];
             int n;
-            try { while ((n = tc.GetStream().Read(buffer, 0, buffer.Length)) > 0) lock (pushed) pushed.Write(buffer, 0, n); }
+            try { while ((n = ends[0].GetStream().Read(buffer, 0, buffer.Length)) > 0) lock (pushed) pushed.Write(buffer, 0, n); }
             catch (Exception) { }
         }) { IsBackground = true }.Start();
-        Thread.Sleep(300);
     }
 
     public string Text
@@ -151,7 +132,7 @@ public sealed class JobLog : IDisposable
 
     public void Dispose()
     {
-        tc.Close();
+        foreach (TcpClient end in ends) end.Close();
     }
 }
 
@@ -213,11 +194,6 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     private static string Past(int days)
     {
         return DateTime.Now.AddDays(-days).ToString("yyyy-MM-dd HH:mm:ss");
-    }
-
-    private static string T(DateTime t)
-    {
-        return t.ToString("yyyy-MM-dd@HH#mm#ss");
     }
 
     /// <summary>A .ql change record as the driver writes it: fileName, length, offset, then the bytes.</summary>

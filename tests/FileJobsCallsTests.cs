@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static Tree;
 
 /// <summary>
 /// The scheduled backup and the point-in-time restore, which no command starts: their public
@@ -28,21 +29,6 @@ public partial class FileJobsTests
         PublicServerClass.TaskconfigFilePath = tasks;
         File.WriteAllText(tasks + task + ".ini", ini);
         new PublicServerClass().YqListProcess(task, "start");
-    }
-
-    /// <summary>A job's call on its own thread, so that a job that hangs fails the test instead.</summary>
-    private static void Run(Action job)
-    {
-        Exception error = null;
-        var thread = new Thread(() => { try { job(); } catch (Exception e) { error = e; } }) { IsBackground = true };
-        thread.Start();
-        Assert.True(thread.Join(30000), "the job did not end");
-        if (error != null) throw new Exception("the job threw", error);
-    }
-
-    private static string T(DateTime t)
-    {
-        return t.ToString("yyyy-MM-dd@HH#mm#ss");
     }
 
     private static void Clean(string task)
@@ -77,7 +63,7 @@ public partial class FileJobsTests
         standbySide.Start();
         try
         {
-            Run(() => new FileBackUpClass("fbk").BackUpWork());
+            new Side(() => new FileBackUpClass("fbk").BackUpWork()).EndsCleanly("the job");
             Assert.True(standbySide.Join(10000));
 
             foreach (string src in new[] { docs, pics })
@@ -147,11 +133,11 @@ public partial class FileJobsTests
         try
         {
             // the standby that holds the sets sends them to the master's server
-            Run(() => new FileBackUpRestoreRemoteClass("pit").DoWork());
+            new Side(() => new FileBackUpRestoreRemoteClass("pit").DoWork()).EndsCleanly("the job");
             Assert.True(File.Exists(Path.Combine(restore, "docs-end-restore")));
             // the master applies the increments before the chosen time to the full set
             new PublicServerClass().YqListProcess("pit", "start");
-            Run(() => new FileBackUpRestoreClass("pit").BackUpWork());
+            new Side(() => new FileBackUpRestoreClass("pit").BackUpWork()).EndsCleanly("the job");
 
             Assert.Equal("/a.txt=a changed\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
             Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(restore), "pit")));
@@ -173,7 +159,7 @@ public partial class FileJobsTests
         Directory.CreateDirectory(restore);
         LocalTask("pit", PointInTimeTask(sets, restore, t2, t1));
 
-        Run(() => new FileBackUpRestoreRemoteClass("pit").DoWork());
+        new Side(() => new FileBackUpRestoreRemoteClass("pit").DoWork()).EndsCleanly("the job");
 
         Assert.Equal("/a.txt=a at " + T(t2) + "\n/docs-end-restore=end\n/sub/\n/sub/b.txt=b at " + T(t2), Tree.Of(restore));
     }
@@ -184,7 +170,7 @@ public partial class FileJobsTests
         LocalTask("nostandby", Ini("1", Source("lonely"), 19702, servers.NewFolder("none")));
         try
         {
-            Run(() => new FileBackup("nostandby").DoWork());
+            new Side(() => new FileBackup("nostandby").DoWork()).EndsCleanly("the job");
             Assert.Equal("f", TaskStateClass.YqRunHtable["nostandby"]);
         }
         finally

@@ -26,8 +26,8 @@ public sealed class FileJobServers : IDisposable
         Standby = Path.Combine(Root, "standby");
         try
         {
-            processes.Add(LanleTecServiceTests.StartService(Master, MasterPort));
-            processes.Add(LanleTecServiceTests.StartService(Standby, StandbyPort));
+            processes.Add(Start(Master, MasterPort));
+            processes.Add(Start(Standby, StandbyPort));
             // these two answer, not a server left on the port by an earlier run
             Assert.Equal(Master, Ask(MasterPort, "[RequestHostAppPath]", ""));
             Assert.Equal(Standby, Ask(StandbyPort, "[RequestHostAppPath]", ""));
@@ -37,6 +37,27 @@ public sealed class FileJobServers : IDisposable
             Dispose();
             throw;
         }
+    }
+
+    /// <summary>The service as a user starts it: its port and task-config folder from lanleTec.exe.config.</summary>
+    public static Process Start(string dir, int port)
+    {
+        string bin = AppDomain.CurrentDomain.BaseDirectory;
+        Directory.CreateDirectory(Path.Combine(dir, "tasks"));
+        foreach (string f in Directory.GetFiles(bin))
+            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == "lanleTec.exe")
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+        File.WriteAllText(Path.Combine(dir, "lanleTec.exe.config"),
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+            "<add key=\"port\" value=\"" + port + "\" /><add key=\"TaskconfigFilePath\" value=\"" + dir + "/tasks/\" />" +
+            "</appSettings></configuration>");
+        // the README's start: mono-service.exe run through a link beside lanleTec.exe, so that
+        // Application.StartupPath is this folder
+        Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe " + dir + "/mono-service.exe").WaitForExit();
+        var psi = new ProcessStartInfo("mono", dir + "/mono-service.exe -l:" + dir + "/lanleTec.lock -d:" + dir + " " + dir + "/lanleTec.exe");
+        psi.UseShellExecute = false;
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        return Process.Start(psi);
     }
 
     /// <summary>The same task ini in both servers' task folders, as the client hands it to both.</summary>
@@ -53,7 +74,7 @@ public sealed class FileJobServers : IDisposable
         return dir;
     }
 
-    public static TcpClient Connect(int port)
+    public static TcpClient Connect(int port, int timeout = 10000)
     {
         var wait = Stopwatch.StartNew();
         while (true)
@@ -62,7 +83,7 @@ public sealed class FileJobServers : IDisposable
             try
             {
                 tc.Connect(IPAddress.Loopback, port);
-                tc.ReceiveTimeout = 10000;
+                tc.ReceiveTimeout = timeout;
                 return tc;
             }
             catch (SocketException)
@@ -74,9 +95,9 @@ public sealed class FileJobServers : IDisposable
         }
     }
 
-    public static string Ask(int port, string title, string body)
+    public static string Ask(int port, string title, string body, int timeout = 10000)
     {
-        using (var tc = Connect(port))
+        using (var tc = Connect(port, timeout))
         {
             LanleTecServer.Send(tc, title, "f" + body);
             return LanleTecServer.Read(tc);
@@ -133,6 +154,12 @@ public static class Tree
         return string.Join("\n", lines);
     }
 
+    /// <summary>A set's or a record's time as the jobs name them.</summary>
+    public static string T(DateTime t)
+    {
+        return t.ToString("yyyy-MM-dd@HH#mm#ss");
+    }
+
     public static bool WaitFor(Func<bool> done, int ms = 15000)
     {
         var wait = Stopwatch.StartNew();
@@ -180,6 +207,17 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
         File.WriteAllText(Path.Combine(src, "a.txt"), "first\n");
         File.WriteAllText(Path.Combine(src, "sub", "b.txt"), "second\n");
         return src;
+    }
+
+    [Fact]
+    public void TwoServicesRunSideBySideOnTheirOwnPortsAndFolders()
+    {
+        servers.WriteTask("t1", "[Task]\nDatatype=file\n");
+        Assert.Equal(servers.Master, FileJobServers.Ask(FileJobServers.MasterPort, "[RequestHostAppPath]", ""));
+        Assert.Equal(servers.Standby, FileJobServers.Ask(FileJobServers.StandbyPort, "[RequestHostAppPath]", ""));
+        Assert.Equal("successful", FileJobServers.Ask(FileJobServers.StandbyPort, "[RequestDeleteYq]", "t1"));
+        Assert.True(File.Exists(Path.Combine(servers.Master, "tasks", "t1.ini")));
+        Assert.False(File.Exists(Path.Combine(servers.Standby, "tasks", "t1.ini")));
     }
 
     [Fact]

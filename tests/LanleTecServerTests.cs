@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static Tree;
 
 /// <summary>
 /// A real TaskListen on an ephemeral port, with its task-config folder in a temporary folder, as
@@ -28,9 +29,7 @@ public sealed class LanleTecServer : IDisposable
         var listen = new TaskListen(0);
         thread = new Thread(listen.TaskListenWork) { IsBackground = true };
         thread.Start();
-        var wait = Stopwatch.StartNew();
-        while (TaskListen.TaskWorkState != "true" && wait.ElapsedMilliseconds < 10000)
-            Thread.Sleep(10);
+        WaitFor(() => TaskListen.TaskWorkState == "true", 10000);
         Assert.Equal("true", TaskListen.TaskWorkState);
         Port = ((IPEndPoint)TaskListen.listen.LocalEndpoint).Port;
     }
@@ -43,10 +42,20 @@ public sealed class LanleTecServer : IDisposable
 
     public TcpClient Connect()
     {
-        var tc = new TcpClient();
-        tc.Connect(IPAddress.Loopback, Port);
-        tc.ReceiveTimeout = 10000;
-        return tc;
+        return FileJobServers.Connect(Port);
+    }
+
+    /// <summary>Both ends of a loopback connection: [0] the caller's, [1] the one handed to the code.</summary>
+    public static TcpClient[] Pair()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var a = new TcpClient();
+        a.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+        TcpClient b = listener.AcceptTcpClient();
+        listener.Stop();
+        a.ReceiveTimeout = 10000;
+        return new[] { a, b };
     }
 
     /// <summary>One frame as the client sends it: 40-character title, label, body, UTF-32.</summary>
@@ -63,11 +72,7 @@ public sealed class LanleTecServer : IDisposable
     /// <summary>One command on a new connection, label "f", and its reply.</summary>
     public string Ask(string title, string body)
     {
-        using (var tc = Connect())
-        {
-            Send(tc, title, "f" + body);
-            return Read(tc);
-        }
+        return FileJobServers.Ask(Port, title, body);
     }
 
     public void Dispose()
@@ -184,9 +189,7 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
             Thread.Sleep(200);
         }
         // the receiver stops reading and closes the file, so the bytes that came are written out
-        var wait = Stopwatch.StartNew();
-        while ((!File.Exists(target) || new FileInfo(target).Length < 1000) && wait.ElapsedMilliseconds < 5000)
-            Thread.Sleep(50);
+        WaitFor(() => File.Exists(target) && new FileInfo(target).Length >= 1000, 5000);
         Assert.Equal(1000, new FileInfo(target).Length);
         Assert.Equal("ok", server.Ask("[TestInfo]", ""));
     }
@@ -224,9 +227,7 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
             using (var viewer = server.Connect())
             {
                 LanleTecServer.Send(viewer, "[RequestSystemLog]", "t" + task);
-                var wait = Stopwatch.StartNew();
-                while (LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Count == 0 && wait.ElapsedMilliseconds < 5000)
-                    Thread.Sleep(10);
+                WaitFor(() => LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Count > 0, 5000);
                 var log = new LogProcessCenterClass.LogProcessCenterClass();
                 log.LogProcessWork(task, "备机连接成功");
                 Assert.Contains("详细信息:备机连接成功", LanleTecServer.Read(viewer));
@@ -272,11 +273,6 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
         Assert.Equal("3", server.Ask("[RequestBakIncrSaveCount]", root));
         Assert.Equal("true", server.Ask("[RequestDelDirFiles]", root + "[*1sp1*]*.ql"));
         Assert.Equal(new[] { Path.Combine(root, "bakindex") }, Directory.GetFileSystemEntries(root));
-    }
-
-    private static string T(DateTime t)
-    {
-        return t.ToString("yyyy-MM-dd@HH#mm#ss");
     }
 
     [Fact]
@@ -388,64 +384,5 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
             Assert.Equal("ok", LanleTecServer.Read(tc));
         }
         Assert.Equal("ok", server.Ask("[TestInfo]", ""));
-    }
-}
-
-/// <summary>
-/// The service as a user starts it: lanleTec.exe under mono-service, its port and task-config
-/// folder from lanleTec.exe.config, two servers side by side.
-/// </summary>
-public class LanleTecServiceTests
-{
-    public static Process StartService(string dir, int port)
-    {
-        string bin = AppDomain.CurrentDomain.BaseDirectory;
-        Directory.CreateDirectory(Path.Combine(dir, "tasks"));
-        foreach (string f in Directory.GetFiles(bin))
-            if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f) == "lanleTec.exe")
-                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-        File.WriteAllText(Path.Combine(dir, "lanleTec.exe.config"),
-            "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
-            "<add key=\"port\" value=\"" + port + "\" /><add key=\"TaskconfigFilePath\" value=\"" + dir + "/tasks/\" />" +
-            "</appSettings></configuration>");
-        // the README's start: mono-service.exe run through a link beside lanleTec.exe, so that
-        // Application.StartupPath is this folder
-        Process.Start("ln", "-s /usr/lib/mono/4.5/mono-service.exe " + dir + "/mono-service.exe").WaitForExit();
-        var psi = new ProcessStartInfo("mono", dir + "/mono-service.exe -l:" + dir + "/lanleTec.lock -d:" + dir + " " + dir + "/lanleTec.exe");
-        psi.UseShellExecute = false;
-        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-        return Process.Start(psi);
-    }
-
-    [Fact]
-    public void TwoServicesRunSideBySideOnTheirOwnPortsAndFolders()
-    {
-        string master = Path.Combine(Path.GetTempPath(), "lanletec-m" + Guid.NewGuid().ToString("N"));
-        string standby = Path.Combine(Path.GetTempPath(), "lanletec-s" + Guid.NewGuid().ToString("N"));
-        Process pm = null, ps = null;
-        try
-        {
-            pm = StartService(master, 19651);
-            ps = StartService(standby, 19652);
-            File.WriteAllText(Path.Combine(master, "tasks", "t1.ini"), "[Task]\nDatatype=file\n");
-            File.WriteAllText(Path.Combine(standby, "tasks", "t1.ini"), "[Task]\nDatatype=file\n");
-
-            Assert.Equal(master, FileJobServers.Ask(19651, "[RequestHostAppPath]", ""));
-            Assert.Equal(standby, FileJobServers.Ask(19652, "[RequestHostAppPath]", ""));
-            Assert.Equal("successful", FileJobServers.Ask(19652, "[RequestDeleteYq]", "t1"));
-            Assert.True(File.Exists(Path.Combine(master, "tasks", "t1.ini")));
-            Assert.False(File.Exists(Path.Combine(standby, "tasks", "t1.ini")));
-        }
-        finally
-        {
-            foreach (Process p in new[] { pm, ps })
-            {
-                if (p == null) continue;
-                try { Process.Start("kill", p.Id.ToString()).WaitForExit(); } catch { }
-                if (!p.WaitForExit(10000)) p.Kill();
-            }
-            try { Directory.Delete(master, true); } catch { }
-            try { Directory.Delete(standby, true); } catch { }
-        }
     }
 }

@@ -19,11 +19,8 @@ public class LogProcessCenterTests
         IniFile.IniWriteValue("Task", "TaskName", "日志任务", folder + "77.ini");
         new TaskStateClass().SetTaskRequestState("77", "start");
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var viewer = new TcpClient();
-        viewer.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-        TcpClient serverSide = listener.AcceptTcpClient();
+        TcpClient[] pair = LanleTecServer.Pair();
+        TcpClient viewer = pair[0], serverSide = pair[1];
         LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Add(serverSide);
 
         string rlog = Path.Combine(Application.StartupPath, "rlog");
@@ -53,7 +50,7 @@ public class LogProcessCenterTests
             File.Delete(rlog);
             LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Clear();
             viewer.Close();
-            listener.Stop();
+            serverSide.Close();
         }
     }
 }

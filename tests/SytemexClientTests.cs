@@ -47,14 +47,6 @@ public class SytemexClientTests : ClientFormTests
         return new sytemex.IniFile(folder + "Guide~TMP.ini").IniReadValue(section, key);
     }
 
-    sytemex.Main_Form StartClient()
-    {
-        sytemex.Main_Form main = new sytemex.Main_Form();
-        main.Show();
-        Application.DoEvents();
-        return main;
-    }
-
     //a server on 127.0.0.1 that answers each request (one per connection, UTF-32 as the client sends) from the table by its 40-character title
     List<string> Serve(Dictionary<string, string> replies)
     {
@@ -107,9 +99,9 @@ public class SytemexClientTests : ClientFormTests
     {
         StartClient();
 
-        Assert.Equal(new[] { "sync1" }, Column((DataGridView)Open("Db_Sync_Work_Form").Controls["dataGridView1"], 1));
-        Assert.Equal(new[] { "bak1" }, Column((DataGridView)Open("Db_Backup_Work_Form").Controls["dataGridView1"], 1));
-        Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, Column((DataGridView)Open("ServerForm").Controls["dataGridView1"], 1));
+        Assert.Equal(new[] { "sync1" }, Column(Grid("Db_Sync_Work_Form"), 1));
+        Assert.Equal(new[] { "bak1" }, Column(Grid("Db_Backup_Work_Form"), 1));
+        Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, Column(Grid("ServerForm"), 1));
         Assert.Equal(2, ((TreeView)Open("ServerForm").Controls["treeView1"]).Nodes[0].Nodes.Count);
         // InitDgwList took the grids that sync_log updates
         foreach (string name in new[] { "JG_Work_Form", "File_Sync_Work_Form", "File_Backup_Work_Form", "File_Hf_Work_Form" })
@@ -132,7 +124,7 @@ public class SytemexClientTests : ClientFormTests
         }
         Application.DoEvents();
 
-        DataGridView runinfo = (DataGridView)Open("SystemRunInfo_Form").Controls["dataGridView1"];
+        DataGridView runinfo = Grid("SystemRunInfo_Form");
         Assert.Equal(new[] { "sync1", "bak1" }, Column(runinfo, 0));
         Assert.Equal(new[] { "mssql", "oracle" }, Column(runinfo, 1));
     }
@@ -142,8 +134,7 @@ public class SytemexClientTests : ClientFormTests
     {
         StartClient();
         Form work = Open("Db_Sync_Work_Form");
-        work.GetType().GetMethod("dataGridView1_CellMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(work, new object[] { null,
-            new DataGridViewCellMouseEventArgs(1, 0, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
+        ClickFirstRow(work);
 
         List<string> props = Column((DataGridView)work.Controls["dataGridView2"], 1);
         Assert.Equal("sync1", props[0]);
@@ -182,7 +173,7 @@ public class SytemexClientTests : ClientFormTests
         }
 
         Assert.Contains("[*1sp1*]127.0.0.3[*1sp1*]", new sytemex.IniFile(systemIni).IniReadValue("system", "iplist"));
-        Assert.Equal(new[] { "127.0.0.1", "127.0.0.2", "127.0.0.3" }, Column((DataGridView)Open("ServerForm").Controls["dataGridView1"], 1));
+        Assert.Equal(new[] { "127.0.0.1", "127.0.0.2", "127.0.0.3" }, Column(Grid("ServerForm"), 1));
         Assert.Null(Open("ServerForm_Add"));
         Assert.Null(Open("ServerForm_FTPset"));
     }
@@ -262,7 +253,7 @@ public class SytemexClientTests : ClientFormTests
         Assert.Equal("mssql", task.IniReadValue("task", "Datatype"));
         Assert.Equal("C:\\data", task.IniReadValue("Remote", "TargetPath"));
         Assert.Contains("[*1sp1*]sync2[*1sp1*]", new sytemex.IniFile(systemIni).IniReadValue("system", "task"));
-        Assert.Equal(new[] { "sync1", "sync2" }, Column((DataGridView)Open("Db_Sync_Work_Form").Controls["dataGridView1"], 1));
+        Assert.Equal(new[] { "sync1", "sync2" }, Column(Grid("Db_Sync_Work_Form"), 1));
         Assert.Null(Open("Db_Sync_Work_Source_Form"));
         Assert.Null(Open("Db_Sync_Work_info_Form"));
     }

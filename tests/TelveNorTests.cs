@@ -52,18 +52,6 @@ public class TelveNorTests : IDisposable
         return header.Concat(content).ToArray();
     }
 
-    static TcpClient[] Pair()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var a = new TcpClient();
-        a.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-        TcpClient b = listener.AcceptTcpClient();
-        listener.Stop();
-        a.ReceiveTimeout = 10000;
-        return new[] { a, b };
-    }
-
     /// <summary>
     /// The test plays the master against a standby started as the server starts it
     /// (BackupClass.workStart on the accepted connection), with 003's own ProtocolHandler and SendFileOp.
@@ -76,7 +64,7 @@ public class TelveNorTests : IDisposable
 
         public Standby(string id)
         {
-            TcpClient[] pair = Pair();
+            TcpClient[] pair = LanleTecServer.Pair();
             Master = pair[0];
             PublicClass pc = new PublicClass();
             ph = new ProtocolHandler(ref pc, id);
@@ -106,58 +94,6 @@ public class TelveNorTests : IDisposable
 
     }
 
-    /// <summary>One side of a session on its own thread; an exception out of it is not a clean end.</summary>
-    class Side
-    {
-        readonly Thread thread;
-        Exception failure;
-
-        public Side(Action run)
-        {
-            thread = new Thread(() => { try { run(); } catch (Exception e) { failure = e; } }) { IsBackground = true };
-            thread.Start();
-        }
-
-        public void EndsCleanly(string who)
-        {
-            Assert.True(thread.Join(30000), who + " did not end");
-            Assert.Null(failure);
-        }
-    }
-
-    /// <summary>Collects what the log centre pushes to a log viewer (both sides log through it).</summary>
-    class LogViewer : IDisposable
-    {
-        readonly TcpClient[] pair = Pair();
-        readonly MemoryStream pushed = new MemoryStream();
-
-        public LogViewer()
-        {
-            LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Add(pair[1]);
-            pair[0].ReceiveTimeout = 0;
-            new Thread(() =>
-            {
-                var buffer = new byte[10000];
-                int n;
-                try { while ((n = pair[0].GetStream().Read(buffer, 0, buffer.Length)) > 0) lock (pushed) pushed.Write(buffer, 0, n); }
-                catch (IOException) { }
-            }) { IsBackground = true }.Start();
-        }
-
-        public bool WaitFor(string text)
-        {
-            for (int i = 0; i < 200; i++)
-            {
-                lock (pushed)
-                    if (Encoding.UTF32.GetString(pushed.GetBuffer(), 0, (int)pushed.Length / 4 * 4).Contains(text)) return true;
-                Thread.Sleep(50);
-            }
-            return false;
-        }
-
-        public void Dispose() { pair[0].Close(); pair[1].Close(); }
-    }
-
     [Theory]
     [InlineData("oracle", "orcl")]
     [InlineData("mssql", "mssqlserver")]
@@ -182,12 +118,14 @@ public class TelveNorTests : IDisposable
                 new BackupClass().workStart(standbySide, command.Substring(41).Trim());
         });
 
-        using (var log = new LogViewer())
+        TcpClient[] viewer = LanleTecServer.Pair();
+        LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Add(viewer[1]);
+        using (var log = new JobLog(viewer))
         {
             new Side(() => new MasterClass(id)).EndsCleanly("the master");
             Assert.Equal("DataSync".PadRight(40) + "F" + id, command);
             // ServiceController is not implemented under Mono: the standby answers with its error, which the master logs
-            Assert.True(log.WaitFor("服务执行结果：错误：备机127.0.0.1:" + port), "the master did not get the standby's error");
+            Assert.True(log.WaitFor("服务执行结果：错误：备机127.0.0.1:" + port, 10), "the master did not get the standby's error");
             Assert.Empty(Directory.GetFileSystemEntries(tgt));
         }
         standbySide.Close();
@@ -370,7 +308,7 @@ public class TelveNorTests : IDisposable
     [Fact]
     public void AProtocolMessageArrivingInPiecesIsReadBackWhole()
     {
-        TcpClient[] pair = Pair();
+        TcpClient[] pair = LanleTecServer.Pair();
         PublicClass pc = new PublicClass();
         string text = new InitConfig(new SendFileArgs { Title = TitleType.SendFile, Attribute = "AllBack", TargetPath = @"\data\a&b<c>.mdf" }).ToString();
         byte[] bytes = Encoding.UTF32.GetBytes(text);
@@ -400,5 +338,24 @@ public class TelveNorTests : IDisposable
             Assert.True(QYMLIDLL_USE.copyf(file, copy, "COPY_KEY_PLACEHOLDER"));
         }
         Assert.Equal("in use by the database", File.ReadAllText(copy));
+    }
+}
+
+/// <summary>One side of a session on its own thread; an exception out of it is not a clean end.</summary>
+public sealed class Side
+{
+    readonly Thread thread;
+    Exception failure;
+
+    public Side(Action run)
+    {
+        thread = new Thread(() => { try { run(); } catch (Exception e) { failure = e; } }) { IsBackground = true };
+        thread.Start();
+    }
+
+    public void EndsCleanly(string who)
+    {
+        Assert.True(thread.Join(30000), who + " did not end");
+        Assert.Null(failure);
     }
 }
