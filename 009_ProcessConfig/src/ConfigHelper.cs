@@ -31,14 +31,16 @@ namespace ProcessConfig
 
             try
             {
-                doc.LoadXml(filterXmlStr(config));
+                // InitConfig already escapes every attribute value (SecurityElement.Escape), so
+                // the text is loaded as it came.
+                doc.LoadXml(config.Trim());
             }
             catch (Exception ex)
             {
                 // The new Exception keeps only the message. The original type, such as
                 // XmlException for malformed input, and its stack trace are dropped, so callers
-                // can only catch Exception. An empty string fails here in LoadXml. A null config
-                // fails earlier in filterXmlStr and is wrapped twice with the message unchanged.
+                // can only catch Exception. An empty string fails here in LoadXml, a null config
+                // on Trim.
                 throw new Exception(ex.Message);
             }
 
@@ -51,27 +53,6 @@ namespace ProcessConfig
             // null and the first read in getConfig throws NullReferenceException.
             node = root.SelectSingleNode("root");
             g = new GetType();
-        }
-
-        /// <summary>
-        /// 转义字符串内容中的特殊字符
-        /// </summary>
-        /// <param name="str">字符串内容</param>
-        private string filterXmlStr(string str)
-        {
-            // A null str throws NullReferenceException on Trim. It is re-thrown as a plain
-            // Exception carrying the same message.
-            try
-            {
-                // InitConfig already escapes every attribute value (SecurityElement.Escape), so
-                // the text is passed on as it came; escaping it again would change every value
-                // holding & ' < > or ".
-                return str.Trim();
-            }
-            catch (Exception ex)
-            {
-                throw new Exception(ex.Message);
-            }
         }
 
         /// <summary>

@@ -111,18 +111,27 @@ namespace sytemex
         }
 
         /// <summary>
-        /// 当前向导的第一步窗口(没有打开的返回null)
+        /// 当前向导的种类(work_kinds 的行，没有打开的第一步窗口返回-1)
         /// </summary>
-        public static Form source_form()
+        static int source_kind()
         {
             for (int i = 0; i < work_kinds.GetLength(0); i++)
             {
                 if (Application.OpenForms[work_kinds[i, 0]] != null)
                 {
-                    return Application.OpenForms[work_kinds[i, 0]];
+                    return i;
                 }
             }
-            return null;
+            return -1;
+        }
+
+        /// <summary>
+        /// 当前向导的第一步窗口(没有打开的返回null)
+        /// </summary>
+        public static Form source_form()
+        {
+            int kind = source_kind();
+            return kind < 0 ? null : Application.OpenForms[work_kinds[kind, 0]];
         }
 
         /// <summary>
@@ -266,15 +275,7 @@ namespace sytemex
                 MessageBox.Show("对不起,请填写任务名称!", SyncController.appTitle.Trim());
                 return;
             }
-            Form source = source_form();
-            int kind = 0;
-            for (int i = 0; i < work_kinds.GetLength(0); i++)
-            {
-                if (source != null && source.Name == work_kinds[i, 0])
-                {
-                    kind = i;
-                }
-            }
+            int kind = Math.Max(source_kind(), 0);
 
             IniFile guide = new IniFile(CommClass.TaskconfigFilePath + "Guide~TMP.ini");
             guide.IniWriteValue("task", "TaskName", taskname);
