@@ -159,8 +159,7 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 bkWayFlag = "";
-                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
-                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                                PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
 
                                 // A full-copy record is sent to the host only when the last file
@@ -204,8 +203,7 @@ public class FileBackUpClass
                                 for (int i = 0; i < dbpath.Length; i++)
                                 {
                                     bkWayFlag = "";
-                                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
-                                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                                    PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
                                     DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
 
                                     if (bkWayFlag == "true")
@@ -308,8 +306,7 @@ public class FileBackUpClass
                     for (int i = 0; i < dbpath.Length; i++)
                     {
                         _return = "";
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
-                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                        PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
                         DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
@@ -336,8 +333,7 @@ public class FileBackUpClass
                         for (int i = 0; i < dbpath.Length; i++)
                         {
                             _return = "";
-                            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
-                            buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                            PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
                             DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                             if (_return == "true")
                             {
@@ -364,8 +360,7 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 _return = "";
-                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
-                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                                PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
@@ -392,8 +387,7 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 _return = "";
-                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
-                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                                PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
@@ -411,8 +405,7 @@ public class FileBackUpClass
                     for (int i = 0; i < dbpath.Length; i++)
                     {
                         _return = "";
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
-                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                        PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
                         DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
@@ -539,10 +532,9 @@ public class FileBackUpClass
                     {
                         LogProcess.LogProcessWork(yqname, " 传输目录:" + d.FullName + "...");
 
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim())));
-                        // Reads one reply from the host for the folder request. Any exception
+                        // Waits for the host's reply to the folder request. Any exception
                         // leaves _return unchanged, so the attempt is retried.
-                        buff_process.get_NS_str(Nstream, 1);
+                        PublicCnn.CreateRemoteDir(TcClient, Nstream, cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim()));
                         _return = "true";
 
                     }
@@ -709,8 +701,7 @@ public class FileBackUpClass
                             continue;
                         }
 
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
-                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                        PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePathOld);
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "sqlserver"));
 
                         EvtResult = TranClient.SendFile(TcClient, Nstream, filePath.Trim(), cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim()));
@@ -727,8 +718,7 @@ public class FileBackUpClass
                 }
                 else if (evtType == "[*create*]d")
                 {
-                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
-                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                    PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePathOld);
                     LogProcess.LogProcessWork(yqname, " 传输目录:" + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + evtType + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim())));
 

@@ -188,8 +188,7 @@ public class FileBackup
                 {
                     if (Tasktype.Trim() == "2")
                     {
-                        buff_process.Send_tcpc_Client(ConTcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + Path.Combine(remoteDbSavePath, SWCheck.GetMd5(ChlidDir))));
-                        buff_process.get_NS_str(TranNetworkStream, 1);
+                        PublicCnn.CreateRemoteDir(ConTcpClient, TranNetworkStream, Path.Combine(remoteDbSavePath, SWCheck.GetMd5(ChlidDir)));
                     }
                     string RemoteBackupPath = "";
                     if (Tasktype.Trim() == "1")
@@ -254,8 +253,8 @@ public class FileBackup
                     PublicDriverClass.MonitorPath.Remove(dbpath[i].Trim());
                     PublicDriverClass.SavePath.Remove(qltmpFilePath);
                 }
+                //缓存目录的监听(Ql_File_Watcher)也在 watchers 中，一并释放
                 File_Watcher(false, dbpath);
-                Ql_File_Watcher(false, qltmpFilePath);
                 PublicDriverClass.Update();
                 LogProcess.LogProcessWork(yqname, " 已关闭缓存检测增量数据...");
             }
@@ -307,11 +306,6 @@ public class FileBackup
     }
     private void Ql_File_Watcher(bool true_false, string path)
     {
-        //关闭：开启时建立的监听已在 watchers 中，由 File_Watcher(false, ...) 一并释放
-        if (!true_false)
-        {
-            return;
-        }
         FileSystemWatcher tmpwatch = new FileSystemWatcher();
         //监听目录（缓存目录由反斜杠拼成，Mono 的监听只认本机分隔符）
         tmpwatch.Path = path.Trim().Replace('\\', Path.DirectorySeparatorChar);
@@ -551,8 +545,7 @@ public class FileBackup
                     try
                     {
                         LogProcess.LogProcessWork(yqname, " 传输目录:" + d.FullName + "...");
-                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim())));
-                        buff_process.get_NS_str(Nstream, 1);
+                        PublicCnn.CreateRemoteDir(TcClient, Nstream, cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim()));
                         _return = "true";
                     }
                     catch

@@ -733,7 +733,7 @@ using lanleTec;
                 cnn.write_log("引擎:" + c_yqname.Trim() + " 分离数据库" + dbnam + "..." + result);
                 if (!SqlServerSyncDbFile.DataBaseHt.ContainsKey(c_yqname))
                 {
-                    dbht.Add(dbnam.TrimStart('[').TrimEnd(']'), filenames);
+                    dbht.Add(SQLServerDBClass.PlainName(dbnam), filenames);
                 }
             }
             SqlServerSyncDbFile.DataBaseHt.Add(c_yqname, dbht);
@@ -775,7 +775,7 @@ using lanleTec;
                 string filenames = arrfiles[i].Trim();
                 if (!SqlServerSyncDbFile.DataBaseHt.ContainsKey(c_yqname))
                 {
-                    dbht.Add(dbnam.TrimStart('[').TrimEnd(']'), filenames);
+                    dbht.Add(SQLServerDBClass.PlainName(dbnam), filenames);
                 }
             }
             SqlServerSyncDbFile.DataBaseHt.Add(c_yqname, dbht);

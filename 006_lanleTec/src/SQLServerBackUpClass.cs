@@ -443,7 +443,7 @@ public class SQLServerBackUpClass
                 break;
             DbStruct _DbStruct = (DbStruct)dbStructList[i];
             //备份文件名和索引用不带方括号的库名，与恢复端按SourceData查找的名称一致
-            string dbname = _DbStruct.dbname.TrimStart('[').TrimEnd(']');
+            string dbname = SQLServerDBClass.PlainName(_DbStruct.dbname);
             //真实的绝对路径
             string bkDate = bkDateNow;
             string local_FileNamepath = local_path + "\\" + dbname + bkDate + ".fbk";
@@ -544,7 +544,7 @@ public class SQLServerBackUpClass
                     if (cnn.allbreak_Sig == 1)
                         break;
                     DbStruct _DbStruct = (DbStruct)dbStructList[i];
-                    string dbname = _DbStruct.dbname.TrimStart('[').TrimEnd(']');
+                    string dbname = SQLServerDBClass.PlainName(_DbStruct.dbname);
                     //真实的绝对路径
                     string bkDate = System.DateTime.Now.ToString("yyyy-MM-dd@HH#mm#ss");
                     string local_FileNamepath = local_path + "\\" + dbname + bkDate + ".ibk";

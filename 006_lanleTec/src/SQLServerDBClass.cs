@@ -26,7 +26,7 @@ public class SQLServerDBClass
     }
 
     //数据库名去掉两边的方括号
-    private static string PlainName(string dbname)
+    public static string PlainName(string dbname)
     {
         return dbname.Trim().TrimStart('[').TrimEnd(']');
     }
@@ -99,11 +99,7 @@ public class SQLServerDBClass
     /// </summary>
     public string GetSQLServerDBDataFilePath(string server, string user, string pwd, string dbname)
     {
-        ArrayList all = Query(server, user, pwd, "select filename from master..sysaltfiles where dbid=db_id(@dbname) order by fileid", dbname);
-        string s = "";
-        for (int i = 0; i < all.Count; i++)
-            s = s + all[i].ToString() + "*";
-        return s;
+        return JoinStar(Query(server, user, pwd, "select filename from master..sysaltfiles where dbid=db_id(@dbname) order by fileid", dbname));
     }
 
     /// <summary>
@@ -111,7 +107,12 @@ public class SQLServerDBClass
     /// </summary>
     public string GetSQLServerLogicName(string server, string user, string pwd, string dbname)
     {
-        ArrayList all = Query(server, user, pwd, "select name from master..sysaltfiles where dbid=db_id(@dbname) order by fileid", dbname);
+        return JoinStar(Query(server, user, pwd, "select name from master..sysaltfiles where dbid=db_id(@dbname) order by fileid", dbname));
+    }
+
+    //每项后加*
+    private static string JoinStar(ArrayList all)
+    {
         string s = "";
         for (int i = 0; i < all.Count; i++)
             s = s + all[i].ToString() + "*";
@@ -171,7 +172,7 @@ public class SQLServerDBClass
     /// </summary>
     public string ExecSql(string server, string user, string pwd, string dbname, string sql)
     {
-        return NonQuery(ConnStr(server, user, pwd, PlainName(dbname)), sql, null);
+        return ExecDbSql(server, user, pwd, dbname, sql, false);
     }
 
     /// <summary>

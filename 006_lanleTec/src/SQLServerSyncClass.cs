@@ -320,7 +320,7 @@ public class SQLServerSyncClass
         {
             DbStruct dbs = (DbStruct)dbStructList[i];
             //检查点登记的是不带方括号的库名
-            string plainname = dbs.dbname.Trim().TrimStart('[').TrimEnd(']');
+            string plainname = SQLServerDBClass.PlainName(dbs.dbname);
             if (ChcekpointOp.IndexOf(plainname) >= 0 && taskclass.GetMssqlDbForChcekPoint(plainname))
             {
                 taskclass.RemoveMssqlDbForChcekPoint(plainname);
