@@ -817,7 +817,7 @@ namespace TelveNor
         public Boolean stopQlDrive(string localQlDir, string sourcePath)
         {
             string[] arr = getSplit(sourcePath);
-            localQlDir = localQlDir.TrimEnd('\\') + "\\";
+            localQlDir = perfectPath(localQlDir);
             try
             {
                 foreach (string str in arr)

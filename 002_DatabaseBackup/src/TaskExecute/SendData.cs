@@ -46,11 +46,8 @@ namespace DatabaseBackup.TaskExecute
         /// 增量数据，sid 为数据所属的库
         /// </summary>
         public SendData(string currentId, SendDataType types, string source, string desc, string sid)
+            : this(currentId, types, source, desc, default(Cmd))
         {
-            this.currentID = currentId;
-            this.types = types;
-            this.source = source;
-            this.desc = desc;
             this.sid = sid;
         }
 

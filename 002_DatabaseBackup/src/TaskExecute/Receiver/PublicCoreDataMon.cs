@@ -74,7 +74,8 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     foreach (KeyValuePair<string, string> val in dic)
                     {
                         string s = val.Value;
-                        sourcePath.Add(s);
+                        //登记与注销监控都用去掉结尾反斜杠的路径
+                        sourcePath.Add(StringUtilities.RTrimText(s, @"\"));
                         string dest;
                         // Anything that is not an existing file, including a missing path, is
                         // treated as a folder. All folders of one SID share one destination ending
@@ -98,7 +99,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     string s =(string)sourcePath[i];
                     // Each monitored path and its save path are appended together, in the same
                     // order.
-                    PublicDriverClass.MonitorPath.Add(StringUtilities.RTrimText(s, @"\"));
+                    PublicDriverClass.MonitorPath.Add(s);
                     string d= (string)destPath[i];
                     PublicDriverClass.SavePath.Add(d);
                 }
@@ -130,10 +131,9 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     // actually removed.
                     for (int m = 0; m < sourcePath.Count; m++)
                     {
-                        string monitorPath = StringUtilities.RTrimText((string)sourcePath[m], @"\");
-                        if (PublicDriverClass.MonitorPath.Contains(monitorPath))
+                        if (PublicDriverClass.MonitorPath.Contains(sourcePath[m]))
                         {
-                            PublicDriverClass.MonitorPath.Remove(monitorPath);
+                            PublicDriverClass.MonitorPath.Remove(sourcePath[m]);
                             i++;
                         }
                     }
