@@ -423,7 +423,8 @@ public class Db2SyncClass
                         LogProcess.LogProcessWork(yqname, " 传输目录:" + FolderfxcArray[d].FullName + "...");
                         // Each subdirectory is created on the standby before its contents are sent
                         // by the recursive call below.
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, cnn.replace_str_lt(FolderfxcArray[d].FullName, dbpath, remoteDbSavePath.Trim()));
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + cnn.replace_str_lt(FolderfxcArray[d].FullName, dbpath, remoteDbSavePath.Trim())));
+                        buff_process.get_NS_str(Nstream, 1);
                         // A directory counts as done once the reply read returns. The reply's
                         // content is not checked.
                         CheckReqOrder_str = "true";

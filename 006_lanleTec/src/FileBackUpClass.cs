@@ -159,7 +159,8 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 bkWayFlag = "";
-                                PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
+                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
 
                                 // A full-copy record is sent to the host only when the last file
@@ -203,7 +204,8 @@ public class FileBackUpClass
                                 for (int i = 0; i < dbpath.Length; i++)
                                 {
                                     bkWayFlag = "";
-                                    PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
+                                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                                     DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
 
                                     if (bkWayFlag == "true")
@@ -306,7 +308,8 @@ public class FileBackUpClass
                     for (int i = 0; i < dbpath.Length; i++)
                     {
                         _return = "";
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                         DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
@@ -333,7 +336,8 @@ public class FileBackUpClass
                         for (int i = 0; i < dbpath.Length; i++)
                         {
                             _return = "";
-                            PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
+                            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                            buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                             DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                             if (_return == "true")
                             {
@@ -360,7 +364,8 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 _return = "";
-                                PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
+                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
@@ -387,7 +392,8 @@ public class FileBackUpClass
                             for (int i = 0; i < dbpath.Length; i++)
                             {
                                 _return = "";
-                                PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
+                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                                 DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
@@ -405,7 +411,8 @@ public class FileBackUpClass
                     for (int i = 0; i < dbpath.Length; i++)
                     {
                         _return = "";
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow);
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
+                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                         DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
@@ -532,9 +539,10 @@ public class FileBackUpClass
                     {
                         LogProcess.LogProcessWork(yqname, " 传输目录:" + d.FullName + "...");
 
-                        // Waits for the host's reply to the folder request. Any exception
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim())));
+                        // Reads one reply from the host for the folder request. Any exception
                         // leaves _return unchanged, so the attempt is retried.
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim()));
+                        buff_process.get_NS_str(Nstream, 1);
                         _return = "true";
 
                     }
@@ -701,7 +709,8 @@ public class FileBackUpClass
                             continue;
                         }
 
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePathOld);
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
+                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "sqlserver"));
 
                         EvtResult = TranClient.SendFile(TcClient, Nstream, filePath.Trim(), cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim()));
@@ -718,7 +727,8 @@ public class FileBackUpClass
                 }
                 else if (evtType == "[*create*]d")
                 {
-                    PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePathOld);
+                    buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
+                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                     LogProcess.LogProcessWork(yqname, " 传输目录:" + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + evtType + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim())));
 

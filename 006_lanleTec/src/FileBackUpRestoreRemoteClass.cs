@@ -150,7 +150,8 @@ public class FileBackUpRestoreRemoteClass
                 tmpFilePath = System.IO.Path.Combine(Path.GetDirectoryName(HfPath), yqname);
                 // The target temp folder is created on the master first. Index files and increment
                 // folders are later written under tmpFilePath.
-                PublicCnn.CreateRemoteDir(_TcpClient, Nstream, tmpFilePath);
+                buff_process.Send_tcpc_Client(_TcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + tmpFilePath));
+                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
 
                 // With explicit source entries in the settings, only those paths are restored and
                 // the index-based full and increment lookup is skipped.
@@ -294,7 +295,8 @@ public class FileBackUpRestoreRemoteClass
 
                         for (int j = 0; j < alst.Count; j++)
                         {
-                            PublicCnn.CreateRemoteDir(_TcpClient, Nstream, System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString())));
+                            buff_process.Send_tcpc_Client(_TcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString()))));
+                            buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
 
                             DirSearch(alst[j].ToString(), _TcpClient, Nstream, alst[j].ToString(), System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString())));
 
@@ -457,7 +459,10 @@ public class FileBackUpRestoreRemoteClass
                                     try
                                     {
                                         LogProcess.LogProcessWork(yqname, " 传输目录:" + myDir.FullName + "...");
-                                        PublicCnn.CreateRemoteDir(TcClient, Nstream, myDir.FullName.Replace(localTimpointPath, RemoteBkPath.Trim()));
+                                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + myDir.FullName.Replace(localTimpointPath, RemoteBkPath.Trim())));
+
+
+                                        buff_process.get_NS_str(Nstream, 1);
                                         str = "true";
 
 

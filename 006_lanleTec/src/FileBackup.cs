@@ -188,7 +188,8 @@ public class FileBackup
                 {
                     if (Tasktype.Trim() == "2")
                     {
-                        PublicCnn.CreateRemoteDir(ConTcpClient, TranNetworkStream, Path.Combine(remoteDbSavePath, SWCheck.GetMd5(ChlidDir)));
+                        buff_process.Send_tcpc_Client(ConTcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + Path.Combine(remoteDbSavePath, SWCheck.GetMd5(ChlidDir))));
+                        buff_process.get_NS_str(TranNetworkStream, 1);
                     }
                     string RemoteBackupPath = "";
                     if (Tasktype.Trim() == "1")
@@ -545,7 +546,8 @@ public class FileBackup
                     try
                     {
                         LogProcess.LogProcessWork(yqname, " 传输目录:" + d.FullName + "...");
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim()));
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + cnn.replace_str_lt(d.FullName, dbpath, RemoteBkPath.Trim())));
+                        buff_process.get_NS_str(Nstream, 1);
                         _return = "true";
                     }
                     catch

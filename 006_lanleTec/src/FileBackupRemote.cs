@@ -512,16 +512,15 @@ public class FileBackupRemote
         string dbBackUp = "";
         try
         {
-            string lowerContent = content.ToLower();
-            // 模式"1"下主机的事件记录写的是备份目录中的路径（各源目录都映射到TargetPath），含TargetPath的也属本任务
-            bool inTarget = this.Tasktype.Trim() != "2" && lowerContent.IndexOf(this.remoteDbSavePath.Trim().ToLower()) >= 0;
             for (int i = 0; i < SourcePath.Length; i++)
             {
                 string tempstr = Path.GetFileName(SourcePath[i].Trim());
                 string _tb = SWCheck.GetMd5(SourcePath[i].Trim());
                 // A record belongs to a source when it contains that source's MD5 name or its raw
                 // path, ignoring case. The first matching source in configured order wins.
-                if (lowerContent.IndexOf(_tb.ToLower()) >= 0 || lowerContent.IndexOf(SourcePath[i].Trim().ToLower()) >= 0 || inTarget)
+                // 模式"1"下主机的事件记录写的是备份目录中的路径（各源目录都映射到TargetPath），含TargetPath的也属本任务
+                if (content.ToLower().IndexOf(_tb.ToLower()) >= 0 || content.ToLower().IndexOf(SourcePath[i].Trim().ToLower()) >= 0
+                    || (this.Tasktype.Trim() != "2" && content.ToLower().IndexOf(this.remoteDbSavePath.Trim().ToLower()) >= 0))
                 {
                     _PathName = tempstr;
                     _SourcePath = SourcePath[i].Trim();

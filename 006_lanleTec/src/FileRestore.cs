@@ -73,7 +73,8 @@ public class FileRestore
             DirSearch(setPath, setPath, zalvenorName, TcClient, Nstream);
 
             //增量数据，按序号传，最新的 savecount 个不传；备机从该目录读取增量，没有增量也要建立
-            PublicCnn.CreateRemoteDir(TcClient, Nstream, Path.Combine(remoteDbSavePath, zalvenorName));
+            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + Path.Combine(remoteDbSavePath, zalvenorName)));
+            buff_process.get_NS_str(Nstream, 1);
             string qlPath = Path.Combine(setPath, zalvenorName);
             if (Directory.Exists(qlPath))
             {
@@ -126,7 +127,8 @@ public class FileRestore
             {
                 if (p == setPath && d1.Name == zalvenorName) continue;
                 if (cnn.allbreak_Sig == 1 || !InterrupProcess()) return;
-                PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteDbSavePath + d1.FullName.Substring(setPath.Length));
+                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + d1.FullName.Substring(setPath.Length)));
+                buff_process.get_NS_str(Nstream, 1);
                 DirSearch(d1.FullName, setPath, zalvenorName, TcClient, Nstream);
             }
         }

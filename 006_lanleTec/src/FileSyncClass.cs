@@ -284,7 +284,8 @@ public class FileSyncClass
                     try
                     {
                         LogProcess.LogProcessWork(yqname, " 传输目录:" + d1.FullName + "...");
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, cnn.replace_str_lt(d1.FullName, dbpath, remoteDbSavePath.Trim()));
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + cnn.replace_str_lt(d1.FullName, dbpath, remoteDbSavePath.Trim())));
+                        buff_process.get_NS_str(Nstream, 1);//等待返回确认完成
                         _done = "true";
                     }
                     catch

@@ -382,7 +382,22 @@ public class MyTask
     /// <returns></returns>
     public string _size(string s)
     {
-        return new cnn()._size(s);
+        double ss = Convert.ToDouble(s);
+        double _size = 0;
+        _size = ss / 1024;
+        string ssss = ss.ToString("0") + "B";
+        if (_size >= 1 && _size < 1024)
+            ssss = _size.ToString("0.0") + "K";
+        _size = ss / 1024 / 1024;
+        if (_size >= 1 && _size < 1024)
+            ssss = _size.ToString("0.0") + "M";
+        _size = ss / 1024 / 1024 / 1024;
+        if (_size >= 1 && _size < 1024)
+            ssss = _size.ToString("0.0") + "G";
+        _size = ss / 1024 / 1024 / 1024 / 1024;
+        if (_size >= 1 && _size < 1024)
+            ssss = _size.ToString("0") + "T";
+        return ssss;
     }
    
 }

@@ -344,7 +344,8 @@ public class MysqlSyncClass
                     try
                     {
                         LogProcess.LogProcessWork(yqname, " 传输目录:" + dir.FullName + "...");
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, cnn.replace_str_lt(dir.FullName, dbpath, remoteDbSavePath.Trim()));
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + cnn.replace_str_lt(dir.FullName, dbpath, remoteDbSavePath.Trim())));
+                        buff_process.get_NS_str(Nstream, 1);
                         retur = "true";
                     }
                     catch { }

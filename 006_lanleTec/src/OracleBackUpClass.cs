@@ -396,7 +396,8 @@ public class OracleBackUpClass
     private void fullbk(string local_path, TcpClient TcClient, NetworkStream Nstream, ref string _return,string RemoteBkPath)
     {
         //创建远程备份路径
-        PublicCnn.CreateRemoteDir(TcClient, Nstream, RemoteBkPath);
+        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + "[*create*]" + "d" + RemoteBkPath));
+        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
         //循环所有实例
         for (int x = 0; x < dbStructList.Count; x++)
         {
@@ -498,7 +499,8 @@ public class OracleBackUpClass
     private void incrbk(string local_path, TcpClient TcClient, NetworkStream Nstream, ref string _return,string RemoteBkPath)
     {
         //创建远程路径
-        PublicCnn.CreateRemoteDir(TcClient, Nstream, RemoteBkPath);
+        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + "[*create*]" + "d" + RemoteBkPath));
+        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
         try
         {
 

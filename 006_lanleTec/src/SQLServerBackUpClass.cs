@@ -552,11 +552,14 @@ public class SQLServerBackUpClass
                     SQLServerDBClass._SQLServerDBClass.master_conn = "server=" + connectserver.Trim() + ";database=master;uid=" + _DbStruct.dbuser + ";pwd=" + _DbStruct.dbpwd + ";Max Pool Size=512;User Instance=False;pooling=false";
                     sqldbclass.ENQCC("use msdb exec sp_delete_database_backuphistory  '" + _DbStruct.dbname.Replace("'", "''") + "'");
                     sqldbclass.ENQCC("BACKUP LOG " + _DbStruct.dbname + " to disk='" + local_FileNamepath.Replace("'", "''") + "'");
-                    // This loop has no retry limit. It repeats the send until the standby machine
-                    // confirms receipt, the socket being reconnected after any drop; the info
-                    // message goes once, after the confirmed send.
+                    // This loop has no retry limit. It repeats the info message and the send until
+                    // the standby machine confirms receipt, the socket being reconnected after any
+                    // drop.
                     while (true)
                     {
+                        //[SendSqlServerDbincrBkInfo]sqldbName[1*sp*1]path[1*sp*1]logName 
+                        //[1*sp*1]date[1*sp*1]bkDateNow
+                        TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbincrBkInfo]", "t" + dbname + "[1*sp*1]"+ remoteDbSavePath + "[1*sp*1]" + _DbStruct.logicName + "[1*sp*1]" + bkDate + "[1*sp*1]" + bkDateNow));
                         try
                         {
                             buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "while"));
@@ -568,9 +571,6 @@ public class SQLServerBackUpClass
                         LogProcess.LogProcessWork(yqname, " 备份数据库增量" + _DbStruct.dbname + "(" + _return.Replace("true", "成功") + ")!");
                         if (_return.Trim()=="true")
                         {
-                            //[SendSqlServerDbincrBkInfo]sqldbName[1*sp*1]path[1*sp*1]logName 
-                            //[1*sp*1]date[1*sp*1]bkDateNow
-                            TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbincrBkInfo]", "t" + dbname + "[1*sp*1]"+ remoteDbSavePath + "[1*sp*1]" + _DbStruct.logicName + "[1*sp*1]" + bkDate + "[1*sp*1]" + bkDateNow));
                             if (File.Exists(local_FileNamepath))
                             {
                                 try

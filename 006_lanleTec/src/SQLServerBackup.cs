@@ -94,9 +94,12 @@ public class SQLServerBackup
                       ChcekpointOp.Add(dbne.Trim());
                 }
                
-                // The name goes to the standby (bakindex, <db>.Zalvenor, [SqlServerDbCreate]) as it
-                // stands in SourceData, which is how the standby looks it up; SQLServerDBClass
-                // passes it to SQL Server as a parameter, so it needs no bracket quoting.
+                // Names starting with a character in cnn.number are bracket-quoted before use in
+                // the connection. This throws on an empty name, but blank entries were already
+                // skipped.
+                if (cnn.number.IndexOf(dbne.Substring(0, 1)) >= 0)
+                    dbne = "[" + dbne + "]";
+              
                 DbStruct dbstruct = new DbStruct(connectserver, dbuser, dbpwd, dbne);
                 dbStructList.Add(dbstruct);
             }
@@ -106,6 +109,8 @@ public class SQLServerBackup
 	{
 		string ret = "";
 		LogProcess.LogProcessWork(yqname.Trim(), "主机:" + masterip+ "正在连接备机:" + remoteip.Trim() + "...");
+		// The result is used without a null check; if ConnectNet returns null, this line or the
+		// next throws.
 		TcpClient tcpClient = this.TranClient.ConnectNet(this.remoteip.Trim(), this.port.Trim());
 		NetworkStream ns = tcpClient.Client.Connected ? tcpClient.GetStream() : null;
 		if (tcpClient.Client.Connected)

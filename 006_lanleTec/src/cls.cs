@@ -791,16 +791,6 @@ public class cnn
     }
 
     /// <summary>
-    /// 请对方建立目录([RequestFileSync])，等目录建好的一个字节确认再发下一条请求，否则两条请求会被对方一次读到
-    /// </summary>
-    public void CreateRemoteDir(System.Net.Sockets.TcpClient tcpc, System.Net.Sockets.NetworkStream Nstream, string path)
-    {
-        Public_Function buff_process = new Public_Function();
-        buff_process.Send_tcpc_Client(tcpc, 10000, FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + path));
-        buff_process.get_NS_str(Nstream, 1);
-    }
-
-    /// <summary>
     /// Tries each non-blank entry in turn and stops after the first one that changes the length of
     /// the string. A replacement of the same length does not stop the loop.
     /// </summary>

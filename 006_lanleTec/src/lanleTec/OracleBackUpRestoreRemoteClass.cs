@@ -144,7 +144,8 @@ namespace lanleTec
                         objreader.Close();
 
                         #region 查询备份完全集
-                        PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteHotBackSavePath + "\\" + returnFilepath);
+                        buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteHotBackSavePath + "\\" + returnFilepath));
+                        buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                         DirSearch(remoteDbSavePath + "\\" + returnFilepath, TcClient, Nstream, remoteDbSavePath + "\\" + returnFilepath, remoteHotBackSavePath + "\\" + returnFilepath);
                         #endregion
                     }
@@ -179,7 +180,8 @@ namespace lanleTec
                             //检查是否有相同的还原时间点
                             if (Convert.ToDateTime(timepoint[3].Trim().Replace("#", ":").Replace("@", " ")) <= TimeDetail)
                             {
-                                PublicCnn.CreateRemoteDir(TcClient, Nstream, remoteHotBackSavePath + "\\" + timepoint[3].Trim());
+                                buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteHotBackSavePath + "\\" + timepoint[3].Trim()));
+                                buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
 
                                 DirSearch(remoteDbSavePath + "\\" + timepoint[3].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + timepoint[3].Trim(), remoteHotBackSavePath + "\\" + timepoint[3].Trim());
                             }
@@ -340,7 +342,8 @@ namespace lanleTec
                         try
                         {
                             LogProcess.LogProcessWork(yqname, " 传输目录:" + d.FullName + "...");
-                            PublicCnn.CreateRemoteDir(TcClient, Nstream, d.FullName.Replace(localTimpointPath, RemoteBkPath.Trim())); //创建文件夹
+                            buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + d.FullName.Replace(localTimpointPath, RemoteBkPath.Trim()))); //创建文件夹
+                            buff_process.get_NS_str(Nstream, 1);
                             SendReturnStr = "true";
                         }
                         catch
