@@ -31,16 +31,14 @@ namespace ProcessConfig
 
             try
             {
-                // InitConfig already escapes every attribute value (SecurityElement.Escape), so
-                // the text is loaded as it came.
-                doc.LoadXml(config.Trim());
+                doc.LoadXml(filterXmlStr(config));
             }
             catch (Exception ex)
             {
                 // The new Exception keeps only the message. The original type, such as
                 // XmlException for malformed input, and its stack trace are dropped, so callers
-                // can only catch Exception. An empty string fails here in LoadXml, a null config
-                // on Trim.
+                // can only catch Exception. An empty string or a null config fails here in
+                // LoadXml.
                 throw new Exception(ex.Message);
             }
 
@@ -53,6 +51,26 @@ namespace ProcessConfig
             // null and the first read in getConfig throws NullReferenceException.
             node = root.SelectSingleNode("root");
             g = new GetType();
+        }
+
+        /// <summary>
+        /// 转义字符串内容中的特殊字符
+        /// </summary>
+        /// <param name="str">字符串内容</param>
+        private string filterXmlStr(string str)
+        {
+            // A null str is passed on as well and fails in LoadXml.
+            try
+            {
+                // InitConfig already escapes every attribute value (SecurityElement.Escape), so
+                // the text is passed on as it came; escaping it again would change every value
+                // holding & ' < > or ".
+                return str;
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace sytemex
         /// </summary>
         /// <param name="tasktype">任务类型</param>
         /// <returns>任务列表</returns>
-        public System.Collections.ArrayList getTaskList(string tasktype, string DataType)
+        public System.Collections.ArrayList getTaskList(string tasktype)
         {
             System.Collections.ArrayList listAl = new System.Collections.ArrayList();
             // On any exception, the ids matched so far are returned rather than an error.
@@ -37,10 +37,10 @@ namespace sytemex
                 {
                     iniFile = new IniFile(TaskconfigFilePath + "Task_" + paths1[i].Trim() + ".ini");
                      string tasktypes = iniFile.IniReadValue("task", "Tasktype");
-                     string datatypes = iniFile.IniReadValue("task", "Datatype");
+                     iniFile.IniReadValue("task", "Datatype");
                     // Both sides are trimmed, so stray spaces in the file or the argument still
-                    // match. 只列出本窗口数据类型的任务(SQL Server 与 MySQL 的同步任务类型都是 "1")
-                    if (tasktypes.Trim() == tasktype.Trim() && datatypes.Trim() == DataType.Trim())
+                    // match.
+                    if (tasktypes.Trim() == tasktype.Trim())
                     {
                         listAl.Add(paths1[i].Trim());
                     }
@@ -205,10 +205,15 @@ namespace sytemex
         /// <param name="DataType"></param>
         public void loadTaskDgList(DataGridView dg1, string tasktype,string DataType)
         {
-            System.Collections.ArrayList al = getTaskList(tasktype, DataType);
+            System.Collections.ArrayList al = getTaskList(tasktype);
             for (int i = 0; i < al.Count; i++)
             {
                 taskstruct desTs = getTaskStruct(al[i].ToString());
+                //只列出本窗口数据类型的任务(SQL Server 与 MySQL 的同步任务类型都是 "1")
+                if (desTs.data.Trim() != DataType.Trim())
+                {
+                    continue;
+                }
                 // Each digit is replaced on its own, so "2" shows as 数据备份 and "12" as 双机同步数据备份.
                 // The replacement text holds no digits, so later replacements never touch earlier
                 // output.

@@ -498,14 +498,29 @@ namespace sytemex
 
         private void Db_Sync_Work_Source_Form_Load(object sender, EventArgs e)
         {
-            Db_Sync_Work_info_Form.ip_items(combox_ip);
+            IniFile ini_file1 = new IniFile(Application.StartupPath + "\\system.ini");
+
+            combox_ip.Items.Clear();
+            string[] ipglist;
+            int i;
             string[] tmp_gs;
             int j;
+
+            ipglist = ini_file1.IniReadValue("system", "iplist").Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
+
+
+            for (i = 0; i < ipglist.Length; i++)
+            {
+
+                combox_ip.Items.Add(ipglist[i].Trim());
+            }
+
+
 
             if (SyncController.edit_work_name.Trim() != "")
             {
 
-                IniFile ini_file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + SyncController.edit_work_name + ".ini");
+                ini_file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + SyncController.edit_work_name + ".ini");
                 combox_ip.Text = ini_file1.IniReadValue("Master", "MasterIP");
                 textBox1.Text = ini_file1.IniReadValue("Master", "User");
                 textBox2.Text = ini_file1.IniReadValue("Master", "Pwd");
