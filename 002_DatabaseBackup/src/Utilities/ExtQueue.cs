@@ -32,6 +32,10 @@ namespace DatabaseBackup.Utilities
         /// 已经入队的缓存队列
         /// </summary>
         private System.Collections.Generic.Queue<T> queuePut = new System.Collections.Generic.Queue<T>();
+        /// <summary>
+        /// 数据队列
+        /// </summary>
+        private System.Collections.Generic.Queue<T> enQueue = new System.Collections.Generic.Queue<T>();
 
         #endregion
 

@@ -74,8 +74,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     foreach (KeyValuePair<string, string> val in dic)
                     {
                         string s = val.Value;
-                        //登记与注销监控都用去掉结尾反斜杠的路径
-                        sourcePath.Add(StringUtilities.RTrimText(s, @"\"));
+                        sourcePath.Add(s);
                         string dest;
                         // Anything that is not an existing file, including a missing path, is
                         // treated as a folder. All folders of one SID share one destination ending
@@ -99,7 +98,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     string s =(string)sourcePath[i];
                     // Each monitored path and its save path are appended together, in the same
                     // order.
-                    PublicDriverClass.MonitorPath.Add(s);
+                    PublicDriverClass.MonitorPath.Add(StringUtilities.RTrimText(s, @"\"));
                     string d= (string)destPath[i];
                     PublicDriverClass.SavePath.Add(d);
                 }
@@ -131,9 +130,10 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     // actually removed.
                     for (int m = 0; m < sourcePath.Count; m++)
                     {
-                        if (PublicDriverClass.MonitorPath.Contains(sourcePath[m]))
+                        string monitorPath = StringUtilities.RTrimText((string)sourcePath[m], @"\");
+                        if (PublicDriverClass.MonitorPath.Contains(monitorPath))
                         {
-                            PublicDriverClass.MonitorPath.Remove(sourcePath[m]);
+                            PublicDriverClass.MonitorPath.Remove(monitorPath);
                             i++;
                         }
                     }

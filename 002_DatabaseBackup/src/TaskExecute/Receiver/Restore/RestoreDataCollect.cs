@@ -344,8 +344,10 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                 throw new ArgumentNullException();
             // For example, "D:\ql\4096.ql" gives "4096.ql", and the number before the first dot
             // gives 4096; a name that is not numeric throws FormatException.
-            string tempA = StringUtilities.ExtractFilename(compareA);
-            string tempB = StringUtilities.ExtractFilename(compareB);
+            int indexA = compareA.LastIndexOfAny(new char[] { '\\', '/' }) + 1;    //+1 表示去除掉'\\'符号
+            int indexB = compareB.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
+            string tempA = compareA.Substring(indexA);
+            string tempB = compareB.Substring(indexB);
             ulong A = Convert.ToUInt64(tempA.Split('.')[0]);
             ulong B = Convert.ToUInt64(tempB.Split('.')[0]);
             if (A > B)
