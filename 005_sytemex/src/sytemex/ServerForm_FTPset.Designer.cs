@@ -150,6 +150,7 @@ namespace sytemex
             // 
             // button2
             // 
+            this.button2.Enabled = false;
             this.button2.Location = new System.Drawing.Point(385, 8);
             this.button2.Name = "button2";
             this.button2.Size = new System.Drawing.Size(75, 22);
@@ -169,6 +170,7 @@ namespace sytemex
             // 
             // txt_FTP_user_name
             // 
+            this.txt_FTP_user_name.Enabled = false;
             this.txt_FTP_user_name.Location = new System.Drawing.Point(81, 13);
             this.txt_FTP_user_name.Name = "txt_FTP_user_name";
             this.txt_FTP_user_name.Size = new System.Drawing.Size(100, 21);
@@ -176,6 +178,7 @@ namespace sytemex
             // 
             // txt_Ftp_path
             // 
+            this.txt_Ftp_path.Enabled = false;
             this.txt_Ftp_path.Location = new System.Drawing.Point(81, 88);
             this.txt_Ftp_path.Name = "txt_Ftp_path";
             this.txt_Ftp_path.Size = new System.Drawing.Size(165, 21);
@@ -201,6 +204,7 @@ namespace sytemex
             // 
             // txt_Ftp_psw
             // 
+            this.txt_Ftp_psw.Enabled = false;
             this.txt_Ftp_psw.Location = new System.Drawing.Point(81, 63);
             this.txt_Ftp_psw.Name = "txt_Ftp_psw";
             this.txt_Ftp_psw.PasswordChar = '*';
@@ -210,6 +214,7 @@ namespace sytemex
             // 
             // but_del_ftp
             // 
+            this.but_del_ftp.Enabled = false;
             this.but_del_ftp.Location = new System.Drawing.Point(385, 69);
             this.but_del_ftp.Name = "but_del_ftp";
             this.but_del_ftp.Size = new System.Drawing.Size(75, 22);
@@ -249,6 +254,7 @@ namespace sytemex
             // 
             // txt_Ftp_username
             // 
+            this.txt_Ftp_username.Enabled = false;
             this.txt_Ftp_username.Location = new System.Drawing.Point(81, 38);
             this.txt_Ftp_username.Name = "txt_Ftp_username";
             this.txt_Ftp_username.Size = new System.Drawing.Size(100, 21);
@@ -258,6 +264,7 @@ namespace sytemex
             // list_FTP
             // 
             this.list_FTP.BackColor = System.Drawing.SystemColors.Control;
+            this.list_FTP.Enabled = false;
             this.list_FTP.FormattingEnabled = true;
             this.list_FTP.ItemHeight = 12;
             this.list_FTP.Location = new System.Drawing.Point(81, 113);
