@@ -99,7 +99,6 @@ public sealed class DatabaseBackupRun : IDisposable
 
     public DatabaseBackupRun()
     {
-        // lower case: the source list is lower-cased when the task ini is read
         Root = Path.Combine(Path.GetTempPath(), "dbbackup" + Guid.NewGuid().ToString("N"));
         Source = Path.Combine(Root, "oradata");
         Target = Path.Combine(Root, "backupsets");
@@ -233,6 +232,37 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
         Assert.False(backup.RegisteredAfterStop);
         // the source folder is no longer monitored once the task stops
         Assert.False(backup.MonitoredAfterStop);
+    }
+
+    [Fact]
+    public void BackupCopiesASourceFolderWithCapitalLettersInItsPath()
+    {
+        string source = Path.Combine(backup.Root, "OraData");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(Path.Combine(source, "system01.dbf"), "system");
+        string id = "cap" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        using (BackupServerSide server = new BackupServerSide())
+        {
+            backup.WriteTaskIni(id, "2", "OrclCap[*1sp1*]" + source, server.Port,
+                DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*]0");
+            TaskServerInvoker invoker = new TaskServerInvoker(id);
+            Thread run = new Thread(invoker.Start) { IsBackground = true };
+            run.Start();
+            try
+            {
+                // the set is named by the lower-cased set name, its files come from the path as written
+                DatabaseBackupRun.WaitFor(() => Directory.GetDirectories(backup.Target, "orclcap_*")
+                    .FirstOrDefault(d => File.Exists(Path.Combine(d, "0", "system01.dbf"))));
+            }
+            finally
+            {
+                invoker.Stop();
+                Assert.True(run.Join(15000), "TaskServerInvoker.Start did not return after Stop");
+                server.WaitForConnectionsToEnd();
+                foreach (string folder in new[] { invoker.QlTempPath, invoker.TempPath })
+                    if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
+        }
     }
 
     [Fact]

@@ -98,9 +98,9 @@ namespace DatabaseBackup.TaskClass
         {
             if (!string.IsNullOrEmpty(sourceData))
             {
-                // Keys and paths are lower-cased here, so SIDs and paths in SidDictionary are
-                // lower case while RestoreNewPath keeps the original case.
-                string upperSourceData = sourceData.ToLower();
+                // Only the keys are lower-cased here, so SIDs in SidDictionary are lower case
+                // while the paths keep the case they were written in.
+                string upperSourceData = sourceData;
                 _sidDictionary = new Dictionary<string, Dictionary<string, string>>();
                 // Separators must include the square brackets. Blank pieces from leading, trailing
                 // or doubled separators are dropped.
@@ -116,7 +116,7 @@ namespace DatabaseBackup.TaskClass
                     _sourDic = StringUtilities.EncodPath(soursArray, 0);
                     // A repeated SID throws ArgumentException and leaves the dictionary partly
                     // filled.
-                    _sidDictionary.Add(keyVal[0], _sourDic);
+                    _sidDictionary.Add(keyVal[0].ToLower(), _sourDic);
                 }
             }
         }
