@@ -234,6 +234,49 @@ public class ClientJobsTests : ClientFormTests
         Assert.Equal("\\usr\\local", guide.IniReadValue("Remote", "TargetPath"));
     }
 
+    [Fact]
+    public void TheDatabaseBackupWizardTakesTheDataFolderOnTheMasterThroughThePicker()
+    {
+        StartServer();
+        StartClient();
+        Form work = Open("Db_Backup_Work_Form");
+        Click(work, "linkLabel1_LinkClicked_1");
+        Form source = Open("Oracle_Backup_Work_Source_Form");
+        Find<ComboBox>(source, "combox_ip").SelectedIndex = 0;
+        Find<TextBox>(source, "textBox3").Text = "orcl";
+        whenShown["Remote_Dir_Form"] = delegate (Form picker)
+        {
+            foreach (TreeNode drive in Find<TreeView>(picker, "treeView1").Nodes[0].Nodes)
+            {
+                if (drive.Text == "本地磁盘 ()")
+                {
+                    drive.Expand();
+                    foreach (TreeNode n in drive.Nodes) n.Checked = n.Text == "usr";
+                }
+            }
+            Find<Button>(picker, "button1").PerformClick();
+        };
+        Find<Button>(source, "button1").PerformClick();
+        Find<Button>(source, "but_next").PerformClick();
+        Form target = Open("Db_Sync_Create_Work_Remote_Form");
+        Find<ComboBox>(target, "combox_ip").SelectedIndex = 1;
+        Find<TextBox>(target, "txt_remote_path").Text = "\\tmp";
+        Find<Button>(target, "but_next").PerformClick();
+        Form info = Open("Db_Sync_Work_info_Form");
+        Find<TextBox>(info, "txt_taskname").Text = id;
+        Find<Button>(info, "but_ok").PerformClick();
+
+        // the servers read <database>[*1sp1*]<data folder>
+        Assert.Equal("orcl[*1sp1*]\\usr", new sytemex.IniFile(folder + "Task_" + id + ".ini").IniReadValue("Master", "SourceData"));
+
+        // the edit shows the database and the folder again
+        Grid("Db_Backup_Work_Form").Rows[0].Cells[0].Value = true;
+        Click(work, "linkLabel2_LinkClicked");
+        source = Open("Oracle_Backup_Work_Source_Form");
+        Assert.Equal("orcl", Find<TextBox>(source, "textBox3").Text);
+        Assert.Equal("\\usr", Find<TextBox>(source, "txt_path").Text);
+    }
+
     static List<string> Names(string dir)
     {
         List<string> names = new List<string>();
@@ -253,11 +296,16 @@ public class ClientJobsTests : ClientFormTests
         WaitFor(() => LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Count == 2);
         DataGridView dg = Grid("File_Sync_Work_Form");
         Assert.Equal("无", dg[4, 0].Value);
+        // the clicked task's properties; its detail line follows the server's lines
+        ClickFirstRow(Open("File_Sync_Work_Form"));
+        DataGridView props = (DataGridView)Open("File_Sync_Work_Form").Controls["dataGridView2"];
+        Assert.Equal("文件同步1", props[1, 0].Value);
 
         // a line the server's task logs, with the state the server holds for it
         new LogProcessCenterClass.LogProcessCenterClass().LogProcessWork("Task_" + id, "备机连接成功");
         WaitFor(() => "任务停止." == Convert.ToString(dg[4, 0].Value));
         Assert.Equal(DateTime.Now.Date, Convert.ToDateTime(dg[5, 0].Value).Date);
+        Assert.Equal("备机连接成功", props[1, 9].Value);
 
         SyncController.load_all_work_list();
         Assert.Equal(new[] { "任务停止." }, Column(Grid("SystemRunInfo_Form"), 3));

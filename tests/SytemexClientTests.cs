@@ -267,10 +267,11 @@ public class SytemexClientTests : ClientFormTests
         Find<ComboBox>(source, "combox_ip").SelectedIndex = 1;
         Find<TextBox>(source, "textBox1").Text = "root";
         Find<TextBox>(source, "textBox3").Text = "m1, m2";
+        Find<TextBox>(source, "txt_path").Text = "\\data";
         Find<Button>(source, "but_next").PerformClick();
         Assert.Equal("127.0.0.2", Guide("Master", "MasterIP", folder));
         Assert.Equal("root", Guide("Master", "User", folder));
-        Assert.Equal("m1[*1sp1*]m2[*1sp1*]", Guide("Master", "SourceData", folder));
+        Assert.Equal("m1[*1sp1*]\\data[*0sp0*]m2[*1sp1*]\\data", Guide("Master", "SourceData", folder));
         Assert.NotNull(Open("Db_Sync_Create_Work_Remote_Form"));
 
         sytemex.Db_Sync_Work_info_Form.close_all_work();

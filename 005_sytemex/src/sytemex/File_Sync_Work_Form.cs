@@ -74,6 +74,7 @@ namespace sytemex
             this.dataGridView1.RowHeadersVisible = false;
             this.dataGridView1.Size = new Size(672, 200);
             this.dataGridView1.TabIndex = 0;
+            this.dataGridView1.CellMouseClick += new DataGridViewCellMouseEventHandler(this.dataGridView1_CellMouseClick);
             // 
             // dataGridView2
             // 
@@ -117,6 +118,25 @@ namespace sytemex
             if (tasktype != null)
             {
                 new CommClass().loadTaskDgList(this.dataGridView1, tasktype, "file");
+            }
+        }
+
+        //任务属性(行的 Tag 是任务 id)；第10行详细信息由 sync_log 按第1行的任务名称填写
+        private void dataGridView1_CellMouseClick(object sender, DataGridViewCellMouseEventArgs e)
+        {
+            if (e.RowIndex >= 0)
+            {
+                IniFile ini_work = new IniFile(CommClass.TaskconfigFilePath + "Task_" + Convert.ToString(dataGridView1.Rows[e.RowIndex].Tag).Trim() + ".ini");
+                dataGridView2.Rows[0].Cells[1].Value = dataGridView1.Rows[e.RowIndex].Cells[1].Value.ToString();
+                dataGridView2.Rows[1].Cells[1].Value = ini_work.IniReadValue("Master", "MasterIP");
+                dataGridView2.Rows[2].Cells[1].Value = ini_work.IniReadValue("Master", "SourceData").Replace("[*1sp1*]", ",");
+                dataGridView2.Rows[3].Cells[1].Value = ini_work.IniReadValue("Remote", "BackUpIP");
+                dataGridView2.Rows[4].Cells[1].Value = ini_work.IniReadValue("Remote", "TargetPath");
+                dataGridView2.Rows[5].Cells[1].Value = "admin";
+                dataGridView2.Rows[6].Cells[1].Value = ini_work.IniReadValue("Task", "Createdate");
+                dataGridView2.Rows[7].Cells[1].Value = SyncController.port;
+                dataGridView2.Rows[8].Cells[1].Value = "打开";
+                dataGridView2.Rows[9].Cells[1].Value = "";
             }
         }
     }

@@ -7,7 +7,8 @@ namespace sytemex
 {
     /// <summary>
     /// 任务向导第一步(源目录)--MySQL同步，Oracle备份(Oracle_Backup_Work_Source_Form)也用它：主服务器、实例、用户、密码和
-    /// 数据库(多个用逗号分开)，下一步把 [Master] MasterIP、Instance、User、Pwd、SourceData 写入 Guide~TMP.ini，进入目标目录
+    /// 数据库(多个用逗号分开)和主服务器上的数据目录(Remote_Dir_Form)，下一步把 [Master] MasterIP、Instance、User、Pwd、
+    /// SourceData(数据库[*1sp1*]数据目录，多个数据库之间[*0sp0*]) 写入 Guide~TMP.ini，进入目标目录
     /// </summary>
     public class MySQL_Work_Source_Form : Form
     {
@@ -24,6 +25,9 @@ namespace sytemex
         private TextBox textBox2;
         private Label label7;
         private TextBox textBox3;
+        private Label label8;
+        private TextBox txt_path;
+        private Button button1;
         private Panel panel1;
         private Button but_next;
         private Button but_Cancel;
@@ -64,6 +68,9 @@ namespace sytemex
             this.textBox2 = new TextBox();
             this.label7 = new Label();
             this.textBox3 = new TextBox();
+            this.label8 = new Label();
+            this.txt_path = new TextBox();
+            this.button1 = new Button();
             this.panel1 = Db_Sync_Work_info_Form.step_line();
             this.but_next = new Button();
             this.but_Cancel = Db_Sync_Work_info_Form.cancel_button();
@@ -138,6 +145,27 @@ namespace sytemex
             this.textBox3.Name = "textBox3";
             this.textBox3.Size = new Size(400, 21);
             // 
+            // label8
+            // 
+            this.label8.AutoSize = true;
+            this.label8.Location = new Point(184, 239);
+            this.label8.Name = "label8";
+            this.label8.Text = "数据目录:";
+            // 
+            // txt_path
+            // 
+            this.txt_path.Location = new Point(262, 235);
+            this.txt_path.Name = "txt_path";
+            this.txt_path.Size = new Size(400, 21);
+            // 
+            // button1
+            // 
+            this.button1.Location = new Point(668, 234);
+            this.button1.Name = "button1";
+            this.button1.Size = new Size(75, 23);
+            this.button1.Text = "浏览...";
+            this.button1.Click += new EventHandler(this.button1_Click);
+            // 
             // but_next
             // 
             this.but_next.Location = new Point(666, 546);
@@ -164,6 +192,9 @@ namespace sytemex
             this.Controls.Add(this.textBox2);
             this.Controls.Add(this.label7);
             this.Controls.Add(this.textBox3);
+            this.Controls.Add(this.label8);
+            this.Controls.Add(this.txt_path);
+            this.Controls.Add(this.button1);
             this.Controls.Add(this.panel1);
             this.Controls.Add(this.but_next);
             this.Controls.Add(this.but_Cancel);
@@ -186,8 +217,30 @@ namespace sytemex
                 txt_sl.Text = ini_file1.IniReadValue("Master", "Instance");
                 textBox1.Text = ini_file1.IniReadValue("Master", "User");
                 textBox2.Text = ini_file1.IniReadValue("Master", "Pwd");
-                textBox3.Text = ini_file1.IniReadValue("Master", "SourceData").Replace("[*1sp1*]", ",").Trim(',');
+                string[] dbs = ini_file1.IniReadValue("Master", "SourceData").Split(new string[] { "[*0sp0*]" }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < dbs.Length; i++)
+                {
+                    string[] db_path = dbs[i].Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
+                    textBox3.Text = textBox3.Text + db_path[0] + ",";
+                    txt_path.Text = db_path.Length > 1 ? db_path[1] : txt_path.Text;
+                }
+                textBox3.Text = textBox3.Text.Trim(',');
             }
+        }
+
+        //主服务器上的数据目录
+        private void button1_Click(object sender, EventArgs e)
+        {
+            if (combox_ip.Text.Trim() == "")
+            {
+                MessageBox.Show("对不起,请选择主机IP", SyncController.appTitle.Trim());
+                return;
+            }
+            Remote_Dir_Form dir_form = new Remote_Dir_Form();
+            dir_form.combox_ip.Text = combox_ip.Text.Trim();
+            dir_form._port = SyncController.port;
+            dir_form.TargetTextBox = txt_path;
+            dir_form.ShowDialog();
         }
 
         private void but_next_Click(object sender, EventArgs e)
@@ -197,14 +250,19 @@ namespace sytemex
                 MessageBox.Show("对不起,请选择主机IP", SyncController.appTitle.Trim());
                 return;
             }
-            //数据库列表按向导的格式存放：每个名称后面带[*1sp1*]
+            if (txt_path.Text.Trim() == "")
+            {
+                MessageBox.Show("对不起,请选择主服务器的数据目录!", SyncController.appTitle.Trim());
+                return;
+            }
+            //服务端读的格式：数据库[*1sp1*]数据目录，多个数据库之间[*0sp0*]
             string db_list = "";
             string[] dbs = textBox3.Text.Split(',');
             for (int i = 0; i < dbs.Length; i++)
             {
                 if (dbs[i].Trim() != "")
                 {
-                    db_list = db_list + dbs[i].Trim() + "[*1sp1*]";
+                    db_list = db_list + (db_list == "" ? "" : "[*0sp0*]") + dbs[i].Trim() + "[*1sp1*]" + txt_path.Text.Trim();
                 }
             }
             if (db_list == "")
