@@ -253,8 +253,8 @@ public class FileBackup
                     PublicDriverClass.MonitorPath.Remove(dbpath[i].Trim());
                     PublicDriverClass.SavePath.Remove(qltmpFilePath);
                 }
-                //缓存目录的监听(Ql_File_Watcher)也在 watchers 中，一并释放
                 File_Watcher(false, dbpath);
+                Ql_File_Watcher(false, qltmpFilePath);
                 PublicDriverClass.Update();
                 LogProcess.LogProcessWork(yqname, " 已关闭缓存检测增量数据...");
             }
@@ -306,6 +306,11 @@ public class FileBackup
     }
     private void Ql_File_Watcher(bool true_false, string path)
     {
+        //关闭：开启时建立的监听已在 watchers 中，由 File_Watcher(false, ...) 一并释放
+        if (!true_false)
+        {
+            return;
+        }
         FileSystemWatcher tmpwatch = new FileSystemWatcher();
         //监听目录（缓存目录由反斜杠拼成，Mono 的监听只认本机分隔符）
         tmpwatch.Path = path.Trim().Replace('\\', Path.DirectorySeparatorChar);
@@ -652,11 +657,6 @@ public class FileBackup
                     EVTqlFile = (Path.GetFileName(EvtSendList[0].ToString()));
                 }
                 if (cnn.allbreak_Sig == 1)
-                {
-                    break;
-                }
-                //驱动记录总带文件头，长度为0是驱动刚建立还没写入的记录，下一轮再发
-                if (tmpjs.Length > 1 && File.Exists(Evttype) && new FileInfo(Evttype).Length == 0)
                 {
                     break;
                 }

@@ -4,7 +4,8 @@
 // MonitorPath[i] it writes into SavePath[i] one record in the layout the readers parse:
 //   fileName:<full source path>length:<N>offset:<O>content:<N bytes>
 // (header in GB2312). The watcher does not see which bytes a write touched, so each record carries the
-// whole file at offset 0.
+// whole file at offset 0. Each record is written whole: first under a temporary name (~<N>.tmp, which no
+// reader takes for a record), then renamed to <N>.ql, so a reader never sees a record half written.
 using System;
 using System.Collections;
 using System.IO;
@@ -100,11 +101,14 @@ namespace PublicCoreDriver
                 Array.Copy(header, record, header.Length);
                 Array.Copy(content, 0, record, header.Length, content.Length);
                 Directory.CreateDirectory(saveDir);
-                string ql = Path.Combine(saveDir, Interlocked.Increment(ref qlNumber) + ".ql");
-                using (FileStream fs = new FileStream(ql, FileMode.CreateNew, FileAccess.Write, FileShare.None))
+                // 记录整条出现：先写到读取方不认的临时名（不是 N.ql），写完再改成 N.ql
+                int number = Interlocked.Increment(ref qlNumber);
+                string tmp = Path.Combine(saveDir, "~" + number + ".tmp");
+                using (FileStream fs = new FileStream(tmp, FileMode.CreateNew, FileAccess.Write, FileShare.None))
                 {
                     fs.Write(record, 0, record.Length);
                 }
+                File.Move(tmp, Path.Combine(saveDir, number + ".ql"));
             }
             catch (Exception)
             {
