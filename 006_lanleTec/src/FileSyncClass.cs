@@ -514,7 +514,6 @@ public class FileSyncClass
     }
     private void fileWatcher1_Deleted(object sender, FileSystemEventArgs e)
     {
-        //删除后路径已不存在，这里总判为文件；备机 FileOpClass 按备机上该路径是文件还是目录删除
         if (Directory.Exists(e.FullPath.ToString().Trim()))
         {
             checkEvt("[*delete*]d" + e.FullPath.Trim());

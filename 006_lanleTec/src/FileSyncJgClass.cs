@@ -120,8 +120,6 @@ public class FileSyncJgClass
 
            
             string _reasds = Encoding.UTF8.GetString(readByte);
-            //驱动记录的文件头按系统代码页解码，与 w_ql 中按 Encoding.Default 计算的字节差一致
-            if (_reasds.IndexOf("fileName:") >= 0) _reasds = Encoding.Default.GetString(readByte);
 
             fs.Close();
             Read_c = _reasds.Trim();
