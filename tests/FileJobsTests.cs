@@ -256,6 +256,46 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
     }
 
     [Fact]
+    public void FileBackupTakesAFolderMadeWithAFileInItAndTheChangesAfterIt()
+    {
+        string src = Source("src"), tgt = servers.NewFolder("tgt");
+        servers.WriteTask("fb1d", Ini("1", src + "[*1sp1*]", FileJobServers.StandbyPort, tgt));
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "fb1d");
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fb1d");
+        Func<string, bool> received = head => Directory.GetFiles(tgt, "*.ql").Any(f => File.ReadAllText(f).StartsWith(head));
+        try
+        {
+            Tree.AssertMirrors(src, tgt, "bakindex");
+            // mkdir newdir && echo x > newdir/f.txt while both sides pause, so that the master queues the
+            // driver's record of the file before it numbers its own record of the folder, and the standby
+            // finds both records when it goes on
+            Assert.Equal("suspend", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestYqStateServer]", "fb1d[1*sp*1]suspend"));
+            Assert.Equal("suspend", FileJobServers.Ask(FileJobServers.StandbyPort, "[RequestYqStateServer]", "fb1d[1*sp*1]suspend"));
+            Directory.CreateDirectory(Path.Combine(src, "newdir"));
+            Thread.Sleep(300);
+            File.WriteAllText(Path.Combine(src, "newdir", "f.txt"), "x\n");
+            Assert.True(Tree.WaitFor(() => Directory.GetFiles(Path.Combine(servers.Master, "log", "fb1d"), "*.ql").Length > 0));
+            Assert.Equal("start", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestYqStateServer]", "fb1d[1*sp*1]start"));
+            Assert.True(Tree.WaitFor(() => received("[*create*]d") && received("fileName:")));
+            Assert.Equal("start", FileJobServers.Ask(FileJobServers.StandbyPort, "[RequestYqStateServer]", "fb1d[1*sp*1]start"));
+            Tree.AssertMirrors(src, tgt, "bakindex");
+            // and a later change to another file comes through
+            File.AppendAllText(Path.Combine(src, "a.txt"), "more\n");
+            Tree.AssertMirrors(src, tgt, "bakindex");
+
+            FileJobServers.StopTask("fb1d");
+            FileJobServers.AssertEnded(master);
+            FileJobServers.AssertEnded(standby);
+        }
+        finally
+        {
+            FileJobServers.StopTask("fb1d");
+            master.Close();
+            standby.Close();
+        }
+    }
+
+    [Fact]
     public void FileBackupType2KeepsASetPerSourceAndTheRestorePutsItBack()
     {
         string srcA = Source("docs"), srcB = servers.NewFolder("pics"), tgt = servers.NewFolder("sets");
