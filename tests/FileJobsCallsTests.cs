@@ -165,6 +165,44 @@ public partial class FileJobsTests
     }
 
     [Fact]
+    public void PointInTimeRestoreBeforeEverySetSendsNoSet()
+    {
+        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
+        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t1.AddDays(1));
+        string site = servers.NewFolder("site"), restore = Path.Combine(site, "docs");
+        Directory.CreateDirectory(restore);
+        LocalTask("pit", PointInTimeTask(sets, restore, t1.AddDays(-1), t1));
+
+        new Side(() => new FileBackUpRestoreRemoteClass("pit").DoWork()).EndsCleanly("the job");
+
+        // nothing but the end mark, and no set or index of the store beside the restore folder
+        Assert.Equal("/docs-end-restore=end", Tree.Of(restore));
+        Assert.Equal(new[] { "docs", "pit" }, Directory.GetFileSystemEntries(site).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+    }
+
+    [Fact]
+    public void PointInTimeRestoreSendsTheRestOfAFolderPastAFileItCannotRead()
+    {
+        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
+        var t2 = t1.AddDays(1);
+        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t2);
+        string set = Path.Combine(sets, "docs-" + T(t2));
+        for (int i = 0; i < 3; i++)
+            File.WriteAllText(Path.Combine(set, "f" + i + ".txt"), "f" + i);
+        string restore = Path.Combine(servers.NewFolder("site"), "docs");
+        Directory.CreateDirectory(restore);
+        LocalTask("pit", PointInTimeTask(sets, restore, t2, t1));
+
+        // the first file of the set's folder is held open by another writer
+        string locked = Directory.GetFiles(set)[0];
+        using (new FileStream(locked, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            new Side(() => new FileBackUpRestoreRemoteClass("pit").DoWork()).EndsCleanly("the job");
+
+        File.Delete(locked);
+        Assert.Equal(Tree.Of(set), Tree.Of(restore).Replace("/docs-end-restore=end\n", ""));
+    }
+
+    [Fact]
     public void AFileBackupWithNoStandbyEndsAndMarksTheTaskStopped()
     {
         LocalTask("nostandby", Ini("1", Source("lonely"), 19702, servers.NewFolder("none")));
