@@ -480,6 +480,38 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void ADatabaseBackupRestoreThatIsRefusedOrEndsLogsTheErrorAndStopsTheTask()
+    {
+        // a set (DatabaseBackup's layout) whose last change lies a day before the chosen point
+        string sets = NewDir("sets"), restore = NewDir("restore");
+        DateTime full = DateTime.Now.AddDays(-2);
+        string set = "mysqldb_" + full.ToString("yyyyMMddHHmmss");
+        Directory.CreateDirectory(Path.Combine(sets, set, "0"));
+        Directory.CreateDirectory(Path.Combine(sets, set, "ql_index"));
+        File.WriteAllText(Path.Combine(sets, set, "0", "ibdata1"), "mysql data");
+        File.WriteAllText(Path.Combine(sets, "mysqldb_index.index"), full.ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]" + set + "[*1sp1*]0[*2sp2*]" + restore + "\r\n");
+        File.WriteAllText(Path.Combine(sets, set, "ql_index", "ql_index.index"), full.AddMinutes(1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1.ql\r\n");
+        WriteTask("3", "mysql", "mysqldb[*1sp1*]" + restore, sets, DatabaseJobsServer.Port,
+            "IntervalPattern=" + Past(3) + "[*1sp1*]5[*2sp2*]" + Past(1));
+        File.WriteAllText(Path.Combine(other.Dir, "rlog"), "");
+        string log = Path.Combine(other.Dir, "qz_log.log");
+
+        // refused: the error is logged and the task stops
+        DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+        Assert.True(DatabaseJobs.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains(task + " 发生错误:欲恢复的数据不存在"), 20), "the refusal was not logged");
+        Assert.True(DatabaseJobs.WaitFor(() => DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task) == "stop", 10), "the refused restore did not stop");
+
+        // started again for the set's own time, the restore brings the set back and stops
+        File.Delete(Path.Combine(sets, set, "ql_index", "ql_index.index"));
+        WriteTask("3", "mysql", "mysqldb[*1sp1*]" + restore, sets, DatabaseJobsServer.Port,
+            "IntervalPattern=" + Past(3) + "[*1sp1*]5[*2sp2*]" + full.ToString("yyyy-MM-dd HH:mm:ss"));
+        DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+        Assert.True(DatabaseJobs.WaitFor(() => File.Exists(Path.Combine(restore, "ibdata1")), 20), "the set was not restored");
+        Assert.True(DatabaseJobs.WaitFor(() => DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task) == "stop", 10), "the finished restore did not stop");
+        Assert.Equal("mysql data", File.ReadAllText(Path.Combine(restore, "ibdata1")));
+    }
+
+    [Fact]
     public void SqlServerPointInTimeRestoreSendsTheBackupsUpToThePointBackToTheMaster()
     {
         // the backups as the scheduled SQL Server backup and the server's notices laid them out

@@ -539,25 +539,28 @@ using lanleTec;
                 sr.BackUpWork();
             }
             //oracle 定时备份、时间点恢复
-            if (Datatype.Trim() == "oracle" && Tasktype == "2")
+            if (Datatype.Trim() == "oracle" && Tasktype == "2" && IntervalPattern.Trim() != "")
             {
                 YqListProcess(Yqname, "start");
                 YqState(Yqname, "t");
                 OracleBackUpClass ob = new OracleBackUpClass(Yqname.Trim());
                 ob.BackUpWork();
             }
-            if (Datatype.Trim() == "oracle" && Tasktype == "3")
+            if (Datatype.Trim() == "oracle" && Tasktype == "3" && IntervalPattern.Trim() != "")
             {
                 YqListProcess(Yqname, "start");
                 OracleBackUpRestoreClass orc = new OracleBackUpRestoreClass(Yqname.Trim());
                 orc.BackUpWork();
             }
-            //其他数据类型的数据库备份、恢复(DatabaseBackup)，备份服务器端由 oraclebackupconnect 命令启动
-            if (Datatype.Trim() != "" && Datatype.Trim() != "mssql" && Datatype.Trim() != "file" && Datatype.Trim() != "oracle" && (Tasktype == "2" || Tasktype == "3"))
+            //其他数据类型及不设时间周期的 oracle 数据库备份、恢复(DatabaseBackup)，备份服务器端由 oraclebackupconnect 命令启动
+            if (Datatype.Trim() != "" && Datatype.Trim() != "mssql" && Datatype.Trim() != "file" && (Datatype.Trim() != "oracle" || IntervalPattern.Trim() == "") && (Tasktype == "2" || Tasktype == "3"))
             {
                 YqListProcess(Yqname, "start");
                 YqState(Yqname, "t");
                 DatabaseBackup.TaskExecute.Invoker.TaskServerInvoker ts = new DatabaseBackup.TaskExecute.Invoker.TaskServerInvoker(Yqname.Trim());
+                //任务完成或出错时记日志并停止任务
+                ts.Completed += delegate { if (Tasktype == "3") { RequestYqStateServer(Yqname, "stop"); YqState(Yqname, "f"); } };
+                ts.OccurError += delegate(object sender, DatabaseBackup.TaskExecute.Base.TaskExceptionArgs e) { cnn.write_log("引擎:" + Yqname.Trim() + " 发生错误:" + e.Exception.Message); if (e.ToAbort) { RequestYqStateServer(Yqname, "stop"); YqState(Yqname, "f"); } };
                 ts.Start();
             }
 
@@ -588,18 +591,32 @@ using lanleTec;
                 FileBackup sb = new FileBackup(Yqname);
                 sb.DoWork();
             }
-            if (Datatype.Trim() == "file" && Tasktype == "2")
+            if (Datatype.Trim() == "file" && Tasktype == "2" && IntervalPattern.Trim() == "")
             {
                 YqListProcess(Yqname, "start");
                 YqState(Yqname, "t");
                 FileBackup sb = new FileBackup(Yqname);
                 sb.DoWork();
             }
-            if (Datatype.Trim() == "file" && Tasktype == "3")
+            if (Datatype.Trim() == "file" && Tasktype == "3" && IntervalPattern.Trim() == "")
             {
                 YqListProcess(Yqname, "start");
                 FileRestore sr = new FileRestore(Yqname);
                 sr.DoWork();
+            }
+            //文件定时备份、时间点恢复
+            if (Datatype.Trim() == "file" && Tasktype == "2" && IntervalPattern.Trim() != "")
+            {
+                YqListProcess(Yqname, "start");
+                YqState(Yqname, "t");
+                FileBackUpClass fb = new FileBackUpClass(Yqname.Trim());
+                fb.BackUpWork();
+            }
+            if (Datatype.Trim() == "file" && Tasktype == "3" && IntervalPattern.Trim() != "")
+            {
+                YqListProcess(Yqname, "start");
+                FileBackUpRestoreClass fr = new FileBackUpRestoreClass(Yqname.Trim());
+                fr.BackUpWork();
             }
         }
         #endregion
@@ -638,14 +655,14 @@ using lanleTec;
                 sr.DoWork();
             }
             //oracle 定时备份、时间点恢复(备机把备份集传回主机)
-            if (Datatype.Trim() == "oracle" && Tasktype == "2")
+            if (Datatype.Trim() == "oracle" && Tasktype == "2" && IntervalPattern.Trim() != "")
             {
                 YqListProcess(Yqname, "start");
                 YqState(Yqname, "t");
                 OracleBackUpClassRemoteClass ob = new OracleBackUpClassRemoteClass(Yqname.Trim());
                 ob.DoWork();
             }
-            if (Datatype.Trim() == "oracle" && Tasktype == "3")
+            if (Datatype.Trim() == "oracle" && Tasktype == "3" && IntervalPattern.Trim() != "")
             {
                 YqListProcess(Yqname, "start");
                 OracleBackUpRestoreRemoteClass orc = new OracleBackUpRestoreRemoteClass(Yqname.Trim());
@@ -681,18 +698,32 @@ using lanleTec;
                 FileBackupRemote sb = new FileBackupRemote(Yqname);
                 sb.DoWork();
             }
-            if (Datatype.Trim() == "file" && Tasktype == "2")
+            if (Datatype.Trim() == "file" && Tasktype == "2" && IntervalPattern.Trim() == "")
             {
                 YqListProcess(Yqname, "start");
                 YqState(Yqname, "t");
                 FileBackupRemote sb = new FileBackupRemote(Yqname);
                 sb.DoWork();
             }
-            if (Datatype.Trim() == "file" && Tasktype == "3")
+            if (Datatype.Trim() == "file" && Tasktype == "3" && IntervalPattern.Trim() == "")
             {
                 YqListProcess(Yqname, "start");
                 FileRestoreRemote sr = new FileRestoreRemote(Yqname);
                 sr.DoWork();
+            }
+            //文件定时备份、时间点恢复(备机把备份集传回主机)
+            if (Datatype.Trim() == "file" && Tasktype == "2" && IntervalPattern.Trim() != "")
+            {
+                YqListProcess(Yqname, "start");
+                YqState(Yqname, "t");
+                FileBackUpRemoteClass fb = new FileBackUpRemoteClass(Yqname.Trim());
+                fb.DoWork();
+            }
+            if (Datatype.Trim() == "file" && Tasktype == "3" && IntervalPattern.Trim() != "")
+            {
+                YqListProcess(Yqname, "start");
+                FileBackUpRestoreRemoteClass fr = new FileBackUpRestoreRemoteClass(Yqname.Trim());
+                fr.DoWork();
             }
         }
         /// <summary>
