@@ -10,9 +10,9 @@ using Xunit;
 using static Tree;
 
 /// <summary>
-/// The scheduled backup and the point-in-time restore, which no command starts: their public
-/// calls, run here as the dispatcher runs a job (state "start", then the call), against the
-/// running servers. And the master's file copy when the standby drops the connection.
+/// The scheduled backup and the point-in-time restore (file tasks with IntervalPattern), started
+/// by the client's commands on the running servers. And the master's file copy when the standby
+/// drops the connection, run here as the dispatcher runs a job (state "start", then the call).
 /// </summary>
 public partial class FileJobsTests
 {
@@ -54,17 +54,17 @@ public partial class FileJobsTests
             Directory.CreateDirectory(Path.Combine(tgt, head + "-" + T(old[i])));
             File.AppendAllText(Path.Combine(tgt, head + "-index"), head + "[1*sp*1]" + tgt + "[1*sp*1]" + tgt + "/" + T(old[i]) + "[1*sp*1]" + T(old[i]) + "[1*sp*1]fbk[1*sp*1]/old/" + head + "\n");
         }
-        servers.WriteTask("fbk", "[Task]\nDatatype=file\nBackupSetManagePattern=1[*1sp1*]0[*1sp1*]0[*2sp2*]2\n[Remote]\nTargetPath=" + tgt + "\n");
-        // schedule type 5: one run, started a minute ago; backup pattern 1: full sets only
-        LocalTask("fbk", Ini("1", docs + "[*1sp1*]" + pics, FileJobServers.StandbyPort, tgt).Replace("[Task]\n",
-            "[Task]\nIntervalPattern=" + DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]5[*2sp2*][*2sp2*]\nBackUpPattern=1\n"));
+        // schedule type 5: one run, started a minute ago; backup pattern 1: full sets only; two sets are kept
+        servers.WriteTask("fbk", Ini("2", docs + "[*1sp1*]" + pics, FileJobServers.StandbyPort, tgt).Replace("[Task]\n",
+            "[Task]\nIntervalPattern=" + DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]5[*2sp2*][*2sp2*]\nBackUpPattern=1\n" +
+            "BackupSetManagePattern=1[*1sp1*]0[*1sp1*]0[*2sp2*]2\n"));
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "fbk");
         // the standby side of the scheduled backup only waits for the stop
-        var standbySide = new Thread(() => new FileBackUpRemoteClass("fbk").DoWork()) { IsBackground = true };
-        standbySide.Start();
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fbk");
         try
         {
-            new Side(() => new FileBackUpClass("fbk").BackUpWork()).EndsCleanly("the job");
-            Assert.True(standbySide.Join(10000));
+            FileJobServers.AssertEnded(master);
+            FileJobServers.AssertEnded(standby);
 
             foreach (string src in new[] { docs, pics })
             {
@@ -79,13 +79,14 @@ public partial class FileJobsTests
                     Directory.GetDirectories(tgt, head + "-*").Select(Path.GetFileName).OrderBy(n => n).ToArray());
             }
             // the run stops the task on both sides
-            Assert.Equal("stop", new PublicServerClass().GetYqState("fbk"));
+            Assert.Equal("stop", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestGetYqState]", "fbk"));
             Assert.Equal("stop", FileJobServers.Ask(FileJobServers.StandbyPort, "[RequestGetYqState]", "fbk"));
         }
         finally
         {
-            new PublicServerClass().YqListProcess("fbk", "stop");
-            Clean("fbk");
+            FileJobServers.StopTask("fbk");
+            master.Close();
+            standby.Close();
         }
     }
 
@@ -116,7 +117,7 @@ public partial class FileJobsTests
 
     private string PointInTimeTask(string sets, string restore, DateTime at, DateTime full)
     {
-        return "[Task]\nDatatype=file\nBackUpPattern=2\nIntervalPattern=docs-" + at.ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*]" +
+        return "[Task]\nDatatype=file\nTasktype=3\nBackUpPattern=2\nIntervalPattern=docs-" + at.ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*]" +
             full.ToString("yyyy-MM-dd HH:mm:ss") + "</src/docs>\n[Master]\nMasterIP=127.0.0.1\nSourceData=" + restore +
             "\n[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + FileJobServers.MasterPort + "\nTargetPath=" + sets + "\n";
     }
@@ -128,24 +129,25 @@ public partial class FileJobsTests
         string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t1.AddDays(1));
         string restore = Path.Combine(servers.NewFolder("site"), "docs");
         Directory.CreateDirectory(restore);
-        LocalTask("pit", PointInTimeTask(sets, restore, t1.AddMinutes(15), t1));
-
+        servers.WriteTask("pit", PointInTimeTask(sets, restore, t1.AddMinutes(15), t1));
+        // the master waits for the sets; the standby that holds them sends them to the master's server
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "pit");
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "pit");
         try
         {
-            // the standby that holds the sets sends them to the master's server
-            new Side(() => new FileBackUpRestoreRemoteClass("pit").DoWork()).EndsCleanly("the job");
-            Assert.True(File.Exists(Path.Combine(restore, "docs-end-restore")));
+            FileJobServers.AssertEnded(standby);
             // the master applies the increments before the chosen time to the full set
-            new PublicServerClass().YqListProcess("pit", "start");
-            new Side(() => new FileBackUpRestoreClass("pit").BackUpWork()).EndsCleanly("the job");
+            FileJobServers.AssertEnded(master);
 
             Assert.Equal("/a.txt=a changed\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
             Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(restore), "pit")));
-            Assert.Equal("stop", new PublicServerClass().GetYqState("pit"));
+            Assert.Equal("stop", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestGetYqState]", "pit"));
         }
         finally
         {
-            Clean("pit");
+            FileJobServers.StopTask("pit");
+            master.Close();
+            standby.Close();
         }
     }
 
@@ -157,9 +159,10 @@ public partial class FileJobsTests
         string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t2);
         string restore = Path.Combine(servers.NewFolder("site"), "docs");
         Directory.CreateDirectory(restore);
-        LocalTask("pit", PointInTimeTask(sets, restore, t2, t1));
+        servers.WriteTask("pit2", PointInTimeTask(sets, restore, t2, t1));
 
-        new Side(() => new FileBackUpRestoreRemoteClass("pit").DoWork()).EndsCleanly("the job");
+        // the sending side alone: the set and the end marker arrive in the restore folder
+        FileJobServers.AssertEnded(FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "pit2"));
 
         Assert.Equal("/a.txt=a at " + T(t2) + "\n/docs-end-restore=end\n/sub/\n/sub/b.txt=b at " + T(t2), Tree.Of(restore));
     }
