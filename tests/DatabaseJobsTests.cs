@@ -512,6 +512,44 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void AnOracleBackupWithoutASchedulePutsTheDataFolderIntoTheStandbysTargetAndFollowsItsChanges()
+    {
+        string src = NewDir("oradata"), sets = NewDir("sets");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "users table space");
+        File.WriteAllText(Path.Combine(src, "control01.ctl"), "control file");
+        // the task as the client's wizard writes it: no IntervalPattern, SourceData <name>[*1sp1*]<data folder>,
+        // BackUpPort the server port (SyncController.port)
+        string ini = "[Task]\nTaskName=" + task + "\nTasktype=2\nDatatype=oracle\n"
+            + "[Master]\nMasterIP=127.0.0.1\nSourceData=orcl[*1sp1*]" + src + "\n"
+            + "[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + DatabaseJobsServer.Port + "\nTargetPath=" + sets + "\n";
+        File.WriteAllText(here.Folder + task + ".ini", ini);
+        File.WriteAllText(other.Tasks + task + ".ini", ini);
+
+        // the standby's start starts nothing; the master's invoker starts the standby's side itself
+        Assert.Equal("", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestJgServerStart]", task));
+        var log = new JobLog(here.Port);
+        DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+        string set = null;
+        Assert.True(DatabaseJobs.WaitFor(() => (set = Directory.GetDirectories(sets, "orcl_*").FirstOrDefault(d =>
+            File.Exists(Path.Combine(d, "0", "users01.dbf")) && File.ReadAllText(Path.Combine(d, "0", "users01.dbf")) == "users table space"
+            && File.Exists(Path.Combine(d, "0", "control01.ctl")))) != null, 30), "no backup set");
+
+        // a change of the data file arrives as the driver's record in the set
+        File.AppendAllText(Path.Combine(src, "users01.dbf"), ", changed");
+        Assert.True(DatabaseJobs.WaitFor(() => Directory.Exists(Path.Combine(set, "ql_index")) && Directory.GetFiles(Path.Combine(set, "ql_index"), "*.ql", SearchOption.AllDirectories)
+            .Any(ql => Encoding.ASCII.GetString(DatabaseJobs.QlContent(ql) ?? new byte[0]) == "users table space, changed"), 30), "the change did not arrive");
+
+        Assert.Equal("start", DatabaseJobs.Ask(here.Port, "[RequestGetYqState]", task));
+        Assert.DoesNotContain("启动任务:" + task + "发生错误", log.Text);
+        log.Dispose();
+        // the client's stop, sent to both servers
+        Assert.Equal("stop", DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop"));
+        Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop"));
+        Assert.True(DatabaseJobs.WaitFor(() => DatabaseBackup.TaskExecute.TaskExecuteManager.GetInvoker(task) == null, 10), "the invoker still runs");
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+
+    [Fact]
     public void SqlServerPointInTimeRestoreSendsTheBackupsUpToThePointBackToTheMaster()
     {
         // the backups as the scheduled SQL Server backup and the server's notices laid them out

@@ -197,7 +197,7 @@ namespace DatabaseBackup.TaskExecute.Invoker
                 netSendData.Start();//启动网络传送线程
 
                 //为当前时间任务设定最后一次执行的时间
-                TaskInstance.Task.IntervalPattern.LastTime = DateTime.Now;
+                if (TaskInstance.Task.IntervalPattern != null) TaskInstance.Task.IntervalPattern.LastTime = DateTime.Now;
                 StartTimer(mre);//启动计时器
             }
 
