@@ -480,6 +480,76 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void ADatabaseBackupRestoreThatIsRefusedOrEndsLogsTheErrorAndStopsTheTask()
+    {
+        // a set (DatabaseBackup's layout) whose last change lies a day before the chosen point
+        string sets = NewDir("sets"), restore = NewDir("restore");
+        DateTime full = DateTime.Now.AddDays(-2);
+        string set = "mysqldb_" + full.ToString("yyyyMMddHHmmss");
+        Directory.CreateDirectory(Path.Combine(sets, set, "0"));
+        Directory.CreateDirectory(Path.Combine(sets, set, "ql_index"));
+        File.WriteAllText(Path.Combine(sets, set, "0", "ibdata1"), "mysql data");
+        File.WriteAllText(Path.Combine(sets, "mysqldb_index.index"), full.ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]" + set + "[*1sp1*]0[*2sp2*]" + restore + "\r\n");
+        File.WriteAllText(Path.Combine(sets, set, "ql_index", "ql_index.index"), full.AddMinutes(1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1.ql\r\n");
+        WriteTask("3", "mysql", "mysqldb[*1sp1*]" + restore, sets, DatabaseJobsServer.Port,
+            "IntervalPattern=" + Past(3) + "[*1sp1*]5[*2sp2*]" + Past(1));
+        File.WriteAllText(Path.Combine(other.Dir, "rlog"), "");
+        string log = Path.Combine(other.Dir, "qz_log.log");
+
+        // refused: the error is logged and the task stops
+        DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+        Assert.True(DatabaseJobs.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains(task + " 发生错误:欲恢复的数据不存在"), 20), "the refusal was not logged");
+        Assert.True(DatabaseJobs.WaitFor(() => DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task) == "stop", 10), "the refused restore did not stop");
+
+        // started again for the set's own time, the restore brings the set back and stops
+        File.Delete(Path.Combine(sets, set, "ql_index", "ql_index.index"));
+        WriteTask("3", "mysql", "mysqldb[*1sp1*]" + restore, sets, DatabaseJobsServer.Port,
+            "IntervalPattern=" + Past(3) + "[*1sp1*]5[*2sp2*]" + full.ToString("yyyy-MM-dd HH:mm:ss"));
+        DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+        Assert.True(DatabaseJobs.WaitFor(() => File.Exists(Path.Combine(restore, "ibdata1")), 20), "the set was not restored");
+        Assert.True(DatabaseJobs.WaitFor(() => DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task) == "stop", 10), "the finished restore did not stop");
+        Assert.Equal("mysql data", File.ReadAllText(Path.Combine(restore, "ibdata1")));
+    }
+
+    [Fact]
+    public void AnOracleBackupWithoutASchedulePutsTheDataFolderIntoTheStandbysTargetAndFollowsItsChanges()
+    {
+        string src = NewDir("oradata"), sets = NewDir("sets");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "users table space");
+        File.WriteAllText(Path.Combine(src, "control01.ctl"), "control file");
+        // the task as the client's wizard writes it: no IntervalPattern, SourceData <name>[*1sp1*]<data folder>,
+        // BackUpPort the server port (SyncController.port)
+        string ini = "[Task]\nTaskName=" + task + "\nTasktype=2\nDatatype=oracle\n"
+            + "[Master]\nMasterIP=127.0.0.1\nSourceData=orcl[*1sp1*]" + src + "\n"
+            + "[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + DatabaseJobsServer.Port + "\nTargetPath=" + sets + "\n";
+        File.WriteAllText(here.Folder + task + ".ini", ini);
+        File.WriteAllText(other.Tasks + task + ".ini", ini);
+
+        // the standby's start starts nothing; the master's invoker starts the standby's side itself
+        Assert.Equal("", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestJgServerStart]", task));
+        var log = new JobLog(here.Port);
+        DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+        string set = null;
+        Assert.True(DatabaseJobs.WaitFor(() => (set = Directory.GetDirectories(sets, "orcl_*").FirstOrDefault(d =>
+            File.Exists(Path.Combine(d, "0", "users01.dbf")) && File.ReadAllText(Path.Combine(d, "0", "users01.dbf")) == "users table space"
+            && File.Exists(Path.Combine(d, "0", "control01.ctl")))) != null, 30), "no backup set");
+
+        // a change of the data file arrives as the driver's record in the set
+        File.AppendAllText(Path.Combine(src, "users01.dbf"), ", changed");
+        Assert.True(DatabaseJobs.WaitFor(() => Directory.Exists(Path.Combine(set, "ql_index")) && Directory.GetFiles(Path.Combine(set, "ql_index"), "*.ql", SearchOption.AllDirectories)
+            .Any(ql => Encoding.ASCII.GetString(DatabaseJobs.QlContent(ql) ?? new byte[0]) == "users table space, changed"), 30), "the change did not arrive");
+
+        Assert.Equal("start", DatabaseJobs.Ask(here.Port, "[RequestGetYqState]", task));
+        Assert.DoesNotContain("启动任务:" + task + "发生错误", log.Text);
+        log.Dispose();
+        // the client's stop, sent to both servers
+        Assert.Equal("stop", DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop"));
+        Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop"));
+        Assert.True(DatabaseJobs.WaitFor(() => DatabaseBackup.TaskExecute.TaskExecuteManager.GetInvoker(task) == null, 10), "the invoker still runs");
+        Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
+    }
+
+    [Fact]
     public void SqlServerPointInTimeRestoreSendsTheBackupsUpToThePointBackToTheMaster()
     {
         // the backups as the scheduled SQL Server backup and the server's notices laid them out
