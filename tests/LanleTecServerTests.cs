@@ -100,6 +100,56 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
         return dir;
     }
 
+    /// <summary>lanleTec.exe under mono-service (as the README starts it) in a new folder, on a free port.</summary>
+    private Process StartService(out string dir, out int port)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        dir = NewFolder("service");
+        Process p = FileJobServers.Start(dir, port);
+        Assert.Equal(dir, FileJobServers.Ask(port, "[RequestHostAppPath]", ""));
+        return p;
+    }
+
+    [Fact]
+    public void AFreshServiceMakesTheLogFolderItsLogLinesGoTo()
+    {
+        Process p = StartService(out string dir, out int port);
+        try
+        {
+            Assert.True(Directory.Exists(Path.Combine(dir, "log")));
+        }
+        finally
+        {
+            p.Kill();
+            p.WaitForExit(10000);
+        }
+    }
+
+    [Fact]
+    public void StoppingTheServiceEndsItWhileALogViewerIsConnected()
+    {
+        Process p = StartService(out string dir, out int port);
+        try
+        {
+            using (var viewer = FileJobServers.Connect(port))
+            {
+                // the client's log viewer: [RequestSystemLog] labelled "t", the connection stays open
+                LanleTecServer.Send(viewer, "[RequestSystemLog]", "t");
+                Thread.Sleep(1000);
+                Process.Start("kill", p.Id.ToString()).WaitForExit();
+                Assert.True(p.WaitForExit(15000), "the service did not end while a log viewer was connected");
+            }
+        }
+        finally
+        {
+            if (!p.HasExited) p.Kill();
+            p.WaitForExit(10000);
+        }
+    }
+
     [Fact]
     public void ConnectionChecksAnswerAndLabelFClosesTheConnection()
     {

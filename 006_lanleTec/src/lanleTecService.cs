@@ -25,6 +25,7 @@ namespace lanleTec
                 TaskStateClass.TaskconfigFilePath = path.Trim();
                 PublicServerClass.TaskconfigFilePath = path.Trim();
             }
+            System.IO.Directory.CreateDirectory(System.Windows.Forms.Application.StartupPath + "\\log");
             TaskListen tl = new TaskListen(Convert.ToInt32(port == null || port.Trim() == "" ? "9008" : port.Trim()));
             Thread thd = new Thread(new ThreadStart(tl.TaskListenWork));
             thd.IsBackground = true;
@@ -35,6 +36,8 @@ namespace lanleTec
         {
             cnn.allbreak_Sig = 1;
             TaskListen.TaskListenStop();
+            foreach (System.Net.Sockets.TcpClient tc in LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.ToArray())
+                tc.Close();
         }
 
         static void Main()
