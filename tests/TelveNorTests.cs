@@ -133,6 +133,67 @@ public class TelveNorTests : IDisposable
         listener.Stop();
     }
 
+    /// <summary>
+    /// The test plays the standby of a master started as the server starts it (MasterClass): it
+    /// accepts the start and takes the full copy as the standby does, with SendFileOp, but only into tgt.
+    /// </summary>
+    TcpClient FullCopy(string datatype, string service, int files)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        WriteIni(datatype, service, ((IPEndPoint)listener.LocalEndpoint).Port);
+        var master = new Side(() => new MasterClass(id));
+        TcpClient standby = listener.AcceptTcpClient();
+        listener.Stop();
+        standby.ReceiveTimeout = 10000;
+        string received = "";
+        while (!received.Contains("</config>"))
+            received += new Public_Function().get_NS_str(standby.GetStream(), 10000);
+        PublicClass pc = new PublicClass();
+        var ph = new ProtocolHandler(ref pc, id);
+        ph.sendProtocol(standby, new InitConfig(new SuccessArgs { Title = TitleType.Sccess }).ToString());
+        for (int i = 0; i < files; i++)
+        {
+            InitConfig ic = ph.receiveProtocol(standby, 10000);
+            Assert.Equal(TitleType.SendFile, ic.Title);
+            Assert.True(ic.TargetPath.StartsWith(Win(tgt)), "sent to " + ic.TargetPath);
+            string err = "";
+            Assert.True(new SendFileOp().ReceiveFile(standby, standby.GetStream(), ref err), err);
+            ph.sendProtocol(standby, new InitConfig(new SuccessArgs { Title = TitleType.Sccess, Belong = TitleType.SendFile }).ToString());
+        }
+        master.EndsCleanly("the master");
+        return standby;
+    }
+
+    [Theory]
+    [InlineData("oracle", "orcl")]
+    [InlineData("mssql", "mssqlserver")]
+    [InlineData("mysql", "MySQL")]
+    [InlineData("db2", "DB2")]
+    public void AFileInASubfolderOfTheDataFolderGoesIntoThatSubfolderOfTheTarget(string datatype, string service)
+    {
+        Directory.CreateDirectory(Path.Combine(src, "sub"));
+        File.WriteAllText(Path.Combine(src, "sub", "undo01.dbf"), "undo");
+        FullCopy(datatype, service, 1).Close();
+        Assert.Equal("undo", File.ReadAllText(Path.Combine(tgt, "sub", "undo01.dbf")));
+    }
+
+    [Theory]
+    [InlineData("oracle", "orcl")]
+    [InlineData("mssql", "mssqlserver")]
+    [InlineData("mysql", "MySQL")]
+    [InlineData("db2", "DB2")]
+    public void StoppingTheMasterClosesItsConnectionToTheStandby(string datatype, string service)
+    {
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "data");
+        using (TcpClient standby = FullCopy(datatype, service, 1))
+        {
+            new TaskStateClass().SetTaskRequestState(id, "stop");
+            standby.ReceiveTimeout = 15000;
+            Assert.Equal(0, standby.GetStream().Read(new byte[4], 0, 4));
+        }
+    }
+
     [Fact]
     public void TheStandbyTakesTheFullCopyThenMergesTheDriversRecordsAndOneAtAnOffset()
     {

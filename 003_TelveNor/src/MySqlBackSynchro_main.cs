@@ -538,7 +538,7 @@ namespace TelveNor
                 // Rebuilds the relative path from the root. For example, root D:\data and file
                 // folder D:\data\db1 give subPath "\db1", so the target becomes targetPath\db1.
                 string subPath = dictoryPath.Remove(0, oldSourceDirPath.TrimEnd('\\').Length);
-                string _targetPath = Path.Combine(targetPath, subPath.TrimStart('\\'));
+                string _targetPath = Path.Combine(targetPath, subPath.TrimStart('\\', '/'));
 
                 gr = sendFileStart(ref tc, file.FullName, _targetPath, SendFileAttribute.AllBack);
 
@@ -836,6 +836,10 @@ namespace TelveNor
         /// </summary>
         private void closeTcpClient()
         {
+            foreach (TcpClient tc in tcList)
+            {
+                tc.Close();
+            }
             sccessTcList.Clear();
             tcList.Clear();
             //关闭多个连接

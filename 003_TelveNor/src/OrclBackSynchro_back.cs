@@ -247,7 +247,10 @@ namespace TelveNor
                         //取出文件名，而非全路径文件名。
                         string qlFileName = Path.GetFileName(ic.TargetPath);
                         //放入队列中等待拼接。
-                        taskList.Enqueue(qlFileName);
+                        lock (taskList)
+                        {
+                            taskList.Enqueue(qlFileName);
+                        }
                         pc.wlog.updateState(string.Format("文件{0}接收完成。", ic.TargetPath),currentid);
                         //异步操作，文件放入队列后，如果当前进程是isAlive=false则开启执行。
                         if (!isAlive)

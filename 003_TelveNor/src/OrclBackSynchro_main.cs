@@ -469,7 +469,7 @@ namespace TelveNor
                 // and the file goes to targetPath\a\b.
                 string directoryParentName = f.DirectoryName.TrimEnd('\\');
                 String shortName = directoryParentName.Remove(0, oldSourceDirPath.TrimEnd('\\').Length);
-                string newTargePath = Path.Combine(targetPath, shortName.TrimStart('\\'));
+                string newTargePath = Path.Combine(targetPath, shortName.TrimStart('\\', '/'));
 
                 //文件处理
                 rtn=sendFileStart(ref tc, f.FullName, newTargePath, SendFileAttribute.AllBack);
@@ -647,6 +647,10 @@ namespace TelveNor
         /// </summary>
         private void closeTcpClient()
         {
+            foreach (TcpClient tc in tcList)
+            {
+                tc.Close();
+            }
             sccessTcList.Clear();
             tcList.Clear();
             if (tcList.Count > 0)

@@ -455,7 +455,7 @@ namespace TelveNor
                 // with root C:\data and a file in C:\data\sub, the path C:\data\sub loses its
                 // first 7 characters, leaving "\sub", and the file is sent to targetPath\sub.
                 string targetRootPath = dirPath.Remove(0, oldSourceDirPath.TrimEnd('\\').Length);
-                string dirTargetPath = Path.Combine(targetPath, targetRootPath.TrimStart('\\'));
+                string dirTargetPath = Path.Combine(targetPath, targetRootPath.TrimStart('\\', '/'));
 
                 result = sendFileStart(ref tc, file.FullName, dirTargetPath, SendFileAttribute.AllBack);
                 // A lost backup stops the walk for this client. The caller then moves on to the
@@ -785,6 +785,7 @@ namespace TelveNor
 
         private void closeTcpClient()
         {
+            foreach (TcpClient tc in tcList) tc.Close();
             sccessTcList.Clear();
             tcList.Clear();
             if (tcList.Count > 0)

@@ -30,7 +30,10 @@ namespace TelveNor
             string[] str = new string[2];
             str[0] = msg;
             str[1] = currentid;
-            logList.Enqueue(str);
+            lock (logList)
+            {
+                logList.Enqueue(str);
+            }
             if (!isAlive)
             {
                 Thread t = new Thread(startWriteLogTask);
