@@ -195,6 +195,28 @@ public class TelveNorTests : IDisposable
     }
 
     [Fact]
+    public void LogLinesFromTheThreadsOfOneTaskAreQueuedWithoutError()
+    {
+        int errors = 0;
+        for (int round = 0; round < 50 && errors == 0; round++)
+        {
+            // a task's threads (receiving, merging, the protocol handler) share one PublicClass and its log
+            PublicClass pc = new PublicClass();
+            var go = new ManualResetEvent(false);
+            Thread[] threads = Enumerable.Range(0, 8).Select(t => new Thread(() =>
+            {
+                go.WaitOne();
+                for (int i = 0; i < 100; i++)
+                    try { pc.wlog.updateState("line " + i, id); } catch (Exception) { Interlocked.Increment(ref errors); }
+            })).ToArray();
+            foreach (Thread t in threads) t.Start();
+            go.Set();
+            foreach (Thread t in threads) t.Join();
+        }
+        Assert.Equal(0, errors);
+    }
+
+    [Fact]
     public void TheStandbyTakesTheFullCopyThenMergesTheDriversRecordsAndOneAtAnOffset()
     {
         WriteIni("mssql", "mssqlserver", 0);
