@@ -237,6 +237,12 @@ public class ClientJobsTests : ClientFormTests
     [Fact]
     public void TheDatabaseBackupWizardTakesTheDataFolderOnTheMasterThroughThePicker()
     {
+        // a data folder the picker lists whole (a busy /tmp is listed in part), removed with the server's caches
+        string data = Path.Combine(Application.StartupPath, "log", "Task_" + id, "oradata"), sets = folder + "sets";
+        Directory.CreateDirectory(data);
+        Directory.CreateDirectory(sets);
+        File.WriteAllText(data + "/users01.dbf", "users");
+        File.WriteAllText(data + "/control01.ctl", "control");
         StartServer();
         StartClient();
         Form work = Open("Db_Backup_Work_Form");
@@ -250,8 +256,13 @@ public class ClientJobsTests : ClientFormTests
             {
                 if (drive.Text == "本地磁盘 ()")
                 {
-                    drive.Expand();
-                    foreach (TreeNode n in drive.Nodes) n.Checked = n.Text == "usr";
+                    TreeNode node = drive;
+                    foreach (string name in data.Trim('/').Split('/'))
+                    {
+                        node.Expand();
+                        foreach (TreeNode n in node.Nodes) if (n.Text == name) node = n;
+                    }
+                    node.Checked = true;
                 }
             }
             Find<Button>(picker, "button1").PerformClick();
@@ -260,21 +271,35 @@ public class ClientJobsTests : ClientFormTests
         Find<Button>(source, "but_next").PerformClick();
         Form target = Open("Db_Sync_Create_Work_Remote_Form");
         Find<ComboBox>(target, "combox_ip").SelectedIndex = 1;
-        Find<TextBox>(target, "txt_remote_path").Text = "\\tmp";
+        Find<TextBox>(target, "txt_remote_path").Text = sets;
         Find<Button>(target, "but_next").PerformClick();
         Form info = Open("Db_Sync_Work_info_Form");
         Find<TextBox>(info, "txt_taskname").Text = id;
         Find<Button>(info, "but_ok").PerformClick();
 
         // the servers read <database>[*1sp1*]<data folder>
-        Assert.Equal("orcl[*1sp1*]\\usr", new sytemex.IniFile(folder + "Task_" + id + ".ini").IniReadValue("Master", "SourceData"));
+        Assert.Equal("orcl[*1sp1*]" + data.Replace('/', '\\'), new sytemex.IniFile(folder + "Task_" + id + ".ini").IniReadValue("Master", "SourceData"));
+
+        // ticked and started from the work form's picture as a user does: the standby gets the data folder, then a change
+        File.Copy(folder + "Task_" + id + ".ini", server.Folder + "Task_" + id + ".ini");
+        DataGridView dg = Grid("Db_Backup_Work_Form");
+        dg.CurrentCell = dg.Rows[0].Cells[0];
+        dg.BeginEdit(false);
+        ((IDataGridViewEditingCell)dg.CurrentCell).EditingCellFormattedValue = true;
+        dg.NotifyCurrentCellDirty(true);
+        Click(work, "pic_start_work_Click");
+        WaitFor(() => Directory.GetFiles(sets, "users01.dbf", SearchOption.AllDirectories).Length == 1
+            && Directory.GetFiles(sets, "control01.ctl", SearchOption.AllDirectories).Length == 1);
+        File.AppendAllText(data + "/users01.dbf", " changed");
+        WaitFor(() => Array.Exists(Directory.GetFiles(sets, "*.ql", SearchOption.AllDirectories), ql => File.ReadAllText(ql).EndsWith("users changed")));
+        Click(work, "pic_close_work_Click");
+        Assert.Equal("stop", ServerState());
 
         // the edit shows the database and the folder again
-        Grid("Db_Backup_Work_Form").Rows[0].Cells[0].Value = true;
         Click(work, "linkLabel2_LinkClicked");
         source = Open("Oracle_Backup_Work_Source_Form");
         Assert.Equal("orcl", Find<TextBox>(source, "textBox3").Text);
-        Assert.Equal("\\usr", Find<TextBox>(source, "txt_path").Text);
+        Assert.Equal(data.Replace('/', '\\'), Find<TextBox>(source, "txt_path").Text);
     }
 
     static List<string> Names(string dir)

@@ -240,6 +240,7 @@ namespace sytemex
         public string  GetTaskId(DataGridView dg1)
         {
             string taskid="" ;
+            dg1.EndEdit();
             for (int i = 0; i < dg1.RowCount; i++)
             {
                 if (dg1.Rows[i].Cells[0].Value != null)
