@@ -134,21 +134,31 @@ public class TelveNorTests : IDisposable
     }
 
     /// <summary>
+    /// A master started as the server starts it (MasterClass), with the test as its standby: the
+    /// standby's connection once the master's start message has been read.
+    /// </summary>
+    TcpClient AcceptMaster(string datatype, string service, out Side master)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        WriteIni(datatype, service, ((IPEndPoint)listener.LocalEndpoint).Port);
+        master = new Side(() => new MasterClass(id));
+        TcpClient standby = listener.AcceptTcpClient();
+        listener.Stop();
+        string received = "";
+        while (!received.Contains("</config>"))
+            received += new Public_Function().get_NS_str(standby.GetStream(), 10000);
+        return standby;
+    }
+
+    /// <summary>
     /// The test plays the standby of a master started as the server starts it (MasterClass): it
     /// accepts the start and takes the full copy as the standby does, with SendFileOp, but only into tgt.
     /// </summary>
     TcpClient FullCopy(string datatype, string service, int files)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        WriteIni(datatype, service, ((IPEndPoint)listener.LocalEndpoint).Port);
-        var master = new Side(() => new MasterClass(id));
-        TcpClient standby = listener.AcceptTcpClient();
-        listener.Stop();
+        TcpClient standby = AcceptMaster(datatype, service, out Side master);
         standby.ReceiveTimeout = 10000;
-        string received = "";
-        while (!received.Contains("</config>"))
-            received += new Public_Function().get_NS_str(standby.GetStream(), 10000);
         PublicClass pc = new PublicClass();
         var ph = new ProtocolHandler(ref pc, id);
         ph.sendProtocol(standby, new InitConfig(new SuccessArgs { Title = TitleType.Sccess }).ToString());
@@ -375,16 +385,7 @@ public class TelveNorTests : IDisposable
     [Fact]
     public void TheMasterEndsWhenTheStandbyDropsBeforeAnswering()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        WriteIni("mysql", "MySQL", ((IPEndPoint)listener.LocalEndpoint).Port);
-        var master = new Side(() => new MasterClass(id));
-        TcpClient standbySide = listener.AcceptTcpClient();
-        string received = "";
-        while (!received.Contains("</config>"))
-            received += new Public_Function().get_NS_str(standbySide.GetStream(), 10000);
-        standbySide.Close();
-        listener.Stop();
+        AcceptMaster("mysql", "MySQL", out Side master).Close();
         master.EndsCleanly("the master");
     }
 

@@ -645,7 +645,7 @@ public class FileBackupRemote
             m_BinaryReader.Read(m_byte, 0, _length);
             file.Close();
             m_BinaryReader.Close();
-            if (!Directory.Exists(Path.GetDirectoryName(writerfilename.Replace("\r\n", "")))) Directory.CreateDirectory(Path.GetDirectoryName(writerfilename.Replace("\r\n", "")));
+            Directory.CreateDirectory(Path.GetDirectoryName(writerfilename.Replace("\r\n", "")));
             System.IO.FileStream fs = null;
             if (this.doubleactive.Trim() == "1")
             {
