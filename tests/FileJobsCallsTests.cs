@@ -152,6 +152,37 @@ public partial class FileJobsTests
     }
 
     [Fact]
+    public void PointInTimeRestoreAfterTwoChangesOfAFileBringsTheLaterOne()
+    {
+        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
+        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t1.AddDays(1));
+        // a later increment changes a.txt again
+        var i3 = t1.AddMinutes(30);
+        Directory.CreateDirectory(Path.Combine(sets, "docs-" + T(i3)));
+        File.WriteAllText(Path.Combine(sets, "docs-" + T(i3), "a.txt"), "a changed again");
+        File.AppendAllText(Path.Combine(sets, "incr-docs-" + T(t1) + "-index"),
+            "incr-docs-" + T(t1) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "/docs-" + T(i3) + "[2*sp*2][*change*]f/src/docs/a.txt[1*sp*1]" + T(i3) + "[1*sp*1]/src/docs\n");
+        string restore = Path.Combine(servers.NewFolder("site"), "docs");
+        Directory.CreateDirectory(restore);
+        servers.WriteTask("pit3", PointInTimeTask(sets, restore, t1.AddMinutes(40), t1));
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "pit3");
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "pit3");
+        try
+        {
+            FileJobServers.AssertEnded(standby);
+            FileJobServers.AssertEnded(master);
+
+            Assert.Equal("/a.txt=a changed again\n/c.txt=c\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
+        }
+        finally
+        {
+            FileJobServers.StopTask("pit3");
+            master.Close();
+            standby.Close();
+        }
+    }
+
+    [Fact]
     public void PointInTimeRestoreAtAFullSetsOwnTimeSendsThatSetOnly()
     {
         var t1 = new DateTime(2024, 5, 2, 10, 0, 0);

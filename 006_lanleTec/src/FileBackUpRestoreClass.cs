@@ -136,9 +136,9 @@ public class FileBackUpRestoreClass
                             else break;
                         }
                         r.Close();
-                        // Entries are replayed newest first, so each path ends up in the state of
-                        // the earliest entry kept in the list.
-                        for (int i = list.Count - 1; i >= 0; i--)
+                        // Entries are replayed oldest first, in the order the index holds them, so
+                        // each path ends up in the state of the latest entry kept in the list.
+                        for (int i = 0; i < list.Count; i++)
                         {
                             string str = list[i].ToString();
                             string[] rightindex = str.Split(new string[] { "[1*sp*1]" }, StringSplitOptions.RemoveEmptyEntries);

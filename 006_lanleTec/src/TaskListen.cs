@@ -24,6 +24,7 @@ public class TaskListen
                 TcpClient client = listen.AcceptTcpClient();
                 MyTask _mt = new MyTask(client);
                 Thread thd = new Thread(new ThreadStart(_mt.Worker));
+                thd.IsBackground = true;
                 thd.Start();
             }
         }

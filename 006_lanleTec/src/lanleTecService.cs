@@ -36,8 +36,6 @@ namespace lanleTec
         {
             cnn.allbreak_Sig = 1;
             TaskListen.TaskListenStop();
-            foreach (System.Net.Sockets.TcpClient tc in LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.ToArray())
-                tc.Close();
         }
 
         static void Main()
