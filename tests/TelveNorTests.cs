@@ -205,6 +205,68 @@ public class TelveNorTests : IDisposable
     }
 
     [Fact]
+    public void ChangesInSeveralFilesAtOnceArriveOnceEachAndAStopWhileTheyComeEndsTheSync()
+    {
+        var sizes = new[] { Tuple.Create("users01.dbf", 200000), Tuple.Create("control01.ctl", 8192), Tuple.Create(Path.Combine("sub", "undo01.dbf"), 30000) };
+        Directory.CreateDirectory(Path.Combine(src, "sub"));
+        foreach (var f in sizes) File.WriteAllBytes(Path.Combine(src, f.Item1), new byte[f.Item2]);
+        using (TcpClient standby = FullCopy("oracle", "orcl", 3))
+        {
+            standby.ReceiveTimeout = 15000;
+            string qlDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrclSync_" + id);
+            PublicClass pc = new PublicClass();
+            var ph = new ProtocolHandler(ref pc, id);
+            // three writers change their files at the same time, 6 writes 0.1 s apart, each write all bytes k
+            Func<byte, Thread[]> write = first => sizes.Select(f =>
+            {
+                var t = new Thread(() =>
+                {
+                    for (byte k = first; k < first + 6; k++, Thread.Sleep(100))
+                        File.WriteAllBytes(Path.Combine(src, f.Item1), Enumerable.Repeat(k, f.Item2).ToArray());
+                });
+                t.Start();
+                return t;
+            }).ToArray();
+            // the standby's side of one record: its name, and the file whose last write (all bytes 6) it holds;
+            // null when the master has closed the connection before the record
+            Func<int, string> take = pause =>
+            {
+                InitConfig ic;
+                try { ic = ph.receiveProtocol(standby, 10000); } catch (IOException) { return null; }
+                Thread.Sleep(pause);
+                string err = "";
+                Assert.True(new SendFileOp().ReceiveFile(standby, standby.GetStream(), ref err), err);
+                ph.sendProtocol(standby, new InitConfig(new SuccessArgs { Title = TitleType.Sccess, Belong = TitleType.SendFile }).ToString());
+                byte[] record = File.ReadAllBytes(ic.TargetPath);
+                string text = Encoding.GetEncoding("GB2312").GetString(record);
+                int at = text.IndexOf("content:") + "content:".Length;
+                var last = sizes.FirstOrDefault(f => text.StartsWith("fileName:" + Win(Path.Combine(src, f.Item1)) + "length:" + f.Item2)
+                    && record.Skip(at).All(b => b == 6));
+                return Path.GetFileName(ic.TargetPath.Replace('\\', '/')) + (last == null ? "" : " " + last.Item1);
+            };
+
+            Thread[] writers = write(1);
+            var names = new System.Collections.Generic.List<string>();
+            // every record the driver writes comes, once: the last writes have come and no record is left unsent
+            DateTime deadline = DateTime.Now.AddSeconds(30);
+            while (sizes.Any(f => !names.Any(n => n.EndsWith(" " + f.Item1))) || Directory.GetFiles(qlDir, "*.ql").Length > 0)
+            {
+                Assert.True(DateTime.Now < deadline, "the records stopped coming");
+                if (standby.Available > 0) names.Add(take(0)); else Thread.Sleep(50);
+            }
+            Assert.Equal(names.Count, names.Select(n => n.Split(' ')[0]).Distinct().Count());
+            foreach (Thread t in writers) t.Join();
+
+            // stopped while records still come, each taken slowly: the master ends the record in hand, then closes
+            writers = write(7);
+            new TaskStateClass().SetTaskRequestState(id, "stop");
+            while (take(300) != null) { }
+            Assert.Equal(0, standby.Client.Receive(new byte[4]));
+            foreach (Thread t in writers) t.Join();
+        }
+    }
+
+    [Fact]
     public void LogLinesFromTheThreadsOfOneTaskAreQueuedWithoutError()
     {
         int errors = 0;

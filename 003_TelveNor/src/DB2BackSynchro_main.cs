@@ -476,8 +476,11 @@ namespace TelveNor
         /// </summary>
         private void disposeTask()
         {
-            if (isAlive) return;
-            isAlive = true;
+            lock (taskList)
+            {
+                if (isAlive) return;
+                isAlive = true;
+            }
             while (taskList.Count > 0)
             {
                 if (isStopTask)
@@ -570,6 +573,7 @@ namespace TelveNor
             {
                 db2Fsw.EnableRaisingEvents = false;
             }
+            while (isAlive) Thread.Sleep(100);
             taskList.Clear();
             closeTcpClient();
             pc.wlog.updateState("主机DB2同步任务已终止。", par.Task.Currentid);

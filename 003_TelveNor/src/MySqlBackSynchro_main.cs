@@ -661,7 +661,7 @@ namespace TelveNor
             // Entries have the form "type|name". disposeTask splits on '|' and, for renames, on
             // '^', so names containing these characters are parsed wrongly.
             string str = string.Format("{0}|{1}", SystemWatcherInfo.Ql, e.Name);
-            this.taskList.Enqueue(str);
+            lock (taskList) this.taskList.Enqueue(str);
 
             // Starts a worker only when none is draining. During the full backup, entries just
             // accumulate.
@@ -679,7 +679,7 @@ namespace TelveNor
         private void MySQLSystemWatcher_Deleted(object sender, FileSystemEventArgs e)
         {
             string str = string.Format("{0}|{1}", SystemWatcherInfo.Delete, e.Name);
-            this.taskList.Enqueue(str);
+            lock (taskList) this.taskList.Enqueue(str);
 
             if (!isAlive)
             {
@@ -695,7 +695,7 @@ namespace TelveNor
         {
             // Old and new names travel in one entry, joined by '^'.
             string str = string.Format("{0}|{1}^{2}", SystemWatcherInfo.Renamed, e.OldName, e.Name);
-            this.taskList.Enqueue(str);
+            lock (taskList) this.taskList.Enqueue(str);
 
             if (!isAlive)
             {
@@ -711,9 +711,11 @@ namespace TelveNor
         private void disposeTask()
         {
             //如果当前队列非空闲状态，则不开启线程操作队列
-            if (isAlive) return;
-
-            isAlive = true;
+            lock (taskList)
+            {
+                if (isAlive) return;
+                isAlive = true;
+            }
             string[] taskArray=null;
             while (taskList.Count > 0)
             {
@@ -869,6 +871,7 @@ namespace TelveNor
             {
                 mySQLFsw.EnableRaisingEvents = false;
             }
+            while (isAlive) Thread.Sleep(100);
             taskList.Clear();
             closeTcpClient();
 

@@ -568,7 +568,7 @@ namespace TelveNor
         {
             // Only the file name is queued. The full path is built when the file is taken from the
             // queue.
-            taskList.Enqueue(e.Name);//将该任务加入队列
+            lock (taskList) taskList.Enqueue(e.Name);//将该任务加入队列
             // A sender thread starts only when none is running. disposeTask checks isAlive again
             // so that a second thread returns at once.
             if (!isAlive)
@@ -586,11 +586,14 @@ namespace TelveNor
         private void disposeTask()
         {
             // One drain loop at a time keeps .ql files going out in the order they were created.
-            if (isAlive)
+            lock (taskList)
             {
-                return;
+                if (isAlive)
+                {
+                    return;
+                }
+                isAlive = true;
             }
-            isAlive = true;
             while (taskList.Count > 0)//任务队列内有任务
             {
                 if (isStopTask)
@@ -670,6 +673,7 @@ namespace TelveNor
             {
                 qlFsw.EnableRaisingEvents = false;
             }
+            while (isAlive) Thread.Sleep(100);
             taskList.Clear();
             closeTcpClient();
             pc.wlog.updateState("主机Oracle同步任务已终止。", par.Task.Currentid);

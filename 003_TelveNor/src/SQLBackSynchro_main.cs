@@ -571,7 +571,7 @@ namespace TelveNor
             string msg = string.Format("{0}|{1}",
                     SystemWatcherInfo.Ql, e.Name);
 
-            taskList.Enqueue(msg);
+            lock (taskList) taskList.Enqueue(msg);
 
             // Every watched event counts toward the checkpoint threshold, whatever its type.
             checkpointNum++;  //Checkpoint次数 加1
@@ -595,7 +595,7 @@ namespace TelveNor
             string msg = string.Format("{0}|{1}",
                     SystemWatcherInfo.Delete, e.Name);
 
-            taskList.Enqueue(msg);
+            lock (taskList) taskList.Enqueue(msg);
 
             checkpointNum++;  //Checkpoint次数 加1
             exCheckpoint();  //执行Checkpoint
@@ -615,7 +615,7 @@ namespace TelveNor
             string msg = string.Format("{0}|{1}^{2}",
                     SystemWatcherInfo.Renamed, e.OldName, e.Name);
 
-            taskList.Enqueue(msg);
+            lock (taskList) taskList.Enqueue(msg);
 
             checkpointNum++;  //Checkpoint次数 加1
             exCheckpoint();  //执行Checkpoint
@@ -649,7 +649,7 @@ namespace TelveNor
             string msg = string.Format("{0}|{1}^{2}",
                     SystemWatcherInfo.Length, e.Name, fileLength);
 
-            taskList.Enqueue(msg);
+            lock (taskList) taskList.Enqueue(msg);
 
             checkpointNum++;  //Checkpoint次数 加1
             exCheckpoint();  //执行Checkpoint
@@ -666,8 +666,11 @@ namespace TelveNor
         {
             // Several watcher events can each start a drain thread. The first one to set isAlive
             // does the work, and any later one returns immediately.
-            if (isAlive) return;
-            isAlive = true;
+            lock (taskList)
+            {
+                if (isAlive) return;
+                isAlive = true;
+            }
             String[] taskSplit = null;
             while (taskList.Count > 0)
             {
@@ -806,6 +809,7 @@ namespace TelveNor
             // queued after the clear.
             if (qlFsw != null) qlFsw.EnableRaisingEvents = false;  //停止文件系统监视器
             if (sqlFsw != null) sqlFsw.EnableRaisingEvents = false;  //停止文件系统监视器
+            while (isAlive) Thread.Sleep(100);
             taskList.Clear();
             closeTcpClient();
             pc.wlog.updateState("主机SQL同步任务已终止。", par.Task.Currentid);
