@@ -122,33 +122,44 @@ public partial class FileJobsTests
             "\n[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + FileJobServers.MasterPort + "\nTargetPath=" + sets + "\n";
     }
 
-    [Fact]
-    public void PointInTimeRestoreSendsTheSetBeforeTheTimeAndReplaysItsIncrementsUpToIt()
+    /// <summary>
+    /// The point-in-time restore of the sets at time at, started on both servers as the client starts it, into a
+    /// new restore folder; check gets that folder once both sides have ended.
+    /// </summary>
+    private void PointInTimeRestore(string task, string sets, DateTime at, DateTime full, Action<string> check)
     {
-        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
-        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t1.AddDays(1));
         string restore = Path.Combine(servers.NewFolder("site"), "docs");
         Directory.CreateDirectory(restore);
-        servers.WriteTask("pit", PointInTimeTask(sets, restore, t1.AddMinutes(15), t1));
+        servers.WriteTask(task, PointInTimeTask(sets, restore, at, full));
         // the master waits for the sets; the standby that holds them sends them to the master's server
-        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "pit");
-        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "pit");
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", task);
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", task);
         try
         {
             FileJobServers.AssertEnded(standby);
             // the master applies the increments before the chosen time to the full set
             FileJobServers.AssertEnded(master);
-
-            Assert.Equal("/a.txt=a changed\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
-            Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(restore), "pit")));
-            Assert.Equal("stop", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestGetYqState]", "pit"));
+            check(restore);
         }
         finally
         {
-            FileJobServers.StopTask("pit");
+            FileJobServers.StopTask(task);
             master.Close();
             standby.Close();
         }
+    }
+
+    [Fact]
+    public void PointInTimeRestoreSendsTheSetBeforeTheTimeAndReplaysItsIncrementsUpToIt()
+    {
+        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
+        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t1.AddDays(1));
+        PointInTimeRestore("pit", sets, t1.AddMinutes(15), t1, restore =>
+        {
+            Assert.Equal("/a.txt=a changed\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
+            Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(restore), "pit")));
+            Assert.Equal("stop", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestGetYqState]", "pit"));
+        });
     }
 
     [Fact]
@@ -162,24 +173,8 @@ public partial class FileJobsTests
         File.WriteAllText(Path.Combine(sets, "docs-" + T(i3), "a.txt"), "a changed again");
         File.AppendAllText(Path.Combine(sets, "incr-docs-" + T(t1) + "-index"),
             "incr-docs-" + T(t1) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "/docs-" + T(i3) + "[2*sp*2][*change*]f/src/docs/a.txt[1*sp*1]" + T(i3) + "[1*sp*1]/src/docs\n");
-        string restore = Path.Combine(servers.NewFolder("site"), "docs");
-        Directory.CreateDirectory(restore);
-        servers.WriteTask("pit3", PointInTimeTask(sets, restore, t1.AddMinutes(40), t1));
-        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "pit3");
-        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "pit3");
-        try
-        {
-            FileJobServers.AssertEnded(standby);
-            FileJobServers.AssertEnded(master);
-
-            Assert.Equal("/a.txt=a changed again\n/c.txt=c\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore));
-        }
-        finally
-        {
-            FileJobServers.StopTask("pit3");
-            master.Close();
-            standby.Close();
-        }
+        PointInTimeRestore("pit3", sets, t1.AddMinutes(40), t1, restore =>
+            Assert.Equal("/a.txt=a changed again\n/c.txt=c\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore)));
     }
 
     [Fact]
