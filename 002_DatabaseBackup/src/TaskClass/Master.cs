@@ -167,11 +167,11 @@ namespace DatabaseBackup.TaskClass
             this.user = user;
             this.pwd = pwd;
             // Throws NullReferenceException when sourceData is null. The raw text is split, so
-            // "db[*0sp0*]n[*1sp1*]c:\a[*2sp2*]" gives RestoreNewPath "c:\a[*2sp2*]".
+            // "db[*0sp0*]n[*1sp1*]c:\a[*2sp2*]" gives RestoreNewPath "c:\a".
             string[] sourDatasArray = sourceData.Split(new string[] { "[*1sp1*]" }, StringSplitOptions.RemoveEmptyEntries);
             if (sourDatasArray.Length > 1)
             {
-                restoreNewPath = sourDatasArray[1];
+                restoreNewPath = sourDatasArray[1].Split(new string[] { "[*2sp2*]", "[*0sp0*]" }, StringSplitOptions.None)[0];
             }
         }
 
