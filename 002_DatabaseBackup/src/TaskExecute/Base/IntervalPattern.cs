@@ -172,10 +172,9 @@ namespace DatabaseBackup.TaskExecute.Base
                                             }
                                             else
                                             {
-                                                // No month-length check here; a listed day past the
-                                                // end of the month, such as 31 in April, throws
-                                                // ArgumentOutOfRangeException.
-                                                nextDateTime = new DateTime(dateTime.Year, dateTime.Month, ints[index + 1]) + _runTime.TimeOfDay;
+                                                // A listed day past the end of the month, such as
+                                                // 31 in April, clamps to the month's last day.
+                                                nextDateTime = NextTimeByMonth(dateTime, currentDay, ints);
                                             }
                                         }
                                         else
