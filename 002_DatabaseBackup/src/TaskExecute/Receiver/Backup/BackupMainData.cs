@@ -100,7 +100,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Backup
                         {
                             if (Status == TaskStatus.StopStatus)
                             {
-                                break;
+                                return;
                             }
                             var fileName = StringUtilities.ExtractFilename(filesToBackup[i]);
 
