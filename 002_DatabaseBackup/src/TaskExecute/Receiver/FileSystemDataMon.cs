@@ -180,7 +180,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     }
                     else
                     {
-                        File.Delete(fileName);
+                        FileUtilities.DeleteToRecycle(fileName);
                         if (TaskExecuteBase.ShowInfo) TaskExecuteBase.OnDoSomething(new FilesArgs(fileName,"回收站", "删除单个文件"));
                     }
                 }
