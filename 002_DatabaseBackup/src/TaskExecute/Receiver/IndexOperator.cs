@@ -94,8 +94,9 @@ namespace DatabaseBackup.TaskExecute.Receiver
 
                 if (data != null)
                 {
-                    // Retries forever at one-second intervals, logging each failure.
-                    while (!ChangeIndex(data))
+                    // Retries up to FailRetry times at one-second intervals, logging each failure.
+                    int retry = 0;
+                    while (!ChangeIndex(data) && retry++ < _failRetry)
                     {
                         Thread.Sleep(1000);
                         if (log != null) log.LogWrite(data.CurrentId, "更改索引失败：" + data.FileName + data.Content);
@@ -237,6 +238,11 @@ namespace DatabaseBackup.TaskExecute.Receiver
 
                 if (isSuccess)
                     tmpwrite.SetLength(writePosition);
+                else
+                {
+                    File.Delete(Path.Combine(backupSetPath, datetime));
+                    throw new IOException("复制索引失败：" + mainIndexFullPath);
+                }
             }// end tmpwrite
 
             // The old index is renamed to mainIndexName plus the timestamp before the temporary
