@@ -88,7 +88,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                         if (TaskExecuteBase.TaskInstance.Task.Datatype == DataType.SqlServer)
                         {
 
-                            while (TaskExecuteBase.GetQueueCount() > 0)
+                            while (TaskExecuteBase.GetQueueCount() > 0 && Status != TaskStatus.StopStatus)
                             {
                                 var i = TaskExecuteBase.GetQueueCount();
                                 if (i < 30 && TaskExecuteBase.TaskInstance.Task.Tasktype == TaskType.Backup)
@@ -138,7 +138,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                         }
                         else
                         {
-                            while (TaskExecuteBase.GetQueueCount() > 0)
+                            while (TaskExecuteBase.GetQueueCount() > 0 && Status != TaskStatus.StopStatus)
                             {
 
                                 OnceSendOneData();
@@ -161,6 +161,8 @@ namespace DatabaseBackup.TaskExecute.Receiver
         private void OnceSendOneData()
         {
             //取出数据发送
+            if (Status == TaskStatus.StopStatus)
+                return;
             SendData sendData = TaskExecuteBase.DeQueue();
             if (sendData != null)
             {
@@ -170,7 +172,7 @@ namespace DatabaseBackup.TaskExecute.Receiver
                     //如果线程执行状态是停止状态，那么退出
                     if (Status == TaskStatus.StopStatus)
                     {
-                        break;
+                        return;
                     }
                     Thread.Sleep(3000);
                 }
