@@ -283,6 +283,10 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                 TaskExecuteBase.OnOccurError(new TaskExceptionArgs(true, ex));
                 LogWrite(ex.ToString());
             }
+            finally
+            {
+                Status = TaskStatus.StopStatus;
+            }
             // Completion is raised on both success and failure.
             TaskExecuteBase.OnTaskCompleted(new TaskExecuteArgs("恢复数据的整理", GetType()));
         }
