@@ -68,6 +68,8 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                         {
                             while (!MergeFiles(sd.Source))
                             {
+                                if (Status != TaskStatus.StartStatus || TaskExecuteBase.Status != TaskStatus.StartStatus || TaskExecuteBase.IsOccurException)
+                                    break;
                                 Thread.Sleep(500);
                                 LogWrite(string.Format("重试处理文件:{0}", sd.Source));
                             }
