@@ -52,7 +52,7 @@ namespace DatabaseBackup.Transmission
             try
             {
                 IPAddress _ipAddress = IPAddress.Any;
-                string lport = "5555";
+                string lport = localport;
                 IPEndPoint bindLp = new IPEndPoint(_ipAddress, Convert.ToInt32(lport));
                 remoteclient.Client.Bind(bindLp);
                 remoteclient.Client.Connect(remoteip, Convert.ToInt32(port));
@@ -201,6 +201,8 @@ namespace DatabaseBackup.Transmission
                     do
                     {
                         int rec_bytes = Nstream.Read(buff, 0, buff_size);
+                        if (rec_bytes == 0)
+                            throw new IOException(@"连接已关闭");
                         bw.Write(buff, 0, rec_bytes);
                         i_recv = i_recv + rec_bytes;
                     } while (i_recv < Convert.ToInt64(filelen));
@@ -258,7 +260,11 @@ namespace DatabaseBackup.Transmission
                 long filelen = fs.Length;
 
                 if (filelen == 0)
+                {
+                    Array.Copy(BitConverter.GetBytes(filelen), 0, buff, 4, 8);
+                    Tclient.Client.Send(buff, 12, SocketFlags.None);
                     return true;
+                }
 
                 //复制文件长度
                 var lenbyte = BitConverter.GetBytes(filelen);
@@ -299,6 +305,8 @@ namespace DatabaseBackup.Transmission
             while (l_get < 12)
             {
                 var i_get = networkStream.Read(bufferI, l_get, bufferI.Length - l_get);
+                if (i_get == 0)
+                    throw new IOException(@"连接已关闭");
                 l_get += i_get;
             }
             if (!CheckHead(bufferI))
@@ -309,6 +317,8 @@ namespace DatabaseBackup.Transmission
             while (l_get < l_len)
             {
                 var i_get = networkStream.Read(bufferI, l_get, bufferI.Length - l_get);
+                if (i_get == 0)
+                    throw new IOException(@"连接已关闭");
                 l_get += i_get;
 
             }
@@ -411,6 +421,8 @@ namespace DatabaseBackup.Transmission
                     {
                         i_recv = (l_filelen - bufferLength) > buff_size ? buff_size : (int)(l_filelen - bufferLength);
                         int rec_bytes = networkStream.Read(bufferI, 0, i_recv);
+                        if (rec_bytes == 0)
+                            throw new IOException(@"连接已关闭");
 
 
                         bw.Write(bufferI, 0, rec_bytes);
@@ -452,6 +464,8 @@ namespace DatabaseBackup.Transmission
             while (l_get < 12)
             {
                 var i_get = networkStream.Read(bufferI, l_get, bufferI.Length - l_get);
+                if (i_get == 0)
+                    throw new IOException(@"连接已关闭");
                 l_get += i_get;
             }
 
@@ -463,6 +477,8 @@ namespace DatabaseBackup.Transmission
             while (l_get < l_len)
             {
                 var i_get = networkStream.Read(bufferI, l_get, bufferI.Length - l_get);
+                if (i_get == 0)
+                    throw new IOException(@"连接已关闭");
                 l_get += i_get;
             }
 
@@ -481,6 +497,8 @@ namespace DatabaseBackup.Transmission
                     {
                         i_recv = (l_filelen - bufferLength) > buff_size ? buff_size : (int)(l_filelen - bufferLength);
                         int rec_bytes = networkStream.Read(bufferI, 0, i_recv);
+                        if (rec_bytes == 0)
+                            throw new IOException(@"连接已关闭");
 
 
                         bw.Write(bufferI, 0, rec_bytes);
