@@ -32,9 +32,9 @@ namespace DatabaseBackup.Utilities.DB
         /// </summary>
         public void OpenDatabase()
         {
-            // The connection is built once and only reopened afterwards; after CloseDatabase it is
-            // disposed but not nulled, so a later OpenDatabase throws.
-            if (sqlConnection == null)
+            // The connection is built when missing or disposed by CloseDatabase (its connection
+            // string is then cleared); otherwise it is only reopened.
+            if (sqlConnection == null || string.IsNullOrEmpty(sqlConnection.ConnectionString))
             {
                 SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
                 builder["database"] = dbName;
