@@ -135,7 +135,7 @@ namespace DatabaseBackup.Utilities
             {
                 _nextLinePosition = _stream.Length;
             }
-            return Encoding.GetEncoding("gbk").GetString(_dataBuffer);
+            return _encoding.GetString(_dataBuffer);
         }
 
 
@@ -306,7 +306,7 @@ namespace DatabaseBackup.Utilities
                 _preLinePosition = pos;
             }
 
-            string returnValue = Encoding.GetEncoding("gbk").GetString(_dataBuffer);
+            string returnValue = _encoding.GetString(_dataBuffer);
             return returnValue;
         }
 
@@ -322,7 +322,7 @@ namespace DatabaseBackup.Utilities
                 _nextLinePosition = pos;
             }
 
-            string returnValue = Encoding.GetEncoding("gbk").GetString(_dataBuffer);
+            string returnValue = _encoding.GetString(_dataBuffer);
             return returnValue;
         }
 
