@@ -10,6 +10,7 @@ namespace TelveNor
     public class ProtocolHandler
     {
         private string partialProtocal;
+        private Decoder recieveDecoder = Encoding.UTF32.GetDecoder();
         public NetworkStream netStream;
         private TcpClient tc;
         private PublicClass pc;
@@ -124,7 +125,9 @@ namespace TelveNor
                         pc.wlog.updateState("错误:" + ex.ToString(), currentid);
                         throw ex;
                     }
-                    bufferStr = Encoding.UTF32.GetString(recieveBuffers, 0, count);
+                    char[] recieveChars = new char[recieveDecoder.GetCharCount(recieveBuffers, 0, count)];
+                    recieveDecoder.GetChars(recieveBuffers, 0, count, recieveChars, 0);
+                    bufferStr = new string(recieveChars);
                     Array.Clear(recieveBuffers, 0, recieveBuffers.Length);
                     string[] getProtocol_ = getProtocol(bufferStr);
                     foreach (string str in getProtocol_)
