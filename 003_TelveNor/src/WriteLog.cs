@@ -95,7 +95,7 @@ namespace TelveNor
 
                 try
                 {
-                    fs = new FileStream(txtPath, FileMode.OpenOrCreate, FileAccess.Write);
+                    fs = new FileStream(txtPath, FileMode.Append, FileAccess.Write);
                     sw = new StreamWriter(fs);
                     sw.WriteLine(str);
                 }
