@@ -121,7 +121,7 @@ using System.Windows.Forms;
                         // This creates the helper procedure, which fails once it already exists.
                         // The error is swallowed so later restores go on. @dbname is varchar(20),
                         // so longer names get cut short.
-                        restoreDb.ExecuteMasterNonQuery("CREATE PROC killspid(@dbname varchar(20)) AS BEGIN DECLARE @sql nvarchar(500), @temp varchar(1000) DECLARE @spid int SET @sql = 'declare     getspid     cursor     for           select     spid     from     sysprocesses     where     dbid=db_id(''' + @dbname + ''')' EXEC (@sql) OPEN getspid FETCH next FROM getspid INTO @spid WHILE @@fetch_status = 0 BEGIN SET @temp = 'kill     ' + rtrim(@spid) EXEC (@temp) FETCH next FROM getspid INTO @spid END CLOSE getspid DEALLOCATE getspid END"); 
+                        restoreDb.ExecuteMasterNonQuery("CREATE PROC killspid(@dbname varchar(20)) AS BEGIN DECLARE @temp varchar(1000) DECLARE @spid int DECLARE getspid CURSOR FOR SELECT spid FROM sysprocesses WHERE dbid=db_id(@dbname) OPEN getspid FETCH next FROM getspid INTO @spid WHILE @@fetch_status = 0 BEGIN SET @temp = 'kill     ' + rtrim(@spid) EXEC (@temp) FETCH next FROM getspid INTO @spid END CLOSE getspid DEALLOCATE getspid END"); 
                     }
                     catch
                     {
