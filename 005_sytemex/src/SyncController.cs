@@ -933,12 +933,14 @@ public class SyncController
                 {
                     ArrayList dgw_list = new ArrayList();
 
-                    DataGridView _temp_file_dgw = (DataGridView)Application.OpenForms["File_Backup_Work_Form"].Controls["dataGridView1"];
+                    Form _backup_form = Application.OpenForms["File_Backup_Work_Form"];
+                    DataGridView _temp_file_dgw = _backup_form == null ? null : (DataGridView)_backup_form.Controls["dataGridView1"];
                     if (_temp_file_dgw != null)
                     {
                         dgw_list.Add(_temp_file_dgw);
                     }
-                    _temp_file_dgw = (DataGridView)Application.OpenForms["Db_Backup_Work_Form"].Controls["dataGridView1"];
+                    _backup_form = Application.OpenForms["Db_Backup_Work_Form"];
+                    _temp_file_dgw = _backup_form == null ? null : (DataGridView)_backup_form.Controls["dataGridView1"];
                     if (_temp_file_dgw != null)
                     {
                         dgw_list.Add(_temp_file_dgw);
