@@ -269,9 +269,9 @@ namespace sytemex.ResourceTools
             for (int i = 0; i < cubes.Length; i++)
             {
                 Point[] randpoints = new Point[7];
-                // Bars are spaced by width over count plus 2; with 3 cubes and X 40 the spacing is
-                // 40 + 50, so the bars start at 80, 170 and 260.
-                randpoints[0] = new Point((((int)basePoint.X + width / (cubes.Length + 2)) * (i + 1)) - 10,
+                // Bars are spaced by width over count plus 2 from X; with 3 cubes and X 40 the spacing is
+                // 50, so the bars start at 80, 130 and 180.
+                randpoints[0] = new Point((int)basePoint.X + (width / (cubes.Length + 2)) * (i + 1) - 10,
                     (int)(basePoint.Y) + finterval + height);
                 randpoints[1] = new Point(randpoints[0].X + 20, randpoints[0].Y);
                 randpoints[2] = new Point(randpoints[1].X + finterval / 2, randpoints[1].Y - finterval);
