@@ -5,7 +5,7 @@ namespace sytemex.ResourceTools
 {
     public class Memory
     {
-        [DllImport("kernel32")]
+        [DllImport("kernel32", EntryPoint = "GlobalMemoryStatusEx")]
         public static extern void GlobalMemoryStatus
             (ref MEMORY_INFO meminfo);
 
@@ -18,6 +18,7 @@ namespace sytemex.ResourceTools
         private void GetMemoryStatus()
         {
             MEMORY_INFO mi = new MEMORY_INFO();
+            mi.dwLength = (uint)Marshal.SizeOf(typeof(MEMORY_INFO));
             GlobalMemoryStatus(ref mi);
             // Integer division truncates twice, so 4294967295 bytes gives 4095 MB.
             long MTotal = Convert.ToInt64(mi.dwTotalPhys.ToString()) / 1024 / 1024;
@@ -30,19 +31,20 @@ namespace sytemex.ResourceTools
 
         }
         /// <summary>
-        /// Field order and the uint widths must match the native layout GlobalMemoryStatus fills,
+        /// Field order and the field widths must match the native layout GlobalMemoryStatusEx fills,
         /// since the struct is passed by reference and written in place.
         /// </summary>
         public struct MEMORY_INFO
         {
             public uint dwLength; //设定该结构大小
             public uint dwMemoryLoad; //0~100这个数值越大，表示可以使用的物理内存越少
-            public uint dwTotalPhys; //物理总内存
-            public uint dwAvailPhys; //可用物理内存
-            public uint dwTotalPageFile; //页面文件
-            public uint dwAvailPageFile; //可用页面文件
-            public uint dwTotalVirtual; //虚拟内存总数
-            public uint dwAvailVirtual; //可用虚拟内存
+            public ulong dwTotalPhys; //物理总内存
+            public ulong dwAvailPhys; //可用物理内存
+            public ulong dwTotalPageFile; //页面文件
+            public ulong dwAvailPageFile; //可用页面文件
+            public ulong dwTotalVirtual; //虚拟内存总数
+            public ulong dwAvailVirtual; //可用虚拟内存
+            public ulong dwAvailExtendedVirtual;
         }
     }
 }
