@@ -214,12 +214,12 @@ namespace sytemex
                 local local1 = new local();
 
                 txt_FTP_user_name.Text = list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim();
-                // These lookups match on custom name and server IP, without tran_type.
-                txt_Ftp_path.Text = local1.GetFieldValue("select path from Port_Tran_Info where port_user_name='"
+                // These lookups match on the FTP type, custom name and server IP.
+                txt_Ftp_path.Text = local1.GetFieldValue("select path from Port_Tran_Info where tran_type='ftp' and port_user_name='"
                     + SqlText(list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim()) + "' and serverip='" + SqlText(txt_serverip.Text.Trim()) + "'", "path");
-                txt_Ftp_username.Text = local1.GetFieldValue("select username from Port_Tran_Info where port_user_name='"
+                txt_Ftp_username.Text = local1.GetFieldValue("select username from Port_Tran_Info where tran_type='ftp' and port_user_name='"
                      + SqlText(list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim()) + "' and serverip='" + SqlText(txt_serverip.Text.Trim()) + "'", "username");
-                txt_Ftp_psw.Text = local1.GetFieldValue("select psw from Port_Tran_Info where port_user_name='"
+                txt_Ftp_psw.Text = local1.GetFieldValue("select psw from Port_Tran_Info where tran_type='ftp' and port_user_name='"
                      + SqlText(list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim()) + "' and serverip='" + SqlText(txt_serverip.Text.Trim()) + "'", "psw");
             }
         }
@@ -234,7 +234,7 @@ namespace sytemex
                     TextBox txt_serverip = (TextBox)System.Windows.Forms.Application.OpenForms["ServerForm_Add"].Controls["groupBox1"].Controls["txt_serverip"];
                     // The row is deleted before the list item, so if the delete throws, the list
                     // keeps the entry and the error is shown.
-                    local1.ExecuteSysDbNonQuery("delete from Port_Tran_Info where port_user_name='"
+                    local1.ExecuteSysDbNonQuery("delete from Port_Tran_Info where tran_type='ftp' and port_user_name='"
                         + SqlText(list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim()) + "' and serverip='" + SqlText(txt_serverip.Text.Trim()) + "'");
 
                     list_FTP.Items.RemoveAt(list_FTP.SelectedIndex);
