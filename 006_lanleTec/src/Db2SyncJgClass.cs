@@ -248,7 +248,7 @@ public class Db2SyncJgClass
         bool r_bool = false;
 
         //由于只有文本文件中带‘\0’
-        //System.Text.Encoding.Default.GetBytes(),不能去除字符串后面的‘\0’。
+        //System.Text.Encoding.UTF8.GetBytes(),不能去除字符串后面的‘\0’。
         //所以仅计算字符串前的长度
 
         try
@@ -256,7 +256,7 @@ public class Db2SyncJgClass
             string _results = FullFileName;
 
             string _fn_string = _read_c.Substring(_read_c.IndexOf("fileName:") + 9, (_read_c.IndexOf("length:") - _read_c.IndexOf("fileName:") - 9));
-            int fileNo405 = (System.Text.Encoding.Default.GetBytes(_fn_string)).Length - _fn_string.Length;
+            int fileNo405 = (System.Text.Encoding.UTF8.GetBytes(_fn_string)).Length - _fn_string.Length;
 
 
             string _length_string = _read_c.Substring(_read_c.IndexOf("length:") + 7, (_read_c.IndexOf("offset:") - _read_c.IndexOf("length:") - 7));
@@ -286,10 +286,11 @@ public class Db2SyncJgClass
 
             byte[] d_dataType = new byte[_length];
 
-            srcBR.Read(d_dataType, 0, _length);
+            int readLength = srcBR.Read(d_dataType, 0, _length);
 
             srcFile.Close();
             srcBR.Close();
+            if (readLength < _length) return false;
 
 
             System.IO.FileStream fsout = new System.IO.FileStream(writerfilename.Replace("\r\n", ""), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
