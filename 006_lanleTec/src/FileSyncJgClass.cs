@@ -217,7 +217,7 @@ public class FileSyncJgClass
                     // the entries.
                     if (!IsInsideFolder(SavePath.Trim(), targetPath)) continue;
                     FileInfo FInfo = new FileInfo(targetPath);
-                    long Length2 = FInfo.Length;
+                    long Length2 = FInfo.Exists ? FInfo.Length : 0;
                     // Files are only ever grown to their recorded size, never shortened. SetLength
                     // fills the added space with zeros.
                     if (totalLength2 > Length2)
@@ -274,7 +274,7 @@ public class FileSyncJgClass
             // The content offset is a character index in the decoded header, but the payload is
             // read by byte position. The name's extra multi-byte length is added so the two agree;
             // a name that is 3 characters and 6 bytes gives a shift of 3.
-            int byteCount = System.Text.Encoding.Default.GetBytes(fileName).Length;
+            int byteCount = System.Text.Encoding.UTF8.GetBytes(fileName).Length;
             int charCount = fileName.Length;
             int byteDiff = byteCount - charCount;
             string length = _read_c_Sc.Substring(_read_c_Sc.IndexOf("length:") + 7, _read_c_Sc.IndexOf("offset:") - _read_c_Sc.IndexOf("length:") - 7);
@@ -328,13 +328,14 @@ public class FileSyncJgClass
             string Snewfilename = m_desFileName.Replace("\r\n", "");
             ftrfile = new FileStream(Snewfilename, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             readfile = new BinaryReader(ftrfile);
-            // wz is a byte position in the packet file. If fewer than _length bytes remain, the
-            // rest of the buffer stays zero and all _length bytes are still written.
+            // wz is a byte position in the packet file. If fewer than _length bytes remain,
+            // nothing is written and the packet fails.
             readfile.BaseStream.Seek(wz, System.IO.SeekOrigin.Begin);
             byte[] tempbyte = new byte[_length];
-            readfile.Read(tempbyte, 0, _length);
+            int readLength = readfile.Read(tempbyte, 0, _length);
             ftrfile.Close();
             readfile.Close();
+            if (readLength < _length) return false;
 
             //写入数据
             FileStream fs = new FileStream(writerfilename.Replace("\r\n", ""), FileMode.OpenOrCreate, FileAccess.Write);
