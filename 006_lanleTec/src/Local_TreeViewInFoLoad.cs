@@ -48,9 +48,12 @@ public class Local_TreeViewInFoLoad
                         dg2.Rows[j].Cells[1].Value = "可移动磁盘";
                     else
                         dg2.Rows[j].Cells[1].Value = "本地磁盘";
-                    dg2.Rows[j].Cells[2].Value = drive.DriveFormat.ToString();
-                    dg2.Rows[j].Cells[3].Value = public_class._size((drive.TotalSize - drive.TotalFreeSpace).ToString());
-                    dg2.Rows[j].Cells[4].Value = public_class._size(drive.TotalFreeSpace.ToString());
+                    if (drive.IsReady)
+                    {
+                        dg2.Rows[j].Cells[2].Value = drive.DriveFormat.ToString();
+                        dg2.Rows[j].Cells[3].Value = public_class._size((drive.TotalSize - drive.TotalFreeSpace).ToString());
+                        dg2.Rows[j].Cells[4].Value = public_class._size(drive.TotalFreeSpace.ToString());
+                    }
                     j = j + 1;
                     if (drive.DriveType.ToString().ToLower().Trim().IndexOf("removable") >= 0)
                     {
@@ -104,9 +107,15 @@ public class Local_TreeViewInFoLoad
                     tv1.SelectedNode.LastNode.Checked = true;
                 // Adds a placeholder only when the subfolder has subfolders, so leaf folders show
                 // no expand arrow.
-                if (System.IO.Directory.GetDirectories(d).Length > 0)
+                try
                 {
-                    tv1.SelectedNode.LastNode.Nodes.Add("o");
+                    if (System.IO.Directory.GetDirectories(d).Length > 0)
+                    {
+                        tv1.SelectedNode.LastNode.Nodes.Add("o");
+                    }
+                }
+                catch (UnauthorizedAccessException)
+                {
                 }
             }
         }
