@@ -285,10 +285,10 @@ public class MysqlSyncJgClass
             string s = s1.Substring(s1.IndexOf("fileName:") + 9, s1.IndexOf("length:") - s1.IndexOf("fileName:") - 9);
 
             // contentlen is a char index, but w needs a byte position. jishu adds the extra bytes
-            // the name takes under Encoding.Default. Example: a 4-char name where 2 chars take 2
-            // bytes each gives 6 - 4 = 2.
+            // the name takes under UTF-8, the encoding readFile decodes with. Example: a 4-char
+            // name where 2 chars take 2 bytes each gives 6 - 4 = 2.
             int len_t = String.Copy(s).Length;
-            int len_tt = Encoding.Default.GetBytes(s).Length;
+            int len_tt = Encoding.UTF8.GetBytes(s).Length;
             int jishu = len_tt - len_t;
             //数据长度
             string Slength = s1.Substring(s1.IndexOf("length:") + 7, s1.IndexOf("offset:") - s1.IndexOf("length:") - 7);
@@ -349,11 +349,12 @@ public class MysqlSyncJgClass
             // 设置当前流的位置为流的开始 
             br.BaseStream.Seek(wz, SeekOrigin.Begin);
             byte[] _read_cts = new byte[_length];
-            // If fewer than _length bytes remain after wz, the rest of the buffer stays zero and
-            // is still written.
-            br.Read(_read_cts, 0, _length);
+            // If fewer than _length bytes remain after wz, nothing is written and the record
+            // fails.
+            int readLength = br.Read(_read_cts, 0, _length);
             fs.Close();
             br.Close();
+            if (readLength < _length) return false;
 
             //修改文件
 
