@@ -620,6 +620,20 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         Assert.Equal("stale data file", File.ReadAllText(Path.Combine(Directory.GetDirectories(root, "oradata*").Single(d => d != datadir), "用户01.dbf")));
         Assert.False(Directory.Exists(Path.Combine(root, task)));
         Assert.Equal("stop", DatabaseJobs.Ask(DatabaseJobsServer.Port, "[RequestGetYqState]", task));
+
+        // a point before the first full set brings no set back, and the live data folder stays in place
+        string early = task + "e";
+        WriteTask(early, "3", "oracle", "orcl[*1sp1*]" + datadir, sets, DatabaseJobsServer.Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]" + full.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss"));
+        using (var log = new JobLog(DatabaseJobsServer.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", early);
+            Assert.True(log.WaitFor(early, "正在等待文件恢复数据", 20), "the master does not wait");
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", early);
+            Assert.True(log.WaitFor(early, "恢复完成!", 30), "the master did not end the restore");
+        }
+        Assert.Equal("first VERSION of data", File.ReadAllText(dataFile));
+        Assert.Equal(2, Directory.GetDirectories(root, "oradata*").Length);
     }
 
     [Fact]

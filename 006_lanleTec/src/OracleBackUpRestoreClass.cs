@@ -82,6 +82,8 @@ public class OracleBackUpRestoreClass
         LogProcess.LogProcessWork(yqname, " 正在关闭主机端Oracle服务..");
         response = _windowsSevice.StopService(yqname, "OracleService" + dbclass.dbname.ToUpper());
         LogProcess.LogProcessWork(yqname, " 主机端OracleService" + dbclass.dbname.ToUpper() + "服务(" + response.Replace("true", "成功") + ")");
+        try
+        {
     
 
 
@@ -166,14 +168,14 @@ public class OracleBackUpRestoreClass
 
             #region 先恢复全备集数据
             LogProcess.LogProcessWork(yqname, " 正在检测原有数据路径...");
-            if (Directory.Exists(dbpathFile) == true)
+            if (_fullfile.Length > 0 && Directory.Exists(dbpathFile) == true)
             {
                 LogProcess.LogProcessWork(yqname, " 正在备份原有数据路径...");
                 Directory.Move(dbpathFile, dbpathFile + System.DateTime.Now.ToString("yyyy-MM-dd@HH#mm#ss"));
             }
 
             LogProcess.LogProcessWork(yqname, " 正在恢复全备数据...");
-            Directory.Move(_fullfile, dbpathFile);
+            if (_fullfile.Length > 0) Directory.Move(_fullfile, dbpathFile);
             LogProcess.LogProcessWork(yqname, " 正在恢复全备数据(完成)...");
 
             #endregion
@@ -205,8 +207,11 @@ public class OracleBackUpRestoreClass
             
 
         }
-
-        _windowsSevice.StartService(yqname, "OracleService" + dbclass.dbname.ToUpper());
+        }
+        finally
+        {
+            _windowsSevice.StartService(yqname, "OracleService" + dbclass.dbname.ToUpper());
+        }
 
 
         _PublicServerClass.YqState(yqname, "f");
