@@ -46,8 +46,9 @@ public class SQLServerBackupRemote
     private string jgyy = "";
 
     //以下是用于栈结构的实现
-    private Queue RemotePathQlList = new Queue();          //放在根目录下的ql队列
+    private Queue RemotePathQlList = Queue.Synchronized(new Queue());          //放在根目录下的ql队列
     private Hashtable ZalvenorPathQlHt = new Hashtable();   //每个数据库一个ql队列
+    private Hashtable watcherHt = new Hashtable();          //每个监视路径一个watcher
 
     private Hashtable dbcheckht = new Hashtable();
     public SQLServerBackupRemote(string _yqname)
@@ -118,7 +119,7 @@ public class SQLServerBackupRemote
 
                 if (!Directory.Exists(dbpath)) Directory.CreateDirectory(dbpath);
 
-                Queue _ql_queue = new Queue();//放在属于当前数据库下的ql队列
+                Queue _ql_queue = Queue.Synchronized(new Queue());//放在属于当前数据库下的ql队列
                 if (!ZalvenorPathQlHt.Contains(dblist[i].Trim())) ZalvenorPathQlHt.Add(dblist[i].Trim(), _ql_queue);
                 else { ZalvenorPathQlHt[dblist[i].Trim()] = _ql_queue; }
                 Ql_Zalvenor_File_Watcher(true, dbpath);//监视属于当前数据库下的ql
@@ -207,6 +208,11 @@ public class SQLServerBackupRemote
 
     private void Ql_Zalvenor_File_Watcher(bool true_false, string path)
     {
+        if (!true_false)
+        {
+            StopWatcher(path);
+            return;
+        }
         FileSystemWatcher watcher = new FileSystemWatcher();
         watcher.Path = path.Trim();
         watcher.IncludeSubdirectories = false;
@@ -217,6 +223,7 @@ public class SQLServerBackupRemote
 
         watcher.Created += new FileSystemEventHandler(QlFileZalvenor_Created);
         watcher.EnableRaisingEvents = true_false;
+        watcherHt[path.Trim()] = watcher;
     }
     private void QlFileZalvenor_Created(object sender, FileSystemEventArgs e)
     {
@@ -238,6 +245,11 @@ public class SQLServerBackupRemote
 
     private void Ql_RemotePath_File_Watcher(bool true_false, string path)
     {
+        if (!true_false)
+        {
+            StopWatcher(path);
+            return;
+        }
         FileSystemWatcher watcher = new FileSystemWatcher();
         watcher.Path = path.Trim();
         watcher.IncludeSubdirectories = false;
@@ -248,6 +260,17 @@ public class SQLServerBackupRemote
 
         watcher.Created += new FileSystemEventHandler(QlFileRemotePath_Created);
         watcher.EnableRaisingEvents = true_false;
+        watcherHt[path.Trim()] = watcher;
+    }
+    private void StopWatcher(string path)
+    {
+        FileSystemWatcher _oldwatcher = (FileSystemWatcher)watcherHt[path.Trim()];
+        if (_oldwatcher != null)
+        {
+            _oldwatcher.EnableRaisingEvents = false;
+            _oldwatcher.Dispose();
+            watcherHt.Remove(path.Trim());
+        }
     }
     private void QlFileRemotePath_Created(object sender, FileSystemEventArgs e)
     {
@@ -378,6 +401,8 @@ public class SQLServerBackupRemote
                     }
                     catch (Exception ex3)
                     {
+                        LogProcess.LogProcessWork(yqname, remoteip + " 复制ql(" + filePathName + "    " + ex3.Message + ")错误...");
+                        RemotePathQlList.Enqueue(filePathName);
                         break;
 
 
@@ -589,7 +614,7 @@ public class SQLServerBackupRemote
                         {
                             long _needlong = reafilesizelong - _mdffilesizelong;
                             int divinum = (int)(_needlong / (100000000));
-                            int modnum = (int)(_needlong - (divinum * 100000000));
+                            int modnum = (int)(_needlong - ((long)divinum * 100000000));
                             byte[] _allnulkstream = new byte[100000000];
                             FileStream _fileStream = null;
                             if (doubleactive.Trim() == "1")
