@@ -111,7 +111,7 @@ namespace lanleTec
                 string ReadPath = FullFileName;
                 string read_c = _read_c;
                 string FileName = read_c.Substring(read_c.IndexOf("fileName:") + 9, read_c.IndexOf("length:") - read_c.IndexOf("fileName:") - 9);
-                int LeaderDataLength = System.Text.Encoding.Default.GetBytes(FileName).Length - FileName.Length;
+                int LeaderDataLength = System.Text.Encoding.UTF8.GetBytes(FileName).Length - FileName.Length;
                 string length = read_c.Substring(read_c.IndexOf("length:") + 7, read_c.IndexOf("offset:") - read_c.IndexOf("length:") - 7);
                 string offset = read_c.Substring(read_c.IndexOf("offset:") + 7, read_c.IndexOf("content:") - read_c.IndexOf("offset:") - 7);
                 int content_start = read_c.IndexOf("content:") + 8;
@@ -149,11 +149,12 @@ namespace lanleTec
 
                 byte[] allBytes = new byte[_length];
 
-                br.Read(allBytes, 0, _length);
+                int readLength = br.Read(allBytes, 0, _length);
 
                 fs.Close();
 
                 br.Close();
+                if (readLength < _length) return false;
 
                 System.IO.FileStream fs_w = new System.IO.FileStream(writerfilename.Replace("\r\n", ""), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
                 fs_w.Seek(offset, System.IO.SeekOrigin.Begin);
