@@ -123,6 +123,13 @@ namespace lanleTec
                         {
                             this._WriteIncrFilesData(this.remoteDbSavePath);
 
+                            string incrDir = System.IO.Path.Combine(remoteDbSavePath.Trim(), System.IO.Path.GetFileName(_SourceData) + ".Zalvenor");
+                            if (System.IO.Directory.GetFiles(incrDir, "*.ql").Length > 0)
+                            {
+                                LogProcess.LogProcessWork(yqname, " 备机:" + remoteip + " 尚有未写入的数据块");
+                                break;
+                            }
+
                             try
                             {
                                 System.IO.File.Delete(savervpath);
@@ -477,6 +484,12 @@ namespace lanleTec
                     int i = m_objBinaryReadClassDes.Read(Buffer, 0, _length);
                     mystream.Close();
                     m_objBinaryReadClassDes.Close();
+
+                    if (i < _length)
+                    {
+                        cnn.write_log("ql:" + m_desfilename + " 数据长度不足");
+                        return false;
+                    }
 
                     System.IO.FileStream mystream2 = null;
                     
