@@ -103,7 +103,8 @@ namespace DatabaseBackup.TaskExecute.Receiver
                 
                 if (data != null)
                 {
-                    while (!ChangeIndex(data))
+                    int retry = 0;
+                    while (!ChangeIndex(data) && retry++ < _failRetry)
                     {
                         Thread.Sleep(1000);
                         if (log != null) log.LogWrite(data.CurrentId, "更改索引失败：" + data.FileName + data.Content);
