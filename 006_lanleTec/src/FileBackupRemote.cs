@@ -642,9 +642,10 @@ public class FileBackupRemote
             // wz is the byte position of the payload inside the record file.
             m_BinaryReader.BaseStream.Seek(wz, System.IO.SeekOrigin.Begin);
             byte[] m_byte = new byte[_length];
-            m_BinaryReader.Read(m_byte, 0, _length);
+            int readLength = m_BinaryReader.Read(m_byte, 0, _length);
             file.Close();
             m_BinaryReader.Close();
+            if (readLength < _length) return false;
             Directory.CreateDirectory(Path.GetDirectoryName(writerfilename.Replace("\r\n", "")));
             System.IO.FileStream fs = null;
             if (this.doubleactive.Trim() == "1")
