@@ -30,9 +30,9 @@ namespace DatabaseBackup.CoreClass
             {
                 
                 // With no process name given, the current process's own name is watched.
-                string curDir = Process.GetCurrentProcess().ProcessName;
+                string currentProcessName = Process.GetCurrentProcess().ProcessName;
                 //如果为空，则加入关注程序 
-                DriverClass.ProcessName = curDir;
+                DriverClass.ProcessName = currentProcessName;
             }
             else
             {

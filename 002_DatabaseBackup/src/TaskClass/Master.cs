@@ -100,11 +100,10 @@ namespace DatabaseBackup.TaskClass
             {
                 // Only the keys are lower-cased here, so SIDs in SidDictionary are lower case
                 // while the paths keep the case they were written in.
-                string upperSourceData = sourceData;
                 _sidDictionary = new Dictionary<string, Dictionary<string, string>>();
                 // Separators must include the square brackets. Blank pieces from leading, trailing
                 // or doubled separators are dropped.
-                string[] sourDatasArray = upperSourceData.Split(new string[]{"[*0sp0*]"}, StringSplitOptions.RemoveEmptyEntries);
+                string[] sourDatasArray = sourceData.Split(new string[]{"[*0sp0*]"}, StringSplitOptions.RemoveEmptyEntries);
                 Dictionary<string, string> _sourDic;
                 foreach (string item in sourDatasArray)
                 {

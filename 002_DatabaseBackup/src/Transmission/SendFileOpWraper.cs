@@ -36,7 +36,7 @@ namespace DatabaseBackup.Transmission
         private readonly BinaryFormatter _bf = new BinaryFormatter();
         private readonly ILog _log;
         private readonly EventWaitHandle connectDone = new ManualResetEvent(false);
-        private byte[] replaySend = {1};
+        private byte[] replyBytes = {1};
         private byte[] buff_back = new byte[1];
         private byte[] sendFileHead = Encoding.ASCII.GetBytes("file");
 
@@ -147,7 +147,7 @@ namespace DatabaseBackup.Transmission
                 // Send tcp message
                 var Send_done = _tcpClientNet.Client.Send(sendBuffer);
                 // readay to receive separated paragraphs
-                var ar = _tcpClientNet.Client.BeginReceive(replaySend, 0, replaySend.Length, SocketFlags.None,
+                var ar = _tcpClientNet.Client.BeginReceive(replyBytes, 0, replyBytes.Length, SocketFlags.None,
                     ReceiveCallback, _tcpClientNet.Client);
                 // waiting for end 
                 ar.AsyncWaitHandle.WaitOne(_timeOut, false);
@@ -213,7 +213,7 @@ namespace DatabaseBackup.Transmission
             {
                 if (!TcpClientNet.Connected) NewConnect(ref _tcpClientNet, sendData.CurrentID);
                 var Send_done = _tcpClientNet.Client.Send(asyncBuffer);
-                var ar = _tcpClientNet.Client.BeginReceive(replaySend, 0, replaySend.Length, SocketFlags.None,
+                var ar = _tcpClientNet.Client.BeginReceive(replyBytes, 0, replyBytes.Length, SocketFlags.None,
                     ReceiveCallback,
                     _tcpClientNet.Client);
                 ar.AsyncWaitHandle.WaitOne(_timeOut, false);
@@ -392,15 +392,15 @@ namespace DatabaseBackup.Transmission
             SendData sendData = null;
             try
             {
-                var sredicByteBuffer = new byte[_bufferSize];
-                var ar = _tcpClientNet.Client.BeginReceive(sredicByteBuffer, 0, _bufferSize, SocketFlags.None,
+                var receiveBuffer = new byte[_bufferSize];
+                var ar = _tcpClientNet.Client.BeginReceive(receiveBuffer, 0, _bufferSize, SocketFlags.None,
                     ReceiveCallback, TcpClientNet.Client);
                 var timeout = ar.AsyncWaitHandle.WaitOne(_timeOut,
                     false);
                 if (timeout)
                 {
-                    _tcpClientNet.Client.Send(replaySend);
-                    var ms = new MemoryStream(sredicByteBuffer);
+                    _tcpClientNet.Client.Send(replyBytes);
+                    var ms = new MemoryStream(receiveBuffer);
                     var bf = new BinaryFormatter();
                     sendData = (SendData) bf.Deserialize(ms);
                 }
@@ -435,7 +435,7 @@ namespace DatabaseBackup.Transmission
                 {
                     sendData = (SendData) _bf.Deserialize(ms1);
                 }
-                _networkStream.Write(replaySend, 0, replaySend.Length);
+                _networkStream.Write(replyBytes, 0, replyBytes.Length);
             }
             else throw new Exception("网络断开或接收数据错误");
 
@@ -458,7 +458,7 @@ namespace DatabaseBackup.Transmission
             }
             if (TcpClientNet.Available != 0)
                 LogManager.GetInstance().LogWrite(null, "tcp未读取1:" + TcpClientNet.Available);
-            receiveStream.Write(replaySend, 0, replaySend.Length);
+            receiveStream.Write(replyBytes, 0, replyBytes.Length);
             if (TcpClientNet.Available != 0)
                 LogManager.GetInstance().LogWrite(null, "tcp未读取2:" + TcpClientNet.Available);
             return haveReadLength;
@@ -544,7 +544,7 @@ namespace DatabaseBackup.Transmission
             FileStream receiveFStream = null;
             BinaryWriter receiveBWriter = null;
             NetworkStream wangLuo = _tcpClientNet.GetStream();
-            _tcpClientNet.Client.Send(replaySend); //发送签名 开始传送文件
+            _tcpClientNet.Client.Send(replyBytes); //发送签名 开始传送文件
             if (File.Exists(fileName)) File.Delete(fileName); //删除文件
             var receiveTotalBytes = new byte[MaxTcpBuf];
             long receiveLen = 0;
@@ -601,7 +601,7 @@ namespace DatabaseBackup.Transmission
                         receiveLen += recievedLen;
                     }
                 }
-                _tcpClientNet.Client.Send(replaySend); //空文件也回应
+                _tcpClientNet.Client.Send(replyBytes); //空文件也回应
                 receiveBWriter.Flush();
                 receiveFStream.Flush();
             }
@@ -761,7 +761,7 @@ namespace DatabaseBackup.Transmission
             FileStream receiveFStream = null;
             BinaryWriter receiveBWriter = null;
             NetworkStream wangLuo = _tcpClientNet.GetStream();
-            _tcpClientNet.Client.Send(replaySend); //发送签名 开始传送文件
+            _tcpClientNet.Client.Send(replyBytes); //发送签名 开始传送文件
             if (File.Exists(fileName)) File.Delete(fileName); //删除文件
             var receiveTotalBytes = new byte[MaxTcpBuf];
             long receiveLen = 0;
@@ -802,7 +802,7 @@ namespace DatabaseBackup.Transmission
                         receiveLen += recievedLen;
                     }
                 }
-                _tcpClientNet.Client.Send(replaySend); //空文件也回应
+                _tcpClientNet.Client.Send(replyBytes); //空文件也回应
                 receiveBWriter.Flush();
                 receiveFStream.Flush();
             }
@@ -817,7 +817,7 @@ namespace DatabaseBackup.Transmission
             FileStream receiveFStream = null;
             BinaryWriter receiveBWriter = null;
             var wangLuo = _tcpClientNet.GetStream();
-            _tcpClientNet.Client.Send(replaySend); //发送签名 开始传送文件
+            _tcpClientNet.Client.Send(replyBytes); //发送签名 开始传送文件
             if (File.Exists(fileName)) File.Delete(fileName); //删除文件
             var receiveTotalBytes = new byte[MaxTcpBuf];
             long receiveLen = 0;
@@ -892,7 +892,7 @@ namespace DatabaseBackup.Transmission
                         receiveLen += recievedLen;
                     }
                 }
-                _tcpClientNet.Client.Send(replaySend); //空文件也回应
+                _tcpClientNet.Client.Send(replyBytes); //空文件也回应
                 receiveFStream.Flush();
             }
             result = true;

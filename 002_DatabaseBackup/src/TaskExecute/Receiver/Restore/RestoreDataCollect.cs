@@ -200,7 +200,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                     }
                     // 如果都正常的话， 把这个备份集打包，FIFO发过去
                     var dic = StringUtilities.EncodPath(result[2]);
-                    string cmdFileName = TaskExecuteBase.TaskInstance.Master.RestoreNewPath;
+                    string restoreNewPath = TaskExecuteBase.TaskInstance.Master.RestoreNewPath;
                     foreach (var item in dic)
                     {
                         string key = item.Key;
@@ -213,7 +213,7 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
                         {
                             // A set RestoreNewPath sends every file into that one directory
                             // instead of the original directories.
-                            SendData sda = new SendData(TaskExecuteBase.CurrentId, SendDataType.Files, file, !string.IsNullOrEmpty(cmdFileName) ? Path.Combine(cmdFileName, StringUtilities.ExtractFilename(file)) : Path.Combine(value, StringUtilities.ExtractFilename(file)), Cmd.Restore);
+                            SendData sda = new SendData(TaskExecuteBase.CurrentId, SendDataType.Files, file, !string.IsNullOrEmpty(restoreNewPath) ? Path.Combine(restoreNewPath, StringUtilities.ExtractFilename(file)) : Path.Combine(value, StringUtilities.ExtractFilename(file)), Cmd.Restore);
                             sda.RemainNum = TaskExecuteBase.GetQueueCount();
                             TaskExecuteBase.EnQueue(sda);
                         }
