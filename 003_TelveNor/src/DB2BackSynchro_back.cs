@@ -539,22 +539,22 @@ namespace TelveNor
             string[] headStr = arrayStr.Split(new string[] { "length:" }, StringSplitOptions.RemoveEmptyEntries);
             string fileName = headStr[0].Replace("fileName:", string.Empty);
             string[] headStr2 = headStr[1].Split(new string[] { "offset:" }, StringSplitOptions.RemoveEmptyEntries);
-            string offset = headStr2[0];
+            string dataLength = headStr2[0];
             string[] headStr3 = headStr2[1].Split(new string[] { "content:" }, StringSplitOptions.RemoveEmptyEntries);
-            string dataLength = headStr3[0];
+            string writeOffset = headStr3[0];
             FileInfo fi = new FileInfo(path);
             long contentIndex = 0;
             try
             {
-                contentIndex = fi.Length - long.Parse(offset);
+                contentIndex = fi.Length - long.Parse(dataLength);
             }
             catch (Exception ex)
             {
                 pc.wlog.updateState("TelveNor_OrclBackSynchro_back_readHeader(取得contentIndex内容索引位置时出错):" + ex.ToString(), currentid);
             }
             arrayInfo[0] = fileName;
-            arrayInfo[1] = offset;
-            arrayInfo[2] = dataLength;
+            arrayInfo[1] = dataLength;
+            arrayInfo[2] = writeOffset;
             arrayInfo[3] = contentIndex.ToString();
             return arrayInfo;
         }
@@ -573,19 +573,19 @@ namespace TelveNor
                     return;
                 }
                 string fileName = headerInfo[0];
-                long offset = long.Parse(headerInfo[1]);
-                long length = long.Parse(headerInfo[2]);
+                long dataLength = long.Parse(headerInfo[1]);
+                long writeOffset = long.Parse(headerInfo[2]);
                 int contentIndex = int.Parse(headerInfo[3]);
                 string saveFilePath = getSaveFilePath(fileName);
                 if (null == saveFilePath)
                 {
                     return;
                 }
-                byte[] fileBuffer = new byte[offset];
+                byte[] fileBuffer = new byte[dataLength];
                 using (FileStream readFs = new FileStream(qlPath, FileMode.Open, FileAccess.Read))
                 {
                     readFs.Seek(contentIndex, SeekOrigin.Begin);
-                    writeFile(readFs, length, offset, fileBuffer, saveFilePath);
+                    writeFile(readFs, writeOffset, dataLength, fileBuffer, saveFilePath);
                 } 
             }
             catch (Exception ex)

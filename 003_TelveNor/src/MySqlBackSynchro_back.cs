@@ -445,21 +445,21 @@ namespace TelveNor
             string[] tempArray1 = inputStr.Split(new string[] { "length:" }, StringSplitOptions.RemoveEmptyEntries);
             string fileName = tempArray1[0].Replace("fileName:", string.Empty);
             string[] tempArray2 = tempArray1[1].Split(new string[] { "offset:" }, StringSplitOptions.RemoveEmptyEntries);
-            string headerLength = tempArray2[0];
+            string dataLength = tempArray2[0];
             string[] tempArray3 = tempArray2[1].Split(new string[] { "content:" }, StringSplitOptions.RemoveEmptyEntries);
             string contentOffset = tempArray3[0];
             FileInfo fileInfo = new FileInfo(path);
             long contentIndex = 0;
             try
             {
-                contentIndex = fileInfo.Length - long.Parse(headerLength);
+                contentIndex = fileInfo.Length - long.Parse(dataLength);
             }
             catch (Exception ex)
             {
                 pc.wlog.updateState("TelveNor_OrclBackSynchro_back_readHeader(取得contentIndex内容索引位置时出错):" + ex.ToString(), currentid);
             }
             returnArray[0] = fileName;
-            returnArray[1] = headerLength;
+            returnArray[1] = dataLength;
             returnArray[2] = contentOffset;
             returnArray[3] = contentIndex.ToString();
             return returnArray;
@@ -477,7 +477,7 @@ namespace TelveNor
                         return;
                     }
                     string fileName = getHeader[0];
-                    long headerLength = long.Parse(getHeader[1]);
+                    long dataLength = long.Parse(getHeader[1]);
                     long contentOffset = long.Parse(getHeader[2]);
                     int contentIndex = int.Parse(getHeader[3]);
                     string saveFilePath = getSaveFilePath(fileName);
@@ -485,11 +485,11 @@ namespace TelveNor
                     {
                         return;
                     }
-                    byte[] contentBuffer = new byte[headerLength];
+                    byte[] contentBuffer = new byte[dataLength];
                     using (FileStream fs = new FileStream(qlPath, FileMode.Open, FileAccess.Read))
                     {
                         fs.Seek(contentIndex, SeekOrigin.Begin);
-                        writeFile(fs, contentOffset, headerLength, contentBuffer, saveFilePath);
+                        writeFile(fs, contentOffset, dataLength, contentBuffer, saveFilePath);
                     }
                     return;
                 }

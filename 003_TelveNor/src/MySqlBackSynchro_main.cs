@@ -726,7 +726,7 @@ namespace TelveNor
 
                 string _tempStr = string.Empty;
                 string _fileNameTemp = string.Empty;
-                // Dequeue is locked. Watcher threads enqueue without this lock.
+                // Dequeue is locked, as the watcher threads' enqueues are.
                 lock (taskList)
                 {
                     _tempStr = taskList.Dequeue();

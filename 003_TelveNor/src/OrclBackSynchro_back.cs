@@ -664,17 +664,17 @@ namespace TelveNor
             string b2 = b1[0].Replace("fileName:", string.Empty);
 
             string[] b3 = b1[1].Split(new string[] { "offset:" }, StringSplitOptions.RemoveEmptyEntries);
-            string offset = b3[0];
+            string dataLength = b3[0];
 
             string[] b4 = b3[1].Split(new string[] { "content:" }, StringSplitOptions.RemoveEmptyEntries);
-            string content = b4[0];
+            string writeOffset = b4[0];
 
             //计算出内容索引值。
             FileInfo fi = new FileInfo(path);
             long ind = 0;
             try
             {
-                ind = fi.Length - long.Parse(offset);
+                ind = fi.Length - long.Parse(dataLength);
             }
             catch (Exception ee)
             {
@@ -682,8 +682,8 @@ namespace TelveNor
             }
 
             returnAry[0] = b2;
-            returnAry[1] = offset;
-            returnAry[2] = content;
+            returnAry[1] = dataLength;
+            returnAry[2] = writeOffset;
             returnAry[3] = ind.ToString();
 
             return returnAry;

@@ -147,12 +147,12 @@ namespace TelveNor
                 }
                 Nstream.Read(buff_back, 0, 1);
 
-                long csenddzise;//发送了多少
+                long sentBytes;//发送了多少
                 //2  判断程序是否发送文件数据
-                csenddzise = 0;
+                sentBytes = 0;
                 if (sendBufferSize > 0)
                 {
-                    while (csenddzise < sendBufferSize)
+                    while (sentBytes < sendBufferSize)
                     {
                         //读取文件数据
                         int lenFile = binaryStream.Read(buff_send, 0, buff_send.Length);
@@ -162,7 +162,7 @@ namespace TelveNor
                         //发送文件流
                         if (Tclient.Client.Connected)
                             Tclient.Client.Send(send_content);
-                        csenddzise = csenddzise + lenFile;
+                        sentBytes = sentBytes + lenFile;
                     }
                     Nstream.Read(buff_back, 0, 1);
                 }
