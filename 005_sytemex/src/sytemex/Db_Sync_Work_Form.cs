@@ -427,25 +427,25 @@ namespace sytemex
 
         private void Db_Sync_Work_Form_Resize(object sender, EventArgs e)
         {
-            int num = 6;
-            int num2 = 680;
+            int size_length = 6;
+            int original_width = 680;
             // Integer division, so any remainder is dropped. Example: growing from 680 to 700 wide
             // with 0 already shared gives 20 / 6 = 3 pixels per column, and 2 pixels go unused.
-            int num3 = (this.Width - (num2 + this.current_frm_Width)) / num;
+            int fillwidth_num = (this.Width - (original_width + this.current_frm_Width)) / size_length;
             // Nothing is applied and the shared width is not updated while the width is 0 or
             // below.
             if (this.Width > 0)
             {
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < size_length; i++)
                 {
-                    this.dataGridView1.Columns[i].Width += num3;
+                    this.dataGridView1.Columns[i].Width += fillwidth_num;
                 }
                 int num4 = 1;
                 // The lower grid has only the value column to stretch, so it takes the whole
                 // difference (20 in the example above).
-                num3 = (this.Width - (num2 + this.current_frm_Width)) / num4;
-                this.dataGridView2.Columns[1].Width += num3;
-                this.current_frm_Width = this.Width - num2;
+                fillwidth_num = (this.Width - (original_width + this.current_frm_Width)) / num4;
+                this.dataGridView2.Columns[1].Width += fillwidth_num;
+                this.current_frm_Width = this.Width - original_width;
             }
         }
 

@@ -56,11 +56,9 @@ namespace sytemex
             string[] textArray1;
             int num;
             this.dataGridView2.Anchor = AnchorStyles.Right | AnchorStyles.Left | AnchorStyles.Bottom | AnchorStyles.Top;
-            DataGridView view1 = this.dataGridView1;
-            PictureBox box1 = this.pictureBox1;
             AnchorStyles anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
             this.pictureBox2.Anchor = anchor;
-            box1.Anchor = view1.Anchor = anchor;
+            this.pictureBox1.Anchor = this.dataGridView1.Anchor = anchor;
             this.comm.loadTaskDgList(this.dataGridView1, "1", "mysql");
 
             // The row order here fixes the indices that the cell click handler writes to, so both
@@ -75,25 +73,25 @@ namespace sytemex
 
         private void Oracle_Work_Form_Resize(object sender, EventArgs e)
         {
-            int num1 = 6;
-            int num2 = 680;
+            int size_length = 6;
+            int original_width = 680;
             // 680 is the designed client width and the form has no border, so Width - 680 is the
             // growth past that width. current_frm_Width keeps the growth already handed out, so
             // each resize adds only the change. At 800 wide each of the six task columns gains 20
             // and the detail value column gains 120; a later resize to 920 adds the same again.
-            int num3 = (this.Width - (num2 + this.current_frm_Width)) / num1;
+            int fillwidth_num = (this.Width - (original_width + this.current_frm_Width)) / size_length;
             if (this.Width > 0)
             {
-                for (int i = 0; i < num1; i++)
+                for (int i = 0; i < size_length; i++)
                 {
-                    this.dataGridView1.Columns[i].Width += num3;
+                    this.dataGridView1.Columns[i].Width += fillwidth_num;
                 }
                 int num5 = 1;
-                num3 = (this.Width - (num2 + this.current_frm_Width)) / num5;
-                this.dataGridView2.Columns[1].Width += num3;
+                fillwidth_num = (this.Width - (original_width + this.current_frm_Width)) / num5;
+                this.dataGridView2.Columns[1].Width += fillwidth_num;
                 // Store the growth handled so far so that the next resize adds only its
                 // difference.
-                this.current_frm_Width = this.Width - num2;
+                this.current_frm_Width = this.Width - original_width;
             }
         }
 
@@ -120,8 +118,8 @@ namespace sytemex
             // A row index of -1 is a header click and is ignored.
             if (e.RowIndex >= 0)
             {
-                string textArray1 = this.dataGridView1.Rows[e.RowIndex].Cells[1].Value.ToString();
-                this.dataGridView2.Rows[0].Cells[1].Value = textArray1;
+                string taskName = this.dataGridView1.Rows[e.RowIndex].Cells[1].Value.ToString();
+                this.dataGridView2.Rows[0].Cells[1].Value = taskName;
                 // Column 1 of the task grid holds the task name, and each task's settings are read
                 // from Task_<id>.ini, the id kept on the row.
                 IniFile file1 = new IniFile(CommClass.TaskconfigFilePath + "Task_" + Convert.ToString(this.dataGridView1.Rows[e.RowIndex].Tag).Trim() + ".ini");
@@ -171,15 +169,15 @@ namespace sytemex
             }
             File.Copy(CommClass.TaskconfigFilePath + "~tmp.ini", CommClass.TaskconfigFilePath + "Guide~TMP.ini", true);
             SyncController.clear_edit_filework();
-            int num1 = this.dataGridView1.RowCount;
+            int rowCount = this.dataGridView1.RowCount;
             // Only the first checked row is opened for editing, and any later checked rows are
             // ignored.
-            for (int i = 0; i < num1; i++)
+            for (int i = 0; i < rowCount; i++)
             {
                 if (this.dataGridView1.Rows[i].Cells[0].Value.ToString().ToLower() == "true")
                 {
-                    string textArray1 = Convert.ToString(this.dataGridView1.Rows[i].Tag);
-                    SyncController.edit_work_name = textArray1.Trim();
+                    string taskId = Convert.ToString(this.dataGridView1.Rows[i].Tag);
+                    SyncController.edit_work_name = taskId.Trim();
                     MySQL_Work_Source_Form process = new MySQL_Work_Source_Form();
                     process.Show();
 

@@ -268,46 +268,46 @@ namespace sytemex.ResourceTools
 
             for (int i = 0; i < cubes.Length; i++)
             {
-                Point[] randpoints = new Point[7];
+                Point[] barPoints = new Point[7];
                 // Bars are spaced by width over count plus 2 from X; with 3 cubes and X 40 the spacing is
                 // 50, so the bars start at 80, 130 and 180.
-                randpoints[0] = new Point((int)basePoint.X + (width / (cubes.Length + 2)) * (i + 1) - 10,
+                barPoints[0] = new Point((int)basePoint.X + (width / (cubes.Length + 2)) * (i + 1) - 10,
                     (int)(basePoint.Y) + finterval + height);
-                randpoints[1] = new Point(randpoints[0].X + 20, randpoints[0].Y);
-                randpoints[2] = new Point(randpoints[1].X + finterval / 2, randpoints[1].Y - finterval);
+                barPoints[1] = new Point(barPoints[0].X + 20, barPoints[0].Y);
+                barPoints[2] = new Point(barPoints[1].X + finterval / 2, barPoints[1].Y - finterval);
                 // Bar height scales used against the 120 box height in integer math, so 50 gives
                 // 60 pixels; values above 100 rise past the top.
-                randpoints[3] = new Point(randpoints[0].X, randpoints[0].Y - height * cubes[i].used / 100 - finterval / 2);
-                randpoints[4] = new Point(randpoints[1].X, randpoints[3].Y);
-                randpoints[5] = new Point(randpoints[2].X, randpoints[2].Y - height * cubes[i].used / 100);
-                randpoints[6] = new Point(randpoints[5].X - 20, randpoints[5].Y);
+                barPoints[3] = new Point(barPoints[0].X, barPoints[0].Y - height * cubes[i].used / 100 - finterval / 2);
+                barPoints[4] = new Point(barPoints[1].X, barPoints[3].Y);
+                barPoints[5] = new Point(barPoints[2].X, barPoints[2].Y - height * cubes[i].used / 100);
+                barPoints[6] = new Point(barPoints[5].X - 20, barPoints[5].Y);
 
                 Point[] p1 = new Point[4];
-                p1[0] = randpoints[0];
-                p1[1] = randpoints[1];
-                p1[2] = randpoints[4];
-                p1[3] = randpoints[3];
+                p1[0] = barPoints[0];
+                p1[1] = barPoints[1];
+                p1[2] = barPoints[4];
+                p1[3] = barPoints[3];
                 // Front face, then side face, then top face, drawn in the same colour.
                 g.FillPolygon(new SolidBrush(Color.FromArgb(0, 149, 191)), p1);
 
                 Point[] p2 = new Point[4];
-                p2[0] = randpoints[1];
-                p2[1] = randpoints[2];
-                p2[2] = randpoints[5];
-                p2[3] = randpoints[4];
+                p2[0] = barPoints[1];
+                p2[1] = barPoints[2];
+                p2[2] = barPoints[5];
+                p2[3] = barPoints[4];
                 g.FillPolygon(new SolidBrush(Color.FromArgb(0, 149, 191)), p2);
 
                 Point[] p3 = new Point[4];
-                p3[0] = randpoints[3];
-                p3[1] = randpoints[4];
-                p3[2] = randpoints[5];
-                p3[3] = randpoints[6];
+                p3[0] = barPoints[3];
+                p3[1] = barPoints[4];
+                p3[2] = barPoints[5];
+                p3[3] = barPoints[6];
                 g.FillPolygon(new SolidBrush(Color.FromArgb(0, 149, 191)), p3);
 
                 f = new Font("Arial", 8);
                 // Centres the label under the bar at roughly 13 pixels per character.
-                PointF fpoint = new PointF(randpoints[0].X + 10 - (cubes[i].signName.Length / 2) * 13,
-                        randpoints[0].Y + 20);
+                PointF fpoint = new PointF(barPoints[0].X + 10 - (cubes[i].signName.Length / 2) * 13,
+                        barPoints[0].Y + 20);
                 g.DrawString(cubes[i].signName, f, Brushes.Black, fpoint);
 
             }

@@ -5,8 +5,8 @@ namespace sytemex.ResourceTools
 {
     public class Memory
     {
-        [DllImport("kernel32", EntryPoint = "GlobalMemoryStatusEx")]
-        public static extern void GlobalMemoryStatus
+        [DllImport("kernel32")]
+        public static extern void GlobalMemoryStatusEx
             (ref MEMORY_INFO meminfo);
 
         public static int Main3(string[] args)
@@ -19,7 +19,7 @@ namespace sytemex.ResourceTools
         {
             MEMORY_INFO mi = new MEMORY_INFO();
             mi.dwLength = (uint)Marshal.SizeOf(typeof(MEMORY_INFO));
-            GlobalMemoryStatus(ref mi);
+            GlobalMemoryStatusEx(ref mi);
             // Integer division truncates twice, so 4294967295 bytes gives 4095 MB.
             long MTotal = Convert.ToInt64(mi.dwTotalPhys.ToString()) / 1024 / 1024;
             long MFree = Convert.ToInt64(mi.dwAvailPhys.ToString()) / 1024 / 1024;
