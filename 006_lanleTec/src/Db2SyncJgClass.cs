@@ -256,14 +256,14 @@ public class Db2SyncJgClass
             string _results = FullFileName;
 
             string _fn_string = _read_c.Substring(_read_c.IndexOf("fileName:") + 9, (_read_c.IndexOf("length:") - _read_c.IndexOf("fileName:") - 9));
-            int fileNo405 = (System.Text.Encoding.UTF8.GetBytes(_fn_string)).Length - _fn_string.Length;
+            int byteDiff = (System.Text.Encoding.UTF8.GetBytes(_fn_string)).Length - _fn_string.Length;
 
 
             string _length_string = _read_c.Substring(_read_c.IndexOf("length:") + 7, (_read_c.IndexOf("offset:") - _read_c.IndexOf("length:") - 7));
             string _offset_string = _read_c.Substring(_read_c.IndexOf("offset:") + 7, (_read_c.IndexOf("content:") - _read_c.IndexOf("offset:") - 7));
 
             int sign_contentLength = _read_c.IndexOf("content:") + 8;
-            r_bool = w(_results, sign_contentLength + fileNo405, Convert.ToInt32(_length_string), _fn_string.Trim(), Convert.ToInt64(_offset_string));
+            r_bool = w(_results, sign_contentLength + byteDiff, Convert.ToInt32(_length_string), _fn_string.Trim(), Convert.ToInt64(_offset_string));
         }
         catch { };
 

@@ -182,19 +182,19 @@ public class FileBackupRemote
     /// <param name="path">监视路径</param>
     private void Ql_Zalvenor_File_Watcher(bool true_false, string path)
     {
-        System.IO.FileSystemWatcher sesio;
-        sesio = new FileSystemWatcher();
-        sesio.Path = path.Trim();
-        sesio.IncludeSubdirectories = false;
-        sesio.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName |
+        System.IO.FileSystemWatcher watcher;
+        watcher = new FileSystemWatcher();
+        watcher.Path = path.Trim();
+        watcher.IncludeSubdirectories = false;
+        watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName |
             NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.Security;
-        sesio.Filter = "*.ql";
+        watcher.Filter = "*.ql";
         // A large buffer lowers the chance of lost events when many records arrive at once.
-        sesio.InternalBufferSize = 10000000;
-        sesio.Created += new System.IO.FileSystemEventHandler(this.QlFileZalvenor_Created);
+        watcher.InternalBufferSize = 10000000;
+        watcher.Created += new System.IO.FileSystemEventHandler(this.QlFileZalvenor_Created);
         // Passing false creates a watcher with events disabled. Watchers created earlier are left
         // untouched.
-        sesio.EnableRaisingEvents = true_false;
+        watcher.EnableRaisingEvents = true_false;
     }
     /// <summary> 有此目录是新建文件时 </summary>
     private void QlFileZalvenor_Created(object sender, System.IO.FileSystemEventArgs e)
@@ -221,17 +221,17 @@ public class FileBackupRemote
             if (RemotePathWatcher != null) { RemotePathWatcher.EnableRaisingEvents = false; RemotePathWatcher.Dispose(); RemotePathWatcher = null; }
             return;
         }
-        System.IO.FileSystemWatcher sesio;
-        sesio = new FileSystemWatcher();
-        sesio.Path = path.Trim();
-        sesio.IncludeSubdirectories = false;
-        sesio.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName |
+        System.IO.FileSystemWatcher watcher;
+        watcher = new FileSystemWatcher();
+        watcher.Path = path.Trim();
+        watcher.IncludeSubdirectories = false;
+        watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName |
             NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.Security;
-        sesio.Filter = "*.ql";
-        sesio.InternalBufferSize = 10000000;
-        sesio.Created += new System.IO.FileSystemEventHandler(this.QlFileRemotePath_Created);
-        sesio.EnableRaisingEvents = true_false;
-        RemotePathWatcher = sesio;
+        watcher.Filter = "*.ql";
+        watcher.InternalBufferSize = 10000000;
+        watcher.Created += new System.IO.FileSystemEventHandler(this.QlFileRemotePath_Created);
+        watcher.EnableRaisingEvents = true_false;
+        RemotePathWatcher = watcher;
     }
     /// <summary>. RemotePath 进来的是 ql文件 </summary>
     private void QlFileRemotePath_Created(object sender, System.IO.FileSystemEventArgs e)

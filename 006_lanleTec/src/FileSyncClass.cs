@@ -232,7 +232,7 @@ public class FileSyncClass
                 // Up to 10 send attempts per file, reconnecting after a drop. After 10 failures
                 // the file is left unsent. Each attempt sends the receive request again, because a
                 // new connection waits for it before the file.
-                for (int _reChecannel = 0; _reChecannel < 10; _reChecannel++)
+                for (int _retry = 0; _retry < 10; _retry++)
                 {
                     if (cnn.allbreak_Sig == 1)
                         break;
@@ -275,7 +275,7 @@ public class FileSyncClass
                     break;
                 // Up to 10 attempts to have the remote side create the folder. The reply is only
                 // awaited, not checked. Recursion into the folder happens whatever the outcome.
-                for (int _reChecannel = 0; _reChecannel < 10; _reChecannel++)
+                for (int _retry = 0; _retry < 10; _retry++)
                 {
                     if (cnn.allbreak_Sig == 1)
                         break;

@@ -119,10 +119,10 @@ public class FileSyncJgClass
             fs.Read(readByte, 0, _read_length);
 
            
-            string _reasds = Encoding.UTF8.GetString(readByte);
+            string headerText = Encoding.UTF8.GetString(readByte);
 
             fs.Close();
-            Read_c = _reasds.Trim();
+            Read_c = headerText.Trim();
         }
         catch
         {

@@ -236,8 +236,8 @@ public class MysqlSyncJgClass
                     if (file_size_ > file_size_branch)
                     {
                         //补空数据
-                        long cylinder = file_size_ - file_size_branch;
-                        byte[] buff = new byte[cylinder];
+                        long padLength = file_size_ - file_size_branch;
+                        byte[] buff = new byte[padLength];
                         FileStream mdfFileStream = new FileStream(mdfPath, FileMode.OpenOrCreate, FileAccess.Write);
                         mdfFileStream.Seek(file_size_branch, SeekOrigin.Begin);
                         mdfFileStream.Write(buff, 0, buff.Length);

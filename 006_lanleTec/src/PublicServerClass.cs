@@ -736,7 +736,7 @@ using lanleTec;
         {
             string c_yqname = TitleInfo.Substring(0, TitleInfo.IndexOf("[dbname]"));
             //从配置文件中得到
-            String hsfdataFullPath = IniFile.LyIniReadValue("Remote", "BackUpIP", TaskconfigFilePath + c_yqname.Trim() + ".ini");
+            String backupIp = IniFile.LyIniReadValue("Remote", "BackUpIP", TaskconfigFilePath + c_yqname.Trim() + ".ini");
             String ssAdmin = IniFile.LyIniReadValue("Master", "User", TaskconfigFilePath + c_yqname.Trim() + ".ini");
             String dbServer = IniFile.LyIniReadValue("Master", "Instance", TaskconfigFilePath + c_yqname.Trim() + ".ini");
             String ssPwd = IniFile.LyIniReadValue("Master", "Pwd", TaskconfigFilePath + c_yqname.Trim() + ".ini");
@@ -746,7 +746,7 @@ using lanleTec;
             String fileNames = TitleInfo.Substring(TitleInfo.IndexOf("[datafile]") + 10).Trim();
             //得到所有文件名和切换组名
             string[] arrfiles = fileNames.Split(new String[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-            String ReSQLServer = hsfdataFullPath;
+            String ReSQLServer = backupIp;
             SQLServerDBClass sd = new SQLServerDBClass();
             if (dbServer.Trim() != "")
                 ReSQLServer = ReSQLServer + "\\" + dbServer;
@@ -781,7 +781,7 @@ using lanleTec;
         {
             string c_yqname = TitleInfo.Substring(0, TitleInfo.IndexOf("[dbname]"));
             //从配置文件中得到
-            String hsfdataFullPath = IniFile.LyIniReadValue("Remote", "BackUpIP", TaskconfigFilePath + c_yqname.Trim() + ".ini");
+            String backupIp = IniFile.LyIniReadValue("Remote", "BackUpIP", TaskconfigFilePath + c_yqname.Trim() + ".ini");
             String ssAdmin = IniFile.LyIniReadValue("Master", "User", TaskconfigFilePath + c_yqname.Trim() + ".ini");
             String dbServer = IniFile.LyIniReadValue("Master", "Instance", TaskconfigFilePath + c_yqname.Trim() + ".ini");
             String ssPwd = IniFile.LyIniReadValue("Master", "Pwd", TaskconfigFilePath + c_yqname.Trim() + ".ini");
@@ -791,7 +791,7 @@ using lanleTec;
             String fileNames = TitleInfo.Substring(TitleInfo.IndexOf("[datafile]") + 10).Trim();
             //得到所有文件名和切换组名
             string[] arrfiles = fileNames.Split(new String[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-            String ReSQLServer = hsfdataFullPath;
+            String ReSQLServer = backupIp;
             SQLServerDBClass sd = new SQLServerDBClass();
             if (dbServer.Trim() != "")
                 ReSQLServer = ReSQLServer + "\\" + dbServer;
@@ -821,13 +821,13 @@ using lanleTec;
         public void RequestAttachSQLServerDB(String yqname)
         {
             //从配置文件中得到
-            String hsfdataFullPath = IniFile.LyIniReadValue("Remote", "BackUpIP", TaskconfigFilePath + yqname.Trim() + ".ini");
+            String backupIp = IniFile.LyIniReadValue("Remote", "BackUpIP", TaskconfigFilePath + yqname.Trim() + ".ini");
             String ssAdmin = IniFile.LyIniReadValue("Master", "User", TaskconfigFilePath + yqname.Trim() + ".ini");
             String dbServer = IniFile.LyIniReadValue("Master", "Instance", TaskconfigFilePath + yqname.Trim() + ".ini");
             String ssPwd = IniFile.LyIniReadValue("Master", "Pwd", TaskconfigFilePath + yqname.Trim() + ".ini");
             String FTP_files_path = IniFile.LyIniReadValue("Remote", "TargetPath", TaskconfigFilePath + yqname.Trim() + ".ini");
             //本地数据库服务器
-            String ReSQLServer = hsfdataFullPath;
+            String ReSQLServer = backupIp;
 
             if (dbServer.Trim() != "")
                 ReSQLServer = ReSQLServer + "\\" + dbServer;
@@ -864,13 +864,13 @@ using lanleTec;
         public void ExecDbSql(String yqname, String sqltxt, Boolean master)
         {
             //从配置文件中得到
-            String hsfdataFullPath = IniFile.LyIniReadValue("Remote", "BackUpIP", TaskconfigFilePath + yqname.Trim() + ".ini");
+            String backupIp = IniFile.LyIniReadValue("Remote", "BackUpIP", TaskconfigFilePath + yqname.Trim() + ".ini");
             String ssAdmin = IniFile.LyIniReadValue("Master", "User", TaskconfigFilePath + yqname.Trim() + ".ini");
             String dbServer = IniFile.LyIniReadValue("Master", "Instance", TaskconfigFilePath + yqname.Trim() + ".ini");
             String ssPwd = IniFile.LyIniReadValue("Master", "Pwd", TaskconfigFilePath + yqname.Trim() + ".ini");
             String FTP_files_path = IniFile.LyIniReadValue("Remote", "TargetPath", TaskconfigFilePath + yqname.Trim() + ".ini");
             //本地数据库服务器
-            String ReSQLServer = hsfdataFullPath;
+            String ReSQLServer = backupIp;
             if (dbServer.Trim() != "")
                 ReSQLServer = ReSQLServer + "\\" + dbServer;
             SQLServerDBClass sd = new SQLServerDBClass();

@@ -288,7 +288,7 @@ public class SQLServerBackUpClass
     {
         if (PropertyL.Length > 2)
         {
-            String[] Pption = PropertyL[0].Trim().Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+            String[] IntervalL = PropertyL[0].Trim().Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
             DateTime counterD = Convert.ToDateTime(counterDay);
             DateTime currentD = DateTime.Now;
             String cday = System.DateTime.Now.Date.Day.ToString();
@@ -301,7 +301,7 @@ public class SQLServerBackUpClass
             {
                 if (currentD != counterD)
                 {
-                    if (Pption[0].Trim() == "3")
+                    if (IntervalL[0].Trim() == "3")
                     {
                         DateTime cweek2 = Convert.ToDateTime(counterDay.Trim());
                         if (cweek != ((int)cweek2.DayOfWeek).ToString("d"))
@@ -311,7 +311,7 @@ public class SQLServerBackUpClass
                     }
                     else
                     {
-                        if (Pption[0].Trim() == "4")
+                        if (IntervalL[0].Trim() == "4")
                         {
                             DateTime cweek2 = Convert.ToDateTime(counterDay.Trim());
                             if (cday != (cweek2.Date.Day.ToString()))
@@ -327,7 +327,7 @@ public class SQLServerBackUpClass
             // This pause sets the minimum time between passes of the scheduling loop, so plans of
             // type 1 repeat about every five seconds plus the time taken by the backup itself.
             System.Threading.Thread.Sleep(5000);
-            switch (Pption[0].Trim())
+            switch (IntervalL[0].Trim())
             {
                 #region 按 秒 分 小时 备份
                 /**备份  秒 分 小时*/
@@ -344,11 +344,11 @@ public class SQLServerBackUpClass
                     TimeSpan ts = currentday.Subtract(dt);
                     double td = ts.TotalDays;
 
-                    // A daily plan runs when at least Pption[1] days have passed since the last
+                    // A daily plan runs when at least IntervalL[1] days have passed since the last
                     // run and the flag is clear. For example, with "2", a run at 08:00 on the 1st
                     // is followed by the next one at or after 08:00 on the 3rd. The comparison
                     // with the start time makes the first pass run at once.
-                    if ((currentD >= counterD) && (td >= Convert.ToInt32(Pption[1])) && changeFlag == 0 || counterDay == PropertyL[1].Trim())
+                    if ((currentD >= counterD) && (td >= Convert.ToInt32(IntervalL[1])) && changeFlag == 0 || counterDay == PropertyL[1].Trim())
                     {
                         changeFlag = 1;
                         counterDay = System.DateTime.Now.ToString();
@@ -362,11 +362,11 @@ public class SQLServerBackUpClass
                 #region 按周备份
                 //*********************************按周备份数据库
                 case "3":
-                    // Pption[1..] are weekday numbers as DayOfWeek gives them, with 0 for Sunday.
+                    // IntervalL[1..] are weekday numbers as DayOfWeek gives them, with 0 for Sunday.
                     // Setting the flag stops a second run on the same day.
-                    for (int i = 1; i < Pption.Length; i++)
+                    for (int i = 1; i < IntervalL.Length; i++)
                     {
-                        if (Convert.ToInt32(cweek.Trim()) == Convert.ToInt32(Pption[i].Trim()) && currentD >= counterD && changeFlag == 0)
+                        if (Convert.ToInt32(cweek.Trim()) == Convert.ToInt32(IntervalL[i].Trim()) && currentD >= counterD && changeFlag == 0)
                         {
                             changeFlag = 1;
                            
@@ -382,11 +382,11 @@ public class SQLServerBackUpClass
                 #region 按月
                 //*********************************按月备份数据库
                 case "4":
-                    // Pption[1..] are days of the month. A day that the current month lacks, such
+                    // IntervalL[1..] are days of the month. A day that the current month lacks, such
                     // as 31, never matches in that month.
-                    for (int i = 1; i < Pption.Length; i++)
+                    for (int i = 1; i < IntervalL.Length; i++)
                     {
-                        if (Convert.ToInt32(cday.Trim()) == Convert.ToInt32(Pption[i].Trim()) && currentD >= counterD && changeFlag == 0)
+                        if (Convert.ToInt32(cday.Trim()) == Convert.ToInt32(IntervalL[i].Trim()) && currentD >= counterD && changeFlag == 0)
                         {
                             changeFlag = 1;
                             counterDay = System.DateTime.Now.ToString();

@@ -615,7 +615,7 @@ public class SQLServerBackupRemote
                             long _needlong = reafilesizelong - _mdffilesizelong;
                             int divinum = (int)(_needlong / (100000000));
                             int modnum = (int)(_needlong - ((long)divinum * 100000000));
-                            byte[] _allnulkstream = new byte[100000000];
+                            byte[] _zeroBlock = new byte[100000000];
                             FileStream _fileStream = null;
                             if (doubleactive.Trim() == "1")
                             {
@@ -630,18 +630,18 @@ public class SQLServerBackupRemote
                             {
                                 for (long j = 0; j < divinum; j++)
                                 {
-                                    _fileStream.Write(_allnulkstream, 0, _allnulkstream.Length);
+                                    _fileStream.Write(_zeroBlock, 0, _zeroBlock.Length);
                                     _fileStream.Flush();
                                 }
                                 if (modnum > 0)
                                 {
-                                    _fileStream.Write(_allnulkstream, 0, modnum);
+                                    _fileStream.Write(_zeroBlock, 0, modnum);
                                     _fileStream.Flush();
                                 }
                             }
                             else
                             {
-                                _fileStream.Write(_allnulkstream, 0, (int)_needlong);
+                                _fileStream.Write(_zeroBlock, 0, (int)_needlong);
                                 _fileStream.Flush();
                             }
                             _fileStream.Close();
