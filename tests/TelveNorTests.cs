@@ -444,6 +444,19 @@ public class TelveNorTests : IDisposable
         standby.Side.EndsCleanly("the standby");
     }
 
+    [Theory]
+    [InlineData("oracle", "orcl")]
+    [InlineData("mssql", "mssqlserver")]
+    [InlineData("mysql", "MySQL")]
+    [InlineData("db2", "DB2")]
+    public void TheStandbyEndsWhenTheMasterDropsBeforeItsFirstMessage(string datatype, string service)
+    {
+        WriteIni(datatype, service, 0);
+        var standby = new Standby(id);
+        standby.Master.Close();
+        standby.Side.EndsCleanly("the standby");
+    }
+
     [Fact]
     public void TheMasterEndsWhenTheStandbyDropsBeforeAnswering()
     {
