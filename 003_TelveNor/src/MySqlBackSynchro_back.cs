@@ -263,7 +263,10 @@ namespace TelveNor
                         {
                             string qlFileName = Path.GetFileName(ic.TargetPath);
                             string task = string.Format("{0}|{1}", SystemWatcherInfo.Ql, qlFileName);
-                            taskList.Enqueue(task);
+                            lock (taskList)
+                            {
+                                taskList.Enqueue(task);
+                            }
                             pc.wlog.updateState(string.Format("文件{0}接收完成。", ic.TargetPath), currentid);
                             if (!isAlive)
                             {
@@ -280,7 +283,10 @@ namespace TelveNor
                 else if (ic.Title == TitleType.Delete)
                 {
                     string task = string.Format("{0}|{1}", SystemWatcherInfo.Delete, ic.TargetPath);
-                    taskList.Enqueue(task);
+                    lock (taskList)
+                    {
+                        taskList.Enqueue(task);
+                    }
                     if (!isAlive)
                     {
                         startDisposeTask();
@@ -290,7 +296,10 @@ namespace TelveNor
                 else if (ic.Title == TitleType.Rename)
                 {
                     string task = string.Format("{0}|{1}^{2}", SystemWatcherInfo.Renamed, ic.OldPath, ic.NewName);
-                    taskList.Enqueue(task);
+                    lock (taskList)
+                    {
+                        taskList.Enqueue(task);
+                    }
                     if (!isAlive)
                     {
                         startDisposeTask();

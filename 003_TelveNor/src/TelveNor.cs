@@ -272,7 +272,10 @@ namespace TelveNor
                         {
                             string fileName = Path.GetFileName(ic.TargetPath);   //QL文件的文件名
                             string str = string.Format("{0}|{1}", SystemWatcherInfo.Ql, fileName);// 在QL文件路径前面加入
-                            taskList.Enqueue(str);
+                            lock (taskList)
+                            {
+                                taskList.Enqueue(str);
+                            }
                             pc.wlog.updateState(string.Format("文件{0}接收完成。", ic.TargetPath),currentid);
                             if (!isAlive)
                             {
@@ -289,7 +292,10 @@ namespace TelveNor
                 else if (ic.Title == TitleType.Delete)
                 {
                     string str = string.Format("{0}|{1}", SystemWatcherInfo.Delete, ic.TargetPath);
-                    taskList.Enqueue(str);
+                    lock (taskList)
+                    {
+                        taskList.Enqueue(str);
+                    }
                     if (!isAlive)
                     {
                         startDisposeTask();
@@ -299,7 +305,10 @@ namespace TelveNor
                 else if (ic.Title == TitleType.Rename)
                 {
                     string str = string.Format("{0}|{1}^{2}",SystemWatcherInfo.Renamed, ic.OldPath, ic.NewName);
-                    taskList.Enqueue(str);
+                    lock (taskList)
+                    {
+                        taskList.Enqueue(str);
+                    }
                     if (!isAlive)
                     {
                         startDisposeTask();
@@ -309,7 +318,10 @@ namespace TelveNor
                 else if (ic.Title == TitleType.FileLength)
                 {
                     string str = string.Format("{0}|{1}^{2}",SystemWatcherInfo.Length, ic.FilePath, ic.Length);
-                    taskList.Enqueue(str);
+                    lock (taskList)
+                    {
+                        taskList.Enqueue(str);
+                    }
                     if (!isAlive)
                     {
                         startDisposeTask();
