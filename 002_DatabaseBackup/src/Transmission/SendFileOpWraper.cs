@@ -9,6 +9,7 @@ using Oracle.DataAccess.Client;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
@@ -33,7 +34,7 @@ namespace DatabaseBackup.Transmission
 
         private string _error = string.Empty;
         private EndPoint remoteEP;
-        private readonly BinaryFormatter _bf = new BinaryFormatter();
+        private readonly BinaryFormatter _bf = new BinaryFormatter { Binder = new SendDataBinder() };
         private readonly ILog _log;
         private readonly EventWaitHandle connectDone = new ManualResetEvent(false);
         private byte[] replyBytes = {1};
@@ -401,7 +402,7 @@ namespace DatabaseBackup.Transmission
                 {
                     _tcpClientNet.Client.Send(replyBytes);
                     var ms = new MemoryStream(receiveBuffer);
-                    var bf = new BinaryFormatter();
+                    var bf = new BinaryFormatter { Binder = new SendDataBinder() };
                     sendData = (SendData) bf.Deserialize(ms);
                 }
             }
@@ -1047,5 +1048,17 @@ namespace DatabaseBackup.Transmission
 
         static bool lastIs8192LDF = false;
         static bool lastIs8192MDF = false;
+
+        private sealed class SendDataBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (var type in new[] { typeof(SendData), typeof(SendDataType), typeof(Cmd) })
+                {
+                    if (type.FullName == typeName && type.Assembly.GetName().Name == new System.Reflection.AssemblyName(assemblyName).Name) return type;
+                }
+                throw new SerializationException(typeName);
+            }
+        }
     }
 }
