@@ -389,6 +389,24 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
         Assert.Equal(backup.ChangedContent, restored.Take(backup.ChangedContent.Length).ToArray());
     }
 
+    [Fact]
+    public void TheBackupServerEndsWhenTheProductionSideGoesAwayInTheMiddleOfAFile()
+    {
+        string id = "drp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        using (BackupServerSide server = new BackupServerSide())
+        {
+            backup.WriteTaskIni(id, "2", "orcl[*1sp1*]" + backup.Source, server.Port, null);
+            using (SendFileOpWraper sender = Connect(server.Port, id))
+            {
+                string desc = Path.Combine(backup.Root, "drop", "0", "users.dbf");
+                Assert.True(sender.SendInfo(new SendData(id, SendDataType.Files, Path.Combine(backup.Source, "users.dbf"), desc, Cmd.Backup)));
+                // the file's head and its first 1000 of 70000 bytes, then the connection closes
+                sender.TcpClientNet.Client.Send(Encoding.ASCII.GetBytes("file").Concat(BitConverter.GetBytes(70000L)).Concat(new byte[1000]).ToArray());
+            }
+            server.WaitForConnectionsToEnd();
+        }
+    }
+
     /// <summary>Connects to the backup server as the production side does: the oraclebackupconnect request, then frames.</summary>
     private static SendFileOpWraper Connect(int port, string id)
     {

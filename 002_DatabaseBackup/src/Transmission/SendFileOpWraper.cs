@@ -555,6 +555,7 @@ namespace DatabaseBackup.Transmission
             {
                 receivedByte = wangLuo.Read(receiveTotalBytes, receiveTotalLen,
                     receiveTotalBytes.Length - receiveTotalLen);
+                if (receivedByte == 0) throw new IOException("连接已关闭");
                 receiveTotalLen += receivedByte;
             }
 
@@ -569,6 +570,7 @@ namespace DatabaseBackup.Transmission
                 {
                     receivedByte = wangLuo.Read(receiveTotalBytes, receiveTotalLen,
                         receiveTotalBytes.Length - receiveTotalLen);
+                    if (receivedByte == 0) throw new IOException("连接已关闭");
                     receiveTotalLen += receivedByte;
                 }
 
@@ -598,6 +600,7 @@ namespace DatabaseBackup.Transmission
                             ? MaxTcpBuf
                             : (int) (fileLength - receiveLen);
                         var recievedLen = wangLuo.Read(receiveTotalBytes, 0, readLength);
+                        if (recievedLen == 0) throw new IOException("连接已关闭");
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
@@ -772,6 +775,7 @@ namespace DatabaseBackup.Transmission
             {
                 receivedByte = wangLuo.Read(receiveTotalBytes, receiveTotalLen,
                     receiveTotalBytes.Length - receiveTotalLen);
+                if (receivedByte == 0) throw new IOException("连接已关闭");
                 receiveTotalLen += receivedByte;
             }
 
@@ -799,6 +803,7 @@ namespace DatabaseBackup.Transmission
                             ? MaxTcpBuf
                             : (int) (fileLength - receiveLen);
                         var recievedLen = wangLuo.Read(receiveTotalBytes, 0, readLength);
+                        if (recievedLen == 0) throw new IOException("连接已关闭");
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
@@ -828,6 +833,7 @@ namespace DatabaseBackup.Transmission
             {
                 receivedByte = wangLuo.Read(receiveTotalBytes, receiveTotalLen,
                     receiveTotalBytes.Length - receiveTotalLen);
+                if (receivedByte == 0) throw new IOException("连接已关闭");
                 receiveTotalLen += receivedByte;
             }
 
@@ -844,6 +850,7 @@ namespace DatabaseBackup.Transmission
                 {
                     receivedByte = wangLuo.Read(receiveTotalBytes, receiveTotalLen,
                         receiveTotalBytes.Length - receiveTotalLen);
+                    if (receivedByte == 0) throw new IOException("连接已关闭");
                     receiveTotalLen += receivedByte;
                 }
 
@@ -889,6 +896,7 @@ namespace DatabaseBackup.Transmission
                             ? MaxTcpBuf
                             : (int) (fileLength - receiveLen);
                         var recievedLen = wangLuo.Read(receiveTotalBytes, 0, readLength);
+                        if (recievedLen == 0) throw new IOException("连接已关闭");
                         receiveBWriter.Write(receiveTotalBytes, 0, recievedLen);
                         receiveLen += recievedLen;
                     }
