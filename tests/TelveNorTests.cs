@@ -168,7 +168,8 @@ public class TelveNorTests : IDisposable
             Assert.Equal(TitleType.SendFile, ic.Title);
             Assert.True(ic.TargetPath.StartsWith(Win(tgt)), "sent to " + ic.TargetPath);
             string err = "";
-            Assert.True(new SendFileOp().ReceiveFile(standby, standby.GetStream(), ref err), err);
+            // kept inside the standby's TargetPath as the ini writes it
+            Assert.True(new SendFileOp().ReceiveFile(standby, standby.GetStream(), ref err, Win(tgt)), err);
             ph.sendProtocol(standby, new InitConfig(new SuccessArgs { Title = TitleType.Sccess, Belong = TitleType.SendFile }).ToString());
         }
         master.EndsCleanly("the master");

@@ -189,7 +189,7 @@ namespace TelveNor
         /// <param name="Nstream">传输数据流</param>
         /// <param name="error">错误信息</param>
         /// <returns>是否正确处理</returns>
-        public bool ReceiveFile(TcpClient Tclient, NetworkStream Nstream, ref string error)
+        public bool ReceiveFile(TcpClient Tclient, NetworkStream Nstream, ref string error, string targetDir = null)
         {
             bool Flag_ReceiveFile = false;
             BinaryWriter binaryStream = null;
@@ -201,6 +201,8 @@ namespace TelveNor
                 //1> 先获取文件名
                 string FileName = buff_process.get_NS_str(Nstream, buff_size);
                 Tclient.Client.Send(sendBytes);
+                if (targetDir != null && !Path.GetFullPath(FileName.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(Path.GetFullPath(targetDir.Replace('\\', Path.DirectorySeparatorChar)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    throw new IOException(string.Format("路径{0}不在目标目录内。", FileName));
                 //判断存在文件,直接删除原文件
                 if (File.Exists(FileName))
                     File.Delete(FileName);
