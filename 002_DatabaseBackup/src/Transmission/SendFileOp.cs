@@ -171,7 +171,7 @@ namespace DatabaseBackup.Transmission
             return flag;
         }
 
-        public bool ReceiveFile(TcpClient Tclient, NetworkStream Nstream, ref string error)
+        public bool ReceiveFile(TcpClient Tclient, NetworkStream Nstream, ref string error, string targetDir)
         {
             bool flag = false;
             FileStream fs = null;
@@ -182,6 +182,8 @@ namespace DatabaseBackup.Transmission
                 Tclient.Client.Send(send_bytes);
                 string des_file = buff_process.get_NS_str(Nstream, buff_size);
                 Tclient.Client.Send(send_bytes);
+                if (!Path.GetFullPath(des_file.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(Path.GetFullPath(targetDir.Replace('\\', Path.DirectorySeparatorChar)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    throw new IOException(string.Format("路径{0}不在目标目录内。", des_file));
                 if (File.Exists(des_file))
                     File.Delete(des_file);
                 var desdir = Path.GetDirectoryName(des_file);
