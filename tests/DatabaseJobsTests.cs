@@ -581,6 +581,17 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         Assert.Equal("log backup 1", File.ReadAllText(Path.Combine(restore, "sales" + T(log1) + ".ibk")));
         Assert.False(File.Exists(Path.Combine(restore, "sales" + T(log2) + ".ibk")));
         Assert.Equal("stop", DatabaseJobs.Ask(here.Port, "[RequestGetYqState]", task));
+
+        // a database without an index, then one without a set before the point: the master still gets each end marker and goes on
+        string none = task + "n", restore2 = NewDir("restore2");
+        WriteTask(none, "3", "mssql", "gone[*2sp2*]" + restore2 + "[*1sp1*]sales[*2sp2*]" + restore2, sets, DatabaseJobsServer.Port,
+            "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]" + full.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss"));
+        using (var masterLog = new JobLog(DatabaseJobsServer.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", none);
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", none);
+            Assert.True(masterLog.WaitFor(none, "无法恢复数据库sales", 30), "the master still waits for a database the standby skipped");
+        }
     }
 
     [Fact]

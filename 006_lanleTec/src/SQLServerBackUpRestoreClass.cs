@@ -410,7 +410,7 @@ public class SQLServerBackUpRemoteRestoreClass
                     if (!File.Exists(remoteDbSavePath + "\\" + dbindexfile.Trim()))
                     {
                         LogProcess.LogProcessWork(yqname, " 没有检测到数据库全备集索引,无法回传数据库" + dbname + "全备索引!");
-                        continue;
+                        goto sendend;
                     }
 
                     //将数据库全备集索引传到备机目录下
@@ -449,7 +449,7 @@ public class SQLServerBackUpRemoteRestoreClass
                     if (backupfilename.Trim() == "")
                     {
                         LogProcess.LogProcessWork(yqname, " 没有检测到有效的全备集时间点,无法回传数据库" + dbname + "全备!");
-                        continue;
+                        goto sendend;
                     }
 
                     //将数据库备份集传到备机目录下
@@ -507,6 +507,7 @@ public class SQLServerBackUpRemoteRestoreClass
 
                     // The marker is created locally only so it can be sent, then deleted. Its
                     // content is irrelevant, because the host checks only that it exists.
+                    sendend:
                     File.WriteAllText(remoteDbSavePath + "\\" + dbname + "-end-restore", "end");
                     try
                     {
