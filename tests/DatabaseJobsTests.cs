@@ -592,6 +592,13 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", none);
             Assert.True(masterLog.WaitFor(none, "无法恢复数据库sales", 30), "the master still waits for a database the standby skipped");
         }
+        // an index line the standby can't read: the error is logged
+        File.WriteAllText(Path.Combine(sets, "sales-index"), "sales[1*sp*1]" + sets + "\n");
+        using (var standbyLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+            Assert.True(standbyLog.WaitFor(task, "数据库恢复发生错误", 20), "the standby's error is not logged");
+        }
     }
 
     [Fact]
@@ -645,6 +652,14 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         }
         Assert.Equal("first VERSION of data", File.ReadAllText(dataFile));
         Assert.Equal(2, Directory.GetDirectories(root, "oradata*").Length);
+
+        // an index line the standby can't read: the error is logged
+        File.WriteAllText(Path.Combine(sets, "orcl-index"), "orcl[1*sp*1]" + sets + "\n");
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", early);
+            Assert.True(log.WaitFor(early, "数据库恢复发生错误", 20), "the standby's error is not logged");
+        }
     }
 
     [Fact]

@@ -521,7 +521,10 @@ public class SQLServerBackUpRemoteRestoreClass
                 }
             }
         }
-        catch { }
+        catch (Exception ee)
+        {
+            LogProcess.LogProcessWork(yqname, " 备机:" + remoteip + " 数据库恢复发生错误:" + ee.Message + " " + ee.StackTrace);
+        }
         _PublicServerClass.YqState(yqname, "f");
         _PublicServerClass.RequestYqStateServer(yqname, "stop");
         LogProcess.LogProcessWork(yqname, " 备机:" + remoteip + " 已停止!");

@@ -213,8 +213,9 @@ namespace lanleTec
                     File.Delete(remoteDbSavePath + "\\" + fromfile1 + "-end-restore");
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogProcess.LogProcessWork(yqname, " 备机:" + remoteip + " 数据库恢复发生错误:" + ex.Message + " " + ex.StackTrace);
             }
 
             
