@@ -347,7 +347,10 @@ namespace TelveNor
                             //allot QL应答
                             string targetFileName = Path.GetFileName(ic.TargetPath);
                             string task = SystemWatcherInfo.Ql + "|" + targetFileName;//根据QL文件的类型创建任务对象并添加到任务队列中
-                            taskList.Enqueue(task);
+                            lock (taskList)
+                            {
+                                taskList.Enqueue(task);
+                            }
                             pc.wlog.updateState(string.Format("文件{0}接收完成。", ic.TargetPath), currentid);
                             if (!isAlive)
                             {
@@ -363,7 +366,10 @@ namespace TelveNor
                 else if (ic.Title == TitleType.Delete)
                 {
                     string taskEl = SystemWatcherInfo.Delete + "|" + ic.TargetPath;//根据QL文件的类型创建任务对象并添加到任务队列中
-                    taskList.Enqueue(taskEl);
+                    lock (taskList)
+                    {
+                        taskList.Enqueue(taskEl);
+                    }
                     if (!isAlive)
                     {
                         startDisposeTask();
