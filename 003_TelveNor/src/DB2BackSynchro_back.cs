@@ -332,7 +332,7 @@ namespace TelveNor
                     }
                     //文件流方式接收
                     errStr = string.Empty;
-                    sfo.ReceiveFile(tc, tc.GetStream(), ref errStr);//文件流方式接收
+                    sfo.ReceiveFile(tc, tc.GetStream(), ref errStr, targetDir);//文件流方式接收
                     if (!errStr.Equals(string.Empty))
                     {
                         pc.wlog.updateState("错误：" + errStr,currentid);

@@ -244,7 +244,7 @@ namespace TelveNor
                         }
                     }
                     saveFilePath = string.Empty;
-                    sfo.ReceiveFile(tc, tc.GetStream(), ref saveFilePath);
+                    sfo.ReceiveFile(tc, tc.GetStream(), ref saveFilePath, targetDir);
                     if (!saveFilePath.Equals(string.Empty))
                     {
                         pc.wlog.updateState("错误：" + saveFilePath, currentid);

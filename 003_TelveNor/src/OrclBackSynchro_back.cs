@@ -226,7 +226,7 @@ namespace TelveNor
                     }
 
                     receivePath = string.Empty;
-                    sfo.ReceiveFile(tc, tc.GetStream(), ref receivePath);
+                    sfo.ReceiveFile(tc, tc.GetStream(), ref receivePath, targetDir);
                     if (!receivePath.Equals(string.Empty))
                     {
                         pc.wlog.updateState("错误：" + receivePath,currentid);

@@ -252,7 +252,7 @@ namespace TelveNor
                         }
                     }
                     errTxt = string.Empty;
-                    sfo.ReceiveFile(tc, tc.GetStream(), ref errTxt);
+                    sfo.ReceiveFile(tc, tc.GetStream(), ref errTxt, targetDir);
                    
 
                     if (!errTxt.Equals(string.Empty))
