@@ -133,6 +133,7 @@ namespace TelveNor
                     TcpClient tc = repeatConnect(tcList[i]);
                     if (tc == null)
                     {
+                        i--;
                         continue;
                     }
                     ph.sendProtocol(tc, str);

@@ -186,6 +186,7 @@ namespace TelveNor
                     //超时未连接
                     if (tc == null)
                     {
+                        i--;
                         continue;
                     }   
                     ph.sendProtocol(tc, init.ToString());

@@ -140,6 +140,7 @@ namespace TelveNor
                     TcpClient upTc = repeatConnect(tcList[i]);
                     if (upTc == null)
                     {
+                        i--;
                         continue;
                     }
                     ph.sendProtocol(upTc, str);
@@ -736,6 +737,7 @@ namespace TelveNor
                     TcpClient upTc = repeatConnect(sccessTcList[i]);
                     if (upTc == null)//断点续传重发不成功，放弃连接该备机，开始其它备机的传输任务
                     {
+                        i--;
                         continue;
                     }
                     ph.sendProtocol(upTc, ic.ToString());

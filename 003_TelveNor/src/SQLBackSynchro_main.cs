@@ -141,7 +141,11 @@ namespace TelveNor
                     // Here isContinue is true when the reconnect failed. That backup is then
                     // skipped and never reaches readProtocol, so it is left out of sccessTcList.
                     isContinue = newTc == null;
-                    if (isContinue) continue;
+                    if (isContinue)
+                    {
+                        i--;
+                        continue;
+                    }
                     ph.sendProtocol(newTc, sendMsg);
                 }
 
