@@ -825,9 +825,14 @@ namespace TelveNor
             }
             catch
             {
-                // Retries through the reconnected client, recursing until a send succeeds.
+                // Retries through the reconnected client, recursing until a send succeeds or the
+                // backup cannot be reconnected.
                 TcpClient _tc = repeatConnect(tc);
 
+                if (_tc == null)
+                {
+                    return;
+                }
                 sendMsg(msg, _tc);
                 tc = _tc;
 

@@ -785,6 +785,7 @@ namespace TelveNor
             catch
             {
                 TcpClient newTc = repeatConnect(tc);
+                if (newTc == null) return;
                 sendMsg(msg, newTc);
                 tc = newTc;
             }
