@@ -377,10 +377,7 @@ namespace TelveNor
                     tc = repeatTc;
 
                     pc.wlog.updateState(String.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                    // The resend's own result is not checked: this path reports success whatever
-                    // the resend does.
-                    sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                    return GetResult.sccess;
+                    return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
                 return GetResult.err;
             }
@@ -401,15 +398,13 @@ namespace TelveNor
                         tc = repeatTc;
 
                         pc.wlog.updateState(String.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                        sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                        return GetResult.sccess;
+                        return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                     }
                 }
                 else
                 {
                     pc.wlog.updateState(String.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                    sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                    return GetResult.sccess;
+                    return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
             }
             // Waits for the standby's reply after the bytes are sent, reading with a buffer length

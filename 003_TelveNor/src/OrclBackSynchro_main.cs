@@ -317,8 +317,7 @@ namespace TelveNor
                     }
                     tc = upTc;
                     pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                    sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                    return GetResult.sccess;
+                    return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
                 return GetResult.err;
             }
@@ -340,14 +339,12 @@ namespace TelveNor
                     }
                     tc = upTc;
                     pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                    sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                    return GetResult.sccess;
+                    return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
                 else
                 {
                     pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                    sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                    return GetResult.sccess;
+                    return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
             }
             //定义协议对象，接收传输文件错误返回的协议信息

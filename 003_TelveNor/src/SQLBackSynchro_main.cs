@@ -312,8 +312,7 @@ namespace TelveNor
                     if (newTc == null) return GetResult.disconnect;
                     tc = newTc;
                     pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                    sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                    return GetResult.sccess;
+                    return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
                 return GetResult.err;
             }
@@ -332,16 +331,14 @@ namespace TelveNor
                     {
                         tc = newTc;
                         pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                        sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                        return GetResult.sccess;
+                        return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                     }
 
                 }
                 else
                 {
                     pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
-                    sendFileStart(ref tc, sourcePath, targetPath, attribute);
-                    return GetResult.sccess;
+                    return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
 
             }
