@@ -543,7 +543,8 @@ namespace TelveNor
                     }
                 }
             }
-            isAlive = false;
+            lock (taskList) isAlive = false;
+            if (taskList.Count > 0 && !isStopTask) disposeTask();
         }
 
         /// <summary>

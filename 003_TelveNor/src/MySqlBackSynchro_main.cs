@@ -804,7 +804,8 @@ namespace TelveNor
             }
             // Cleared only when the queue is empty or a stop was seen, allowing the next event to
             // start a new worker.
-            isAlive = false;
+            lock (taskList) isAlive = false;
+            if (taskList.Count > 0 && !isStopTask) disposeTask();
         }
 
         /// <summary>

@@ -640,7 +640,8 @@ namespace TelveNor
                     pc.wlog.updateState(string.Format("错误：删除{0}失败：{1}", dir, ex.Message), par.Task.Currentid);
                 }
             }
-            isAlive = false;
+            lock (taskList) isAlive = false;
+            if (taskList.Count > 0 && !isStopTask) disposeTask();
         }
 
         /// <summary>

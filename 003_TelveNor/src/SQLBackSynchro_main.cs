@@ -767,7 +767,8 @@ namespace TelveNor
                     }
                 }
             }
-            isAlive = false;
+            lock (taskList) isAlive = false;
+            if (taskList.Count > 0 && !isStopTask) disposeTask();
         }
 
         /// <summary>
