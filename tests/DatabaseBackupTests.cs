@@ -282,9 +282,16 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
     {
         string restoreTo = Path.Combine(backup.Root, "restore_none");
         TaskRestoreLocalInvoker invoker = new TaskRestoreLocalInvoker("orcl", backup.Target, backup.QlPoint.AddDays(-1), restoreTo);
+        ManualResetEvent collected = new ManualResetEvent(false);
+        invoker.TaskCompleted += delegate(object sender, TaskExecuteArgs e)
+        {
+            if (e.OperatorCommType == typeof(DatabaseBackup.TaskExecute.Receiver.Restore.RestoreDataCollect)) collected.Set();
+        };
         string error = RunToEnd(invoker, invoker.Start);
         Assert.Equal("欲恢复的数据不存在", error);
         Assert.False(File.Exists(Path.Combine(restoreTo, "users.dbf")));
+        // the collector reports its end on the refusal too
+        Assert.True(collected.WaitOne(5000), "the collector did not report its end");
     }
 
     [Fact]

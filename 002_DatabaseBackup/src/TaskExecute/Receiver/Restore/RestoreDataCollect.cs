@@ -286,9 +286,9 @@ namespace DatabaseBackup.TaskExecute.Receiver.Restore
             finally
             {
                 Status = TaskStatus.StopStatus;
+                // Completion is raised on both success and failure.
+                TaskExecuteBase.OnTaskCompleted(new TaskExecuteArgs("恢复数据的整理", GetType()));
             }
-            // Completion is raised on both success and failure.
-            TaskExecuteBase.OnTaskCompleted(new TaskExecuteArgs("恢复数据的整理", GetType()));
         }
 
         /// <summary>
