@@ -266,6 +266,45 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
     }
 
     [Fact]
+    public void StoppingABackupKeepsAnotherMonitorOfTheSameFolder()
+    {
+        string source = Path.Combine(backup.Root, "shared");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(Path.Combine(source, "sysaux01.dbf"), "sysaux");
+        string otherSave = Path.Combine(backup.Root, "other_ql");
+        // another job monitors the same folder, as 006's Oracle backup registers its data file
+        PublicCoreDriver.PublicDriverClass.MonitorPath.Add(source);
+        PublicCoreDriver.PublicDriverClass.SavePath.Add(otherSave);
+        string id = "shr" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        try
+        {
+            using (BackupServerSide server = new BackupServerSide())
+            {
+                backup.WriteTaskIni(id, "2", "shared[*1sp1*]" + source, server.Port, null);
+                TaskServerInvoker invoker = new TaskServerInvoker(id);
+                Thread run = new Thread(invoker.Start) { IsBackground = true };
+                run.Start();
+                DatabaseBackupRun.WaitFor(() => Directory.GetDirectories(backup.Target, "shared_*")
+                    .FirstOrDefault(d => File.Exists(Path.Combine(d, "0", "sysaux01.dbf"))));
+                invoker.Stop();
+                Assert.True(run.Join(15000), "TaskServerInvoker.Start did not return after Stop");
+                server.WaitForConnectionsToEnd();
+                foreach (string folder in new[] { invoker.QlTempPath, invoker.TempPath })
+                    if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
+            // the other job's path stays monitored, paired with its own save path
+            int at = PublicCoreDriver.PublicDriverClass.MonitorPath.IndexOf(source);
+            Assert.True(at >= 0, "the other job's path is no longer monitored");
+            Assert.Equal(otherSave, PublicCoreDriver.PublicDriverClass.SavePath[at]);
+        }
+        finally
+        {
+            PublicCoreDriver.PublicDriverClass.MonitorPath.Remove(source);
+            PublicCoreDriver.PublicDriverClass.SavePath.Remove(otherSave);
+        }
+    }
+
+    [Fact]
     public void LocalRestoreMergesTheSetAndItsChangesIntoTheTargetFolder()
     {
         string restoreTo = Path.Combine(backup.Root, "restore_local");

@@ -126,24 +126,19 @@ namespace DatabaseBackup.TaskExecute.Receiver
             {
                 if (sourcePath != null && sourcePath.Count > 0)
                 {
-                    // Only paths still present are counted, so PathCount drops by the entries
-                    // actually removed.
+                    // Only paths still present are removed, each with its save path, and counted,
+                    // so PathCount drops by the entries actually removed.
                     for (int m = 0; m < sourcePath.Count; m++)
                     {
                         string monitorPath = StringUtilities.RTrimText((string)sourcePath[m], @"\");
                         if (PublicDriverClass.MonitorPath.Contains(monitorPath))
                         {
                             PublicDriverClass.MonitorPath.Remove(monitorPath);
+                            PublicDriverClass.SavePath.Remove(destPath[m]);//移除保存路径
                             i++;
                         }
                     }
-                }
-                if (destPath != null && destPath.Count > 0)//移除保存路径
-                {
-                    for (int n = 0; n < destPath.Count; n++)
-                    {
-                        PublicDriverClass.SavePath.Remove(destPath[n]);
-                    }
+                    sourcePath = null;
                 }
                 PublicDriverClass.PathCount -= i;
                 PublicDriverClass.Update();
