@@ -266,6 +266,18 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
     }
 
     [Fact]
+    public void TheSendQueueSpillsToDiskPastItsCacheSizeAndKeepsTheOrder()
+    {
+        TaskExecuteBase task = new TaskExecuteBase();
+        for (int n = 0; n < 100000; n++) task.EnQueue(new SendData("spill", SendDataType.Files, n.ToString(), null, Cmd.Backup));
+        // past 99999 queued items the queue writes them to a DiskCache file in the folder BaseDirectory + a Guid
+        string cache = AppDomain.CurrentDomain.BaseDirectory + "*";
+        Assert.Contains(Directory.GetDirectories(Path.GetDirectoryName(cache), Path.GetFileName(cache)), d => File.Exists(Path.Combine(d, "DiskCache-1")));
+        for (int n = 0; n < 100000; n++) Assert.Equal(n.ToString(), task.DeQueue().Source);
+        Assert.Null(task.DeQueue());
+    }
+
+    [Fact]
     public void StoppingABackupKeepsAnotherMonitorOfTheSameFolder()
     {
         string source = Path.Combine(backup.Root, "shared");
