@@ -90,6 +90,36 @@ public partial class FileJobsTests
         }
     }
 
+    [Fact]
+    public void ScheduledBackupWithChangesSendsEveryNewFileWhileItTakesABacklogOfGoneOnes()
+    {
+        string src = Source("docs"), tgt = servers.NewFolder("incr");
+        // schedule type 1: a pass every 5 s; backup pattern 2: one full set, then the changes
+        servers.WriteTask("fbi", Ini("2", src, FileJobServers.StandbyPort, tgt).Replace("[Task]\n", "[Task]\nIntervalPattern=" +
+            DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*][*2sp2*]\nBackUpPattern=2\n"));
+        using (var log = new JobLog(FileJobServers.MasterPort))
+        {
+            TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "fbi");
+            TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fbi");
+            try
+            {
+                Assert.True(WaitFor(() => Directory.GetFiles(tgt, "b.txt", SearchOption.AllDirectories).Length > 0), "no full set");
+                NewFilesWhileABacklogIsTaken(FileJobServers.MasterPort, "fbi", log, src, servers.NewFolder("gone"), 300);
+                Assert.True(WaitFor(() => NewFilesIn(tgt) == 300, 30000), NewFilesIn(tgt) + " of 300 new files came");
+
+                FileJobServers.StopTask("fbi");
+                FileJobServers.AssertEnded(master);
+                FileJobServers.AssertEnded(standby);
+            }
+            finally
+            {
+                FileJobServers.StopTask("fbi");
+                master.Close();
+                standby.Close();
+            }
+        }
+    }
+
     /// <summary>
     /// Backup sets as the scheduled backup lays them out on the standby: full sets docs-T1 and
     /// docs-T2 in docs-index, increments of T1 (a change at I1, a new file at I2) in

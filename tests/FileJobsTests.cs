@@ -171,6 +171,26 @@ public static class Tree
         return done();
     }
 
+    /// <summary>
+    /// New files k0, k1, ... made in source while the master's task takes a backlog of events: while the task is
+    /// suspended another program makes folders of 200 files in source and moves each out to gone, for 3 s; the
+    /// task goes on, and once the master logs the first of those folders' deletes the new files come.
+    /// </summary>
+    public static void NewFilesWhileABacklogIsTaken(int port, string task, JobLog log, string source, string gone, int count)
+    {
+        Assert.Equal("suspend", FileJobServers.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]suspend"));
+        Process.Start("bash", "-c 'for ((k = 0; SECONDS < 3; k++)); do mkdir $0/b$k && touch $0/b$k/f{1..200} && mv $0/b$k $1; done' " + source + " " + gone).WaitForExit();
+        Assert.Equal("start", FileJobServers.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]start"));
+        Assert.True(log.WaitFor(" 删除:", 20), "the master did not go on");
+        for (int i = 0; i < count; i++) File.WriteAllText(Path.Combine(source, "k" + i), "");
+    }
+
+    /// <summary>How many of the names k0, k1, ... stand under root.</summary>
+    public static int NewFilesIn(string root)
+    {
+        return Directory.GetFiles(root, "k*", SearchOption.AllDirectories).Select(Path.GetFileName).Distinct().Count();
+    }
+
     /// <summary>Waits until target holds the same tree as source (the target may hold extra names listed in except).</summary>
     public static void AssertMirrors(string source, string target, params string[] except)
     {

@@ -669,7 +669,7 @@ public class FileBackUpClass
                     {
                         if (!File.Exists(filePath))
                         {
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
                     }
@@ -677,7 +677,7 @@ public class FileBackUpClass
                     {
                         if (!Directory.Exists(filePath))
                         {
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
                     }
@@ -705,7 +705,7 @@ public class FileBackUpClass
                             }
 
                             EvtList_Tmp.Add(EvtList[0].ToString());
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
 
@@ -756,7 +756,7 @@ public class FileBackUpClass
                 {
                     break;
                 }
-                EvtList.RemoveAt(0);
+                lock (EvtList) EvtList.RemoveAt(0);
             }
         }
         catch (Exception ex)
@@ -765,15 +765,18 @@ public class FileBackUpClass
         }
         // When the queue is empty, EvtListLast is cleared so a repeat of the last event is
         // accepted again.
-        if (EvtList.Count == 0) EvtListLast = "";
+        lock (EvtList) if (EvtList.Count == 0) EvtListLast = "";
         if (EvtList_Tmp.Count > 0)
         {
             while (EvtList_Tmp.Count > 0)
             {
-                EvtList.Add(EvtList_Tmp[0].ToString());
-                // Parked events are re-queued. EvtListLast is set to the last of them, so checkEvt
-                // will not queue that same event a second time right away.
-                EvtListLast = EvtList_Tmp[0].ToString();
+                lock (EvtList)
+                {
+                    EvtList.Add(EvtList_Tmp[0].ToString());
+                    // Parked events are re-queued. EvtListLast is set to the last of them, so checkEvt
+                    // will not queue that same event a second time right away.
+                    EvtListLast = EvtList_Tmp[0].ToString();
+                }
                 EvtList_Tmp.RemoveAt(0);
             }
         }
@@ -881,10 +884,13 @@ public class FileBackUpClass
     /// </summary>
     private void checkEvt(string evt_s)
     {
-        if (!(EvtListLast == evt_s || EvtListLast.Replace("[*create*]", "") == evt_s.Replace("[*change*]", "")))
+        lock (EvtList)
         {
-            EvtList.Add(evt_s);
-            EvtListLast = evt_s;
+            if (!(EvtListLast == evt_s || EvtListLast.Replace("[*create*]", "") == evt_s.Replace("[*change*]", "")))
+            {
+                EvtList.Add(evt_s);
+                EvtListLast = evt_s;
+            }
         }
     }
 }
