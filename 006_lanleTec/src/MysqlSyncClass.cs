@@ -399,11 +399,11 @@ public class MysqlSyncClass
                     {
                         // Create and change events whose target no longer exists are discarded
                         // without contacting the backup machine.
-                        if (!File.Exists(evpath)) { EvtList.RemoveAt(0); continue; }
+                        if (!File.Exists(evpath)) { lock (EvtList) EvtList.RemoveAt(0); continue; }
                     }
                     else
                     {
-                        if (!Directory.Exists(evpath)) { EvtList.RemoveAt(0); continue; }
+                        if (!Directory.Exists(evpath)) { lock (EvtList) EvtList.RemoveAt(0); continue; }
                     }
                 }
 
@@ -431,7 +431,7 @@ public class MysqlSyncClass
                             // sent. It is moved aside so the events behind it can still be
                             // processed in this pass.
                             EvtList_Tmp.Add(EvtList[0].ToString());
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "sqlserver"));
@@ -498,14 +498,14 @@ public class MysqlSyncClass
                 // On a failed send the event stays at the head of the queue. It is retried on the
                 // next loop, which keeps the order of events.
                 if (retur != "true") break;
-                else EvtList.RemoveAt(0);
+                else lock (EvtList) EvtList.RemoveAt(0);
             }
         }
         catch (Exception er) { LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 数据同步中发生错误(" + er.Message + ")..."); }
 
         // Once the queue is drained, EvtListLast is cleared so that a later event equal to the
         // last one sent is not taken for a duplicate.
-        if (EvtList.Count == 0) EvtListLast = "";
+        lock (EvtList) if (EvtList.Count == 0) EvtListLast = "";
 
         // Files that could not be opened go back on the tail of the queue and are retried on the
         // next pass. EvtListLast is set to the last requeued entry, so an identical watcher event
@@ -514,8 +514,11 @@ public class MysqlSyncClass
         {
             while (EvtList_Tmp.Count > 0)
             {
-                EvtList.Add(EvtList_Tmp[0].ToString());
-                EvtListLast = EvtList_Tmp[0].ToString();
+                lock (EvtList)
+                {
+                    EvtList.Add(EvtList_Tmp[0].ToString());
+                    EvtListLast = EvtList_Tmp[0].ToString();
+                }
                 EvtList_Tmp.RemoveAt(0);
             }
         }
