@@ -238,7 +238,7 @@ public class FileBackupRemote
     {
         // Directory creations matching *.ql are ignored. Only files are queued.
         if (System.IO.Directory.Exists(e.FullPath.ToString().Trim())) { return; }
-        RemotePathQlList.Enqueue(e.FullPath.ToString().Trim());
+        lock (RemotePathQlList) RemotePathQlList.Enqueue(e.FullPath.ToString().Trim());
     }
 
 
@@ -293,7 +293,8 @@ public class FileBackupRemote
 
         while (RemotePathQlList.Count > 0)
         {
-            string FileName = RemotePathQlList.Dequeue().ToString();
+            string FileName;
+            lock (RemotePathQlList) FileName = RemotePathQlList.Dequeue().ToString();
             string YuanQLFileName = Path.GetFileName(FileName);
             string RemoteString = "";
             // Waits until the record has readable content. The loop is left only when the task
