@@ -284,7 +284,7 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
                 log.LogProcessWork("other" + task, "其他任务的日志");
             }
 
-            string from = DateTime.Now.AddMinutes(-5).ToString("yyyy-MM-dd HH:mm:ss");
+            string from = DateTime.Today.ToString("yyyy-MM-dd HH:mm:ss");
             string to = DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss");
             string reply = "";
             using (var tc = server.Connect())

@@ -24,28 +24,33 @@ namespace PublicCoreDriver
 
         public static int PathCount = 0;
 
-        private static readonly ArrayList watchers = new ArrayList();
+        // 每对 "监控路径|保存路径" 一个监控；Update 只替换变了的对，其余的照常记录，不漏事件
+        private static readonly Hashtable watchers = new Hashtable();
         // 记录文件名是整数（读取方按 Int32 排序）：从 2020 年起的秒数开始，逐个加一
         private static int qlNumber = (int)(DateTime.Now - new DateTime(2020, 1, 1)).TotalSeconds;
 
         /// <summary>
-        /// 把 MonitorPath / SavePath 的当前内容交给驱动：按对重建监控
+        /// 把 MonitorPath / SavePath 的当前内容交给驱动：按对更新监控
         /// </summary>
         public static void Update()
         {
             lock (watchers)
             {
-                foreach (FileSystemWatcher w in watchers)
-                {
-                    w.EnableRaisingEvents = false;
-                    w.Dispose();
-                }
+                Hashtable old = (Hashtable)watchers.Clone();
                 watchers.Clear();
                 int count = Math.Min(MonitorPath.Count, SavePath.Count);
                 for (int i = 0; i < count; i++)
                 {
                     string monitor = (string)MonitorPath[i];
                     string save = (string)SavePath[i];
+                    string key = monitor + "|" + save;
+                    if (watchers.ContainsKey(key)) continue;
+                    if (old.ContainsKey(key))
+                    {
+                        watchers[key] = old[key];
+                        old.Remove(key);
+                        continue;
+                    }
                     string local = LocalPath(monitor);
                     string dir = Directory.Exists(local) ? local : Path.GetDirectoryName(local);
                     if (dir == null || !Directory.Exists(dir)) continue;
@@ -57,7 +62,12 @@ namespace PublicCoreDriver
                     w.Created += h;
                     w.Changed += h;
                     w.EnableRaisingEvents = true;
-                    watchers.Add(w);
+                    watchers[key] = w;
+                }
+                foreach (FileSystemWatcher w in old.Values)
+                {
+                    w.EnableRaisingEvents = false;
+                    w.Dispose();
                 }
             }
         }
