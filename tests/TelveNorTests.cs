@@ -407,6 +407,28 @@ public class TelveNorTests : IDisposable
         }
     }
 
+    [Theory]
+    [InlineData("mssql", "mssqlserver")]
+    [InlineData("mysql", "MySQL")]
+    [InlineData("db2", "DB2")]
+    public void ARecordCutShortInItsHeaderIsSkippedAndTheNextOneStillMerges(string datatype, string service)
+    {
+        WriteIni(datatype, service, 0);
+        var standby = new Standby(id);
+        TitleType task = datatype == "mssql" ? TitleType.SQLBackSynchroStart : datatype == "mysql" ? TitleType.MySQLBackSynchroStart : TitleType.DB2BackSynchroStart;
+        object start = datatype == "mssql" ? (object)new SQLBackSynchroStartArgs { Title = task } : datatype == "mysql" ? (object)new MySQLBackSynchroStartArgs { Title = task } : new DB2BackSynchroStartArgs { Title = task };
+        Assert.Equal(TitleType.Error, standby.Send(start).Title);
+
+        string cut = Path.Combine(folder, "cut.ql");
+        File.WriteAllBytes(cut, QlRecord(Win(Path.Combine(src, "a.dat")), 0, new byte[10]).Take(20).ToArray());
+        Assert.Equal(TitleType.Sccess, standby.SendFile(cut, Path.Combine(Win(tgt), "OrclSync_" + id) + "\\cut.ql", SendFileAttribute.BackSynchro).Title);
+        SendRecords(standby, "b.dat");
+
+        standby.Stop(task, StopTaskModeType.Normal);
+        standby.Side.EndsCleanly("the standby");
+        Assert.True(File.Exists(Path.Combine(tgt, "b.dat")));
+    }
+
     [Fact]
     public void TheStandbyEndsWhenTheMasterDropsInTheMiddleOfAFile()
     {

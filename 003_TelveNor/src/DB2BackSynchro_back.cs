@@ -601,6 +601,10 @@ namespace TelveNor
                     return;
                 }
                 pc.wlog.updateState(string.Format("文件{0}在执行拼合操作时出错：{1}。准备重新拼合......",qlPath,ex.ToString()), currentid);
+                if (!(ex is IOException) || ex is FileNotFoundException || ex is DirectoryNotFoundException)
+                {
+                    return;
+                }
                 Thread.Sleep(20);
                 mergeFile(qlPath);
             }
