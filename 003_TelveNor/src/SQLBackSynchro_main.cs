@@ -727,7 +727,12 @@ namespace TelveNor
                     for (int i = 0; i < sccessTcList.Count; i++)
                     {
                         TcpClient tempTc = sccessTcList[i];
-                        sendMsg(targetRenameMsg, tempTc);
+                        sendMsg(targetRenameMsg, ref tempTc);
+                        if (tempTc == null)
+                        {
+                            i--;
+                            continue;
+                        }
                         InitConfig icAccept = getReceiveInitConfig(tempTc, 200);
                     }
                 }
@@ -744,7 +749,12 @@ namespace TelveNor
                     {
                         TcpClient tempTc = sccessTcList[i];
 
-                        sendMsg(targetQlDelete, tempTc);
+                        sendMsg(targetQlDelete, ref tempTc);
+                        if (tempTc == null)
+                        {
+                            i--;
+                            continue;
+                        }
                         InitConfig icAccept = getReceiveInitConfig(tempTc, 200);
 
                     }
@@ -762,7 +772,12 @@ namespace TelveNor
                     for (int i = 0; i < sccessTcList.Count; i++)
                     {
                         TcpClient tempTc = sccessTcList[i];
-                        sendMsg(targetRenameMsg, tempTc);
+                        sendMsg(targetRenameMsg, ref tempTc);
+                        if (tempTc == null)
+                        {
+                            i--;
+                            continue;
+                        }
                         InitConfig icAccept = getReceiveInitConfig(tempTc, 200);
                     }
                 }
@@ -774,7 +789,7 @@ namespace TelveNor
         /// <summary>
         /// On a send failure this reconnects and retries the same message.
         /// </summary>
-        private void sendMsg(string msg, TcpClient tc)
+        private void sendMsg(string msg, ref TcpClient tc)
         {
             try
             {
@@ -783,9 +798,9 @@ namespace TelveNor
             catch
             {
                 TcpClient newTc = repeatConnect(tc);
-                if (newTc == null) return;
-                sendMsg(msg, newTc);
                 tc = newTc;
+                if (newTc == null) return;
+                sendMsg(msg, ref tc);
             }
         }
 
