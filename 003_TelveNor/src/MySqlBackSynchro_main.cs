@@ -781,7 +781,12 @@ namespace TelveNor
                     {
                         TcpClient tc = sccessTcList[i];
 
-                        sendMsg(str, tc);
+                        sendMsg(str, ref tc);
+                        if (tc == null)
+                        {
+                            i--;
+                            continue;
+                        }
                         InitConfig _cf = getReceiveInitConfig(tc, 200);
                     }
                 }
@@ -797,7 +802,12 @@ namespace TelveNor
                     {
                         TcpClient tc = sccessTcList[i];
 
-                        sendMsg(str, tc);
+                        sendMsg(str, ref tc);
+                        if (tc == null)
+                        {
+                            i--;
+                            continue;
+                        }
                         InitConfig _cf = getReceiveInitConfig(tc, 200);
                     }
                 }
@@ -813,7 +823,7 @@ namespace TelveNor
         /// </summary>
         /// <param name="msg"></param>
         /// <param name="tc"></param>
-        private void sendMsg(string msg, TcpClient tc)
+        private void sendMsg(string msg, ref TcpClient tc)
         {
             try
             {
@@ -824,13 +834,12 @@ namespace TelveNor
                 // Retries through the reconnected client, recursing until a send succeeds or the
                 // backup cannot be reconnected.
                 TcpClient _tc = repeatConnect(tc);
-
+                tc = _tc;
                 if (_tc == null)
                 {
                     return;
                 }
-                sendMsg(msg, _tc);
-                tc = _tc;
+                sendMsg(msg, ref tc);
 
             }
         }
