@@ -395,6 +395,23 @@ public class TelveNorTests : IDisposable
         Assert.False(File.Exists(Path.Combine(tgt, "redo01.log")));
     }
 
+    [Fact]
+    public void TheOracleStandbySkipsARecordNamingAFileOutsideTheDataFolderAndMergesTheNext()
+    {
+        WriteIni("oracle", "orcl", 0);
+        var standby = new Standby(id);
+        Assert.Equal(TitleType.Error, standby.Send(new OracleBackSynchroStartArgs { Title = TitleType.OracleBackSynchroStart }).Title);
+        string backQlDir = Path.Combine(Win(tgt), "OrclSync_" + id);
+        File.WriteAllBytes(Path.Combine(folder, "0.ql"), QlRecord("x.dbf", 0, new byte[10]));
+        File.WriteAllBytes(Path.Combine(folder, "1.ql"), QlRecord(Win(Path.Combine(src, "users01.dbf")), 0, Encoding.ASCII.GetBytes("data")));
+        foreach (string ql in new[] { "0.ql", "1.ql" })
+            Assert.Equal(TitleType.Sccess, standby.SendFile(Path.Combine(folder, ql), backQlDir + "\\" + ql, SendFileAttribute.BackSynchro).Title);
+
+        standby.Stop(TitleType.OracleBackSynchroStart, StopTaskModeType.Normal);
+        standby.Side.EndsCleanly("the standby");
+        Assert.Equal("data", File.ReadAllText(Path.Combine(tgt, "users01.dbf")));
+    }
+
     /// <summary>Sends one .ql record of 1892 bytes at offset 0 for each file name, in order.</summary>
     void SendRecords(Standby standby, params string[] names)
     {

@@ -468,10 +468,13 @@ namespace TelveNor
         private void disposeTask()
         {
             isThreadStart = true;
-            if (isAlive)
-                return;
+            lock (taskList)
+            {
+                if (isAlive)
+                    return;
 
-            isAlive = true;
+                isAlive = true;
+            }
 
             while (taskList.Count > taskListCount && !IsStop)
             {
@@ -617,6 +620,7 @@ namespace TelveNor
                 }
                 pc.wlog.updateState(string.Format("文件{0}在执行拼合操作时出错：{1}。准备重新拼合......",
                                                   qlPath, ee.ToString()),currentid);
+                if (!(ee is IOException)) return;
                 Thread.Sleep(20);
                 mergeFile(qlPath);
             }
