@@ -230,7 +230,7 @@ public class SQLServerBkRestoreClass
                 {
                     // Creates the killspid procedure in master on every pass. The empty catch
                     // absorbs the error raised once the procedure already exists.
-                    lc.ExecuteMasterNonQuery("CREATE PROC killspid(@dbname varchar(20)) AS BEGIN DECLARE @sql nvarchar(500), @temp varchar(1000) DECLARE @spid int SET @sql = 'declare     getspid     cursor     for           select     spid     from     sysprocesses     where     dbid=db_id(' + quotename(@dbname, '''') + ')' EXEC (@sql) OPEN getspid FETCH next FROM getspid INTO @spid WHILE @@fetch_status = 0 BEGIN SET @temp = 'kill     ' + rtrim(@spid) EXEC (@temp) FETCH next FROM getspid INTO @spid END CLOSE getspid DEALLOCATE getspid END");
+                    lc.ExecuteMasterNonQuery("CREATE PROC killspid(@dbname sysname) AS BEGIN DECLARE @sql nvarchar(500), @temp varchar(1000) DECLARE @spid int SET @sql = 'declare     getspid     cursor     for           select     spid     from     sysprocesses     where     dbid=db_id(' + quotename(@dbname, '''') + ')' EXEC (@sql) OPEN getspid FETCH next FROM getspid INTO @spid WHILE @@fetch_status = 0 BEGIN SET @temp = 'kill     ' + rtrim(@spid) EXEC (@temp) FETCH next FROM getspid INTO @spid END CLOSE getspid DEALLOCATE getspid END");
                 }
                 catch { }
                 LogProcess.LogProcessWork(yqname, " 正在写入" + dbname + " 数据...");
