@@ -384,6 +384,29 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
     }
 
     [Fact]
+    public void ASqlServerSetNoticePrunesEachDatabasesSetsApart()
+    {
+        string task = "sprune" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        string target = NewFolder("starget");
+        string ini = server.Folder + task + ".ini";
+        IniFile.IniWriteValue("Task", "Datatype", "mssql", ini);
+        IniFile.IniWriteValue("Task", "BackupSetManagePattern", "1[*1sp1*]0[*1sp1*]0[*2sp2*]2", ini);
+        IniFile.IniWriteValue("Remote", "TargetPath", target, ini);
+        var t0 = new DateTime(2024, 3, 1, 8, 0, 0);
+        // sales and stock take turns, two sets each: with two kept, neither database loses a set
+        string[] heads = { "sales", "stock", "sales", "stock" };
+        for (int d = 0; d < heads.Length; d++)
+        {
+            File.WriteAllText(Path.Combine(target, heads[d] + T(t0.AddDays(d)) + ".fbk"), "full");
+            Assert.Equal("successful", server.Ask("[SendSqlServerDbFullBkInfo]", heads[d] + "[1*sp*1]" + target + "[1*sp*1]" + heads[d] + "_data*" + heads[d] + "_log[1*sp*1]" + T(t0.AddDays(d)) + "[1*sp*1]" + task));
+        }
+        for (int d = 0; d < heads.Length; d++)
+            Assert.True(File.Exists(Path.Combine(target, heads[d] + T(t0.AddDays(d)) + ".fbk")), heads[d] + " lost a set");
+        Assert.Equal(2, File.ReadAllLines(Path.Combine(target, "sales-index")).Length);
+        Assert.Equal(2, File.ReadAllLines(Path.Combine(target, "stock-index")).Length);
+    }
+
+    [Fact]
     public void BackupSetQueriesAnswerFromTheIndexesTheNoticesWrite()
     {
         string target = NewFolder("sets");
