@@ -465,6 +465,24 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
         }
     }
 
+    [Fact]
+    public void TheBackupServerEndsWhenTheProductionSideGoesAwayInTheMiddleOfAFileHead()
+    {
+        string id = "drh" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        using (BackupServerSide server = new BackupServerSide())
+        {
+            backup.WriteTaskIni(id, "2", "orcl[*1sp1*]" + backup.Source, server.Port, null);
+            using (SendFileOpWraper sender = Connect(server.Port, id))
+            {
+                string desc = Path.Combine(backup.Root, "droph", "0", "users.dbf");
+                Assert.True(sender.SendInfo(new SendData(id, SendDataType.Files, Path.Combine(backup.Source, "users.dbf"), desc, Cmd.Backup)));
+                // 8 of the head's 12 bytes, then the connection closes
+                sender.TcpClientNet.Client.Send(Encoding.ASCII.GetBytes("file").Concat(BitConverter.GetBytes(70000).Take(4)).ToArray());
+            }
+            server.WaitForConnectionsToEnd();
+        }
+    }
+
     /// <summary>Connects to the backup server as the production side does: the oraclebackupconnect request, then frames.</summary>
     private static SendFileOpWraper Connect(int port, string id)
     {
