@@ -262,6 +262,25 @@ public partial class FileJobsTests
     }
 
     [Fact]
+    public void PointInTimeRestoreWithAnIncrementFolderGoneLogsTheErrorAndSendsNoEndMark()
+    {
+        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
+        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t1.AddDays(1));
+        // the increment its index names before the chosen time is no longer in the store
+        Directory.Delete(Path.Combine(sets, "docs-" + T(t1.AddMinutes(10))), true);
+        string restore = Path.Combine(servers.NewFolder("site"), "docs");
+        Directory.CreateDirectory(restore);
+        servers.WriteTask("pit4", PointInTimeTask(sets, restore, t1.AddMinutes(15), t1));
+
+        using (var log = new JobLog(FileJobServers.StandbyPort))
+        {
+            FileJobServers.AssertEnded(FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "pit4"));
+            Assert.True(log.WaitFor("文件恢复发生错误", 10), "the standby's error is not logged");
+        }
+        Assert.False(File.Exists(Path.Combine(restore, "docs-end-restore")), "the master is told the restore is complete");
+    }
+
+    [Fact]
     public void AFileBackupWithNoStandbyEndsAndMarksTheTaskStopped()
     {
         LocalTask("nostandby", Ini("1", Source("lonely"), 19702, servers.NewFolder("none")));

@@ -312,7 +312,8 @@ public class FileBackUpRestoreRemoteClass
 
 
                 // The end marker is written locally, sent, then deleted. It is created on every
-                // successful connection, even when no set was sent.
+                // successful connection, even when no set was sent, but not after an error while
+                // a set was sent (DirSearch passes it on to the catch below).
                 File.WriteAllText(remoteDbSavePath + "\\" + hostnameStr + "-end-restore", "end");
                 try
                 {
@@ -504,7 +505,7 @@ public class FileBackUpRestoreRemoteClass
             }
         }
         catch (Exception)
-        { }
+        { throw; }
 
     }
 
