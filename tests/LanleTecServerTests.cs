@@ -440,6 +440,23 @@ public class LanleTecServerTests : IClassFixture<LanleTecServer>
     }
 
     [Fact]
+    public void TheSystemDatabaseBackupLoopGoesOnWithNoBackupWorkFormOpen()
+    {
+        // the server opens no backup work form: a pass finds no work and the loop waits for the next
+        var loop = new Thread(new cnn().backup_work) { IsBackground = true };
+        cnn._backup_sytemex_sys_db_flag = "1";
+        try
+        {
+            loop.Start();
+            Assert.False(loop.Join(3000), "the backup loop ended");
+        }
+        finally
+        {
+            cnn._backup_sytemex_sys_db_flag = "";
+        }
+    }
+
+    [Fact]
     public void AFrameWithoutLabelClosesTheConnectionAndAnUnknownTitleIsIgnored()
     {
         using (var tc = server.Connect())

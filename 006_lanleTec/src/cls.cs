@@ -453,10 +453,12 @@ public class cnn
                 {
                     //获取当前备份任务的远程的IP
                     ArrayList string_list = new ArrayList();
-                    DataGridView temp = (DataGridView)Application.OpenForms["File_Backup_Work_Form"].Controls["dataGridView1"];
+                    Form form = Application.OpenForms["File_Backup_Work_Form"];
+                    DataGridView temp = form == null ? null : (DataGridView)form.Controls["dataGridView1"];
                     if (temp != null)
                         string_list.Add(temp);
-                    temp = (DataGridView)Application.OpenForms["Db_Backup_Work_Form"].Controls["dataGridView1"];
+                    form = Application.OpenForms["Db_Backup_Work_Form"];
+                    temp = form == null ? null : (DataGridView)form.Controls["dataGridView1"];
                     if (temp != null)
                         string_list.Add(temp);
                     bool flag = false;
