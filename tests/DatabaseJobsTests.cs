@@ -714,4 +714,80 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         }
         Assert.DoesNotContain(src, PublicCoreDriver.PublicDriverClass.MonitorPath.Cast<string>());
     }
+
+    [Fact]
+    public void AnOracleBackupCutByTheStandbyGoesOnOverTheNewConnection()
+    {
+        string src = NewDir("oradata"), sets = NewDir("sets");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "users table space");
+        // between master and standby: the first connection drops at the full copy's file, the second
+        // at the first increment's file
+        var relay = new TcpListener(IPAddress.Loopback, 0);
+        relay.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                for (int n = 0; ; n++)
+                {
+                    TcpClient master = relay.AcceptTcpClient(), standby = new TcpClient("127.0.0.1", DatabaseJobsServer.Port);
+                    Pump(standby, master, null);
+                    Pump(master, standby, n == 0 ? "[RequestReceiveFile]" : n == 1 ? "sqlserver" : null);
+                }
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        WriteTask("2", "oracle", "orcl[*1sp1*]" + src, sets, ((IPEndPoint)relay.LocalEndpoint).Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]1[*2sp2*]1");
+
+        using (var log = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+            // the full set's line is asked for on the new connection
+            string index = Path.Combine(sets, "orcl-index");
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(index) && File.ReadAllText(index).Length > 0, 40), "no full set index");
+            string[] full = DatabaseJobs.Fields(File.ReadAllLines(index)[0], "[1*sp*1]");
+            Assert.Equal("users table space", File.ReadAllText(Path.Combine(sets, full[3], "users01.dbf")));
+            Assert.Contains("重新连接备机 127.0.0.1 成功", log.Text);
+
+            // the change is sent again over the connection the cut increment opened
+            File.AppendAllText(Path.Combine(src, "users01.dbf"), ", changed");
+            string incrIndex = Path.Combine(sets, "incr-orcl-" + full[3] + "-index");
+            Func<string, bool> holdsChange = line => Directory.Exists(Path.Combine(sets, DatabaseJobs.Fields(line, "[1*sp*1]")[3]))
+                && Directory.GetFiles(Path.Combine(sets, DatabaseJobs.Fields(line, "[1*sp*1]")[3]), "*.ql")
+                .Any(ql => Encoding.ASCII.GetString(DatabaseJobs.QlContent(ql) ?? new byte[0]) == "users table space, changed");
+            Assert.True(DatabaseJobs.WaitFor(() => File.Exists(incrIndex) && File.ReadAllLines(incrIndex).Any(holdsChange), 40), "no increment");
+            Assert.Contains("同步失败,系统将重试同步此文件", log.Text);
+
+            DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+            Assert.True(log.WaitFor(task, "已停止", 20), "the master did not stop");
+        }
+        relay.Stop();
+    }
+
+    /// <summary>Copies what one end sends to the other; a cut drops the connection at the first read that holds it.</summary>
+    private static void Pump(TcpClient from, TcpClient to, string cut)
+    {
+        new Thread(() =>
+        {
+            var buffer = new byte[10000];
+            int n;
+            try
+            {
+                while ((n = from.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    if (cut != null && Encoding.UTF32.GetString(buffer, 0, n / 4 * 4).Contains(cut))
+                    {
+                        from.Client.LingerState = new LingerOption(true, 0);
+                        break;
+                    }
+                    to.GetStream().Write(buffer, 0, n);
+                }
+            }
+            catch (Exception) { }
+            from.Close();
+            to.Close();
+        }) { IsBackground = true }.Start();
+    }
 }

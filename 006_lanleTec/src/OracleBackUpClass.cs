@@ -151,7 +151,7 @@ public class OracleBackUpClass
                     {
                         // bktype 0 means a full copy. The first element packs the interval type
                         // and details as "type#d1#d2...", which PropertyLogic splits on '#'.
-                        PropertyLogic(new string[] { IPEN.IntervalType + "#" + IPEN.IntervalDetail.Replace("[*3sp3*]", "#"), IPEN.StartTime, IPEN.ContinueTime }, 0, ref changeFlag, ref counterDay, local_path, TcClient, Nstream, ref _return, remoteDbSavePath + "\\" + ntime);
+                        PropertyLogic(new string[] { IPEN.IntervalType + "#" + IPEN.IntervalDetail.Replace("[*3sp3*]", "#"), IPEN.StartTime, IPEN.ContinueTime }, 0, ref changeFlag, ref counterDay, local_path, ref TcClient, ref Nstream, ref _return, remoteDbSavePath + "\\" + ntime);
 
                         if (_return.Trim() == "true")
                         {
@@ -163,7 +163,7 @@ public class OracleBackUpClass
                         //比一次完全备份，再循环增量
                         if (IPEN.FullBackInterval.Trim() != "")
                         {
-                            fullbk(local_path, TcClient, Nstream, ref _return, remoteDbSavePath + "\\" + ntime);
+                            fullbk(local_path, ref TcClient, ref Nstream, ref _return, remoteDbSavePath + "\\" + ntime);
                             if (_return.Trim() == "true")
                             {
                                 TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + dbSt.dbname + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime + "[1*sp*1]" + ntime + "[1*sp*1]" + yqname + "[1*sp*1]" + dbSt.dbpathFile));
@@ -192,7 +192,7 @@ public class OracleBackUpClass
                                 }
                                 string ntime1 = DateTime.Now.ToString("yyyy-MM-dd@HH#mm#ss");
                                 System.Threading.Thread.Sleep(1000);
-                                PropertyLogic(new string[] { IPEN.IntervalType + "#" + IPEN.IntervalDetail.Replace("[*3sp3*]", "#"), IPEN.StartTime, IPEN.ContinueTime }, 1, ref changeFlag, ref counterDay, local_path, TcClient, Nstream, ref _return, remoteDbSavePath + "\\" + ntime1);
+                                PropertyLogic(new string[] { IPEN.IntervalType + "#" + IPEN.IntervalDetail.Replace("[*3sp3*]", "#"), IPEN.StartTime, IPEN.ContinueTime }, 1, ref changeFlag, ref counterDay, local_path, ref TcClient, ref Nstream, ref _return, remoteDbSavePath + "\\" + ntime1);
 
                                 if (_return.Trim() == "true")
                                 {
@@ -209,7 +209,7 @@ public class OracleBackUpClass
                             // lifetime of this loop, and every later pass is incremental.
                             if (!fullState)
                             {
-                                fullbk(local_path, TcClient, Nstream, ref _return, remoteDbSavePath + "\\" + ntime);
+                                fullbk(local_path, ref TcClient, ref Nstream, ref _return, remoteDbSavePath + "\\" + ntime);
                                 if (_return.Trim() == "true")
                                 {
                                     TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + dbSt.dbname + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + ntime + "[1*sp*1]" + ntime + "[1*sp*1]" + yqname + "[1*sp*1]" + dbSt.dbpathFile));
@@ -220,7 +220,7 @@ public class OracleBackUpClass
                             }
                             string ntime1 = DateTime.Now.ToString("yyyy-MM-dd@HH#mm#ss");
                             System.Threading.Thread.Sleep(1000);
-                            PropertyLogic(new string[] { IPEN.IntervalType + "#" + IPEN.IntervalDetail.Replace("[*3sp3*]", "#"), IPEN.StartTime, IPEN.ContinueTime }, 1, ref changeFlag, ref counterDay, local_path, TcClient, Nstream, ref _return, remoteDbSavePath + "\\" + ntime1);
+                            PropertyLogic(new string[] { IPEN.IntervalType + "#" + IPEN.IntervalDetail.Replace("[*3sp3*]", "#"), IPEN.StartTime, IPEN.ContinueTime }, 1, ref changeFlag, ref counterDay, local_path, ref TcClient, ref Nstream, ref _return, remoteDbSavePath + "\\" + ntime1);
 
                             if (_return.Trim() == "true")
                             {
@@ -254,7 +254,7 @@ public class OracleBackUpClass
     /// days, 3 on listed weekdays (0 = Sunday), 4 on listed days of the month, 5 always runs.
     /// changeFlag 1 means this period's copy is already done, and counterDay holds when it ran.
     /// </summary>
-    private void PropertyLogic(string[] PropertyL, int bktype, ref int changeFlag, ref string counterDay, string local_path, TcpClient TcClient, NetworkStream Nstream, ref string _return,string RemoteBkPath)
+    private void PropertyLogic(string[] PropertyL, int bktype, ref int changeFlag, ref string counterDay, string local_path, ref TcpClient TcClient, ref NetworkStream Nstream, ref string _return,string RemoteBkPath)
     {
         if(PropertyL.Length>2)
         {
@@ -297,8 +297,8 @@ public class OracleBackUpClass
                     {
                         //频率对比 
                         //频率值 changeElement[1]
-                        if (bktype == 0) fullbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
-                        if (bktype == 1) incrbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
+                        if (bktype == 0) fullbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
+                        if (bktype == 1) incrbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
                     }
                     break;
                 case "2":
@@ -317,8 +317,8 @@ public class OracleBackUpClass
                         {
                             changeFlag = 1;
                             counterDay = DateTime.Now.ToString();
-                            if (bktype == 0) fullbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
-                            if (bktype == 1) incrbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
+                            if (bktype == 0) fullbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
+                            if (bktype == 1) incrbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
                         }
                     }
                     break;
@@ -334,8 +334,8 @@ public class OracleBackUpClass
                             {
                                 changeFlag = 1;
                                 counterDay = DateTime.Now.ToString();
-                                if (bktype == 0) fullbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
-                                if (bktype == 1) incrbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
+                                if (bktype == 0) fullbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
+                                if (bktype == 1) incrbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
                             }
                         }
                     }
@@ -351,8 +351,8 @@ public class OracleBackUpClass
                             {
                                 changeFlag = 1;
                                 counterDay = DateTime.Now.ToString();
-                                if (bktype == 0) fullbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
-                                if (bktype == 1) incrbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
+                                if (bktype == 0) fullbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
+                                if (bktype == 1) incrbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
                             }
                         }
                     }
@@ -360,8 +360,8 @@ public class OracleBackUpClass
                 case "5":
                     {
                         //插入执行方式一 并调用备份方法（必执行）
-                        if (bktype == 0) fullbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
-                        if (bktype == 1) incrbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
+                        if (bktype == 0) fullbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
+                        if (bktype == 1) incrbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
                     }
                     break;
                 default:
@@ -371,8 +371,8 @@ public class OracleBackUpClass
         else
         {
             //插入执行方式三 且调用备份方法（为空执行）
-            if (bktype == 0) fullbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
-            if (bktype == 1) incrbk(local_path, TcClient, Nstream, ref _return, RemoteBkPath);
+            if (bktype == 0) fullbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
+            if (bktype == 1) incrbk(local_path, ref TcClient, ref Nstream, ref _return, RemoteBkPath);
         }
     }
 
@@ -393,7 +393,7 @@ public class OracleBackUpClass
         }
     }
 
-    private void fullbk(string local_path, TcpClient TcClient, NetworkStream Nstream, ref string _return,string RemoteBkPath)
+    private void fullbk(string local_path, ref TcpClient TcClient, ref NetworkStream Nstream, ref string _return,string RemoteBkPath)
     {
         //创建远程备份路径
         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + "[*create*]" + "d" + RemoteBkPath));
@@ -470,9 +470,8 @@ public class OracleBackUpClass
                                 if (!TcClient.Client.Connected)
                                 {
                                     LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
-                                    // The new client and stream are assigned to the parameters
-                                    // only, so the caller keeps its old connection after this
-                                    // method returns.
+                                    // The new client and stream go back through the ref
+                                    // parameters, so the caller sends on the new connection.
                                     TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                                     if (TcClient.Client.Connected)
                                     {
@@ -496,7 +495,7 @@ public class OracleBackUpClass
         }
     }
 
-    private void incrbk(string local_path, TcpClient TcClient, NetworkStream Nstream, ref string _return,string RemoteBkPath)
+    private void incrbk(string local_path, ref TcpClient TcClient, ref NetworkStream Nstream, ref string _return,string RemoteBkPath)
     {
         //创建远程路径
         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + "[*create*]" + "d" + RemoteBkPath));
