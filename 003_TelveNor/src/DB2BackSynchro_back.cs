@@ -456,11 +456,14 @@ namespace TelveNor
         private void disposeTask()
         {
             isThreadStart = true;
-            if (isAlive)
+            lock (taskList)
             {
-                return;
+                if (isAlive)
+                {
+                    return;
+                }
+                isAlive = true;
             }
-            isAlive = true;
             while (taskList.Count > taskListCount && !isStop)
             {
                 string task = string.Empty;

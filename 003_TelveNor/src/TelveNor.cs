@@ -393,13 +393,16 @@ namespace TelveNor
         private void disposeTask()
         {
             isThreadStart = true;
-            if (isAlive)
+            lock (taskList)
             {
-                return;
-            }
-            else
-            {
-                isAlive = true;
+                if (isAlive)
+                {
+                    return;
+                }
+                else
+                {
+                    isAlive = true;
+                }
             }
             while(!(taskList.Count <= taskListCount) && !isStop)
             {
