@@ -373,6 +373,49 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
     }
 
     [Fact]
+    public void FileBackupType2StandbyWritesARecordTakenWhileItCameInOnceTheNextRecordComes()
+    {
+        string tgt = servers.NewFolder("sets"), set = Path.Combine(tgt, SWCheck.GetMd5("/src")), queue = Path.Combine(set, "src.Zalvenor");
+        servers.WriteTask("fb2r", Ini("2", "/src", FileJobServers.StandbyPort, tgt));
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fb2r");
+        try
+        {
+            Assert.True(Tree.WaitFor(() => Directory.Exists(queue)));
+            // a record that comes in in two parts, as over a slow link: the standby takes it after the first
+            using (var record = new FileStream(Path.Combine(tgt, "1.ql"), FileMode.CreateNew, FileAccess.Write))
+            {
+                byte[] first = Encoding.ASCII.GetBytes("fileName:/src/data.binlength:8offset:0content:ABCD");
+                record.Write(first, 0, first.Length);
+                record.Flush();
+                Assert.True(Tree.WaitFor(() => !File.Exists(Path.Combine(tgt, "1.ql"))));
+                Thread.Sleep(500);
+                record.Write(Encoding.ASCII.GetBytes("EFGH"), 0, 4);
+            }
+            // with the next record it is whole, and is written before that one
+            Func<string, string, string> send = (name, text) =>
+            {
+                File.WriteAllBytes(Path.Combine(tgt, name), Encoding.ASCII.GetBytes("fileName:/src/data.bin" + text));
+                Tree.WaitFor(() => Directory.GetFiles(tgt, "*.ql", SearchOption.AllDirectories).Length == 0);
+                return File.ReadAllText(Path.Combine(set, "data.bin"));
+            };
+            Assert.Equal("ABCDEFGHZZ", send("2.ql", "length:2offset:8content:ZZ"));
+            // a record cut off after its first part and sent again whole is written once, and the next after it
+            File.WriteAllBytes(Path.Combine(tgt, "3.ql"), Encoding.ASCII.GetBytes("fileName:/src/data.binlength:2offset:0content:a"));
+            Assert.True(Tree.WaitFor(() => !File.Exists(Path.Combine(tgt, "3.ql"))));
+            File.WriteAllBytes(Path.Combine(tgt, "3.ql"), Encoding.ASCII.GetBytes("fileName:/src/data.binlength:2offset:0content:ab"));
+            Assert.Equal("abCDEFGHZz", send("4.ql", "length:1offset:9content:z"));
+
+            FileJobServers.StopTask("fb2r");
+            FileJobServers.AssertEnded(standby);
+        }
+        finally
+        {
+            FileJobServers.StopTask("fb2r");
+            standby.Close();
+        }
+    }
+
+    [Fact]
     public void FileSyncMirrorsCreatesChangesRenamesAndDeletes()
     {
         string src = Source("live"), tgt = servers.NewFolder("mirror");

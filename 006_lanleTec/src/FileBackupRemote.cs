@@ -347,7 +347,8 @@ public class FileBackupRemote
             if (ZalvenorPathQlHt.Contains(savedbname.Trim()))
             {
                 Queue tbNameQ = (Queue)ZalvenorPathQlHt[savedbname.Trim()];
-                tbNameQ.Enqueue(Path.Combine(NowRemoteQlPath, YuanQLFileName));
+                //写失败的记录仍在队中，主机重发同名记录时不再入队第二次
+                if (!tbNameQ.Contains(Path.Combine(NowRemoteQlPath, YuanQLFileName))) tbNameQ.Enqueue(Path.Combine(NowRemoteQlPath, YuanQLFileName));
             }
 
 
@@ -453,7 +454,8 @@ public class FileBackupRemote
         // Keeps at least savecount paths queued. With 0, the queue is drained completely.
         while (ZalvenorTbNameQ.Count > this.savecount)
         {
-            string readpath = ZalvenorTbNameQ.Dequeue().ToString();
+            //写入或丢弃后才出队；写失败的记录留在队首，下一条记录到来时先写它
+            string readpath = ZalvenorTbNameQ.Peek().ToString();
             string YuanQLFileName = Path.GetFileName(readpath.Trim());
             string read_c = "";
             while (true)
@@ -499,6 +501,7 @@ public class FileBackupRemote
                 }
                 else return;
             }
+            ZalvenorTbNameQ.Dequeue();
         }
     }
 
