@@ -445,17 +445,20 @@ public class FileSyncClass
         }
         // Clearing the last event once the queue is empty lets an event identical to the last one
         // be queued again later.
-        if (EvtList.Count == 0)
+        lock (EvtList) if (EvtList.Count == 0)
             this.EvtListLast = "";
         if (EvtList_Tmp.Count > 0)
         {
             while (true)
             {
-                lock (EvtList) EvtList.Add(EvtList_Tmp[0].ToString());
-                // Set-aside events go back at the tail in their original order. EvtListLast
-                // becomes the last one re-added, so an identical new event arriving next is not
-                // queued twice.
-                this.EvtListLast = EvtList_Tmp[0].ToString();
+                lock (EvtList)
+                {
+                    EvtList.Add(EvtList_Tmp[0].ToString());
+                    // Set-aside events go back at the tail in their original order. EvtListLast
+                    // becomes the last one re-added, so an identical new event arriving next is not
+                    // queued twice.
+                    this.EvtListLast = EvtList_Tmp[0].ToString();
+                }
                 EvtList_Tmp.RemoveAt(0);
                 if (EvtList_Tmp.Count == 0)
                     break;
