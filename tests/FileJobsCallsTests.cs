@@ -296,7 +296,7 @@ public partial class FileJobsTests
     }
 
     /// <summary>A standby's receive, as PublicServerClass.ReceiveFile answers the sender.</summary>
-    private static byte[] Receive(NetworkStream ns, out string name)
+    internal static byte[] Receive(NetworkStream ns, out string name)
     {
         var buf = new byte[10000];
         ns.WriteByte(0);
@@ -311,10 +311,20 @@ public partial class FileJobsTests
         return data.ToArray();
     }
 
-    private static string Title(NetworkStream ns)
+    internal static string Title(NetworkStream ns)
     {
         var buf = new byte[10000];
         return Encoding.UTF32.GetString(buf, 0, ns.Read(buf, 0, buf.Length));
+    }
+
+    /// <summary>The standby takes a file's receive request and its name; it drops the connection when it closes it.</summary>
+    internal static void TakeTheNameThenDrop(TcpClient standby)
+    {
+        NetworkStream ns = standby.GetStream();
+        Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+        ns.WriteByte(0);
+        Title(ns);
+        standby.Client.LingerState = new LingerOption(true, 0);
     }
 
     [Fact]
@@ -363,6 +373,52 @@ public partial class FileJobsTests
             new PublicServerClass().YqListProcess("cut", "stop");
             standby.Stop();
             Clean("cut");
+        }
+    }
+
+    [Fact]
+    public void AScheduledBackupCutByTheStandbySendsTheSetsNoticeOnTheNewConnection()
+    {
+        string src = servers.NewFolder("cutset");
+        File.WriteAllText(Path.Combine(src, "a.txt"), "payload");
+        string tgt = servers.NewFolder("cutsets");
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        // schedule type 5: one run; backup pattern 1: a full set only
+        LocalTask("cutset", Ini("2", src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt).Replace("[Task]\n", "[Task]\nIntervalPattern=" +
+            DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]5[*2sp2*][*2sp2*]\nBackUpPattern=1\n"));
+        var job = new Thread(() => new FileBackUpClass("cutset").BackUpWork()) { IsBackground = true };
+        job.Start();
+        try
+        {
+            string name;
+            using (TcpClient first = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = first.GetStream();
+                first.ReceiveTimeout = 15000;
+                Assert.StartsWith("[RequestFileSync]", Title(ns));
+                ns.WriteByte(0);
+                // the copy of a.txt: the standby takes the request and the name, then drops
+                TakeTheNameThenDrop(first);
+            }
+            // the file again on the new connection, then the set's notice on the same connection
+            using (TcpClient second = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Assert.Equal("payload", Encoding.ASCII.GetString(Receive(ns, out name)));
+                string notice = Title(ns);
+                Assert.StartsWith("[SendSqlServerDbFullBkInfo]", notice);
+                Assert.EndsWith("[1*sp*1]cutset[1*sp*1]" + src, notice);
+            }
+            Assert.True(job.Join(20000));
+        }
+        finally
+        {
+            new PublicServerClass().YqListProcess("cutset", "stop");
+            standby.Stop();
+            Clean("cutset");
         }
     }
 }

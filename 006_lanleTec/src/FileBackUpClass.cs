@@ -147,7 +147,7 @@ public class FileBackUpClass
                         // "[*3sp3*]" and are re-joined with '#'. For example, type "3" with detail
                         // "1[*3sp3*]5" gives "3#1#5".
                         string[] PropertyL = { ipe.IntervalType + "#" + ipe.IntervalDetail.Replace("[*3sp3*]", "#"), ipe.StartTime, ipe.ContinueTime, DataNow };
-                        PropertyLogic(PropertyL, 0, ref changeFlag, ref counterDay, local_path, TcClient, Nstream, ref bkWayFlag, DataNow);
+                        PropertyLogic(PropertyL, 0, ref changeFlag, ref counterDay, local_path, ref TcClient, ref Nstream, ref bkWayFlag, DataNow);
                     }
                     if (BackUpPattern == "2")
                     {
@@ -161,7 +161,7 @@ public class FileBackUpClass
                                 bkWayFlag = "";
                                 buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
                                 buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
-                                DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
+                                DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
 
                                 // A full-copy record is sent to the host only when the last file
                                 // transfer of DirSearch reported "true".
@@ -191,7 +191,7 @@ public class FileBackUpClass
                                 }
 
                                 string[] PropertyL = { ipe.IntervalType + "#" + ipe.IntervalDetail.Replace("[*3sp3*]", "#"), ipe.StartTime, ipe.ContinueTime, DataNow };
-                                PropertyLogic(PropertyL, 1, ref changeFlag, ref counterDay, local_path, TcClient, Nstream, ref bkWayFlag, DataNow);
+                                PropertyLogic(PropertyL, 1, ref changeFlag, ref counterDay, local_path, ref TcClient, ref Nstream, ref bkWayFlag, DataNow);
                             }
                         }
                         else
@@ -206,7 +206,7 @@ public class FileBackUpClass
                                     bkWayFlag = "";
                                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
                                     buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
-                                    DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
+                                    DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref bkWayFlag);
 
                                     if (bkWayFlag == "true")
                                     {
@@ -222,7 +222,7 @@ public class FileBackUpClass
                                 if (cnn.allbreak_Sig == 1) break;
                                 if (InterrupProcess() == false) break;
                                 string[] PropertyL = { ipe.IntervalType + "#" + ipe.IntervalDetail.Replace("[*3sp3*]", "#"), ipe.StartTime, ipe.ContinueTime, DataNow };
-                                PropertyLogic(PropertyL, 1, ref changeFlag, ref counterDay, local_path, TcClient, Nstream, ref bkWayFlag, DataNow);
+                                PropertyLogic(PropertyL, 1, ref changeFlag, ref counterDay, local_path, ref TcClient, ref Nstream, ref bkWayFlag, DataNow);
                             }
                         }
 
@@ -259,7 +259,7 @@ public class FileBackUpClass
     /// queued increments (bktype 1). changeFlag is 1 once a run has fired for the current slot, and
     /// counterDay is the time of that run.
     /// </summary>
-    private void PropertyLogic(string[] PropertyL, int bktype, ref int changeFlag, ref string counterDay, string local_path, TcpClient TcClient, NetworkStream Nstream, ref string _return, string DataNow)
+    private void PropertyLogic(string[] PropertyL, int bktype, ref int changeFlag, ref string counterDay, string local_path, ref TcpClient TcClient, ref NetworkStream Nstream, ref string _return, string DataNow)
     {
         if (PropertyL.Length > 2)
         {
@@ -310,14 +310,14 @@ public class FileBackUpClass
                         _return = "";
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
                         buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
-                        DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
+                        DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
                             TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                         }
                     }
                 }
-                if (bktype == 1) _SendIncrFilesData(TcClient, Nstream, DataNow);
+                if (bktype == 1) _SendIncrFilesData(ref TcClient, ref Nstream, DataNow);
                 break;
             // Type "2" fires every N days, where N is IntervalL[1]. For example, "2#3" fires when
             // at least 3 days have passed since counterDay. It also fires once while counterDay
@@ -338,14 +338,14 @@ public class FileBackUpClass
                             _return = "";
                             buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
                             buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
-                            DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
+                            DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                             if (_return == "true")
                             {
                                 TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                             }
                         }
                     }
-                    if (bktype == 1) _SendIncrFilesData(TcClient, Nstream, DataNow);
+                    if (bktype == 1) _SendIncrFilesData(ref TcClient, ref Nstream, DataNow);
                 }
                 break;
             // Type "3" lists weekdays as DayOfWeek numbers, where 0 is Sunday and 6 is Saturday.
@@ -366,14 +366,14 @@ public class FileBackUpClass
                                 _return = "";
                                 buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
                                 buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
-                                DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
+                                DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
                                     TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                                 }
                             }
                         }
-                        if (bktype == 1) _SendIncrFilesData(TcClient, Nstream, DataNow);
+                        if (bktype == 1) _SendIncrFilesData(ref TcClient, ref Nstream, DataNow);
 
                     }
                 }
@@ -394,14 +394,14 @@ public class FileBackUpClass
                                 _return = "";
                                 buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
                                 buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
-                                DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
+                                DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
                                     TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                                 }
                             }
                         }
-                        if (bktype == 1) _SendIncrFilesData(TcClient, Nstream, DataNow);
+                        if (bktype == 1) _SendIncrFilesData(ref TcClient, ref Nstream, DataNow);
                     }
                 }
                 break;
@@ -413,14 +413,14 @@ public class FileBackUpClass
                         _return = "";
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow));
                         buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
-                        DirSearch(dbpath[i].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
+                        DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
                             TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                         }
                     }
                 }
-                if (bktype == 1) _SendIncrFilesData(TcClient, Nstream, DataNow);
+                if (bktype == 1) _SendIncrFilesData(ref TcClient, ref Nstream, DataNow);
                 break;
 
             }
@@ -447,7 +447,7 @@ public class FileBackUpClass
     /// result of the last transfer or folder request. Any exception ends the walk of the current
     /// folder without being reported.
     /// </summary>
-    private void DirSearch(string p, TcpClient TcClient, NetworkStream Nstream, string RemoteBkPath, ref string _return)
+    private void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream, string RemoteBkPath, ref string _return)
     {
         try
         {
@@ -506,8 +506,8 @@ public class FileBackUpClass
                     if (TcClient.Client.Connected == false)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
-                        // The reopened client is used only inside this call and its recursion. The
-                        // caller keeps its own TcClient and Nstream.
+                        // The reopened client goes back through the ref parameters, so the caller
+                        // and the rest of the walk send on the new connection.
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected == true)
                         {
@@ -570,7 +570,7 @@ public class FileBackUpClass
 
                 }
                 // The subfolder is walked even if all 10 folder requests failed.
-                DirSearch(d.FullName, TcClient, Nstream, RemoteBkPath, ref _return);
+                DirSearch(d.FullName, ref TcClient, ref Nstream, RemoteBkPath, ref _return);
             }
         }
         catch (Exception)
@@ -624,7 +624,7 @@ public class FileBackUpClass
     /// Sends the queued change events in order. An event is removed only after it succeeds. A
     /// failed send stops the pass and leaves that event at the head of the queue for the next call.
     /// </summary>
-    private void _SendIncrFilesData(TcpClient TcClient, NetworkStream Nstream, string DataNow)
+    private void _SendIncrFilesData(ref TcpClient TcClient, ref NetworkStream Nstream, string DataNow)
     {
         if (TcClient.Client.Connected == false)
         {
