@@ -216,14 +216,14 @@ public class SQLServerBackUpClass
                     if (BackUpPattern.Trim() == "1")
                     {
                         String[] PropertyString = { PropertyLists.IntervalType + "#" + PropertyLists.IntervalDetail.Replace("[*3sp3*]", "#"), PropertyLists.StartTime, PropertyLists.ContinueTime };
-                        PropertyLogic(PropertyString, 0, ref changeFlag, ref counterDay, g_filepath, TcClient, Nstream, ref _return, bkDateNow);
+                        PropertyLogic(PropertyString, 0, ref changeFlag, ref counterDay, g_filepath, ref TcClient, ref Nstream, ref _return, bkDateNow);
                     }
                     ///2
                     if (BackUpPattern == "2")
                     {
                         if (PropertyLists.FullBackInterval.Trim() !="")
                         {
-                            fullbk(g_filepath, TcClient, Nstream, ref _return,bkDateNow);
+                            fullbk(g_filepath, ref TcClient, ref Nstream, ref _return,bkDateNow);
                             string fullbk_counterDay = System.DateTime.Now.ToString();
                             // Log backups run in this loop until the full-backup interval expires.
                             // The bkDateNow passed in stays the value from the full backup, so
@@ -247,7 +247,7 @@ public class SQLServerBackUpClass
                                     break;
                                 }
                                 String[] PropertyString = { PropertyLists.IntervalType + "#" + PropertyLists.IntervalDetail.Replace("[*3sp3*]", "#"), PropertyLists.StartTime, PropertyLists.ContinueTime };
-                                PropertyLogic(PropertyString, 1, ref changeFlag, ref counterDay, g_filepath, TcClient, Nstream, ref _return, bkDateNow);
+                                PropertyLogic(PropertyString, 1, ref changeFlag, ref counterDay, g_filepath, ref TcClient, ref Nstream, ref _return, bkDateNow);
                             }
                         }
                         else
@@ -255,11 +255,11 @@ public class SQLServerBackUpClass
                             //第一次做完成数据库的备份
                             if (IsFirstFullBackup == false)
                             {
-                                fullbk(g_filepath, TcClient, Nstream, ref _return, bkDateNow);
+                                fullbk(g_filepath, ref TcClient, ref Nstream, ref _return, bkDateNow);
                                 IsFirstFullBackup = true;
                             }
                             String[] PropertyString = { PropertyLists.IntervalType + "#" + PropertyLists.IntervalDetail.Replace("[*3sp3*]", "#"), PropertyLists.StartTime, PropertyLists.ContinueTime };
-                            PropertyLogic(PropertyString, 1, ref changeFlag, ref counterDay, g_filepath, TcClient, Nstream, ref _return, bkDateNow);
+                            PropertyLogic(PropertyString, 1, ref changeFlag, ref counterDay, g_filepath, ref TcClient, ref Nstream, ref _return, bkDateNow);
                         }
                         
                     }
@@ -284,7 +284,7 @@ public class SQLServerBackUpClass
     /// </summary>
     /// <param name="PropertyL">作业计划属性列表</param>
     /// <param name="bktype">备份类型</param>
-    private void PropertyLogic(String[] PropertyL,int bktype,ref int changeFlag,ref string counterDay, String local_path, TcpClient TcClient, NetworkStream Nstream,ref String _return,String bkDateNow)
+    private void PropertyLogic(String[] PropertyL,int bktype,ref int changeFlag,ref string counterDay, String local_path, ref TcpClient TcClient, ref NetworkStream Nstream,ref String _return,String bkDateNow)
     {
         if (PropertyL.Length > 2)
         {
@@ -333,9 +333,9 @@ public class SQLServerBackUpClass
                 /**备份  秒 分 小时*/
                 case "1":
                     if (bktype == 0)
-                        fullbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                        fullbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                     if (bktype == 1)
-                        incrbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                        incrbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                     break;
                 //*********************************按天备份数据库
                 case "2":
@@ -353,9 +353,9 @@ public class SQLServerBackUpClass
                         changeFlag = 1;
                         counterDay = System.DateTime.Now.ToString();
                         if (bktype == 0)
-                            fullbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                            fullbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                         if (bktype == 1)
-                            incrbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                            incrbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                     }
                     break;
                 #endregion
@@ -372,9 +372,9 @@ public class SQLServerBackUpClass
                            
                             counterDay = System.DateTime.Now.ToString();
                             if (bktype == 0)
-                                fullbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                                fullbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                             if (bktype == 1)
-                                incrbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                                incrbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                         }
                     }
                     break;
@@ -391,9 +391,9 @@ public class SQLServerBackUpClass
                             changeFlag = 1;
                             counterDay = System.DateTime.Now.ToString();
                             if (bktype == 0)
-                                fullbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                                fullbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                             if (bktype == 1)
-                                incrbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                                incrbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                         }
                     }
                     break;
@@ -402,9 +402,9 @@ public class SQLServerBackUpClass
                 //*********************************只执行一次备份作业
                 case "5":
                     if (bktype == 0)
-                        fullbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                        fullbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                     if (bktype == 1)
-                        incrbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                        incrbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
                     
                     break;
                 #endregion
@@ -417,9 +417,9 @@ public class SQLServerBackUpClass
             // When fewer than three schedule fields are given, the backup runs on every call with
             // no schedule check.
             if (bktype == 0)
-                fullbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                fullbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
             if (bktype == 1)
-                incrbk(local_path, TcClient, Nstream, ref _return, bkDateNow);
+                incrbk(local_path, ref TcClient, ref Nstream, ref _return, bkDateNow);
         }
     }
     //延迟程序
@@ -435,7 +435,7 @@ public class SQLServerBackUpClass
         }
     }
     //完整数据库备份
-    private void fullbk(String local_path, TcpClient TcClient, NetworkStream Nstream, ref String _return,String bkDateNow)
+    private void fullbk(String local_path, ref TcpClient TcClient, ref NetworkStream Nstream, ref String _return,String bkDateNow)
     {
         for (int i = 0; i < dbStructList.Count; i++)
         {
@@ -533,7 +533,7 @@ public class SQLServerBackUpClass
         }
     }
     //增量备份
-    private void incrbk(String local_path, TcpClient TcClient, NetworkStream Nstream, ref String _return,String bkDateNow)
+    private void incrbk(String local_path, ref TcpClient TcClient, ref NetworkStream Nstream, ref String _return,String bkDateNow)
     {
         try
         {
