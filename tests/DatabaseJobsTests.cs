@@ -403,6 +403,52 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         }
     }
 
+    /// <summary>
+    /// A switch-over master whose standby (a listener taking its part) drops the connection at the full copy's
+    /// first file while a table file is deleted: the copy goes on and the delete follows on the new connection.
+    /// </summary>
+    private void ADeleteWhileTheFullCopyIsCutComesOnTheNewConnection(string dataType)
+    {
+        string src = NewDir(dataType), target = NewDir("standby"), name;
+        File.WriteAllText(Path.Combine(src, "ibdata1"), "data pages");
+        Directory.CreateDirectory(Path.Combine(src, "shop"));
+        File.WriteAllText(Path.Combine(src, "shop", "orders.frm"), "orders table");
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        WriteTask("4", dataType, "DB[*1sp1*]" + src, target, ((IPEndPoint)standby.LocalEndpoint).Port);
+        try
+        {
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            using (TcpClient first = standby.AcceptTcpClient())
+            {
+                first.ReceiveTimeout = 15000;
+                FileJobsTests.TakeTheNameThenDrop(first);
+                File.Delete(Path.Combine(src, "shop", "orders.frm"));
+                Thread.Sleep(1000);
+            }
+            using (TcpClient second = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestReceiveFile]", FileJobsTests.Title(ns));
+                Assert.Equal("data pages", Encoding.ASCII.GetString(FileJobsTests.Receive(ns, out name)));
+                Assert.Contains("[*create*]d" + Path.Combine(target, "shop"), FileJobsTests.Title(ns));
+                ns.WriteByte(0);
+                Assert.Contains("[*delete*]f" + Path.Combine(target, "shop", "orders.frm"), FileJobsTests.Title(ns));
+            }
+        }
+        finally
+        {
+            standby.Stop();
+        }
+    }
+
+    [Fact]
+    public void AMysqlMasterCutInItsFullCopySendsTheDeleteMadeMeanwhileOnTheNewConnection()
+    {
+        ADeleteWhileTheFullCopyIsCutComesOnTheNewConnection("mysql");
+    }
+
     [Fact]
     public void AMasterThatCannotReachItsStandbyLogsItAndEnds()
     {

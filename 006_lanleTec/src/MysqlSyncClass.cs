@@ -92,7 +92,7 @@ public class MysqlSyncClass
                 PublicDriverClass.SavePath.Add(qltmpFilePath);
                 PublicDriverClass.Update();
 
-                DirSearch(dbpath[i].Trim(), TcClient, Nstream);
+                DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream);
             }
 
 
@@ -236,7 +236,7 @@ public class MysqlSyncClass
     /// Full first copy of folder p. It sends all files, then announces each subdirectory and
     /// recurses into it. Any exception ends this level silently.
     /// </summary>
-    void DirSearch(string p, TcpClient TcClient, NetworkStream Nstream)
+    void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream)
     {
         try
         {
@@ -368,7 +368,7 @@ public class MysqlSyncClass
 
                     if (retur == "true") break;
                 }
-                DirSearch(dir.FullName, TcClient, Nstream);
+                DirSearch(dir.FullName, ref TcClient, ref Nstream);
             }
 
         }
