@@ -450,6 +450,12 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void ADb2MasterCutInItsFullCopySendsTheDeleteMadeMeanwhileOnTheNewConnection()
+    {
+        ADeleteWhileTheFullCopyIsCutComesOnTheNewConnection("db2");
+    }
+
+    [Fact]
     public void AMasterThatCannotReachItsStandbyLogsItAndEnds()
     {
         // nothing listens on BackUpPort

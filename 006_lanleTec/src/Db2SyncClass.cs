@@ -129,7 +129,7 @@ public class Db2SyncClass
                 PublicDriverClass.SavePath.Add(qltmpFilePath);
                 PublicDriverClass.Update();
 
-                DirSearch(dbpath[i].Trim(), TcClient, Nstream);
+                DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream);
             }
             while (true)
             {
@@ -283,7 +283,7 @@ public class Db2SyncClass
     /// <param name="TcClient">网络类</param>
     /// <param name="Nstream">网络会话</param>
     //搜索所有目录下文件和目录
-    private void DirSearch(String p, TcpClient TcClient, NetworkStream Nstream)
+    private void DirSearch(String p, ref TcpClient TcClient, ref NetworkStream Nstream)
     {
         try
         {
@@ -446,7 +446,7 @@ public class Db2SyncClass
                         break;
                 }
                 //递归搜索子目录
-                DirSearch(FolderfxcArray[d].FullName, TcClient, Nstream);
+                DirSearch(FolderfxcArray[d].FullName, ref TcClient, ref Nstream);
             }
         }
         catch
