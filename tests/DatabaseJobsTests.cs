@@ -718,6 +718,51 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void AnOracleRestoreCutByTheMasterSendsTheEndMarkOnTheNewConnection()
+    {
+        string datadir = NewDir("oradata"), sets = NewDir("sets"), name;
+        DateTime full = DateTime.Now.AddHours(-3);
+        Directory.CreateDirectory(Path.Combine(sets, T(full)));
+        File.WriteAllText(Path.Combine(sets, T(full), "users01.dbf"), "data file");
+        File.WriteAllText(Path.Combine(sets, "orcl-index"), "orcl[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(full) + "[1*sp*1]" + T(full) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n");
+        // the standby (this process) sends the set to the master (a listener taking its part)
+        var master = new TcpListener(IPAddress.Loopback, 0);
+        master.Start();
+        WriteTask("3", "oracle", "orcl[*1sp1*]" + datadir, sets, ((IPEndPoint)master.LocalEndpoint).Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]" + full.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"));
+        try
+        {
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+            using (TcpClient first = master.AcceptTcpClient())
+            {
+                NetworkStream ns = first.GetStream();
+                first.ReceiveTimeout = 15000;
+                Assert.StartsWith("[RequestReceiveFile]", FileJobsTests.Title(ns));
+                FileJobsTests.Receive(ns, out name);
+                Assert.Contains("[*create*]d", FileJobsTests.Title(ns));
+                ns.WriteByte(0);
+                // the set's file: the master takes the request and the name, then drops
+                FileJobsTests.TakeTheNameThenDrop(first);
+            }
+            using (TcpClient second = master.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestReceiveFile]", FileJobsTests.Title(ns));
+                Assert.Equal("data file", Encoding.ASCII.GetString(FileJobsTests.Receive(ns, out name)));
+                // then the end mark the master waits for
+                Assert.StartsWith("[RequestReceiveFile]", FileJobsTests.Title(ns));
+                Assert.Equal("end", Encoding.ASCII.GetString(FileJobsTests.Receive(ns, out name)));
+                Assert.EndsWith("orcl-end-restore", name);
+            }
+        }
+        finally
+        {
+            master.Stop();
+        }
+    }
+
+    [Fact]
     public void OracleBackupSendsAFullSetThenTheDriversChangesWithTheirIndexLines()
     {
         string src = NewDir("oradata"), sets = NewDir("sets");

@@ -146,7 +146,7 @@ namespace lanleTec
                         #region 查询备份完全集
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteHotBackSavePath + "\\" + returnFilepath));
                         buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
-                        DirSearch(remoteDbSavePath + "\\" + returnFilepath, TcClient, Nstream, remoteDbSavePath + "\\" + returnFilepath, remoteHotBackSavePath + "\\" + returnFilepath);
+                        DirSearch(remoteDbSavePath + "\\" + returnFilepath, ref TcClient, ref Nstream, remoteDbSavePath + "\\" + returnFilepath, remoteHotBackSavePath + "\\" + returnFilepath);
                         #endregion
                     }
 
@@ -183,7 +183,7 @@ namespace lanleTec
                                 buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteHotBackSavePath + "\\" + timepoint[3].Trim()));
                                 buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
 
-                                DirSearch(remoteDbSavePath + "\\" + timepoint[3].Trim(), TcClient, Nstream, remoteDbSavePath + "\\" + timepoint[3].Trim(), remoteHotBackSavePath + "\\" + timepoint[3].Trim());
+                                DirSearch(remoteDbSavePath + "\\" + timepoint[3].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + timepoint[3].Trim(), remoteHotBackSavePath + "\\" + timepoint[3].Trim());
                             }
                             else
                             {
@@ -229,7 +229,7 @@ namespace lanleTec
 
 
         //根据主机要求查找数据逐文件遍历。
-        private void DirSearch(string p, System.Net.Sockets.TcpClient TcClient, System.Net.Sockets.NetworkStream Nstream, string localTimpointPath, string RemoteBkPath)
+        private void DirSearch(string p, ref System.Net.Sockets.TcpClient TcClient, ref System.Net.Sockets.NetworkStream Nstream, string localTimpointPath, string RemoteBkPath)
         {
             try
             {
@@ -373,7 +373,7 @@ namespace lanleTec
                         }
                     }
 
-                    DirSearch(d.FullName, TcClient, Nstream, localTimpointPath, RemoteBkPath);
+                    DirSearch(d.FullName, ref TcClient, ref Nstream, localTimpointPath, RemoteBkPath);
                 }
             }
             catch (Exception)
