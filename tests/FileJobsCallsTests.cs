@@ -421,4 +421,41 @@ public partial class FileJobsTests
             Clean("cutset");
         }
     }
+
+    [Fact]
+    public void AFileSyncCutByTheStandbyInItsFullCopySendsTheDeleteMadeMeanwhileOnTheNewConnection()
+    {
+        string src = Source("cutsync"), tgt = servers.NewFolder("cutmirror"), name;
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        LocalTask("cutsync", Ini("4", src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt));
+        var job = new Thread(() => new FileSyncClass("cutsync").SyncWork()) { IsBackground = true };
+        job.Start();
+        try
+        {
+            using (TcpClient first = standby.AcceptTcpClient())
+            {
+                first.ReceiveTimeout = 15000;
+                TakeTheNameThenDrop(first);
+                File.Delete(Path.Combine(src, "sub", "b.txt"));
+                Thread.Sleep(1000);
+            }
+            using (TcpClient second = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Assert.Equal("first\n", Encoding.ASCII.GetString(Receive(ns, out name)));
+                Assert.Contains("[*create*]d" + Path.Combine(tgt, "sub"), Title(ns));
+                ns.WriteByte(0);
+                Assert.Contains("[*delete*]f" + Path.Combine(tgt, "sub", "b.txt"), Title(ns));
+            }
+        }
+        finally
+        {
+            new PublicServerClass().YqListProcess("cutsync", "stop");
+            standby.Stop();
+            Clean("cutsync");
+        }
+    }
 }

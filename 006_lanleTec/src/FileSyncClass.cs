@@ -88,7 +88,7 @@ public class FileSyncClass
                         break;
                     if (InterrupProcess() == false)
                         break;
-                    DirSearch(dbpath[index].Trim(), TcClient, Nstream);
+                    DirSearch(dbpath[index].Trim(), ref TcClient, ref Nstream);
                 }
                 // Incremental phase. It runs until the break signal or a stop state, polling the
                 // queue every 100 ms. An exception is logged and the loop goes on.
@@ -190,7 +190,7 @@ public class FileSyncClass
     /******************************增量数据同步移动文件*********************************************/
    
     //遍历文件夹及文件夹下的内容
-    private void DirSearch(string p, TcpClient TcClient, NetworkStream Nstream)
+    private void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream)
     {
         try
         {
@@ -309,7 +309,7 @@ public class FileSyncClass
                     if (_done == "true")
                         break;
                 }
-                DirSearch(d1.FullName, TcClient, Nstream);
+                DirSearch(d1.FullName, ref TcClient, ref Nstream);
             }
         }
         catch (Exception)
