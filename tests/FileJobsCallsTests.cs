@@ -458,4 +458,50 @@ public partial class FileJobsTests
             Clean("cutsync");
         }
     }
+
+    [Fact]
+    public void APointInTimeRestoreCutByTheMasterSendsTheEndMarkOnTheNewConnection()
+    {
+        var t1 = new DateTime(2024, 5, 2, 10, 0, 0);
+        string sets = TimedSets(t1, t1.AddMinutes(10), t1.AddMinutes(20), t1.AddDays(1)), name;
+        var master = new TcpListener(IPAddress.Loopback, 0);
+        master.Start();
+        LocalTask("pitcut", PointInTimeTask(sets, Path.Combine(servers.NewFolder("site"), "docs"), t1.AddDays(1), t1)
+            .Replace("BackUpPort=" + FileJobServers.MasterPort, "BackUpPort=" + ((IPEndPoint)master.LocalEndpoint).Port));
+        var job = new Side(() => new FileBackUpRestoreRemoteClass("pitcut").DoWork());
+        try
+        {
+            using (TcpClient first = master.AcceptTcpClient())
+            {
+                NetworkStream ns = first.GetStream();
+                first.ReceiveTimeout = 15000;
+                Assert.Contains("[*create*]d", Title(ns));
+                ns.WriteByte(0);
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Receive(ns, out name);
+                // the set's a.txt: the master takes the request and the name, then drops
+                TakeTheNameThenDrop(first);
+            }
+            // the rest of the set, then the end mark on the new connection
+            using (TcpClient second = master.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Receive(ns, out name);
+                Assert.Contains("[*create*]d", Title(ns));
+                ns.WriteByte(0);
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Receive(ns, out name);
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Assert.Equal("end", Encoding.ASCII.GetString(Receive(ns, out name)));
+                Assert.EndsWith("docs-end-restore", name);
+            }
+            job.EndsCleanly("the job");
+        }
+        finally
+        {
+            master.Stop();
+        }
+    }
 }

@@ -164,7 +164,7 @@ public class FileBackUpRestoreRemoteClass
 
                         if (Directory.Exists(DFP))
                         {
-                            DirSearch(DFP, _TcpClient, Nstream, remoteDbSavePath + "\\" + TimePointStr, HfPath);
+                            DirSearch(DFP, ref _TcpClient, ref Nstream, remoteDbSavePath + "\\" + TimePointStr, HfPath);
                         }
                         else
                         {
@@ -240,7 +240,7 @@ public class FileBackUpRestoreRemoteClass
                     // sent (remoteDbSavePath itself would send every set).
                     if (goNextTimePount != "" && Directory.Exists(remoteDbSavePath + "\\" + goNextTimePount))
                     {
-                        DirSearch(remoteDbSavePath + "\\" + goNextTimePount, _TcpClient, Nstream, remoteDbSavePath + "\\" + goNextTimePount, HfPath);
+                        DirSearch(remoteDbSavePath + "\\" + goNextTimePount, ref _TcpClient, ref Nstream, remoteDbSavePath + "\\" + goNextTimePount, HfPath);
                     }
 
                     if (File.Exists(remoteDbSavePath + "\\incr-" + goNextTimePount + "-index"))
@@ -298,7 +298,7 @@ public class FileBackUpRestoreRemoteClass
                             buff_process.Send_tcpc_Client(_TcpClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString()))));
                             buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
 
-                            DirSearch(alst[j].ToString(), _TcpClient, Nstream, alst[j].ToString(), System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString())));
+                            DirSearch(alst[j].ToString(), ref _TcpClient, ref Nstream, alst[j].ToString(), System.IO.Path.Combine(tmpFilePath, System.IO.Path.GetFileName(alst[j].ToString())));
 
 
                         }
@@ -346,7 +346,7 @@ public class FileBackUpRestoreRemoteClass
     }
 
     //循环传送文件方法2
-    private void DirSearch(string p, TcpClient TcClient, NetworkStream Nstream, string localTimpointPath, string RemoteBkPath)
+    private void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream, string localTimpointPath, string RemoteBkPath)
     {
         try
         {
@@ -414,9 +414,8 @@ public class FileBackUpRestoreRemoteClass
                                     {
                                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
                                         // The reconnect goes to masterip, as the first connection
-                                        // in DoWork. The new client and stream replace the
-                                        // parameters only for the rest of this call. The caller
-                                        // keeps its own references.
+                                        // in DoWork. The new client and stream go back through
+                                        // the ref parameters, so DoWork sends the rest on them.
                                         TcClient = TranClient.ConnectNet(masterip.Trim(), port.Trim());
 
                                         if (TcClient.Client.Connected)
@@ -496,9 +495,9 @@ public class FileBackUpRestoreRemoteClass
                         }
 
 
-                        // Recursion passes the possibly reconnected client and stream down, but
-                        // the caller's references stay unchanged.
-                        DirSearch(myDir.FullName, TcClient, Nstream, localTimpointPath, RemoteBkPath);
+                        // Recursion passes the client and stream by ref, so a reconnect in it
+                        // reaches this level and DoWork.
+                        DirSearch(myDir.FullName, ref TcClient, ref Nstream, localTimpointPath, RemoteBkPath);
                     }
                 }
 
