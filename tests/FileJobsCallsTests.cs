@@ -504,4 +504,47 @@ public partial class FileJobsTests
             master.Stop();
         }
     }
+    [Fact]
+    public void AFileBackupCutByTheStandbySendsAFileMadeMeanwhileOnTheNewConnection()
+    {
+        string src = servers.NewFolder("cutnew"), tgt = servers.NewFolder("cutnewtarget"), name;
+        File.WriteAllText(Path.Combine(src, "a.txt"), "payload");
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        LocalTask("cutnew", Ini("1", src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt));
+        var job = new Thread(() => new FileBackup("cutnew").DoWork()) { IsBackground = true };
+        job.Start();
+        try
+        {
+            using (TcpClient first = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = first.GetStream();
+                first.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
+                new Public_Function().Send_tcpc_Client(first, 10000, "true");
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Receive(ns, out name);
+                // the copy of a.txt: the standby takes the request and the name, then drops, while a file is made
+                TakeTheNameThenDrop(first);
+                File.WriteAllText(Path.Combine(src, "c.txt"), "new");
+                Thread.Sleep(1000);
+            }
+            // a.txt again, then the new file's record on the same connection
+            using (TcpClient second = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Assert.Equal("payload", Encoding.ASCII.GetString(Receive(ns, out name)));
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Assert.Contains("c.txt", Encoding.ASCII.GetString(Receive(ns, out name)));
+            }
+        }
+        finally
+        {
+            new PublicServerClass().YqListProcess("cutnew", "stop");
+            standby.Stop();
+            Clean("cutnew");
+        }
+    }
 }

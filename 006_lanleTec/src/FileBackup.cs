@@ -196,7 +196,7 @@ public class FileBackup
                         RemoteBackupPath = remoteDbSavePath;
                     else
                         RemoteBackupPath = Path.Combine(remoteDbSavePath, SWCheck.GetMd5(ChlidDir));
-                    DirSearch(ChlidDir, ConTcpClient, TranNetworkStream, RemoteBackupPath, ref WriteLogText);
+                    DirSearch(ChlidDir, ref ConTcpClient, ref TranNetworkStream, RemoteBackupPath, ref WriteLogText);
                 }
             }
             while (true)
@@ -420,7 +420,7 @@ public class FileBackup
     /// Copies one folder recursively: files first, then each subfolder is created remotely before
     /// it is descended into. Any exception ends the copy of this folder silently.
     /// </summary>
-    private void DirSearch(string p, TcpClient TcClient, NetworkStream Nstream, string RemoteBkPath, ref string _return)
+    private void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream, string RemoteBkPath, ref string _return)
     {
         try
         {
@@ -498,8 +498,8 @@ public class FileBackup
                     if (!TcClient.Client.Connected)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
-                        // A new connection made here is used only for the rest of this call and
-                        // the nested calls beneath it.
+                        // A new connection made here goes back through the ref parameters, so
+                        // DoWork and the rest of the copy send on it.
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected)
                         {
@@ -576,7 +576,7 @@ public class FileBackup
                         break;
                 }
 
-                DirSearch(d.FullName, TcClient, Nstream, RemoteBkPath, ref _return);
+                DirSearch(d.FullName, ref TcClient, ref Nstream, RemoteBkPath, ref _return);
             }
         }
         catch (Exception ) { }
