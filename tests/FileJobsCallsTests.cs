@@ -504,6 +504,7 @@ public partial class FileJobsTests
             master.Stop();
         }
     }
+
     [Fact]
     public void AFileBackupCutByTheStandbySendsAFileMadeMeanwhileOnTheNewConnection()
     {
