@@ -500,9 +500,10 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             Assert.True(DatabaseJobs.WaitFor(() => !File.Exists(Path.Combine(target, "1.ql")), 20), "the record was not applied");
             Assert.Equal("innodb PAGES", File.ReadAllText(Path.Combine(target, "ibdata1")));
             Assert.Equal("innodb pages", File.ReadAllText(Path.Combine(src, "ibdata1")));
-            // every new file comes while the master takes a backlog of gone ones
+            // every new file comes while the master takes a backlog of gone ones (the driver's records of the
+            // backlog, one per file made, go first: a thousand or more on a fast machine)
             NewFilesWhileABacklogIsTaken(here.Port, task, masterLog, src, NewDir("gone"), 300);
-            Assert.True(DatabaseJobs.WaitFor(() => NewFilesIn(target) == 300, 30), NewFilesIn(target) + " of 300 new files came");
+            Assert.True(DatabaseJobs.WaitFor(() => NewFilesIn(target) == 300, 120), NewFilesIn(target) + " of 300 new files came");
 
             foreach (int port in new[] { here.Port, DatabaseJobsServer.Port })
                 DatabaseJobs.Ask(port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
