@@ -447,8 +447,10 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
         Assert.Equal(backup.ChangedContent, restored.Take(backup.ChangedContent.Length).ToArray());
     }
 
-    [Fact]
-    public void TheBackupServerEndsWhenTheProductionSideGoesAwayInTheMiddleOfAFile()
+    [Theory]
+    [InlineData(1012)] // the file's 12-byte head and its first 1000 of 70000 bytes
+    [InlineData(8)]    // 8 of the head's 12 bytes
+    public void TheBackupServerEndsWhenTheProductionSideGoesAwayInTheMiddleOfAFile(int sent)
     {
         string id = "drp" + Guid.NewGuid().ToString("N").Substring(0, 8);
         using (BackupServerSide server = new BackupServerSide())
@@ -456,28 +458,10 @@ public class DatabaseBackupTests : IClassFixture<DatabaseBackupRun>
             backup.WriteTaskIni(id, "2", "orcl[*1sp1*]" + backup.Source, server.Port, null);
             using (SendFileOpWraper sender = Connect(server.Port, id))
             {
-                string desc = Path.Combine(backup.Root, "drop", "0", "users.dbf");
+                string desc = Path.Combine(backup.Root, "drop" + sent, "0", "users.dbf");
                 Assert.True(sender.SendInfo(new SendData(id, SendDataType.Files, Path.Combine(backup.Source, "users.dbf"), desc, Cmd.Backup)));
-                // the file's head and its first 1000 of 70000 bytes, then the connection closes
-                sender.TcpClientNet.Client.Send(Encoding.ASCII.GetBytes("file").Concat(BitConverter.GetBytes(70000L)).Concat(new byte[1000]).ToArray());
-            }
-            server.WaitForConnectionsToEnd();
-        }
-    }
-
-    [Fact]
-    public void TheBackupServerEndsWhenTheProductionSideGoesAwayInTheMiddleOfAFileHead()
-    {
-        string id = "drh" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        using (BackupServerSide server = new BackupServerSide())
-        {
-            backup.WriteTaskIni(id, "2", "orcl[*1sp1*]" + backup.Source, server.Port, null);
-            using (SendFileOpWraper sender = Connect(server.Port, id))
-            {
-                string desc = Path.Combine(backup.Root, "droph", "0", "users.dbf");
-                Assert.True(sender.SendInfo(new SendData(id, SendDataType.Files, Path.Combine(backup.Source, "users.dbf"), desc, Cmd.Backup)));
-                // 8 of the head's 12 bytes, then the connection closes
-                sender.TcpClientNet.Client.Send(Encoding.ASCII.GetBytes("file").Concat(BitConverter.GetBytes(70000).Take(4)).ToArray());
+                // the first sent bytes of the file's head and content, then the connection closes
+                sender.TcpClientNet.Client.Send(Encoding.ASCII.GetBytes("file").Concat(BitConverter.GetBytes(70000L)).Concat(new byte[1000]).Take(sent).ToArray());
             }
             server.WaitForConnectionsToEnd();
         }
