@@ -94,6 +94,7 @@ namespace DatabaseBackup.Utilities.DB
                 {
                     OpenDatabase();
                 }
+                sqlConnection.ChangeDatabase("master");
                 SqlCommand comm = sqlConnection.CreateCommand();
                 comm.CommandText = sql;
                 int res = comm.ExecuteNonQuery();
