@@ -446,6 +446,30 @@ public class TelveNorTests : IDisposable
         Assert.True(File.Exists(Path.Combine(tgt, "b.dat")));
     }
 
+    [Theory]
+    [InlineData("mssql", "mssqlserver", "gone.dat")]
+    [InlineData("mssql", "mssqlserver", "a.dat")]
+    [InlineData("mysql", "MySQL", "gone.dat")]
+    [InlineData("mysql", "MySQL", "a.dat")]
+    public void ARenameWhoseSourceIsMissingOrWhoseTargetExistsIsSkippedAndTheNextRecordStillMerges(string datatype, string service, string oldName)
+    {
+        WriteIni(datatype, service, 0);
+        File.WriteAllText(Path.Combine(tgt, "a.dat"), "a");
+        File.WriteAllText(Path.Combine(tgt, "b.dat"), "b");
+        var standby = new Standby(id);
+        TitleType task = datatype == "mssql" ? TitleType.SQLBackSynchroStart : TitleType.MySQLBackSynchroStart;
+        object start = datatype == "mssql" ? (object)new SQLBackSynchroStartArgs { Title = task } : new MySQLBackSynchroStartArgs { Title = task };
+        Assert.Equal(TitleType.Error, standby.Send(start).Title);
+
+        Assert.Equal(TitleType.Sccess, standby.Send(new RenameArgs { Title = TitleType.Rename, OldPath = oldName, NewName = "b.dat", RenameMode = RenameModeType.File }).Title);
+        SendRecords(standby, "c.dat");
+
+        standby.Stop(task, StopTaskModeType.Normal);
+        standby.Side.EndsCleanly("the standby");
+        Assert.True(File.Exists(Path.Combine(tgt, "c.dat")));
+        Assert.Equal("b", File.ReadAllText(Path.Combine(tgt, "b.dat")));
+    }
+
     [Fact]
     public void TheStandbyEndsWhenTheMasterDropsInTheMiddleOfAFile()
     {

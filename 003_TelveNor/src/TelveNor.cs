@@ -939,6 +939,10 @@ namespace TelveNor
              catch (Exception ex)
              {
                  wlog.updateState(string.Format("重命名文件{0}时出错：{1}", oldPath, ex.ToString()),currentid);
+                 if (!File.Exists(oldPath) || File.Exists(newPath))
+                 {
+                     return;
+                 }
                  System.Threading.Thread.Sleep(10);
                  rename(oldPath, newPath);
              }
