@@ -864,6 +864,75 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         relay.Stop();
     }
 
+    /// <summary>An Oracle backup (Tasktype 2) or switch-over (Tasktype 4) of the data folders, started as the client starts it.</summary>
+    private void StartOracleJob(string taskType, string folders, string target, int backUpPort)
+    {
+        if (taskType == "2")
+        {
+            WriteTask("2", "oracle", "orcl[*1sp1*]" + folders, target, backUpPort, "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]1[*2sp2*]1");
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestJgServerStart]", task);
+            DatabaseJobs.Start(here.Port, "[RequestSQLServerSync]", task);
+        }
+        else
+        {
+            WriteTask("4", "oracle", "orcl[*1sp1*]" + folders, target, backUpPort);
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[autojg]", task + "[1*sp*1]r");
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+        }
+    }
+
+    [Theory]
+    [InlineData("2")]
+    [InlineData("4")]
+    public void AnOracleDataFolderWithNoFilesIsPassedAndTheNextFolderSent(string taskType)
+    {
+        string empty = NewDir("empty"), src = NewDir("oradata");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "users table space");
+        using (var log = new JobLog(here.Port))
+        {
+            StartOracleJob(taskType, empty + "*" + src, NewDir("sets"), DatabaseJobsServer.Port);
+            Assert.True(log.WaitFor(task, "传输数据库文件" + Path.Combine(src, "users01.dbf") + "(成功)!", 20), "the copy stayed at the empty folder");
+        }
+    }
+
+    [Theory]
+    [InlineData("2")]
+    [InlineData("4")]
+    public void AnOracleDataFileWhoseTenSendsFailIsSentAgainBeforeTheCopyCounts(string taskType)
+    {
+        string src = NewDir("oradata");
+        File.WriteAllText(Path.Combine(src, "users01.dbf"), "users table space");
+        File.WriteAllText(Path.Combine(src, "system01.dbf"), "system table space");
+        // the standby drops each connection at the name of the folder's first file (not its last) until the cut ends
+        string bad = Directory.GetFiles(src)[0], good = Directory.GetFiles(src)[1];
+        bool cutting = true;
+        var relay = new TcpListener(IPAddress.Loopback, 0);
+        relay.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient master = relay.AcceptTcpClient(), standby = new TcpClient("127.0.0.1", DatabaseJobsServer.Port);
+                    Pump(standby, master, null);
+                    Pump(master, standby, cutting ? Path.GetFileName(bad) : null);
+                }
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+
+        using (var log = new JobLog(here.Port))
+        {
+            StartOracleJob(taskType, src, NewDir("sets"), ((IPEndPoint)relay.LocalEndpoint).Port);
+            Func<int> failed = () => log.Count(task, "传输数据库文件" + bad + "(") - log.Count(task, "传输数据库文件" + bad + "(成功)");
+            Assert.True(DatabaseJobs.WaitFor(() => failed() >= 11 || log.Count(task, "传输数据库文件" + good + "(成功)") > 0, 30), "the sends did not fail");
+            cutting = false;
+            Assert.True(log.WaitFor(task, "传输数据库文件" + bad + "(成功)!", 20), "the file whose sends failed was not sent again");
+        }
+        relay.Stop();
+    }
+
     /// <summary>Copies what one end sends to the other; a cut drops the connection at the first read that holds it.</summary>
     private static void Pump(TcpClient from, TcpClient to, string cut)
     {

@@ -411,9 +411,8 @@ public class OracleBackUpClass
                 string _alldir = _FilePathList[t];
                 if (_alldir.Trim() != "")
                 {
-                    // Repeats the directory pass until the last file sent succeeded. _return
-                    // reflects only that last file, so earlier failures in the pass do not cause a
-                    // repeat.
+                    // Repeats the directory pass until every file in it was sent: a file whose ten
+                    // attempts all fail ends the pass, and a folder with no files counts as sent.
                     while (true)
                     {
                         if (cnn.allbreak_Sig == 1) break;
@@ -421,6 +420,7 @@ public class OracleBackUpClass
                         if (!state) break;
                         DirectoryInfo TheFolder = new DirectoryInfo(_alldir.Trim());
                         FileInfo[] rawFileList = TheFolder.GetFiles();
+                        if (rawFileList.Length == 0) _return = "true";
                         foreach (FileInfo NextFile in rawFileList)
                         {
                             if (cnn.allbreak_Sig == 1) break;
@@ -484,6 +484,7 @@ public class OracleBackUpClass
                                     }
                                 }
                             }
+                            if (_return.Trim() != "true") break;
                         }
                         if (_return.Trim() == "true")
                         {

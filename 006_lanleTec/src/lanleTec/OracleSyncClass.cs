@@ -114,13 +114,18 @@ namespace lanleTec {
 						for(int p = 0; p < pathlist.Length; p++) {
 							string path = pathlist[p];
 							if(path.Trim() != "") {
-								// The whole directory is copied again until the last file's send
-								// reports "true". The loop also ends on stop or allbreak_Sig.
+								// The whole directory is copied again until every file's send
+								// reports "true" (a file whose ten sends all fail ends the pass); a
+								// folder with no files counts as copied. The loop also ends on stop or
+								// allbreak_Sig.
 								while(true) {
 									if(cnn.allbreak_Sig != 1) {
 										if(InterrupProcess() == true) {
 											DirectoryInfo DirDir = new DirectoryInfo(path.Trim());
 											FileInfo[] files = DirDir.GetFiles();
+											if(files.Length == 0) {
+												_response = "true";
+											}
 											foreach(FileInfo f in files) {
 												if(cnn.allbreak_Sig != 1) {
 													if(InterrupProcess() == true) {
@@ -169,6 +174,9 @@ namespace lanleTec {
 															} else {
 																break;
 															}
+														}
+														if(_response.Trim() != "true") {
+															break;
 														}
 													} else {
 														break;
