@@ -416,6 +416,36 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
     }
 
     [Fact]
+    public void FileBackupType2StandbyGoesOnAfterARecordSentAgainBeforeItWasTaken()
+    {
+        string tgt = servers.NewFolder("sets"), set = Path.Combine(tgt, SWCheck.GetMd5("/src"));
+        servers.WriteTask("fb2a", Ini("2", "/src", FileJobServers.StandbyPort, tgt));
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fb2a");
+        try
+        {
+            Assert.True(Tree.WaitFor(() => Directory.Exists(Path.Combine(set, "src.Zalvenor"))));
+            // a record cut off before its content and sent again: its name is made twice before the standby takes it
+            File.WriteAllBytes(Path.Combine(tgt, "1.ql"), new byte[0]);
+            Thread.Sleep(500);
+            File.Delete(Path.Combine(tgt, "1.ql"));
+            File.WriteAllBytes(Path.Combine(tgt, "1.ql"), Encoding.ASCII.GetBytes("fileName:/src/data.binlength:2offset:0content:ab"));
+            Thread.Sleep(500);
+            // the next record is taken too
+            File.WriteAllBytes(Path.Combine(tgt, "2.ql"), Encoding.ASCII.GetBytes("fileName:/src/data.binlength:1offset:2content:c"));
+            Assert.True(Tree.WaitFor(() => Directory.GetFiles(tgt, "*.ql", SearchOption.AllDirectories).Length == 0), "a record was left");
+            Assert.Equal("abc", File.ReadAllText(Path.Combine(set, "data.bin")));
+
+            FileJobServers.StopTask("fb2a");
+            FileJobServers.AssertEnded(standby);
+        }
+        finally
+        {
+            FileJobServers.StopTask("fb2a");
+            standby.Close();
+        }
+    }
+
+    [Fact]
     public void FileSyncMirrorsCreatesChangesRenamesAndDeletes()
     {
         string src = Source("live"), tgt = servers.NewFolder("mirror");

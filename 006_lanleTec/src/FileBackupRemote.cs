@@ -297,12 +297,14 @@ public class FileBackupRemote
             lock (RemotePathQlList) FileName = RemotePathQlList.Dequeue().ToString();
             string YuanQLFileName = Path.GetFileName(FileName);
             string RemoteString = "";
-            // Waits until the record has readable content. The loop is left only when the task
-            // state stops it.
+            // Waits until the record has readable content. The loop is left when the task state
+            // stops it, or when the record is no longer there (a repeated event for a record
+            // already moved).
             while (true)
             {
                 RemoteString = this.readFile(FileName);
                 if (RemoteString.Trim() != "") break;
+                if (!File.Exists(FileName)) break;
                 Thread.Sleep(10);
                 string yunsheng = this._PublicServerClass.GetYqState(this.yqname.Trim());
                 if (!this.InterrupProcess())
