@@ -294,7 +294,7 @@ public class FileBackupRemote
         while (RemotePathQlList.Count > 0)
         {
             string FileName;
-            lock (RemotePathQlList) FileName = RemotePathQlList.Dequeue().ToString();
+            lock (RemotePathQlList) FileName = RemotePathQlList.Peek().ToString();
             string YuanQLFileName = Path.GetFileName(FileName);
             string RemoteString = "";
             // Waits until the record has readable content. The loop is left when the task state
@@ -316,6 +316,7 @@ public class FileBackupRemote
             if (RemoteString.Trim() == "")
             {
                 LogProcess.LogProcessWork(yqname, remoteip + " 检测根目录下的分类ql文件名(" + FileName + ")内容是空的，返回了...");
+                lock (RemotePathQlList) RemotePathQlList.Dequeue();
                 return;
             }
             saveQlContentStruct sq = new saveQlContentStruct();
@@ -331,6 +332,7 @@ public class FileBackupRemote
             {
                 LogProcess.LogProcessWork(yqname, remoteip + " 没有找到路径" + path + ".." + RemoteString);
                 File.Delete(FileName);
+                lock (RemotePathQlList) RemotePathQlList.Dequeue();
                 continue;
             }
             // Layout is SavePath\<md5 of source>\<source file name>.Zalvenor, the same folders
@@ -344,6 +346,7 @@ public class FileBackupRemote
             // the target exists.
             if (File.Exists(Path.Combine(NowRemoteQlPath, YuanQLFileName))) File.Delete(Path.Combine(NowRemoteQlPath, YuanQLFileName));
             File.Move(FileName, Path.Combine(NowRemoteQlPath, YuanQLFileName));
+            lock (RemotePathQlList) RemotePathQlList.Dequeue();
             // The moved record is queued under its source path so _WriteIncrZalvenorFilesData can
             // pick it up.
             if (ZalvenorPathQlHt.Contains(savedbname.Trim()))
