@@ -67,8 +67,14 @@ public class MyTask
                         lis = new TelveNor.BackupClass();
                     }
                  
-                    lis.workStart(Tclient,Pzname);
-                    cps_s_class.YqState(Pzname, "f");//设置为不运行
+                    try
+                    {
+                        lis.workStart(Tclient,Pzname);
+                    }
+                    finally
+                    {
+                        cps_s_class.YqState(Pzname, "f");//设置为不运行
+                    }
                 }
 
                 //TestInfo协议
