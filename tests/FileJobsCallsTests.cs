@@ -145,10 +145,10 @@ public partial class FileJobsTests
         return sets;
     }
 
-    private string PointInTimeTask(string sets, string restore, DateTime at, DateTime full)
+    private string PointInTimeTask(string sets, string restore, DateTime at, DateTime full, string source = "/src/docs")
     {
         return "[Task]\nDatatype=file\nTasktype=3\nBackUpPattern=2\nIntervalPattern=docs-" + at.ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*]" +
-            full.ToString("yyyy-MM-dd HH:mm:ss") + "</src/docs>\n[Master]\nMasterIP=127.0.0.1\nSourceData=" + restore +
+            full.ToString("yyyy-MM-dd HH:mm:ss") + "<" + source + ">\n[Master]\nMasterIP=127.0.0.1\nSourceData=" + restore +
             "\n[Remote]\nBackUpIP=127.0.0.1\nBackUpPort=" + FileJobServers.MasterPort + "\nTargetPath=" + sets + "\n";
     }
 
@@ -156,11 +156,11 @@ public partial class FileJobsTests
     /// The point-in-time restore of the sets at time at, started on both servers as the client starts it, into a
     /// new restore folder; check gets that folder once both sides have ended.
     /// </summary>
-    private void PointInTimeRestore(string task, string sets, DateTime at, DateTime full, Action<string> check)
+    private void PointInTimeRestore(string task, string sets, DateTime at, DateTime full, Action<string> check, string source = "/src/docs")
     {
         string restore = Path.Combine(servers.NewFolder("site"), "docs");
         Directory.CreateDirectory(restore);
-        servers.WriteTask(task, PointInTimeTask(sets, restore, at, full));
+        servers.WriteTask(task, PointInTimeTask(sets, restore, at, full, source));
         // the master waits for the sets; the standby that holds them sends them to the master's server
         TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", task);
         TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", task);
@@ -205,6 +205,37 @@ public partial class FileJobsTests
             "incr-docs-" + T(t1) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "/docs-" + T(i3) + "[2*sp*2][*change*]f/src/docs/a.txt[1*sp*1]" + T(i3) + "[1*sp*1]/src/docs\n");
         PointInTimeRestore("pit3", sets, t1.AddMinutes(40), t1, restore =>
             Assert.Equal("/a.txt=a changed again\n/c.txt=c\n/sub/\n/sub/b.txt=b at " + T(t1), Tree.Of(restore)));
+    }
+
+    [Fact]
+    public void PointInTimeRestoreAfterAScheduledBackupOfAFolderDeleteLeavesTheFolderOut()
+    {
+        string src = Path.Combine(servers.NewFolder("src"), "docs"), sets = servers.NewFolder("bks");
+        Directory.CreateDirectory(Path.Combine(src, "sub"));
+        File.WriteAllText(Path.Combine(src, "a.txt"), "a");
+        File.WriteAllText(Path.Combine(src, "sub", "b.txt"), "b");
+        servers.WriteTask("fbd", Ini("2", src, FileJobServers.StandbyPort, sets).Replace("[Task]\n", "[Task]\nIntervalPattern=" +
+            DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*][*2sp2*]\nBackUpPattern=2\n"));
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "fbd");
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fbd");
+        try
+        {
+            Assert.True(WaitFor(() => Directory.GetFiles(sets, "b.txt", SearchOption.AllDirectories).Length > 0), "no full set");
+            // a pass of deletes alone: the folder's file and the folder, which the watcher records as a file
+            Directory.Delete(Path.Combine(src, "sub"), true);
+            Assert.True(WaitFor(() => Directory.GetFiles(sets, "incr-*").Any(f => File.ReadAllText(f).Contains("sub[1*sp*1]"))), "no delete record");
+            FileJobServers.StopTask("fbd");
+            FileJobServers.AssertEnded(master);
+            FileJobServers.AssertEnded(standby);
+        }
+        finally
+        {
+            master.Close();
+            standby.Close();
+        }
+        string full = File.ReadAllText(Path.Combine(sets, "docs-index")).Split(new[] { "[1*sp*1]" }, StringSplitOptions.None)[3];
+        PointInTimeRestore("pitd", sets, DateTime.Now.AddMinutes(1), DateTime.ParseExact(full, "yyyy-MM-dd@HH#mm#ss", null),
+            restore => Assert.Equal("/a.txt=a", Tree.Of(restore)), src);
     }
 
     [Fact]

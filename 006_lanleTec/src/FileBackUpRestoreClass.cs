@@ -191,7 +191,8 @@ public class FileBackUpRestoreClass
         }
         if (Header == "[*delete*]f")
         {
-            File.Delete(Path.Combine(HfPath, realiFile));
+            if (Directory.Exists(Path.Combine(HfPath, realiFile))) Directory.Delete(Path.Combine(HfPath, realiFile), true);
+            else File.Delete(Path.Combine(HfPath, realiFile));
         }
         if (Header == "[*delete*]d")
         {
