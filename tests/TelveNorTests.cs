@@ -205,6 +205,49 @@ public class TelveNorTests : IDisposable
         }
     }
 
+    [Theory]
+    [InlineData("oracle", "orcl", false)]
+    [InlineData("mssql", "mssqlserver", false)]
+    [InlineData("mysql", "MySQL", false)]
+    [InlineData("db2", "DB2", false)]
+    [InlineData("oracle", "orcl", true)]
+    [InlineData("mssql", "mssqlserver", true)]
+    [InlineData("mysql", "MySQL", true)]
+    [InlineData("db2", "DB2", true)]
+    public void AStandbyThatGoesAwayAsAFileIsOfferedIsGivenUpAndTheMasterGoesOn(string datatype, string service, bool afterTheFullCopy)
+    {
+        // the DB2 master gives up a file whose send fails, and tries the connection again on the next one
+        File.WriteAllText(Path.Combine(src, "a.dbf"), "data");
+        File.WriteAllText(Path.Combine(src, "b.dbf"), "data");
+        TcpClient[] viewer = LanleTecServer.Pair();
+        LogProcessCenterClass.LogProcessCenterClass.LogProcessTcpClientList.Add(viewer[1]);
+        using (var log = new JobLog(viewer))
+        {
+            PublicClass pc = new PublicClass();
+            var ph = new ProtocolHandler(ref pc, id);
+            Side master = null;
+            TcpClient standby;
+            if (afterTheFullCopy)
+            {
+                standby = FullCopy(datatype, service, 2);
+                File.WriteAllText(Path.Combine(src, "a.dbf"), "changed");
+            }
+            else
+            {
+                standby = AcceptMaster(datatype, service, out master);
+                ph.sendProtocol(standby, new InitConfig(new SuccessArgs { Title = TitleType.Sccess }).ToString());
+            }
+            Assert.Equal(TitleType.SendFile, ph.receiveProtocol(standby, 10000).Title);
+            standby.Close();
+            if (afterTheFullCopy) File.WriteAllText(Path.Combine(src, "b.dbf"), "changed");
+
+            Assert.True(log.WaitFor("sync " + id, "连接备机超时，放弃连接偿试", 10), "the master did not give the standby up");
+            if (master != null) master.EndsCleanly("the master");
+            new TaskStateClass().SetTaskRequestState(id, "stop");
+            Assert.True(log.WaitFor("sync " + id, "同步任务已终止", 15), "the master did not stop");
+        }
+    }
+
     [Fact]
     public void ChangesInSeveralFilesAtOnceArriveOnceEachAndAStopWhileTheyComeEndsTheSync()
     {

@@ -100,6 +100,7 @@ namespace TelveNor
         /// <returns></returns>
         public TcpClient repeatConnect(ref TcpClient tc)
         {
+            if (tc.Client.RemoteEndPoint == null) return null;
             string remotePortAndIp = tc.Client.RemoteEndPoint.ToString();
             string localPortAndIp = tc.Client.LocalEndPoint.ToString();
             string[] rlIp = remotePortAndIp.Split(':');
