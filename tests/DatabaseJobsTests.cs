@@ -820,21 +820,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         File.WriteAllText(Path.Combine(src, "users01.dbf"), "users table space");
         // between master and standby: the first connection drops at the full copy's file, the second
         // at the first increment's file
-        var relay = new TcpListener(IPAddress.Loopback, 0);
-        relay.Start();
-        new Thread(() =>
-        {
-            try
-            {
-                for (int n = 0; ; n++)
-                {
-                    TcpClient master = relay.AcceptTcpClient(), standby = new TcpClient("127.0.0.1", DatabaseJobsServer.Port);
-                    Pump(standby, master, null);
-                    Pump(master, standby, n == 0 ? "[RequestReceiveFile]" : n == 1 ? "sqlserver" : null);
-                }
-            }
-            catch (Exception) { }
-        }) { IsBackground = true }.Start();
+        TcpListener relay = Relay(n => n == 0 ? "[RequestReceiveFile]" : n == 1 ? "sqlserver" : null);
         WriteTask("2", "oracle", "orcl[*1sp1*]" + src, sets, ((IPEndPoint)relay.LocalEndpoint).Port,
             "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]1[*2sp2*]1");
 
@@ -906,21 +892,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         // the standby drops each connection at the name of the folder's first file (not its last) until the cut ends
         string bad = Directory.GetFiles(src)[0], good = Directory.GetFiles(src)[1];
         bool cutting = true;
-        var relay = new TcpListener(IPAddress.Loopback, 0);
-        relay.Start();
-        new Thread(() =>
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient master = relay.AcceptTcpClient(), standby = new TcpClient("127.0.0.1", DatabaseJobsServer.Port);
-                    Pump(standby, master, null);
-                    Pump(master, standby, cutting ? Path.GetFileName(bad) : null);
-                }
-            }
-            catch (Exception) { }
-        }) { IsBackground = true }.Start();
+        TcpListener relay = Relay(n => cutting ? Path.GetFileName(bad) : null);
 
         using (var log = new JobLog(here.Port))
         {
@@ -931,6 +903,30 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             Assert.True(log.WaitFor(task, "传输数据库文件" + bad + "(成功)!", 20), "the file whose sends failed was not sent again");
         }
         relay.Stop();
+    }
+
+    /// <summary>
+    /// A relay between master and standby: the master's n-th connection (from 0) is cut where
+    /// cutAt(n) says, when it says one.
+    /// </summary>
+    private static TcpListener Relay(Func<int, string> cutAt)
+    {
+        var relay = new TcpListener(IPAddress.Loopback, 0);
+        relay.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                for (int n = 0; ; n++)
+                {
+                    TcpClient master = relay.AcceptTcpClient(), standby = new TcpClient("127.0.0.1", DatabaseJobsServer.Port);
+                    Pump(standby, master, null);
+                    Pump(master, standby, cutAt(n));
+                }
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        return relay;
     }
 
     /// <summary>Copies what one end sends to the other; a cut drops the connection at the first read that holds it.</summary>
