@@ -127,10 +127,10 @@ public class SQLServerBackUpClass
             if (SqlServerDbStrs[i].Trim() != "")
             {
                    String dbname = SqlServerDbStrs[i].Trim();
-                   // If the first character of the name is found in cnn.number, the name is
-                   // wrapped in brackets, because it is later put unquoted into BACKUP, BACKUP LOG
-                   // and DBCC statements.
-                   if(cnn.number.IndexOf(dbname.Substring(0,1))>=0)
+                   // If the first character of the name is found in cnn.number, or the name holds a
+                   // space or hyphen, the name is wrapped in brackets, because it is later put unquoted
+                   // into BACKUP, BACKUP LOG and DBCC statements.
+                   if(cnn.number.IndexOf(dbname.Substring(0,1))>=0 || dbname.IndexOfAny(new char[] { ' ', '-' })>=0)
                     dbname = "[" + dbname + "]";
                 DbStruct _DbStruct = new DbStruct(connectserver, dbuser, dbpwd, dbname);
                 dbStructList.Add(_DbStruct);
