@@ -764,6 +764,32 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     [Fact]
+    public void AnOracleRestoreWhoseIncrementFolderIsGoneLogsTheErrorAndSendsNoEndMark()
+    {
+        string datadir = NewDir("oradata"), sets = NewDir("sets");
+        File.WriteAllText(Path.Combine(datadir, "users01.dbf"), "stale data file");
+        DateTime full = DateTime.Now.AddHours(-3), incr1 = full.AddHours(1);
+        Directory.CreateDirectory(Path.Combine(sets, T(full)));
+        File.WriteAllText(Path.Combine(sets, T(full), "users01.dbf"), "first version of data");
+        File.WriteAllText(Path.Combine(sets, "orcl-index"), "orcl[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(full) + "[1*sp*1]" + T(full) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n");
+        // the increment its index names before the point is no longer in the store
+        File.WriteAllText(Path.Combine(sets, "incr-orcl-" + T(full) + "-index"), "incr-orcl-" + T(full) + "[1*sp*1]" + sets + "[1*sp*1]" + sets + "\\" + T(incr1) + "[1*sp*1]" + T(incr1) + "[1*sp*1]" + task + "[1*sp*1]" + datadir + "\n");
+        WriteTask("3", "oracle", "orcl[*1sp1*]" + datadir, sets, DatabaseJobsServer.Port,
+            "BackUpPattern=2", "IntervalPattern=" + Past(1) + "[*1sp1*]5[*2sp2*]" + incr1.AddMinutes(30).ToString("yyyy-MM-dd HH:mm:ss"));
+
+        using (var masterLog = new JobLog(DatabaseJobsServer.Port))
+        using (var standbyLog = new JobLog(here.Port))
+        {
+            DatabaseJobs.Start(DatabaseJobsServer.Port, "[RequestSQLServerSync]", task);
+            Assert.True(masterLog.WaitFor(task, "正在等待文件恢复数据", 20), "the master does not wait");
+            DatabaseJobs.Start(here.Port, "[RequestJgServerStart]", task);
+            Assert.True(standbyLog.WaitFor(task, "数据库恢复发生错误", 20), "the standby's error is not logged");
+            Assert.False(masterLog.WaitFor(task, "恢复完成!", 3), "the master restored a partial set");
+        }
+        Assert.Equal("stale data file", File.ReadAllText(Path.Combine(datadir, "users01.dbf")));
+    }
+
+    [Fact]
     public void OracleBackupSendsAFullSetThenTheDriversChangesWithTheirIndexLines()
     {
         string src = NewDir("oradata"), sets = NewDir("sets");

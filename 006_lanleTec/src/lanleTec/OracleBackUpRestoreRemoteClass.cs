@@ -378,6 +378,7 @@ namespace lanleTec
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
