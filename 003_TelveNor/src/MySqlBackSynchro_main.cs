@@ -403,7 +403,7 @@ namespace TelveNor
                 }
                 else
                 {
-                    if (!File.Exists(sourcePath)) return GetResult.err;
+                    if (pc.IsFileInUse(sourcePath)) return GetResult.err;
                     pc.wlog.updateState(String.Format("重发文件{0}", sourcePath), par.Task.Currentid);
                     return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
