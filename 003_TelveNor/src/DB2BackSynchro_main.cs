@@ -153,6 +153,8 @@ namespace TelveNor
                 }
                 if (!pc.startQlDrive(par.Master.masterQlDir, par.Master.SourceData))
                 {
+                    qlFsw.EnableRaisingEvents = false;
+                    db2Fsw.EnableRaisingEvents = false;
                     return;
                 }
                 threadSource = new Thread(taskState);

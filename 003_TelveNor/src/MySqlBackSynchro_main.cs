@@ -213,6 +213,8 @@ namespace TelveNor
                 // files raise Created events.
                 if (!pc.startQlDrive(par.Master.masterQlDir, par.Master.SourceData))
                 {
+                    qlFsw.EnableRaisingEvents = false;
+                    mySQLFsw.EnableRaisingEvents = false;
                     return;
                 }
                 threadSource = new Thread(taskState);
