@@ -167,6 +167,8 @@ namespace TelveNor
 
                 if (boolVal == false)
                 {
+                    isAlive = false;
+                    stopTask_new();
                     return;
                 }
                 // The stop monitor starts only after the watcher and the driver are running, so a

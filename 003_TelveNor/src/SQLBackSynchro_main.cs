@@ -175,7 +175,12 @@ namespace TelveNor
 
                 isContinue = pc.startQlDrive(par.Master.masterQlDir, par.Master.SourceData);
 
-                if (!isContinue) return;
+                if (!isContinue)
+                {
+                    isAlive = false;
+                    stopTask_new();
+                    return;
+                }
 
                 threadSource = new Thread(taskState);//创建一个监视终止指令文件的线程
                 threadSource.IsBackground = true;
