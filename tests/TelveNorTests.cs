@@ -270,6 +270,20 @@ public class TelveNorTests : IDisposable
     }
 
     [Fact]
+    public void ASqlMasterWhoseDataFolderIsMissingReleasesTheStandbyThatAccepted()
+    {
+        Directory.Delete(src);
+        using (TcpClient standby = AcceptMaster("mssql", "mssqlserver", out Side master))
+        {
+            PublicClass pc = new PublicClass();
+            new ProtocolHandler(ref pc, id).sendProtocol(standby, new InitConfig(new SuccessArgs { Title = TitleType.Sccess }).ToString());
+            master.EndsCleanly("the master");
+            standby.ReceiveTimeout = 15000;
+            Assert.Equal(0, standby.GetStream().Read(new byte[4], 0, 4));
+        }
+    }
+
+    [Fact]
     public void ChangesInSeveralFilesAtOnceArriveOnceEachAndAStopWhileTheyComeEndsTheSync()
     {
         var sizes = new[] { Tuple.Create("users01.dbf", 200000), Tuple.Create("control01.ctl", 8192), Tuple.Create(Path.Combine("sub", "undo01.dbf"), 30000) };

@@ -170,7 +170,12 @@ namespace TelveNor
 
                 //为文件系统监视器设置相关属性
                 isContinue = setSystemWatcher(qlFsw, par.Master.masterQlDir) && setSQLSystemWatch(sqlFsw, par.Master.SourceData);
-                if (!isContinue) return;
+                if (!isContinue)
+                {
+                    qlFsw.EnableRaisingEvents = false;
+                    closeTcpClient();
+                    return;
+                }
 
 
                 isContinue = pc.startQlDrive(par.Master.masterQlDir, par.Master.SourceData);
