@@ -248,6 +248,31 @@ public class TelveNorTests : IDisposable
         }
     }
 
+    [Theory]
+    [InlineData("oracle", "orcl")]
+    [InlineData("mssql", "mssqlserver")]
+    public void AChangeRecordHeldOpenAsItIsSentIsGivenUpAndTheNextOneIsSent(string datatype, string service)
+    {
+        // in a subfolder, which the SQL master's data watcher leaves to the driver
+        Directory.CreateDirectory(Path.Combine(src, "sub"));
+        File.WriteAllText(Path.Combine(src, "sub", "a.dbf"), "data");
+        using (TcpClient standby = FullCopy(datatype, service, 1))
+        {
+            PublicClass pc = new PublicClass();
+            var ph = new ProtocolHandler(ref pc, id);
+            File.WriteAllText(Path.Combine(src, "sub", "a.dbf"), "changed");
+            string first = ph.receiveProtocol(standby, 10000).TargetPath;
+            // another program holds the record open as the master opens it to send it
+            string ql = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrclSync_" + id, Path.GetFileName(first.Replace('\\', '/')));
+            using (new FileStream(ql, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                standby.Client.Send(new byte[1]);
+                File.WriteAllText(Path.Combine(src, "sub", "b.dbf"), "new");
+                Assert.NotEqual(first, ph.receiveProtocol(standby, 10000).TargetPath);
+            }
+        }
+    }
+
     [Fact]
     public void AChangeRecordThatCannotBeOpenedIsGivenUpAndTheNextOneIsSent()
     {

@@ -345,7 +345,7 @@ namespace TelveNor
                 }
                 else
                 {
-                    if (!File.Exists(sourcePath)) return GetResult.err;
+                    if (pc.IsFileInUse(sourcePath)) return GetResult.err;
                     pc.wlog.updateState(string.Format("重发文件{0}", sourcePath), par.Task.Currentid);
                     return sendFileStart(ref tc, sourcePath, targetPath, attribute);
                 }
