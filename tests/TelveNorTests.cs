@@ -249,6 +249,7 @@ public class TelveNorTests : IDisposable
     }
 
     [Theory]
+    [InlineData("mysql", "MySQL")]
     [InlineData("oracle", "orcl")]
     [InlineData("mssql", "mssqlserver")]
     public void AChangeRecordHeldOpenAsItIsSentIsGivenUpAndTheNextOneIsSent(string datatype, string service)
@@ -268,27 +269,6 @@ public class TelveNorTests : IDisposable
             {
                 standby.Client.Send(new byte[1]);
                 File.WriteAllText(Path.Combine(src, "sub", "b.dbf"), "new");
-                Assert.NotEqual(first, ph.receiveProtocol(standby, 10000).TargetPath);
-            }
-        }
-    }
-
-    [Fact]
-    public void AChangeRecordThatCannotBeOpenedIsGivenUpAndTheNextOneIsSent()
-    {
-        File.WriteAllText(Path.Combine(src, "a.dbf"), "data");
-        using (TcpClient standby = FullCopy("mysql", "MySQL", 1))
-        {
-            PublicClass pc = new PublicClass();
-            var ph = new ProtocolHandler(ref pc, id);
-            File.WriteAllText(Path.Combine(src, "a.dbf"), "changed");
-            string first = ph.receiveProtocol(standby, 10000).TargetPath;
-            // the master's record is held open by another program when the master opens it to send it
-            string ql = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OrclSync_" + id, Path.GetFileName(first.Replace('\\', '/')));
-            using (new FileStream(ql, FileMode.Open, FileAccess.Read, FileShare.None))
-            {
-                standby.Client.Send(new byte[1]);
-                File.WriteAllText(Path.Combine(src, "b.dbf"), "new");
                 Assert.NotEqual(first, ph.receiveProtocol(standby, 10000).TargetPath);
             }
         }
