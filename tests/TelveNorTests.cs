@@ -274,11 +274,14 @@ public class TelveNorTests : IDisposable
         }
     }
 
-    [Fact]
-    public void ASqlMasterWhoseDataFolderIsMissingReleasesTheStandbyThatAccepted()
+    [Theory]
+    [InlineData("mssql", "mssqlserver")]
+    [InlineData("mysql", "MySQL")]
+    [InlineData("db2", "DB2")]
+    public void AMasterWhoseDataFolderIsMissingReleasesTheStandbyThatAccepted(string datatype, string service)
     {
         Directory.Delete(src);
-        using (TcpClient standby = AcceptMaster("mssql", "mssqlserver", out Side master))
+        using (TcpClient standby = AcceptMaster(datatype, service, out Side master))
         {
             PublicClass pc = new PublicClass();
             new ProtocolHandler(ref pc, id).sendProtocol(standby, new InitConfig(new SuccessArgs { Title = TitleType.Sccess }).ToString());

@@ -149,12 +149,14 @@ namespace TelveNor
                 isAlive = true;
                 if (!(setSystemWatcher(qlFsw, par.Master.masterQlDir) && setDB2SystemWatch(db2Fsw, par.Master.SourceData)))
                 {
+                    qlFsw.EnableRaisingEvents = false;
+                    closeTcpClient();
                     return;
                 }
                 if (!pc.startQlDrive(par.Master.masterQlDir, par.Master.SourceData))
                 {
-                    qlFsw.EnableRaisingEvents = false;
-                    db2Fsw.EnableRaisingEvents = false;
+                    isAlive = false;
+                    stopTask_new();
                     return;
                 }
                 threadSource = new Thread(taskState);

@@ -207,14 +207,16 @@ namespace TelveNor
                 isAlive = true;
                 if (!(setSystemWatcher(qlFsw, par.Master.masterQlDir) && setMySQLSystemWatch(mySQLFsw, par.Master.SourceData)))
                 {
+                    qlFsw.EnableRaisingEvents = false;
+                    closeTcpClient();
                     return;
                 }
                 // The snapshot driver starts after both watchers are active, so its first snapshot
                 // files raise Created events.
                 if (!pc.startQlDrive(par.Master.masterQlDir, par.Master.SourceData))
                 {
-                    qlFsw.EnableRaisingEvents = false;
-                    mySQLFsw.EnableRaisingEvents = false;
+                    isAlive = false;
+                    stopTask_new();
                     return;
                 }
                 threadSource = new Thread(taskState);
