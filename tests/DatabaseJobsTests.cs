@@ -455,6 +455,38 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         ADeleteWhileTheFullCopyIsCutComesOnTheNewConnection("db2");
     }
 
+    /// <summary>A folder the full copy can't read (here: gone once the standby made it) is logged.</summary>
+    [Theory]
+    [InlineData("mysql")]
+    [InlineData("db2")]
+    public void AFolderTheFullCopyCannotReadIsLogged(string dataType)
+    {
+        string src = NewDir(dataType), target = NewDir("standby");
+        Directory.CreateDirectory(Path.Combine(src, "shop"));
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        WriteTask("4", dataType, "DB[*1sp1*]" + src, target, ((IPEndPoint)standby.LocalEndpoint).Port);
+        try
+        {
+            using (var log = new JobLog(here.Port))
+            {
+                DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+                using (TcpClient first = standby.AcceptTcpClient())
+                {
+                    first.ReceiveTimeout = 15000;
+                    Assert.Contains("[*create*]d" + Path.Combine(target, "shop"), FileJobsTests.Title(first.GetStream()));
+                    Directory.Delete(Path.Combine(src, "shop"));
+                    first.GetStream().WriteByte(0);
+                    Assert.True(log.WaitFor(task, "数据同步中发生错误", 10), "the folder's error is not logged");
+                }
+            }
+        }
+        finally
+        {
+            standby.Stop();
+        }
+    }
+
     [Fact]
     public void AMasterThatCannotReachItsStandbyLogsItAndEnds()
     {

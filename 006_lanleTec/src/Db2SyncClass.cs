@@ -449,8 +449,8 @@ public class Db2SyncClass
                 DirSearch(FolderfxcArray[d].FullName, ref TcClient, ref Nstream);
             }
         }
-        catch
-        { }
+        catch (Exception e)
+        { LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 数据同步中发生错误(" + e.Message + ")..."); }
     }
 
 

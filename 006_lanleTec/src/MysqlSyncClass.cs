@@ -234,7 +234,7 @@ public class MysqlSyncClass
 
     /// <summary>
     /// Full first copy of folder p. It sends all files, then announces each subdirectory and
-    /// recurses into it. Any exception ends this level silently.
+    /// recurses into it. Any exception ends this level and is logged.
     /// </summary>
     void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream)
     {
@@ -372,7 +372,7 @@ public class MysqlSyncClass
             }
 
         }
-        catch (Exception) { }
+        catch (Exception er) { LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 数据同步中发生错误(" + er.Message + ")..."); }
     }
 
     /// <summary>
