@@ -505,4 +505,37 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
             standby.Close();
         }
     }
+
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    public void AScheduledBackupThatCannotListASubfolderRecordsNoSet(int gone)
+    {
+        string src = Path.Combine(servers.NewFolder("src"), "docs"), tgt = servers.NewFolder("gone");
+        foreach (string d in new[] { "s1", "s2" })
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(src, d)).FullName, "b.txt"), d);
+        for (int i = 0; i < 300; i++) File.WriteAllText(Path.Combine(src, "f" + i), "");
+        // one run (schedule type 5) of full sets only (backup pattern 1)
+        servers.WriteTask("fbg", Ini("2", src, FileJobServers.StandbyPort, tgt).Replace("[Task]\n", "[Task]\nIntervalPattern=" +
+            DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]5[*2sp2*][*2sp2*]\nBackUpPattern=1\n"));
+        TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "fbg");
+        TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fbg");
+        try
+        {
+            // the source is listed once its first file comes; the first or last subfolder walked is then removed
+            Assert.True(Tree.WaitFor(() => Directory.GetFiles(tgt, "f*", SearchOption.AllDirectories).Length > 0), "no set");
+            Assert.Equal("suspend", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestYqStateServer]", "fbg[1*sp*1]suspend"));
+            Directory.Delete(Directory.GetDirectories(src)[gone], true);
+            Assert.Equal("start", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestYqStateServer]", "fbg[1*sp*1]start"));
+            FileJobServers.AssertEnded(master);
+            FileJobServers.AssertEnded(standby);
+            Assert.False(File.Exists(Path.Combine(tgt, "docs-index")), "a set that misses a folder is recorded");
+        }
+        finally
+        {
+            FileJobServers.StopTask("fbg");
+            master.Close();
+            standby.Close();
+        }
+    }
 }

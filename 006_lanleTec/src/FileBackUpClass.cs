@@ -444,8 +444,9 @@ public class FileBackUpClass
 
     /// <summary>
     /// Recursively sends the files of p, then its subfolders, to RemoteBkPath. _return holds the
-    /// result of the last transfer or folder request. Any exception ends the walk of the current
-    /// folder without being reported.
+    /// result of the last transfer or folder request. Any exception (a folder that cannot be listed)
+    /// ends the walk of the current folder with its message in _return, and a subfolder whose walk
+    /// ends without "true" ends the walk of the folders above it, so the caller records no set.
     /// </summary>
     private void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream, string RemoteBkPath, ref string _return)
     {
@@ -571,11 +572,12 @@ public class FileBackUpClass
                 }
                 // The subfolder is walked even if all 10 folder requests failed.
                 DirSearch(d.FullName, ref TcClient, ref Nstream, RemoteBkPath, ref _return);
+                if (_return != "true") break;
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-
+            _return = ex.Message;
         }
     }
     /// <summary>
