@@ -72,7 +72,7 @@ public partial class FileJobsTests
                 string[] lines = File.ReadAllLines(Path.Combine(tgt, head + "-index"));
                 Assert.Equal(2, lines.Length);
                 string[] f = lines[1].Split(new[] { "[1*sp*1]" }, StringSplitOptions.None);
-                Assert.Equal(new[] { head, tgt, tgt + "\\" + f[3], f[3], "fbk", src }, f);
+                Assert.Equal(new[] { head, tgt, tgt + "\\" + head + "-" + f[3], f[3], "fbk", src }, f);
                 Assert.Equal(Tree.Of(src), Tree.Of(Path.Combine(tgt, head + "-" + f[3])));
                 Assert.Contains(T(old[head == "docs" ? 1 : 3]), lines[0]);
                 Assert.Equal(new[] { head + "-" + T(old[head == "docs" ? 1 : 3]), head + "-" + f[3] },

@@ -167,7 +167,7 @@ public class FileBackUpClass
                                 // transfer of DirSearch reported "true".
                                 if (bkWayFlag == "true")
                                 {
-                                    TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
+                                    TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                                 }
                             }
                             string lastday = System.DateTime.Now.ToString();
@@ -210,7 +210,7 @@ public class FileBackUpClass
 
                                     if (bkWayFlag == "true")
                                     {
-                                        TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
+                                        TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                                     }
                                 }
 
@@ -313,7 +313,7 @@ public class FileBackUpClass
                         DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
-                            TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
+                            TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                         }
                     }
                 }
@@ -341,7 +341,7 @@ public class FileBackUpClass
                             DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                             if (_return == "true")
                             {
-                                TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
+                                TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                             }
                         }
                     }
@@ -369,7 +369,7 @@ public class FileBackUpClass
                                 DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
-                                    TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
+                                    TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                                 }
                             }
                         }
@@ -397,7 +397,7 @@ public class FileBackUpClass
                                 DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                                 if (_return == "true")
                                 {
-                                    TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
+                                    TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                                 }
                             }
                         }
@@ -416,7 +416,7 @@ public class FileBackUpClass
                         DirSearch(dbpath[i].Trim(), ref TcClient, ref Nstream, remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow, ref  _return);
                         if (_return == "true")
                         {
-                            TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
+                            TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "t" + Path.GetFileName(dbpath[i].Trim()) + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePath + "\\" + Path.GetFileName(dbpath[i].Trim()) + "-" + DataNow + "[1*sp*1]" + DataNow + "[1*sp*1]" + yqname + "[1*sp*1]" + dbpath[i].Trim()));
                         }
                     }
                 }
