@@ -514,7 +514,7 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
         string src = Path.Combine(servers.NewFolder("src"), "docs"), tgt = servers.NewFolder("gone");
         foreach (string d in new[] { "s1", "s2" })
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(src, d)).FullName, "b.txt"), d);
-        for (int i = 0; i < 300; i++) File.WriteAllText(Path.Combine(src, "f" + i), "");
+        for (int i = 0; i < 1000; i++) File.WriteAllText(Path.Combine(src, "f" + i), "");
         // one run (schedule type 5) of full sets only (backup pattern 1)
         servers.WriteTask("fbg", Ini("2", src, FileJobServers.StandbyPort, tgt).Replace("[Task]\n", "[Task]\nIntervalPattern=" +
             DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]5[*2sp2*][*2sp2*]\nBackUpPattern=1\n"));
