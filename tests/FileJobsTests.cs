@@ -509,7 +509,8 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
     [Theory]
     [InlineData(0)]
     [InlineData(1)]
-    public void AScheduledBackupThatCannotListASubfolderRecordsNoSet(int gone)
+    [InlineData(-1)]
+    public void AScheduledBackupThatCannotListASubfolderOrIsStoppedRecordsNoSet(int gone)
     {
         string src = Path.Combine(servers.NewFolder("src"), "docs"), tgt = servers.NewFolder("gone");
         foreach (string d in new[] { "s1", "s2" })
@@ -522,14 +523,15 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
         TcpClient standby = FileJobServers.Begin(FileJobServers.StandbyPort, "[RequestJgServerStart]", "fbg");
         try
         {
-            // the source is listed once its first file comes; the first or last subfolder walked is then removed
+            // the source is listed once its first file comes; the first or last subfolder walked is then removed, or the task stopped
             Assert.True(Tree.WaitFor(() => Directory.GetFiles(tgt, "f*", SearchOption.AllDirectories).Length > 0), "no set");
             Assert.Equal("suspend", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestYqStateServer]", "fbg[1*sp*1]suspend"));
-            Directory.Delete(Directory.GetDirectories(src)[gone], true);
-            Assert.Equal("start", FileJobServers.Ask(FileJobServers.MasterPort, "[RequestYqStateServer]", "fbg[1*sp*1]start"));
+            if (gone >= 0) Directory.Delete(Directory.GetDirectories(src)[gone], true);
+            string state = gone >= 0 ? "start" : "stop";
+            Assert.Equal(state, FileJobServers.Ask(FileJobServers.MasterPort, "[RequestYqStateServer]", "fbg[1*sp*1]" + state));
             FileJobServers.AssertEnded(master);
             FileJobServers.AssertEnded(standby);
-            Assert.False(File.Exists(Path.Combine(tgt, "docs-index")), "a set that misses a folder is recorded");
+            Assert.False(File.Exists(Path.Combine(tgt, "docs-index")), "a set that misses files is recorded");
         }
         finally
         {

@@ -445,8 +445,9 @@ public class FileBackUpClass
     /// <summary>
     /// Recursively sends the files of p, then its subfolders, to RemoteBkPath. _return holds the
     /// result of the last transfer or folder request. Any exception (a folder that cannot be listed)
-    /// ends the walk of the current folder with its message in _return, and a subfolder whose walk
-    /// ends without "true" ends the walk of the folders above it, so the caller records no set.
+    /// ends the walk of the current folder with its message in _return, as a stop leaves it empty,
+    /// and a subfolder whose walk ends without "true" ends the walk of the folders above it, so the
+    /// caller records no set.
     /// </summary>
     private void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream, string RemoteBkPath, ref string _return)
     {
@@ -574,6 +575,7 @@ public class FileBackUpClass
                 DirSearch(d.FullName, ref TcClient, ref Nstream, RemoteBkPath, ref _return);
                 if (_return != "true") break;
             }
+            if (cnn.allbreak_Sig == 1 || InterrupProcess() == false) _return = "";
         }
         catch (Exception ex)
         {
