@@ -480,6 +480,60 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
         }
     }
 
+    /// <summary>The standby side of a file sync's full copy of Source: a.txt, the folder sub, sub/b.txt.</summary>
+    private static NetworkStream TakeFullCopy(TcpClient tc)
+    {
+        string name;
+        NetworkStream ns = tc.GetStream();
+        tc.ReceiveTimeout = 10000;
+        Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+        Receive(ns, out name);
+        Assert.Contains("[*create*]d", Title(ns));
+        ns.WriteByte(0);
+        Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+        Receive(ns, out name);
+        return ns;
+    }
+
+    [Fact]
+    public void AFileSyncWhoseStandbyIsAwayAWhileSendsTheDeleteMadeMeanwhileAndClosesOnStop()
+    {
+        string src = Source("away"), tgt = servers.NewFolder("awaymirror");
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        int port = ((IPEndPoint)standby.LocalEndpoint).Port;
+        LocalTask("away", Ini("4", src, port, tgt));
+        new Thread(() => new FileSyncClass("away").SyncWork()) { IsBackground = true }.Start();
+        try
+        {
+            using (TcpClient first = standby.AcceptTcpClient())
+            {
+                TakeFullCopy(first);
+                first.Client.LingerState = new LingerOption(true, 0);
+            }
+            standby.Stop();
+            File.Delete(Path.Combine(src, "sub", "b.txt"));
+            Thread.Sleep(2000);
+            standby = new TcpListener(IPAddress.Loopback, port);
+            standby.Start();
+            using (TcpClient second = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.Contains("[*delete*]f" + Path.Combine(tgt, "sub", "b.txt"), Title(ns));
+                ns.WriteByte(0);
+                new PublicServerClass().YqListProcess("away", "stop");
+                Assert.Equal(0, ns.Read(new byte[4], 0, 4));
+            }
+        }
+        finally
+        {
+            new PublicServerClass().YqListProcess("away", "stop");
+            standby.Stop();
+            Clean("away");
+        }
+    }
+
     [Fact]
     public void TheFileSyncCommandWritesAQlRecordAtItsOffset()
     {

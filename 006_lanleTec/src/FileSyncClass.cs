@@ -108,6 +108,7 @@ public class FileSyncClass
                         {
                             cnn.write_log("主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
                             LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                            TcClient.Close();
                             TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
 
                             if (TcClient.Client.Connected == true)
@@ -136,6 +137,7 @@ public class FileSyncClass
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "失败!");
         }
 
+        TcClient.Close();
         
     }
 
@@ -251,6 +253,7 @@ public class FileSyncClass
                     if (TcClient.Client.Connected == false)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
 
                         if (TcClient.Client.Connected == true)
@@ -294,6 +297,7 @@ public class FileSyncClass
                     if (TcClient.Client.Connected == false)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
 
                         if (TcClient.Client.Connected == true)
