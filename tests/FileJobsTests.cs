@@ -535,6 +535,45 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
     }
 
     [Fact]
+    public void AFileSyncSendsAFileChangedAgainWhileItsChangeIsSent()
+    {
+        string src = Source("twice"), tgt = servers.NewFolder("twicemirror"), name, got = "";
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        LocalTask("twice", Ini("4", src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt));
+        new Thread(() => new FileSyncClass("twice").SyncWork()) { IsBackground = true }.Start();
+        try
+        {
+            using (TcpClient tc = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = TakeFullCopy(tc);
+                File.AppendAllText(Path.Combine(src, "a.txt"), "v1");
+                // the standby takes the change's name, length and content, and the file changes before its last ack
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                for (int i = 0; i < 3; i++)
+                {
+                    ns.WriteByte(0);
+                    Title(ns);
+                }
+                Process.Start("bash", "-c 'printf v2 >> $0' " + Path.Combine(src, "a.txt")).WaitForExit();
+                Thread.Sleep(1000);
+                ns.WriteByte(0);
+                while (got != "first\nv1v2")
+                {
+                    Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                    got = Encoding.ASCII.GetString(Receive(ns, out name));
+                }
+            }
+        }
+        finally
+        {
+            new PublicServerClass().YqListProcess("twice", "stop");
+            standby.Stop();
+            Clean("twice");
+        }
+    }
+
+    [Fact]
     public void TheFileSyncCommandWritesAQlRecordAtItsOffset()
     {
         string tgt = servers.NewFolder("records");

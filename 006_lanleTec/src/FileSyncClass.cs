@@ -39,7 +39,8 @@ public class FileSyncClass
     System.Collections.ArrayList EvtList_Tmp = new System.Collections.ArrayList();
     /// <summary>
     /// The last event accepted into EvtList. checkEvt compares against it to drop back-to-back
-    /// duplicates. It is cleared once the queue drains.
+    /// duplicates. It is cleared once the queue drains, and when the pass takes it to send, so that
+    /// a change made while it is sent is queued again.
     /// </summary>
     string EvtListLast = "";
 
@@ -339,6 +340,8 @@ public class FileSyncClass
                     break;
                 if (InterrupProcess() == false)
                     break;
+                lock (EvtList) if (EvtList.Count == 1)
+                    this.EvtListLast = "";
 
                 // The tag is always 11 characters, e.g. "[*create*]f" is [,*,c,r,e,a,t,e,*,],f.
                 // Everything after it is the path or the rename payload.
