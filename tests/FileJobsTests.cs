@@ -535,6 +535,35 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
     }
 
     [Fact]
+    public void AFileSyncWhoseStandbyClosesItsConnectionSendsTheDeleteMadeAfterOnTheNextOne()
+    {
+        string src = Source("closed"), tgt = servers.NewFolder("closedmirror");
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        LocalTask("closed", Ini("4", src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt));
+        new Thread(() => new FileSyncClass("closed").SyncWork()) { IsBackground = true }.Start();
+        try
+        {
+            using (TcpClient first = standby.AcceptTcpClient())
+                TakeFullCopy(first);
+            File.Delete(Path.Combine(src, "sub", "b.txt"));
+            var next = standby.AcceptTcpClientAsync();
+            Assert.True(next.Wait(10000), "the master did not connect again");
+            using (TcpClient second = next.Result)
+            {
+                second.ReceiveTimeout = 10000;
+                Assert.Contains("[*delete*]f" + Path.Combine(tgt, "sub", "b.txt"), Title(second.GetStream()));
+            }
+        }
+        finally
+        {
+            new PublicServerClass().YqListProcess("closed", "stop");
+            standby.Stop();
+            Clean("closed");
+        }
+    }
+
+    [Fact]
     public void AFileSyncSendsAFileChangedAgainWhileItsChangeIsSent()
     {
         string src = Source("twice"), tgt = servers.NewFolder("twicemirror"), name, got = "";

@@ -408,14 +408,14 @@ public class FileSyncClass
                 {
                     LogProcess.LogProcessWork(yqname, " 传输目录:" + cnn.replace_str_lt(_filename, dbpath, SavePath.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + _tmp + cnn.replace_str_lt(_filename, dbpath, SavePath.Trim())));
-                    buff_process.get_NS_str(Nstream, 1);//等待返回确认完成
+                    if (buff_process.get_NS_str(Nstream, 1) == "") break;//等待返回确认完成
                     _done = "true";
                 }
                 else if (_tmp == "[*delete*]d" || _tmp == "[*delete*]f")
                 {
                     LogProcess.LogProcessWork(yqname, " 删除:" + cnn.replace_str_lt(_filename, dbpath, SavePath.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + _tmp + cnn.replace_str_lt(_filename, dbpath, SavePath.Trim())));
-                    buff_process.get_NS_str(Nstream, 1);//等待返回确认完成
+                    if (buff_process.get_NS_str(Nstream, 1) == "") break;//等待返回确认完成
                     _done = "true";
                 }
                 else if (_tmp == "[*rename*]f")
@@ -426,7 +426,7 @@ public class FileSyncClass
                     string _new = _filename.Substring(_filename.IndexOf("[*New*]") + 7).Trim();
                     LogProcess.LogProcessWork(yqname, " 改名:" + cnn.replace_str_lt(_old, dbpath, SavePath.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + _tmp + "[*Old*]" + cnn.replace_str_lt(_old, dbpath, SavePath.Trim()) + "[*New*]") + cnn.replace_str_lt(_new, dbpath, SavePath.Trim()));
-                    buff_process.get_NS_str(Nstream, 1);//等待返回确认完成
+                    if (buff_process.get_NS_str(Nstream, 1) == "") break;//等待返回确认完成
                     _done = "true";
                 }
                 else if (_tmp == "[*rename*]d")
@@ -435,7 +435,7 @@ public class FileSyncClass
                     string _new = _filename.Substring(_filename.IndexOf("[*New*]") + 7).Trim();
                     LogProcess.LogProcessWork(yqname, " 改名:" + cnn.replace_str_lt(_old, dbpath, SavePath.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + _tmp + "[*Old*]" + cnn.replace_str_lt(_old, dbpath, SavePath.Trim()) + "[*New*]") + cnn.replace_str_lt(_new, dbpath, SavePath.Trim()));
-                    buff_process.get_NS_str(Nstream, 1);//等待返回确认完成
+                    if (buff_process.get_NS_str(Nstream, 1) == "") break;//等待返回确认完成
                     _done = "true";
                 }
                 if (_done == "true")
