@@ -491,6 +491,51 @@ public partial class FileJobsTests
     }
 
     [Fact]
+    public void AFileBackupWhoseStandbyIsAwayAWhileSendsTheDeleteMadeMeanwhileAndClosesOnStop()
+    {
+        string src = Source("awaybk"), tgt = servers.NewFolder("awaybktarget"), name;
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        int port = ((IPEndPoint)standby.LocalEndpoint).Port;
+        LocalTask("awaybk", Ini("1", src, port, tgt));
+        new Thread(() => new FileBackup("awaybk").DoWork()) { IsBackground = true }.Start();
+        try
+        {
+            using (TcpClient first = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = first.GetStream();
+                first.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
+                new Public_Function().Send_tcpc_Client(first, 10000, "true");
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Receive(ns, out name);
+                TakeFullCopy(first);
+                first.Client.LingerState = new LingerOption(true, 0);
+            }
+            standby.Stop();
+            File.Delete(Path.Combine(src, "sub", "b.txt"));
+            Thread.Sleep(2000);
+            standby = new TcpListener(IPAddress.Loopback, port);
+            standby.Start();
+            using (TcpClient second = standby.AcceptTcpClient())
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Assert.Equal("[*delete*]f" + Path.Combine(tgt, "sub", "b.txt"), Encoding.UTF8.GetString(Receive(ns, out name)));
+                new PublicServerClass().YqListProcess("awaybk", "stop");
+                Assert.Equal(0, ns.Read(new byte[4], 0, 4));
+            }
+        }
+        finally
+        {
+            new PublicServerClass().YqListProcess("awaybk", "stop");
+            standby.Stop();
+            Clean("awaybk");
+        }
+    }
+
+    [Fact]
     public void APointInTimeRestoreCutByTheMasterSendsTheEndMarkOnTheNewConnection()
     {
         var t1 = new DateTime(2024, 5, 2, 10, 0, 0);

@@ -480,48 +480,78 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
         }
     }
 
-    /// <summary>The standby side of a file sync's full copy of Source: a.txt, the folder sub, sub/b.txt.</summary>
-    private static NetworkStream TakeFullCopy(TcpClient tc)
+    /// <summary>
+    /// The standby side of a file sync's full copy of Source: a.txt, the folder sub, sub/b.txt; a scheduled
+    /// backup's full set makes its folder first and sends its record after.
+    /// </summary>
+    private static NetworkStream TakeFullCopy(TcpClient tc, bool scheduled = false)
     {
         string name;
         NetworkStream ns = tc.GetStream();
         tc.ReceiveTimeout = 10000;
+        if (scheduled) Ack(ns, "[RequestFileSync]");
         Assert.StartsWith("[RequestReceiveFile]", Title(ns));
         Receive(ns, out name);
         Assert.Contains("[*create*]d", Title(ns));
         ns.WriteByte(0);
         Assert.StartsWith("[RequestReceiveFile]", Title(ns));
         Receive(ns, out name);
+        if (scheduled) Ack(ns, "[SendSqlServerDbFullBkInfo]");
         return ns;
     }
 
-    [Fact]
-    public void AFileSyncWhoseStandbyIsAwayAWhileSendsTheDeleteMadeMeanwhileAndClosesOnStop()
+    private static void Ack(NetworkStream ns, string title)
     {
-        string src = Source("away"), tgt = servers.NewFolder("awaymirror");
+        Assert.StartsWith(title, Title(ns));
+        ns.WriteByte(0);
+    }
+
+    /// <summary>A file sync of src, or a scheduled backup (a pass every 5 s: one full set, then the changes), run here.</summary>
+    private void StartSync(string task, bool scheduled, string src, int port, string tgt)
+    {
+        LocalTask(task, scheduled ? Ini("2", src, port, tgt).Replace("[Task]\n", "[Task]\nIntervalPattern=" +
+            DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") + "[*1sp1*]1[*2sp2*][*2sp2*]\nBackUpPattern=2\n") : Ini("4", src, port, tgt));
+        new Thread(() => { if (scheduled) new FileBackUpClass(task).BackUpWork(); else new FileSyncClass(task).SyncWork(); }) { IsBackground = true }.Start();
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AFileSyncOrScheduledBackupWhoseStandbyIsAwayAWhileSendsTheChangeMadeMeanwhileAndClosesOnStop(bool scheduled)
+    {
+        string src = Source("away"), tgt = servers.NewFolder("awaymirror"), name;
         var standby = new TcpListener(IPAddress.Loopback, 0);
         standby.Start();
         int port = ((IPEndPoint)standby.LocalEndpoint).Port;
-        LocalTask("away", Ini("4", src, port, tgt));
-        new Thread(() => new FileSyncClass("away").SyncWork()) { IsBackground = true }.Start();
+        StartSync("away", scheduled, src, port, tgt);
         try
         {
             using (TcpClient first = standby.AcceptTcpClient())
             {
-                TakeFullCopy(first);
+                TakeFullCopy(first, scheduled);
                 first.Client.LingerState = new LingerOption(true, 0);
             }
             standby.Stop();
-            File.Delete(Path.Combine(src, "sub", "b.txt"));
-            Thread.Sleep(2000);
+            if (scheduled) File.AppendAllText(Path.Combine(src, "a.txt"), "v1"); else File.Delete(Path.Combine(src, "sub", "b.txt"));
+            Thread.Sleep(scheduled ? 12000 : 2000);
             standby = new TcpListener(IPAddress.Loopback, port);
             standby.Start();
             using (TcpClient second = standby.AcceptTcpClient())
             {
                 NetworkStream ns = second.GetStream();
                 second.ReceiveTimeout = 10000;
-                Assert.Contains("[*delete*]f" + Path.Combine(tgt, "sub", "b.txt"), Title(ns));
-                ns.WriteByte(0);
+                if (scheduled)
+                {
+                    Ack(ns, "[RequestFileSync]");
+                    Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                    Assert.Equal("first\nv1", Encoding.ASCII.GetString(Receive(ns, out name)));
+                    Ack(ns, "[SendSqlServerDbFullBkInfo]");
+                }
+                else
+                {
+                    Assert.Contains("[*delete*]f" + Path.Combine(tgt, "sub", "b.txt"), Title(ns));
+                    ns.WriteByte(0);
+                }
                 new PublicServerClass().YqListProcess("away", "stop");
                 Assert.Equal(0, ns.Read(new byte[4], 0, 4));
             }

@@ -251,6 +251,7 @@ public class FileBackUpClass
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "失败!");
         }
+        TcClient.Close();
     }
 
 
@@ -510,6 +511,7 @@ public class FileBackUpClass
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
                         // The reopened client goes back through the ref parameters, so the caller
                         // and the rest of the walk send on the new connection.
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected == true)
                         {
@@ -555,6 +557,7 @@ public class FileBackUpClass
                     if (TcClient.Client.Connected == false)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected == true)
                         {
@@ -633,6 +636,7 @@ public class FileBackUpClass
         if (TcClient.Client.Connected == false)
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+            TcClient.Close();
             TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
             if (TcClient.Client.Connected == true)
             {

@@ -224,6 +224,7 @@ public class FileBackup
                     {
                         cnn.write_log("主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        ConTcpClient.Close();
                         ConTcpClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (ConTcpClient.Client.Connected)
                         {
@@ -265,6 +266,7 @@ public class FileBackup
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "失败!");
         }
+        ConTcpClient.Close();
         _PublicServerClass.YqState(yqname, "f");
 
     }
@@ -500,6 +502,7 @@ public class FileBackup
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
                         // A new connection made here goes back through the ref parameters, so
                         // DoWork and the rest of the copy send on it.
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected)
                         {
@@ -561,6 +564,7 @@ public class FileBackup
                     if (!TcClient.Client.Connected)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected)
                         {
