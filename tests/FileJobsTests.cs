@@ -593,21 +593,23 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
         }
     }
 
-    [Fact]
-    public void AFileSyncSendsAFileChangedAgainWhileItsChangeIsSent()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AFileSyncOrScheduledBackupSendsAFileChangedAgainWhileItsChangeIsSent(bool scheduled)
     {
         string src = Source("twice"), tgt = servers.NewFolder("twicemirror"), name, got = "";
         var standby = new TcpListener(IPAddress.Loopback, 0);
         standby.Start();
-        LocalTask("twice", Ini("4", src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt));
-        new Thread(() => new FileSyncClass("twice").SyncWork()) { IsBackground = true }.Start();
+        StartSync("twice", scheduled, src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt);
         try
         {
             using (TcpClient tc = standby.AcceptTcpClient())
             {
-                NetworkStream ns = TakeFullCopy(tc);
+                NetworkStream ns = TakeFullCopy(tc, scheduled);
                 File.AppendAllText(Path.Combine(src, "a.txt"), "v1");
                 // the standby takes the change's name, length and content, and the file changes before its last ack
+                if (scheduled) Ack(ns, "[RequestFileSync]");
                 Assert.StartsWith("[RequestReceiveFile]", Title(ns));
                 for (int i = 0; i < 3; i++)
                 {
@@ -619,6 +621,8 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
                 ns.WriteByte(0);
                 while (got != "first\nv1v2")
                 {
+                    if (scheduled) Ack(ns, "[SendSqlServerDbFullBkInfo]");
+                    if (scheduled) Ack(ns, "[RequestFileSync]");
                     Assert.StartsWith("[RequestReceiveFile]", Title(ns));
                     got = Encoding.ASCII.GetString(Receive(ns, out name));
                 }

@@ -661,6 +661,7 @@ public class FileBackUpClass
             {
                 if (cnn.allbreak_Sig == 1) break;
                 if (InterrupProcess() == false) break;
+                lock (EvtList) if (EvtList.Count == 1) EvtListLast = "";
                 // The first 11 characters are the tag (kind plus 'f' or 'd'), and the rest is the
                 // path. For rename events, the rest is "[*Old*]old[*New*]new".
                 string evtType = EvtList[0].ToString().Substring(0, 11);
