@@ -564,25 +564,28 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
         }
     }
 
-    [Fact]
-    public void AFileSyncWhoseStandbyClosesItsConnectionSendsTheDeleteMadeAfterOnTheNextOne()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AFileSyncOrScheduledBackupWhoseStandbyClosesItsConnectionSendsTheDeleteMadeAfterOnTheNextOne(bool scheduled)
     {
         string src = Source("closed"), tgt = servers.NewFolder("closedmirror");
         var standby = new TcpListener(IPAddress.Loopback, 0);
         standby.Start();
-        LocalTask("closed", Ini("4", src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt));
-        new Thread(() => new FileSyncClass("closed").SyncWork()) { IsBackground = true }.Start();
+        StartSync("closed", scheduled, src, ((IPEndPoint)standby.LocalEndpoint).Port, tgt);
         try
         {
             using (TcpClient first = standby.AcceptTcpClient())
-                TakeFullCopy(first);
+                TakeFullCopy(first, scheduled);
             File.Delete(Path.Combine(src, "sub", "b.txt"));
             var next = standby.AcceptTcpClientAsync();
-            Assert.True(next.Wait(10000), "the master did not connect again");
+            Assert.True(next.Wait(scheduled ? 20000 : 10000), "the master did not connect again");
             using (TcpClient second = next.Result)
             {
+                NetworkStream ns = second.GetStream();
                 second.ReceiveTimeout = 10000;
-                Assert.Contains("[*delete*]f" + Path.Combine(tgt, "sub", "b.txt"), Title(second.GetStream()));
+                if (scheduled) Ack(ns, "[RequestFileSync]");
+                Assert.Contains("[*delete*]f" + Path.Combine(scheduled ? src : tgt, "sub", "b.txt"), Title(ns));
             }
         }
         finally

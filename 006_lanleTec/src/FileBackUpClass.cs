@@ -737,7 +737,7 @@ public class FileBackUpClass
                 else if (evtType == "[*create*]d")
                 {
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
-                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                    if (buff_process.get_NS_str(Nstream, 1) == "") break;//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                     LogProcess.LogProcessWork(yqname, " 传输目录:" + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + evtType + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim())));
 
@@ -749,21 +749,21 @@ public class FileBackUpClass
                 {
                     LogProcess.LogProcessWork(yqname, " 删除:" + cnn.replace_str_lt(filePath, dbpath, remoteDbSavePathOld.Trim()) + "...");
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
-                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                    if (buff_process.get_NS_str(Nstream, 1) == "") break;//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                     TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + parentname + "-" + DataNow + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePathOld + "[2*sp*2]" + EvtList[0] + "[1*sp*1]" + EvtDataNow + "[1*sp*1]" + parent_path));
                     EvtResult = "true";
                 }
                 else if (evtType == "[*rename*]f")
                 {
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
-                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                    if (buff_process.get_NS_str(Nstream, 1) == "") break;//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                     TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + parentname + "-" + DataNow + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePathOld + "[2*sp*2]" + EvtList[0] + "[1*sp*1]" + EvtDataNow + "[1*sp*1]" + parent_path));
                     EvtResult = "true";
                 }
                 else if (evtType == "[*rename*]d")
                 {
                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t[*create*]d" + remoteDbSavePathOld));
-                    buff_process.get_NS_str(Nstream, 1);//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
+                    if (buff_process.get_NS_str(Nstream, 1) == "") break;//等目录建好的确认再发下一条请求，否则两条请求会被备机一次读到
                     TranClient.Get_Info(TcClient, PublicCnn.FormatTitleInfo("[SendSqlServerDbFullBkInfo]", "tincr-" + parentname + "-" + DataNow + "[1*sp*1]" + remoteDbSavePath + "[1*sp*1]" + remoteDbSavePathOld + "[2*sp*2]" + EvtList[0] + "[1*sp*1]" + EvtDataNow + "[1*sp*1]" + parent_path));
                     EvtResult = "true";
                 }
