@@ -536,6 +536,35 @@ public partial class FileJobsTests
     }
 
     [Fact]
+    public void AFileBackupFolderThatTheFullCopyCannotListIsLogged()
+    {
+        string src = Source("gonebk"), name;
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        servers.WriteTask("gonebk", Ini("1", src, ((IPEndPoint)standby.LocalEndpoint).Port, servers.NewFolder("gonebktarget")));
+        using (var log = new JobLog(FileJobServers.MasterPort))
+        using (TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "gonebk"))
+        using (TcpClient first = standby.AcceptTcpClient())
+        {
+            NetworkStream ns = first.GetStream();
+            first.ReceiveTimeout = 10000;
+            Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
+            new Public_Function().Send_tcpc_Client(first, 10000, "true");
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+                Receive(ns, out name);
+            }
+            Assert.Contains("[*create*]d", Title(ns));
+            Directory.Delete(Path.Combine(src, "sub"), true);
+            ns.WriteByte(0);
+            Assert.True(log.WaitFor("Could not find a part of the path", 10), "the folder's error is not logged");
+            FileJobServers.StopTask("gonebk");
+            standby.Stop();
+        }
+    }
+
+    [Fact]
     public void APointInTimeRestoreCutByTheMasterSendsTheEndMarkOnTheNewConnection()
     {
         var t1 = new DateTime(2024, 5, 2, 10, 0, 0);

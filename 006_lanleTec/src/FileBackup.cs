@@ -420,7 +420,7 @@ public class FileBackup
     }
     /// <summary>
     /// Copies one folder recursively: files first, then each subfolder is created remotely before
-    /// it is descended into. Any exception ends the copy of this folder silently.
+    /// it is descended into. Any exception ends the copy of this folder and is logged.
     /// </summary>
     private void DirSearch(string p, ref TcpClient TcClient, ref NetworkStream Nstream, string RemoteBkPath, ref string _return)
     {
@@ -583,7 +583,7 @@ public class FileBackup
                 DirSearch(d.FullName, ref TcClient, ref Nstream, RemoteBkPath, ref _return);
             }
         }
-        catch (Exception ) { }
+        catch (Exception er) { LogProcess.LogProcessWork(yqname, "主机:" + masterip + " " + er.Message + ".."); }
     }
     /// <summary>
     /// Returns true to carry on and false to stop; while the task state is "suspend" it polls
