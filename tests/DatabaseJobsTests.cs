@@ -487,6 +487,80 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
         }
     }
 
+    /// <summary>
+    /// The standby takes the master's sends until one names the file and gives its content.
+    /// </summary>
+    private static string TakeUntil(NetworkStream ns, string file)
+    {
+        var buf = new byte[10000];
+        var data = new MemoryStream();
+        string name = "";
+        while (name != file)
+        {
+            Assert.StartsWith("[RequestReceiveFile]", FileJobsTests.Title(ns));
+            ns.WriteByte(0);
+            name = FileJobsTests.Title(ns);
+            ns.WriteByte(0);
+            long length = Convert.ToInt64(FileJobsTests.Title(ns));
+            ns.WriteByte(0);
+            data.SetLength(0);
+            while (data.Length < length)
+                data.Write(buf, 0, ns.Read(buf, 0, (int)Math.Min(buf.Length, length - data.Length)));
+            if (length > 0) ns.WriteByte(0);
+        }
+        return Encoding.ASCII.GetString(data.ToArray());
+    }
+
+    /// <summary>
+    /// A switch-over master (MySQL or DB2) whose standby is a listener here: the data file ibdata1 and its full
+    /// copy, then the case; the change pass sends ibdata1's changes and deletes.
+    /// </summary>
+    [Theory]
+    [InlineData("mysql", "away")]
+    [InlineData("db2", "away")]
+    public void AMastersChangePassSendsEachChange(string dataType, string standbyCase)
+    {
+        string src = NewDir(dataType), target = NewDir("standby"), data = Path.Combine(src, "ibdata1"), copy = Path.Combine(target, "ibdata1");
+        File.WriteAllText(data, "data pages");
+        var standby = new TcpListener(IPAddress.Loopback, 0);
+        standby.Start();
+        int port = ((IPEndPoint)standby.LocalEndpoint).Port;
+        WriteTask("4", dataType, "DB[*1sp1*]" + src, target, port);
+        try
+        {
+            DatabaseJobs.Start(here.Port, "[autojg]", task + "[1*sp*1]m");
+            using (TcpClient first = standby.AcceptTcpClient())
+            {
+                first.ReceiveTimeout = 15000;
+                TakeUntil(first.GetStream(), copy);
+                // (from another process: the master's send may still hold the file open)
+                Action<string> append = text => Process.Start("bash", "-c 'printf \"" + text + "\" >> $0' " + data).WaitForExit();
+                // the standby is away a while: the change made meanwhile comes once it is back, and a stop closes
+                first.Client.LingerState = new LingerOption(true, 0);
+                first.Close();
+                standby.Stop();
+                append(" more");
+                Thread.Sleep(2000);
+                standby = new TcpListener(IPAddress.Loopback, port);
+                standby.Start();
+            }
+            var next = standby.AcceptTcpClientAsync();
+            Assert.True(next.Wait(10000), "the master did not connect again");
+            using (TcpClient second = next.Result)
+            {
+                NetworkStream ns = second.GetStream();
+                second.ReceiveTimeout = 10000;
+                Assert.Equal("data pages more", TakeUntil(ns, copy));
+                DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+                Assert.Equal(0, ns.Read(new byte[4], 0, 4));
+            }
+        }
+        finally
+        {
+            standby.Stop();
+        }
+    }
+
     [Fact]
     public void AMasterThatCannotReachItsStandbyLogsItAndEnds()
     {

@@ -140,13 +140,14 @@ public class Db2SyncClass
                     break;
                 try
                 {
-                    _SendIncrFilesData(TcClient, Nstream, remoteDbSavePath);
+                    _SendIncrFilesData(ref TcClient, ref Nstream, remoteDbSavePath);
                     // The link is checked and re-opened here, before the cache files are sent over
                     // it.
                     if (TcClient.Client.Connected != true)
                     {
                         cnn.write_log("主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected == true)
                         {
@@ -184,6 +185,7 @@ public class Db2SyncClass
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "失败!");
         }
+        TcClient.Close();
 
     }
     /// <summary>
@@ -389,6 +391,7 @@ public class Db2SyncClass
                     if (TcClient.Client.Connected != true)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected == true)
                         {
@@ -433,6 +436,7 @@ public class Db2SyncClass
                     if (TcClient.Client.Connected != true)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                         if (TcClient.Client.Connected == true)
                         {
@@ -459,7 +463,7 @@ public class Db2SyncClass
     /// </summary>
     /// <param name="TcClient">网络类</param>
     /// <param name="Nstream">网络会话</param>
-    private void _SendIncrFilesData(TcpClient TcClient, NetworkStream Nstream, string SavePath)
+    private void _SendIncrFilesData(ref TcpClient TcClient, ref NetworkStream Nstream, string SavePath)
     {
         String CheckReqOrder_str = "";
         try
@@ -587,6 +591,7 @@ public class Db2SyncClass
                 if (TcClient.Client.Connected != true)
                 {
                     LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                    TcClient.Close();
                     TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
                     if (TcClient.Client.Connected == true)
                     {

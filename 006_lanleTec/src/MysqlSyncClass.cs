@@ -110,6 +110,7 @@ public class MysqlSyncClass
                     {
                         cnn.write_log("主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
 
                         if (TcClient.Client.Connected)
@@ -153,6 +154,7 @@ public class MysqlSyncClass
         {
             LogProcess.LogProcessWork(yqname, "主机:" + masterip + "连接备机:" + remoteip.Trim() + "失败!");
         }
+        TcClient.Close();
     }
 
     /// <summary>
@@ -315,6 +317,7 @@ public class MysqlSyncClass
                     if (!TcClient.Client.Connected)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
 
                         if (TcClient.Client.Connected)
@@ -353,6 +356,7 @@ public class MysqlSyncClass
                     if (!TcClient.Client.Connected)
                     {
                         LogProcess.LogProcessWork(yqname, "主机:" + masterip + " 发生网络中断!正在重新连接备机 " + remoteip + "...");
+                        TcClient.Close();
                         TcClient = TranClient.ConnectNet(remoteip.Trim(), port.Trim());
 
                         if (TcClient.Client.Connected)
