@@ -518,6 +518,8 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     [Theory]
     [InlineData("mysql", "away")]
     [InlineData("db2", "away")]
+    [InlineData("mysql", "closes")]
+    [InlineData("db2", "closes")]
     public void AMastersChangePassSendsEachChange(string dataType, string standbyCase)
     {
         string src = NewDir(dataType), target = NewDir("standby"), data = Path.Combine(src, "ibdata1"), copy = Path.Combine(target, "ibdata1");
@@ -535,14 +537,23 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
                 TakeUntil(first.GetStream(), copy);
                 // (from another process: the master's send may still hold the file open)
                 Action<string> append = text => Process.Start("bash", "-c 'printf \"" + text + "\" >> $0' " + data).WaitForExit();
-                // the standby is away a while: the change made meanwhile comes once it is back, and a stop closes
-                first.Client.LingerState = new LingerOption(true, 0);
-                first.Close();
-                standby.Stop();
-                append(" more");
-                Thread.Sleep(2000);
-                standby = new TcpListener(IPAddress.Loopback, port);
-                standby.Start();
+                if (standbyCase == "away")
+                {
+                    // the standby is away a while: the change made meanwhile comes once it is back, and a stop closes
+                    first.Client.LingerState = new LingerOption(true, 0);
+                    first.Close();
+                    standby.Stop();
+                    append(" more");
+                    Thread.Sleep(2000);
+                    standby = new TcpListener(IPAddress.Loopback, port);
+                    standby.Start();
+                }
+                else
+                {
+                    // the standby closes its connection: the delete made after comes on the next one
+                    first.Close();
+                    File.Delete(data);
+                }
             }
             var next = standby.AcceptTcpClientAsync();
             Assert.True(next.Wait(10000), "the master did not connect again");
@@ -550,9 +561,14 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             {
                 NetworkStream ns = second.GetStream();
                 second.ReceiveTimeout = 10000;
-                Assert.Equal("data pages more", TakeUntil(ns, copy));
-                DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
-                Assert.Equal(0, ns.Read(new byte[4], 0, 4));
+                if (standbyCase == "closes")
+                    Assert.Contains("[*delete*]f" + copy, FileJobsTests.Title(ns));
+                else
+                {
+                    Assert.Equal("data pages more", TakeUntil(ns, copy));
+                    DatabaseJobs.Ask(here.Port, "[RequestYqStateServer]", task + "[1*sp*1]stop");
+                    Assert.Equal(0, ns.Read(new byte[4], 0, 4));
+                }
             }
         }
         finally

@@ -539,7 +539,7 @@ public class Db2SyncClass
                     {
                         LogProcess.LogProcessWork(yqname, " 传输目录:" + cnn.replace_str_lt(FullName, dbpath, SavePath.Trim()) + "...");
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + order_s + cnn.replace_str_lt(FullName, dbpath, SavePath.Trim())));
-                        buff_process.get_NS_str(Nstream, 1);
+                        if (buff_process.get_NS_str(Nstream, 1) == "") break;
                         CheckReqOrder_str = "true";
                     }
                     else
@@ -548,7 +548,7 @@ public class Db2SyncClass
                         {
                             LogProcess.LogProcessWork(yqname, " 删除:" + cnn.replace_str_lt(FullName, dbpath, SavePath.Trim()) + "...");
                             buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + order_s + cnn.replace_str_lt(FullName, dbpath, SavePath.Trim())));
-                            buff_process.get_NS_str(Nstream, 1);
+                            if (buff_process.get_NS_str(Nstream, 1) == "") break;
                             CheckReqOrder_str = "true";
                         }
                         else
@@ -563,7 +563,7 @@ public class Db2SyncClass
                                 string NewFullName = FullName.Substring(FullName.IndexOf("[*New*]") + 7).Trim();
                                 LogProcess.LogProcessWork(yqname, " 改名:" + cnn.replace_str_lt(OldFullName, dbpath, SavePath.Trim()) + "...");
                                 buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + order_s + "[*Old*]" + cnn.replace_str_lt(OldFullName, dbpath, SavePath.Trim()) + "[*New*]") + cnn.replace_str_lt(NewFullName, dbpath, SavePath.Trim()));
-                                buff_process.get_NS_str(Nstream, 1);
+                                if (buff_process.get_NS_str(Nstream, 1) == "") break;
                                 CheckReqOrder_str = "true";
                             }
                             else
@@ -574,7 +574,7 @@ public class Db2SyncClass
                                     string NewFullName = FullName.Substring(FullName.IndexOf("[*New*]") + 7).Trim();
                                     LogProcess.LogProcessWork(yqname, " 改名:" + cnn.replace_str_lt(OldFullName, dbpath, SavePath.Trim()) + "...");
                                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + order_s + "[*Old*]" + cnn.replace_str_lt(OldFullName, dbpath, SavePath.Trim()) + "[*New*]") + cnn.replace_str_lt(NewFullName, dbpath, SavePath.Trim()));
-                                    buff_process.get_NS_str(Nstream, 1);
+                                    if (buff_process.get_NS_str(Nstream, 1) == "") break;
                                     CheckReqOrder_str = "true";
                                 }
                             }

@@ -453,7 +453,7 @@ public class MysqlSyncClass
                         // For a directory, only a create command is sent. Its contents arrive
                         // through their own file events.
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + evtype + cnn.replace_str_lt(evpath, dbpath, SavePath.Trim())));
-                        buff_process.get_NS_str(Nstream, 1);
+                        if (buff_process.get_NS_str(Nstream, 1) == "") break;
                         retur = "true";
                     }
                     else
@@ -462,7 +462,7 @@ public class MysqlSyncClass
                         {
                             LogProcess.LogProcessWork(yqname, " 删除:" + cnn.replace_str_lt(evpath, dbpath, SavePath.Trim()) + "...");
                             buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + evtype + cnn.replace_str_lt(evpath, dbpath, SavePath.Trim())));
-                            buff_process.get_NS_str(Nstream, 1);
+                            if (buff_process.get_NS_str(Nstream, 1) == "") break;
                             retur = "true";
                         }
                         else
@@ -478,7 +478,7 @@ public class MysqlSyncClass
                                 LogProcess.LogProcessWork(yqname, " 改名:" + cnn.replace_str_lt(evpath_old, dbpath, SavePath.Trim()) + "...");
                                 buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + evtype + "[*Old*]" + cnn.replace_str_lt(evpath_old, dbpath, SavePath.Trim()) + "[*New*]") +
                                     cnn.replace_str_lt(evpath_new, dbpath, SavePath.Trim()));
-                                buff_process.get_NS_str(Nstream, 1);
+                                if (buff_process.get_NS_str(Nstream, 1) == "") break;
                                 retur = "true";
                             }
                             else
@@ -491,7 +491,7 @@ public class MysqlSyncClass
                                     LogProcess.LogProcessWork(yqname, " 改名:" + cnn.replace_str_lt(evpath_old, dbpath, SavePath.Trim()) + "...");
                                     buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestFileSync]", "t" + evtype + "[*Old*]" + cnn.replace_str_lt(evpath_old, dbpath, SavePath.Trim()) + "[*New*]") +
                                         cnn.replace_str_lt(evpath_new, dbpath, SavePath.Trim()));
-                                    buff_process.get_NS_str(Nstream, 1);
+                                    if (buff_process.get_NS_str(Nstream, 1) == "") break;
                                     retur = "true";
                                 }
                             }
