@@ -488,9 +488,10 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     }
 
     /// <summary>
-    /// The standby takes the master's sends until one names the file and gives its content.
+    /// The standby takes the master's sends until one names the file and gives its content; before that
+    /// one's last ack it runs the action, if any.
     /// </summary>
-    private static string TakeUntil(NetworkStream ns, string file)
+    private static string TakeUntil(NetworkStream ns, string file, Action beforeLastAck = null)
     {
         var buf = new byte[10000];
         var data = new MemoryStream();
@@ -506,6 +507,7 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
             data.SetLength(0);
             while (data.Length < length)
                 data.Write(buf, 0, ns.Read(buf, 0, (int)Math.Min(buf.Length, length - data.Length)));
+            if (name == file && beforeLastAck != null) beforeLastAck();
             if (length > 0) ns.WriteByte(0);
         }
         return Encoding.ASCII.GetString(data.ToArray());
@@ -520,6 +522,8 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     [InlineData("db2", "away")]
     [InlineData("mysql", "closes")]
     [InlineData("db2", "closes")]
+    [InlineData("mysql", "changes")]
+    [InlineData("db2", "changes")]
     public void AMastersChangePassSendsEachChange(string dataType, string standbyCase)
     {
         string src = NewDir(dataType), target = NewDir("standby"), data = Path.Combine(src, "ibdata1"), copy = Path.Combine(target, "ibdata1");
@@ -537,6 +541,16 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
                 TakeUntil(first.GetStream(), copy);
                 // (from another process: the master's send may still hold the file open)
                 Action<string> append = text => Process.Start("bash", "-c 'printf \"" + text + "\" >> $0' " + data).WaitForExit();
+                if (standbyCase == "changes")
+                {
+                    // ibdata1 changes again while its change is sent (before the last ack): that change comes too
+                    append("v1");
+                    TakeUntil(first.GetStream(), copy, () => { append("v2"); Thread.Sleep(1000); });
+                    string got = "";
+                    while (got != "data pagesv1v2")
+                        got = TakeUntil(first.GetStream(), copy);
+                    return;
+                }
                 if (standbyCase == "away")
                 {
                     // the standby is away a while: the change made meanwhile comes once it is back, and a stop closes

@@ -475,6 +475,8 @@ public class Db2SyncClass
                 bool InterrupProcess_state = InterrupProcess();
                 if (!InterrupProcess_state)
                     break;
+                lock (EvtList) if (EvtList.Count == 1)
+                    EvtListLast = "";
                 //移除不存在的文件
                 String order_s = EvtList[0].ToString().Substring(0, 11);
                 String FullName = EvtList[0].ToString().Substring(11);

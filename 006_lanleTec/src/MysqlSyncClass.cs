@@ -392,6 +392,7 @@ public class MysqlSyncClass
             {
                 if (cnn.allbreak_Sig == 1) break;
                 if (!this.InterrupProcess()) break;
+                lock (EvtList) if (EvtList.Count == 1) EvtListLast = "";
                 // Every queued event starts with an 11 character tag such as "[*create*]f", where
                 // the last letter is f for a file or d for a directory. The path follows the tag.
                 string evtype = EvtList[0].ToString().Substring(0, 11);
