@@ -488,7 +488,7 @@ public class Db2SyncClass
                         // without sending anything.
                         if (!System.IO.File.Exists(FullName))
                         {
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
                     }
@@ -496,7 +496,7 @@ public class Db2SyncClass
                     {
                         if (!System.IO.Directory.Exists(FullName))
                         {
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
                     }
@@ -524,7 +524,7 @@ public class Db2SyncClass
                             // retried at once, so one locked file does not hold up the rest of the
                             // queue.
                             EvtList_Tmp.Add(EvtList[0].ToString());
-                            EvtList.RemoveAt(0);
+                            lock (EvtList) EvtList.RemoveAt(0);
                             continue;
                         }
                         buff_process.Send_tcpc_Client(TcClient, 10000, PublicCnn.FormatTitleInfo("[RequestReceiveFile]", "sqlserver"));
@@ -587,7 +587,7 @@ public class Db2SyncClass
                 // one event. The loop in SyncWork calls again about every 100 ms.
                 if (CheckReqOrder_str == "true")
                 {
-                    EvtList.RemoveAt(0);
+                    lock (EvtList) EvtList.RemoveAt(0);
                     break;
                 }
                 if (TcClient.Client.Connected != true)
@@ -615,7 +615,7 @@ public class Db2SyncClass
         }
         // Once the queue is empty the marker is cleared, so a later event that repeats the final
         // one is still queued.
-        if (EvtList.Count == 0)
+        lock (EvtList) if (EvtList.Count == 0)
             EvtListLast = "";
         // Events that were set aside go back to the end of the queue. The last-event marker is set
         // to each one, so a watcher event for the same file that arrives right after is not queued
@@ -624,8 +624,11 @@ public class Db2SyncClass
         {
             while (EvtList_Tmp.Count > 0)
             {
-                EvtList.Add(EvtList_Tmp[0].ToString());
-                EvtListLast = EvtList_Tmp[0].ToString();
+                lock (EvtList)
+                {
+                    EvtList.Add(EvtList_Tmp[0].ToString());
+                    EvtListLast = EvtList_Tmp[0].ToString();
+                }
                 EvtList_Tmp.RemoveAt(0);
             }
         }
