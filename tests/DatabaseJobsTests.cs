@@ -493,24 +493,14 @@ public class DatabaseJobsTests : IClassFixture<LanleTecServer>, IClassFixture<Da
     /// </summary>
     private static string TakeUntil(NetworkStream ns, string file, Action beforeLastAck = null)
     {
-        var buf = new byte[10000];
-        var data = new MemoryStream();
         string name = "";
+        byte[] data = null;
         while (name != file)
         {
             Assert.StartsWith("[RequestReceiveFile]", FileJobsTests.Title(ns));
-            ns.WriteByte(0);
-            name = FileJobsTests.Title(ns);
-            ns.WriteByte(0);
-            long length = Convert.ToInt64(FileJobsTests.Title(ns));
-            ns.WriteByte(0);
-            data.SetLength(0);
-            while (data.Length < length)
-                data.Write(buf, 0, ns.Read(buf, 0, (int)Math.Min(buf.Length, length - data.Length)));
-            if (name == file && beforeLastAck != null) beforeLastAck();
-            if (length > 0) ns.WriteByte(0);
+            data = FileJobsTests.Receive(ns, out name, n => { if (n == file && beforeLastAck != null) beforeLastAck(); });
         }
-        return Encoding.ASCII.GetString(data.ToArray());
+        return Encoding.ASCII.GetString(data);
     }
 
     /// <summary>

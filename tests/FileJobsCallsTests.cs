@@ -327,7 +327,7 @@ public partial class FileJobsTests
     }
 
     /// <summary>A standby's receive, as PublicServerClass.ReceiveFile answers the sender.</summary>
-    internal static byte[] Receive(NetworkStream ns, out string name)
+    internal static byte[] Receive(NetworkStream ns, out string name, Action<string> beforeLastAck = null)
     {
         var buf = new byte[10000];
         ns.WriteByte(0);
@@ -338,6 +338,7 @@ public partial class FileJobsTests
         var data = new MemoryStream();
         while (data.Length < length)
             data.Write(buf, 0, ns.Read(buf, 0, (int)Math.Min(buf.Length, length - data.Length)));
+        if (beforeLastAck != null) beforeLastAck(name);
         if (length > 0) ns.WriteByte(0);
         return data.ToArray();
     }
@@ -374,12 +375,7 @@ public partial class FileJobsTests
             string name;
             using (TcpClient first = standby.AcceptTcpClient())
             {
-                NetworkStream ns = first.GetStream();
-                first.ReceiveTimeout = 10000;
-                Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
-                new Public_Function().Send_tcpc_Client(first, 10000, "true");
-                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
-                Receive(ns, out name);
+                NetworkStream ns = TakeBakindex(first, out name);
                 Assert.Equal(Path.Combine(tgt, "bakindex"), name);
                 // the copy of a.txt: the standby takes the request and the name, then drops
                 Assert.StartsWith("[RequestReceiveFile]", Title(ns));
@@ -490,6 +486,18 @@ public partial class FileJobsTests
         }
     }
 
+    /// <summary>The standby side of a file backup's start: the store emptied, then bakindex.</summary>
+    private static NetworkStream TakeBakindex(TcpClient tc, out string name)
+    {
+        NetworkStream ns = tc.GetStream();
+        tc.ReceiveTimeout = 10000;
+        Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
+        new Public_Function().Send_tcpc_Client(tc, 10000, "true");
+        Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+        Receive(ns, out name);
+        return ns;
+    }
+
     [Fact]
     public void AFileBackupWhoseStandbyIsAwayAWhileSendsTheDeleteMadeMeanwhileAndClosesOnStop()
     {
@@ -503,12 +511,7 @@ public partial class FileJobsTests
         {
             using (TcpClient first = standby.AcceptTcpClient())
             {
-                NetworkStream ns = first.GetStream();
-                first.ReceiveTimeout = 10000;
-                Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
-                new Public_Function().Send_tcpc_Client(first, 10000, "true");
-                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
-                Receive(ns, out name);
+                NetworkStream ns = TakeBakindex(first, out name);
                 TakeFullCopy(first);
                 first.Client.LingerState = new LingerOption(true, 0);
             }
@@ -546,15 +549,9 @@ public partial class FileJobsTests
         using (TcpClient master = FileJobServers.Begin(FileJobServers.MasterPort, "[RequestSQLServerSync]", "gonebk"))
         using (TcpClient first = standby.AcceptTcpClient())
         {
-            NetworkStream ns = first.GetStream();
-            first.ReceiveTimeout = 10000;
-            Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
-            new Public_Function().Send_tcpc_Client(first, 10000, "true");
-            for (int i = 0; i < 2; i++)
-            {
-                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
-                Receive(ns, out name);
-            }
+            NetworkStream ns = TakeBakindex(first, out name);
+            Assert.StartsWith("[RequestReceiveFile]", Title(ns));
+            Receive(ns, out name);
             Assert.Contains("[*create*]d", Title(ns));
             Directory.Delete(Path.Combine(src, "sub"), true);
             ns.WriteByte(0);
@@ -590,14 +587,7 @@ public partial class FileJobsTests
             // the rest of the set, then the end mark on the new connection
             using (TcpClient second = master.AcceptTcpClient())
             {
-                NetworkStream ns = second.GetStream();
-                second.ReceiveTimeout = 10000;
-                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
-                Receive(ns, out name);
-                Assert.Contains("[*create*]d", Title(ns));
-                ns.WriteByte(0);
-                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
-                Receive(ns, out name);
+                NetworkStream ns = TakeFullCopy(second);
                 Assert.StartsWith("[RequestReceiveFile]", Title(ns));
                 Assert.Equal("end", Encoding.ASCII.GetString(Receive(ns, out name)));
                 Assert.EndsWith("docs-end-restore", name);
@@ -624,12 +614,7 @@ public partial class FileJobsTests
         {
             using (TcpClient first = standby.AcceptTcpClient())
             {
-                NetworkStream ns = first.GetStream();
-                first.ReceiveTimeout = 10000;
-                Assert.StartsWith("[RequestDelDirFiles]", Title(ns));
-                new Public_Function().Send_tcpc_Client(first, 10000, "true");
-                Assert.StartsWith("[RequestReceiveFile]", Title(ns));
-                Receive(ns, out name);
+                NetworkStream ns = TakeBakindex(first, out name);
                 // the copy of a.txt: the standby takes the request and the name, then drops, while a file is made
                 TakeTheNameThenDrop(first);
                 File.WriteAllText(Path.Combine(src, "c.txt"), "new");

@@ -481,7 +481,7 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
     }
 
     /// <summary>
-    /// The standby side of a file sync's full copy of Source: a.txt, the folder sub, sub/b.txt; a scheduled
+    /// The receiving side of a file sync's full copy of Source (or of a set of it sent back): a.txt, the folder sub, sub/b.txt; a scheduled
     /// backup's full set makes its folder first and sends its record after.
     /// </summary>
     private static NetworkStream TakeFullCopy(TcpClient tc, bool scheduled = false)
@@ -614,14 +614,11 @@ public partial class FileJobsTests : IClassFixture<FileJobServers>
                 // the standby takes the change's name, length and content, and the file changes before its last ack
                 if (scheduled) Ack(ns, "[RequestFileSync]");
                 Assert.StartsWith("[RequestReceiveFile]", Title(ns));
-                for (int i = 0; i < 3; i++)
+                Receive(ns, out name, n =>
                 {
-                    ns.WriteByte(0);
-                    Title(ns);
-                }
-                Process.Start("bash", "-c 'printf v2 >> $0' " + Path.Combine(src, "a.txt")).WaitForExit();
-                Thread.Sleep(1000);
-                ns.WriteByte(0);
+                    Process.Start("bash", "-c 'printf v2 >> $0' " + Path.Combine(src, "a.txt")).WaitForExit();
+                    Thread.Sleep(1000);
+                });
                 while (got != "first\nv1v2")
                 {
                     if (scheduled) Ack(ns, "[SendSqlServerDbFullBkInfo]");
